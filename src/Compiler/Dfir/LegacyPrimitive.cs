@@ -1,0 +1,117 @@
+using NationalInstruments.Dfir;
+using NationalInstruments.NativeTarget.Compiler.Dfir;
+
+namespace NationalInstruments.NativeTarget.Compiler.Dfir
+{
+    /// <summary>
+    /// A DFIR node that encapsulates an interaction with native code. There are various types of LegacyNode in
+    /// DFIR. These classes are named to correspond with the type of nodes in the LabVIEW MHDD graph that they
+    /// represent. Some examples are, for primitives LegacyNode, for SLs - SubCircuitNode, for DFIR Heap
+    /// Access - DFIRHeapAccessNode, etc.
+    /// </summary>
+    public sealed class LegacyPrimitive : LegacyBase
+    {
+        /// <summary>
+        /// Construction goes through Create. ResourceId is the only state added on top of
+        /// LegacyBase.
+        /// </summary>
+        private LegacyPrimitive(
+            Diagram diagram,
+            string name,
+            int resourceId,
+            bool isFunctional,
+            bool isAsynchronous,
+            int terminalCount)
+            : base(diagram, name, isFunctional, isAsynchronous, terminalCount)
+        {
+            ResourceId = resourceId;
+        }
+
+        /// <summary>
+        /// The resource ID is copied so the copy compares equal to its source.
+        /// </summary>
+        private LegacyPrimitive(Diagram newParentDiagram, LegacyPrimitive nodeToCopy, NodeCopyInfo copyInfo)
+            : base(newParentDiagram, nodeToCopy, copyInfo)
+        {
+            ResourceId = nodeToCopy.ResourceId;
+        }
+
+        /// <summary>
+        /// Creates a new LegacyPrimitive and sets isFunctional, isAsynchronous, and resourceId
+        /// </summary>
+        /// <param name="diagram">parent diagram for this LegacyPrimitive</param>
+        /// <param name="name">name of the LegacyPrimitive</param>
+        /// <param name="resourceId">resource ID used to identify the LegacyPrimitive. Used by native code translation.</param>
+        /// <param name="isFunctional"> Indicates if the legacy node is functional </param>
+        /// <param name="isAsynchronous"> Indicates if the legacy node is asynchronous </param>
+        /// <param name="terminalCount">the number of source and sink terminals needed for this LegacyPrimitive. Make sure that the attributes for each terminal are set after calling this constructor</param>
+        /// <returns>new LegacyPrimitive instance</returns>
+        public static LegacyPrimitive Create(
+            Diagram diagram,
+            string name,
+            int resourceId,
+            bool isFunctional,
+            bool isAsynchronous,
+            int terminalCount)
+        {
+            return new LegacyPrimitive(diagram, name, resourceId, isFunctional, isAsynchronous, terminalCount);
+        }
+
+        /// <summary>
+        /// Create a copy of this node as a child of the given new parent.
+        /// </summary>
+        /// <param name="newParentNode"> The node to copy this node into. </param>
+        /// <param name="copyInfo"> Object that holds copy-related args. </param>
+        /// <returns> The new node. </returns>
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
+        {
+            // The new parent must be a Diagram, or this cast throws.
+            return new LegacyPrimitive((Diagram)newParentNode, this, copyInfo);
+        }
+
+        /// <summary>
+        /// Gets the ResourceId for this LegacyPrimitive
+        /// </summary>
+        public int ResourceId { get; private set; }
+
+        /// <summary>
+        /// Invokes the visitor for this node, using the overload specialized for legacy nodes if available.
+        /// </summary>
+        /// <param name="visitor">visitor to start</param>
+        public override void AcceptVisitor(INodeVisitor visitor)
+        {
+            var extendedVisitor = visitor as INodeVisitorNativeTargetExtensions;
+
+            if (extendedVisitor != null)
+            {
+                // Dispatches to the primitive-specific overload only. Visitors without the
+                // extension fall through to the base dispatch.
+                extendedVisitor.VisitLegacyPrimitive(this);
+            }
+            else
+            {
+                base.AcceptVisitor(visitor);
+            }
+        }
+
+        /// <summary>
+        /// LegacyPrimitive equivalence check
+        /// </summary>
+        /// <param name="compareAgainst">what to check it against</param>
+        /// <returns>equality</returns>
+        public override bool IsFunctionallyEquivalentTo(Node compareAgainst)
+        {
+            // Name, flags and attributes are checked by the base class. Two primitives also need
+            // the same resource ID to count as equivalent.
+            if (!base.IsFunctionallyEquivalentTo(compareAgainst))
+            {
+                return false;
+            }
+
+            // The base check passing is taken to mean compareAgainst has this node's type, so the
+            // cast succeeds.
+            var castedCompAgainst = (LegacyPrimitive)compareAgainst;
+            return ResourceId == castedCompAgainst.ResourceId;
+        }
+    }
+}
