@@ -1,0 +1,27 @@
+using System;
+
+namespace NativeTargetExample
+{
+    /// <summary>
+    /// The start: does the host's part (composes the plug-in) and runs one job per command.
+    /// </summary>
+    public static class Program
+    {
+        private const string Usage =
+            "usage: mono NativeTargetExample.exe <command> [arguments]\n" +
+            "commands:\n" +
+            "  help    print this text";
+
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0 || args[0] == "help")
+            {
+                Console.WriteLine(Usage);
+                return args.Length == 0 ? 1 : 0;
+            }
+            Console.Error.WriteLine("unknown command: " + args[0]);
+            Console.WriteLine(Usage);
+            return 1;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the host framework's argument checks (NationalInstruments.Verifier).
+using System;
+
+namespace NationalInstruments
+{
+    /// <summary>Argument and value checks that throw when a condition fails.</summary>
+    public static class Verifier
+    {
+        public static void VerifyArgumentIsNotNull(object argument, string name)
+        {
+            if (argument == null)
+            {
+                throw new ArgumentNullException(name);
+            }
+        }
+
+        public static void VerifyArgumentIsNotNullOrEmpty(string argument, string name)
+        {
+            VerifyArgumentIsNotNull(argument, name);
+            if (argument.Length == 0)
+            {
+                throw new ArgumentException("The argument is empty.", name);
+            }
+        }
+
+        public static void Verify<T>(T value, bool condition, Action<string> onFailure, string message)
+        {
+            if (!condition)
+            {
+                onFailure(message);
+            }
+        }
+    }
+}
