@@ -1,0 +1,54 @@
+// Stand-in for the host framework's log (NationalInstruments.Core.Log).
+using System;
+using System.Collections.Generic;
+
+namespace NationalInstruments.Core
+{
+    /// <summary>The host's log: asserts throw, reported errors are kept and written to stderr.</summary>
+    public static class Log
+    {
+        private static readonly List<string> _reports = new List<string>();
+
+        /// <summary>Everything reported so far, oldest first.</summary>
+        public static IReadOnlyList<string> Reports
+        {
+            get
+            {
+                lock (_reports)
+                {
+                    return _reports.ToArray();
+                }
+            }
+        }
+
+        public static void Assert(uint tag, bool condition, string message)
+        {
+            if (!condition)
+            {
+                throw new AssertionFailedException($"Assertion {tag} failed: {message}");
+            }
+        }
+
+        public static void ReportError(uint tag, string message) => Report(tag, message, null);
+
+        public static void ReportError(uint tag, Exception exception) => Report(tag, null, exception);
+
+        public static void ReportError(uint tag, Exception exception, string message) => Report(tag, message, exception);
+
+        public static void ReportErrorInternal(uint tag, string message) => Report(tag, message, null);
+
+        public static void ReportErrorInternal(uint tag, Exception exception) => Report(tag, null, exception);
+
+        public static void ReportErrorInternal(uint tag, Exception exception, string message) => Report(tag, message, exception);
+
+        private static void Report(uint tag, string message, Exception exception)
+        {
+            string text = $"error {tag}: {message}{(exception != null ? " (" + exception.GetType().Name + ": " + exception.Message + ")" : string.Empty)}";
+            lock (_reports)
+            {
+                _reports.Add(text);
+            }
+            Console.Error.WriteLine(text);
+        }
+    }
+}

@@ -1,0 +1,242 @@
+// Stand-in for the runtime engine: its code generator's exports (compile VIs and classes, build LEIFs).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using NationalInstruments.Compiler;
+using NationalInstruments.Restricted.NativeTarget.Runtime;
+
+namespace NationalInstruments.NativeTarget.Runtime.Engine
+{
+    /// <summary>
+    /// Code generator exports. A "compiled" VI or class is what the plug-in handed over, kept as the
+    /// flattened object; no machine code is made.
+    /// </summary>
+    public sealed partial class NativeEngine
+    {
+        /// <summary>The version of the code generator's API.</summary>
+        public const uint CompilerApiVersion = 0x01000000;
+
+        private static readonly IntPtr _application = (IntPtr)0x4D474150;
+        private readonly List<string[]> _udrClasses = new List<string[]>();
+        private readonly List<string[]> _udrEvents = new List<string[]>();
+        private readonly Dictionary<uint, string> _uiEventParameters = new Dictionary<uint, string>();
+        private NativeLVContext _compileContext;
+
+        /// <summary>The application instance of the engine.</summary>
+        public IntPtr MGApp() => _application;
+
+        public uint MGGetAppAPIVersion(IntPtr application) => application == _application ? CompilerApiVersion : 0u;
+
+        public MgErr NCGGetCompileLVContext(out IntPtr context)
+        {
+            lock (_lock)
+            {
+                if (_compileContext.Value == IntPtr.Zero)
+                {
+                    _compileContext = NCGAllocateLVContext("compile");
+                }
+                context = _compileContext.Value;
+            }
+            return MgErr.NoError;
+        }
+
+        /// <summary>
+        /// Compiles a VI: keeps the serialized DFIR as the flattened VI, with a checksum of it.
+        /// <typeparamref name="TInfo"/> is the plug-in's compile information struct.
+        /// </summary>
+        public MgErr NCGCompile<TInfo>(object serializedDfir, Delegate marshalValue, CodeId codeID, ref TInfo info,
+            object classLinkIdentityName, out NativeFlattenedObjectBuffer flattenedVI, out uint cptmSettings, out int checksum,
+            uint[] parameterSettings)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(serializedDfir?.ToString() ?? string.Empty);
+            cptmSettings = 0;
+            checksum = Checksum(bytes);
+            flattenedVI = new NativeFlattenedObjectBuffer(NewHandle(bytes));
+            return bytes.Length == 0 ? MgErr.MgArgErr : MgErr.NoError;
+        }
+
+        /// <summary>Compiles a class: keeps its private data description as the flattened class.</summary>
+        public MgErr NCGCompileClass(object classXml, int classXmlLength, object linkIdentityName, Delegate marshalValue, CodeId codeId,
+            out NativeFlattenedObjectBuffer classBuffer, out int classBufferLength)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(classXml?.ToString() ?? string.Empty);
+            classBuffer = new NativeFlattenedObjectBuffer(NewHandle(bytes));
+            classBufferLength = bytes.Length;
+            return MgErr.NoError;
+        }
+
+        /// <summary>
+        /// Builds a LEIF: a pointer (freed by the caller with DSDisposePointer) holding each list of
+        /// names and objects, in the order given.
+        /// </summary>
+        public MgErr NCGBuildLEIF(int itemCount, IntPtr[] viQualifiedNamesArray, IntPtr[] viObjArray,
+            int typeCount, IntPtr[] typeQualifiedNamesArray, IntPtr[] typeObjArray, string jsonifiedBuildSpec,
+            int componentDependencyCount, IntPtr[] componentDependencyNamesArray,
+            int sharedLibraryDependecyCount, IntPtr[] sharedLibraryDependencyRelativePathsArray,
+            int topLevelCount, IntPtr[] topLevelVINamesArray, int exportedCount, IntPtr[] exportedVINamesArray,
+            out int length, out IntPtr data)
+        {
+            var stream = new MemoryStream();
+            using (var writer = new BinaryWriter(stream, Encoding.UTF8))
+            {
+                writer.Write("LEIF");
+                writer.Write(jsonifiedBuildSpec ?? string.Empty);
+                WriteObjects(writer, itemCount, viQualifiedNamesArray, viObjArray);
+                WriteObjects(writer, typeCount, typeQualifiedNamesArray, typeObjArray);
+                WriteNames(writer, componentDependencyCount, componentDependencyNamesArray);
+                WriteNames(writer, sharedLibraryDependecyCount, sharedLibraryDependencyRelativePathsArray);
+                WriteNames(writer, topLevelCount, topLevelVINamesArray);
+                WriteNames(writer, exportedCount, exportedVINamesArray);
+            }
+            byte[] bytes = stream.ToArray();
+            data = DSNewPtr(bytes.Length);
+            Marshal.Copy(bytes, 0, data, bytes.Length);
+            length = bytes.Length;
+            return MgErr.NoError;
+        }
+
+        private void WriteObjects(BinaryWriter writer, int count, IntPtr[] names, IntPtr[] objects)
+        {
+            writer.Write(count);
+            for (int i = 0; i < count; i++)
+            {
+                writer.Write(Utf8Marshaler.NativeToString(names[i]));
+                byte[] bytes = ReadHandle(objects[i]);
+                writer.Write(bytes.Length);
+                writer.Write(bytes);
+            }
+        }
+
+        private static void WriteNames(BinaryWriter writer, int count, IntPtr[] names)
+        {
+            writer.Write(count);
+            for (int i = 0; i < count; i++)
+            {
+                writer.Write(Utf8Marshaler.NativeToString(names[i]));
+            }
+        }
+
+        /// <summary>Adds (or replaces) a named resource in a resource file, creating the file when missing.</summary>
+        public MgErr NCGAddELFResource(string elfFilePath, string resourceName, byte[] resourcePtr, uint resourceLength)
+        {
+            try
+            {
+                var resources = ReadResources(elfFilePath);
+                resources[resourceName] = resourcePtr.Take((int)resourceLength).ToArray();
+                using (var writer = new BinaryWriter(File.Create(elfFilePath), Encoding.UTF8))
+                {
+                    writer.Write(resources.Count);
+                    foreach (var resource in resources)
+                    {
+                        writer.Write(resource.Key);
+                        writer.Write(resource.Value.Length);
+                        writer.Write(resource.Value);
+                    }
+                }
+                return MgErr.NoError;
+            }
+            catch (IOException)
+            {
+                return MgErr.InvalidFile;
+            }
+        }
+
+        /// <summary>Reads a named resource into an engine pointer (freed by the caller with DSDisposePointer).</summary>
+        public MgErr NCGGetELFResource(string elfFilePath, string resourceName, out IntPtr outputResourcePtr, out uint outputResourceLength)
+        {
+            outputResourcePtr = IntPtr.Zero;
+            outputResourceLength = 0;
+            if (!File.Exists(elfFilePath))
+            {
+                return MgErr.FileNotFound;
+            }
+            try
+            {
+                if (!ReadResources(elfFilePath).TryGetValue(resourceName, out var bytes))
+                {
+                    return MgErr.MgArgErr;
+                }
+                outputResourcePtr = DSNewPtr(bytes.Length);
+                Marshal.Copy(bytes, 0, outputResourcePtr, bytes.Length);
+                outputResourceLength = (uint)bytes.Length;
+                return MgErr.NoError;
+            }
+            catch (IOException)
+            {
+                return MgErr.InvalidFile;
+            }
+        }
+
+        private static Dictionary<string, byte[]> ReadResources(string path)
+        {
+            var resources = new Dictionary<string, byte[]>();
+            if (File.Exists(path))
+            {
+                using (var reader = new BinaryReader(File.OpenRead(path), Encoding.UTF8))
+                {
+                    int count = reader.ReadInt32();
+                    for (int i = 0; i < count; i++)
+                    {
+                        string name = reader.ReadString();
+                        resources[name] = reader.ReadBytes(reader.ReadInt32());
+                    }
+                }
+            }
+            return resources;
+        }
+
+        public MgErr NCGUdrRegisterClass(int udrKind, string udrNamespace, string udrClass, string udrParentClass, string libraryPathName,
+            string openFunction, string openWithContextFunction, string closeFunction, string flattenFunction, string unflattenFunction,
+            string flattenDuplicateFunction, string eventRegistrationFunction, string eventRegistrationCompleteFunction,
+            string eventFreeFunction, string nameToCompiledNameFunction, int cleanUpProcCleanUpStyle, bool caseSensitive, bool scopeToProject)
+        {
+            if (string.IsNullOrEmpty(udrClass))
+            {
+                return MgErr.MgArgErr;
+            }
+            lock (_lock)
+            {
+                _udrClasses.Add(new[] { udrKind.ToString(), udrNamespace, udrClass, udrParentClass, libraryPathName });
+            }
+            return MgErr.NoError;
+        }
+
+        public MgErr NCGUdrRegisterEventWithClass(int udrKind, string udrNamespace, string udrClass, int eventCode, string parametersFlags, string parametersType)
+        {
+            lock (_lock)
+            {
+                if (!_udrClasses.Any(c => c[1] == udrNamespace && c[2] == udrClass))
+                {
+                    return MgErr.MgArgErr;
+                }
+                _udrEvents.Add(new[] { udrNamespace, udrClass, eventCode.ToString(), parametersFlags, parametersType });
+            }
+            return MgErr.NoError;
+        }
+
+        public MgErr NCGRegisterUIEventParameters(uint eventId, int sourceId, int dynamicEventIndex, string jsonStringEncodedTDR)
+        {
+            lock (_lock)
+            {
+                _uiEventParameters[eventId] = jsonStringEncodedTDR;
+            }
+            return MgErr.NoError;
+        }
+
+        private static int Checksum(byte[] bytes)
+        {
+            unchecked
+            {
+                int hash = (int)2166136261;
+                foreach (byte b in bytes)
+                {
+                    hash = (hash ^ b) * 16777619;
+                }
+                return hash;
+            }
+        }
+    }
+}

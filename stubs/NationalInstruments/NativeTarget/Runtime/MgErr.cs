@@ -1,0 +1,15 @@
+// Stand-in for the runtime engine's error codes.
+namespace NationalInstruments.NativeTarget.Runtime
+{
+    /// <summary>An error code of the runtime engine; 0 is success under each of its names.</summary>
+    public enum MgErr
+    {
+        NoError = 0,
+        noErr = 0,
+        MgNoErr = 0,
+        MgArgErr = 1,
+        FileNotFound = 7,
+        InvalidFile = 8,
+        Paraphrase = 1000,
+    }
+}

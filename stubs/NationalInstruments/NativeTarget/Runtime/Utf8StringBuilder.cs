@@ -1,0 +1,22 @@
+// Stand-in for the runtime engine's managed wrapper: a string builder handed to the engine as UTF-8.
+using System.Text;
+
+namespace NationalInstruments.NativeTarget.Runtime
+{
+    /// <summary>Builds text that is handed to the runtime engine as UTF-8.</summary>
+    public class Utf8StringBuilder
+    {
+        private readonly StringBuilder _builder = new StringBuilder();
+
+        /// <summary>Length of the text in UTF-8 bytes.</summary>
+        public long Length => Encoding.UTF8.GetByteCount(_builder.ToString());
+
+        public Utf8StringBuilder Append(string value)
+        {
+            _builder.Append(value);
+            return this;
+        }
+
+        public override string ToString() => _builder.ToString();
+    }
+}
