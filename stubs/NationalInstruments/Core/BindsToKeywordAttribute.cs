@@ -1,0 +1,19 @@
+// Stand-in for the host framework's keyword binding of parts (NationalInstruments.Core.BindsToKeywordAttribute).
+using System;
+using System.ComponentModel.Composition;
+
+namespace NationalInstruments.Core
+{
+    /// <summary>Binds an exported part to the model items of one keyword (metadata "Keyword").</summary>
+    [MetadataAttribute]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+    public sealed class BindsToKeywordAttribute : Attribute
+    {
+        public BindsToKeywordAttribute(string keyword)
+        {
+            Keyword = keyword;
+        }
+
+        public string Keyword { get; }
+    }
+}
