@@ -12,8 +12,8 @@ namespace NationalInstruments.SourceModel
     {
         public virtual string Name { get; set; }
 
-        /// <summary>The XML element name this element is persisted under.</summary>
-        public abstract XName XmlElementName { get; }
+        /// <summary>The XML element name this element is persisted under; null for elements not persisted alone.</summary>
+        public virtual XName XmlElementName => null;
 
         /// <summary>
         /// Applies the create info: each property the element's types expose is set from the XML

@@ -8,7 +8,7 @@ using NationalInstruments.Composition;
 namespace NationalInstruments.SourceModel.Envoys
 {
     /// <summary>A project item's handle. Services are created on first query and attached to it.</summary>
-    public class Envoy
+    public class Envoy : Element
     {
         private readonly List<EnvoyService> _services = new List<EnvoyService>();
         private readonly HashSet<Lazy<EnvoyServiceFactory, IDictionary<string, object>>> _created =
