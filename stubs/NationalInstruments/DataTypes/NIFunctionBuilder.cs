@@ -1,0 +1,33 @@
+// Stand-in for the host framework's NIFunctionBuilder: defines a function (method signature).
+using System.Collections.Generic;
+using System.Linq;
+
+namespace NationalInstruments.DataTypes
+{
+    public class NIFunctionBuilder : NITypeBuilder
+    {
+        private readonly List<NIParameterBuilder> _parameters = new List<NIParameterBuilder>();
+
+        public NIFunctionBuilder(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        /// <summary>Adds a parameter, in order.</summary>
+        public NIParameterBuilder DefineParameter(NIType type, string name, NIParameterPassingRule input, NIParameterPassingRule output)
+        {
+            var parameter = new NIParameterBuilder(type, name) { InputParameterPassingRule = input, OutputParameterPassingRule = output };
+            _parameters.Add(parameter);
+            return parameter;
+        }
+
+        public override NIType CreateType() => new NIType(new NITypeData
+        {
+            Kind = NITypeKind.Function,
+            Name = Name,
+            Children = _parameters.Select(p => p.CreateType()).ToArray(),
+        });
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the host framework's NITypeBuilder: the base of the type builders.
+namespace NationalInstruments.DataTypes
+{
+    public abstract class NITypeBuilder
+    {
+        /// <summary>Makes the type that was defined.</summary>
+        public abstract NIType CreateType();
+    }
+}

@@ -1,0 +1,275 @@
+// Stand-in for the host framework's NIType queries and derivations (extension methods).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NationalInstruments.DataValues;
+
+namespace NationalInstruments.DataTypes
+{
+    public static class NITypeExtensions
+    {
+        internal static NIType With(this NIType type, Action<NITypeData> change)
+        {
+            var data = type.Data.Clone();
+            change(data);
+            return new NIType(data);
+        }
+
+        internal static NIType MakeField(NIType type, string name) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Field, Name = name, Inner = type });
+
+        internal static NIType MakeRefnum(string name, NIType referenced) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Refnum, Name = name, Inner = referenced });
+
+        /// <summary>A named (typedef) type over <paramref name="type"/>.</summary>
+        public static NIType MakeTypedef(this NIType type, string name) =>
+            type.With(d => { d.Name = name; d.IsTypedef = true; });
+
+        #region Kinds
+
+        public static bool IsUnset(this NIType type) => type.Kind == NITypeKind.Unset;
+        public static bool IsVoid(this NIType type) => type.Kind == NITypeKind.Void;
+        public static bool IsBoolean(this NIType type) => type.Kind == NITypeKind.Boolean;
+        public static bool IsString(this NIType type) => type.Kind == NITypeKind.String;
+        public static bool IsPath(this NIType type) => type.Kind == NITypeKind.Path;
+        public static bool IsTimestamp(this NIType type) => type.Kind == NITypeKind.Timestamp;
+        public static bool IsVariant(this NIType type) => type.Kind == NITypeKind.Variant;
+        public static bool IsCluster(this NIType type) => type.Kind == NITypeKind.Cluster;
+        public static bool IsArray(this NIType type) => type.Kind == NITypeKind.Array;
+        public static bool IsClass(this NIType type) => type.Kind == NITypeKind.Class;
+        public static bool IsRefnum(this NIType type) => type.Kind == NITypeKind.Refnum;
+        public static bool IsEnumeration(this NIType type) => type.Kind == NITypeKind.Enum;
+        public static bool IsParameter(this NIType type) => type.Kind == NITypeKind.Parameter;
+        public static bool IsFunction(this NIType type) => type.Kind == NITypeKind.Function;
+        public static bool IsOccurrence(this NIType type) => type.Kind == NITypeKind.Occurrence;
+        public static bool IsTypedef(this NIType type) => type.Data.IsTypedef;
+        public static bool IsIntPtr(this NIType type) => type.Kind == NITypeKind.IntPtr;
+        public static bool IsUIntPtr(this NIType type) => type.Kind == NITypeKind.UIntPtr;
+        public static bool IsError(this NIType type) => type.Equals(PFTypes.Error);
+        public static bool IsWaveform(this NIType type) => type.IsTypedef() && type.GetName() != null && type.GetName().StartsWith("Waveform", StringComparison.Ordinal);
+
+        public static bool IsInteger(this NIType type) => type.Kind >= NITypeKind.Int8 && type.Kind <= NITypeKind.UInt64;
+
+        public static bool IsRealFloatingPoint(this NIType type) =>
+            type.Kind == NITypeKind.Single || type.Kind == NITypeKind.Double || type.Kind == NITypeKind.Extended;
+
+        public static bool IsComplex(this NIType type) =>
+            type.Kind == NITypeKind.ComplexSingle || type.Kind == NITypeKind.ComplexDouble ||
+            type.Kind == NITypeKind.ComplexExtended || type.Kind == NITypeKind.ComplexFixedPoint;
+
+        public static bool IsNumeric(this NIType type) =>
+            type.IsInteger() || type.IsRealFloatingPoint() || type.IsComplex() || type.IsAnyFixedPoint();
+
+        public static bool IsAnyRealFixedPoint(this NIType type) => type.Kind == NITypeKind.FixedPoint;
+        public static bool IsAnyComplexFixedPoint(this NIType type) => type.Kind == NITypeKind.ComplexFixedPoint;
+        public static bool IsAnyFixedPoint(this NIType type) => type.IsAnyRealFixedPoint() || type.IsAnyComplexFixedPoint();
+
+        /// <summary>Signed integers, signed fixed-point and floating point numbers.</summary>
+        public static bool IsSigned(this NIType type) => type.Data.Signed;
+
+        /// <summary>Unsigned integers and unsigned fixed-point numbers.</summary>
+        public static bool IsUnsigned(this NIType type) => (type.IsInteger() || type.IsAnyFixedPoint()) && !type.Data.Signed;
+
+        /// <summary>True when the type or any type inside it (fields, elements, parameters) matches.</summary>
+        public static bool IsOrContains(this NIType type, Func<NIType, bool> predicate)
+        {
+            if (type.IsUnset())
+            {
+                return false;
+            }
+            if (predicate(type))
+            {
+                return true;
+            }
+            var data = type.Data;
+            return data.Inner.IsOrContains(predicate) || data.Children.Any(c => c.IsOrContains(predicate));
+        }
+
+        #endregion
+
+        #region Names, fields, parameters
+
+        /// <summary>The name of a field, parameter, function, class, refnum or typedef.</summary>
+        public static string GetName(this NIType type) => type.Data.Name;
+
+        /// <summary>The data type of a field or parameter; any other type is its own data type.</summary>
+        public static NIType GetDataType(this NIType type) =>
+            type.Kind == NITypeKind.Field || type.Kind == NITypeKind.Parameter ? type.Data.Inner : type;
+
+        public static IEnumerable<NIType> GetFields(this NIType type) =>
+            type.IsCluster() || type.IsClass() ? type.Data.Children : Enumerable.Empty<NIType>();
+
+        public static IEnumerable<NIType> GetParameters(this NIType type) =>
+            type.IsFunction() ? type.Data.Children : Enumerable.Empty<NIType>();
+
+        public static NIParameterPassingRule GetInputParameterPassingRule(this NIType type) => type.Data.InputRule;
+
+        public static NIParameterPassingRule GetOutputParameterPassingRule(this NIType type) => type.Data.OutputRule;
+
+        public static bool IsInputParameter(this NIType type) => type.IsParameter() && type.Data.InputRule != NIParameterPassingRule.Unspecified && type.Data.InputRule != NIParameterPassingRule.NotAllowed;
+
+        public static bool IsOutputParameter(this NIType type) => type.IsParameter() && type.Data.OutputRule != NIParameterPassingRule.Unspecified && type.Data.OutputRule != NIParameterPassingRule.NotAllowed;
+
+        /// <summary>Starts a parameter of this data type.</summary>
+        public static NIParameterBuilder DefineParameter(this NIType type, string name) => new NIParameterBuilder(type, name);
+
+        public static IEnumerable<string> GetEnumerationNames(this NIType type) => type.Data.EnumNames ?? Enumerable.Empty<string>();
+
+        /// <summary>A named field type (an element of a cluster).</summary>
+        public static NIType GetElementType(this NIType type) => type.IsArray() || type.IsRefnum() ? type.Data.Inner : NIType.Unset;
+
+        /// <summary>The element type of an array (the stand-in keeps no separate ephemeral form).</summary>
+        public static NIType GetElementTypeUsingEphemeral(this NIType type) => type.GetElementType();
+
+        /// <summary>The type a class derives from.</summary>
+        public static NIType GetBaseType(this NIType type) => type.Data.BaseType;
+
+        public static bool IsValueType(this NIType type) =>
+            !type.IsClass() && !type.IsRefnum() && !type.IsUnset() && !type.IsVoid();
+
+        /// <summary>A cluster holding the fields of a class, in order.</summary>
+        public static NIType CreateClusterFromClassFields(this NIType type) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Cluster, Children = type.Data.Children });
+
+        #endregion
+
+        #region Arrays
+
+        public static NIType MakeArray(this NIType element, int rank) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Array, Inner = element, Rank = rank });
+
+        /// <summary>A one-dimensional array of fixed size.</summary>
+        public static NIType MakeFixedSizeArray(this NIType element, int size) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Array, Inner = element, Rank = 1, FixedSizes = new[] { size } });
+
+        public static int GetRank(this NIType type) => type.IsArray() ? type.Data.Rank : 0;
+
+        public static bool IsFixedSizeArray(this NIType type) =>
+            type.IsArray() && type.Data.FixedSizes != null && type.Data.FixedSizes.Any(s => s >= 0);
+
+        public static bool IsOrContainsFixedSizeArray(this NIType type) => type.IsOrContains(t => t.IsFixedSizeArray());
+
+        /// <summary>The same type with every fixed-size array, at any depth, made of variable size.</summary>
+        public static NIType ChangeFixedSizeArrayToVariable(this NIType type)
+        {
+            if (type.IsUnset() || !type.IsOrContainsFixedSizeArray())
+            {
+                return type;
+            }
+            return type.With(d =>
+            {
+                if (d.Kind == NITypeKind.Array)
+                {
+                    d.FixedSizes = null;
+                }
+                d.Inner = d.Inner.ChangeFixedSizeArrayToVariable();
+                d.Children = d.Children.Select(c => c.ChangeFixedSizeArrayToVariable()).ToArray();
+            });
+        }
+
+        #endregion
+
+        #region Fixed-point and numeric sizes
+
+        /// <summary>A fixed-point type with <paramref name="left"/> integer bits and <paramref name="right"/> fractional bits.</summary>
+        public static NIType MakeFixedPoint(this NITypeFactory factory, bool signed, short left, short right) =>
+            factory.MakeFixedPointSpecifyWordLength(signed, (uint)(left + right), left);
+
+        /// <summary>A fixed-point type of the given word and integer word length, keeping this type's overflow bit.</summary>
+        public static NIType MakeFixedPointSpecifyWordLength(this NIType type, NITypeFactory factory, bool signed, uint wordLength, int integerWordLength)
+        {
+            var result = factory.MakeFixedPointSpecifyWordLength(signed, wordLength, integerWordLength);
+            return type.Data.OverflowIncluded ? PFTypes.SetOverflowIncluded(result) : result;
+        }
+
+        /// <summary>Size in bits of numbers (word length for fixed-point); 0 for other types.</summary>
+        public static short GetSizeOfTypeInBits(this NIType type)
+        {
+            switch (type.Kind)
+            {
+                case NITypeKind.Boolean:
+                case NITypeKind.Int8:
+                case NITypeKind.UInt8: return 8;
+                case NITypeKind.Int16:
+                case NITypeKind.UInt16: return 16;
+                case NITypeKind.Int32:
+                case NITypeKind.UInt32:
+                case NITypeKind.Single: return 32;
+                case NITypeKind.Int64:
+                case NITypeKind.UInt64:
+                case NITypeKind.IntPtr:
+                case NITypeKind.UIntPtr:
+                case NITypeKind.Double:
+                case NITypeKind.ComplexSingle: return 64;
+                case NITypeKind.Extended:
+                case NITypeKind.ComplexDouble:
+                case NITypeKind.Timestamp: return 128;
+                case NITypeKind.FixedPoint:
+                case NITypeKind.ComplexFixedPoint: return (short)type.Data.WordLength;
+                default: return 0;
+            }
+        }
+
+        /// <summary>Integer bits: the integer word length of fixed-point, the size of integers.</summary>
+        public static short GetLeft(this NIType type) =>
+            type.IsAnyFixedPoint() ? (short)type.Data.IntegerWordLength : type.IsInteger() ? type.GetSizeOfTypeInBits() : (short)0;
+
+        /// <summary>Fractional bits: word length less integer word length (0 for integers).</summary>
+        public static short GetRight(this NIType type) =>
+            type.IsAnyFixedPoint() ? (short)(type.Data.WordLength - type.Data.IntegerWordLength) : (short)0;
+
+        public static short GetNumberOfIntegerBits(this NIType type) => type.GetLeft();
+
+        public static short GetNumberOfFractionalBits(this NIType type) => type.GetRight();
+
+        /// <summary>The same fixed-point type without the overflow status bit.</summary>
+        public static NIType ClearOverflowAllocated(this NIType type) => type.With(d => d.OverflowIncluded = false);
+
+        /// <summary>An unsigned fixed-point type becomes signed with one more bit; others stay as they are.</summary>
+        public static NIType PromoteToSignedFixedPoint(this NIType type) => FixedPointHelperFunctions.PromoteToSignedFixedPoint(type);
+
+        /// <summary>Equal apart from the overflow bit and attributes.</summary>
+        public static bool EqualsWithoutModifiers(this NIType type, NIType other) =>
+            NITypeData.AreEqual(type.ClearOverflowAllocated().Data, other.ClearOverflowAllocated().Data, false);
+
+        /// <summary>Complex numbers give their real component type.</summary>
+        public static NIType DemoteComplexToReal(this NIType type)
+        {
+            switch (type.Kind)
+            {
+                case NITypeKind.ComplexSingle: return PFTypes.Single;
+                case NITypeKind.ComplexDouble: return PFTypes.Double;
+                case NITypeKind.ComplexExtended: return type.With(d => d.Kind = NITypeKind.Extended);
+                case NITypeKind.ComplexFixedPoint: return type.With(d => d.Kind = NITypeKind.FixedPoint);
+                default: return type;
+            }
+        }
+
+        /// <summary>The complex type whose components are this real type.</summary>
+        public static NIType PromoteRealToComplex(this NIType type)
+        {
+            switch (type.Kind)
+            {
+                case NITypeKind.Single: return PFTypes.ComplexSingle;
+                case NITypeKind.Double: return PFTypes.ComplexDouble;
+                case NITypeKind.FixedPoint: return type.With(d => d.Kind = NITypeKind.ComplexFixedPoint);
+                default: return type;
+            }
+        }
+
+        /// <summary>The smallest step of a fixed-point type (1 for integers).</summary>
+        public static double Delta(this NIType type) => Math.Pow(2, -type.GetRight());
+
+        /// <summary>The largest value of a fixed-point or integer type.</summary>
+        public static double RangeMax(this NIType type) =>
+            Math.Pow(2, type.IsSigned() ? type.GetLeft() - 1 : type.GetLeft()) - type.Delta();
+
+        /// <summary>The smallest value of a fixed-point or integer type.</summary>
+        public static double RangeMin(this NIType type) => type.IsSigned() ? -Math.Pow(2, type.GetLeft() - 1) : 0;
+
+        #endregion
+
+        /// <summary>The default value of the type (see <see cref="DataServices"/> for the forms).</summary>
+        public static object CreateDefaultValue(this NIType type) => DataServices.CreateDefaultValue(type);
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the host framework's AttributeDescriptor: names an attribute token kept on a DfirRoot.
+namespace NationalInstruments.Dfir
+{
+    public sealed class AttributeDescriptor
+    {
+        public AttributeDescriptor(string name, bool isSparse)
+        {
+            Name = name;
+            IsSparse = isSparse;
+        }
+
+        public string Name { get; }
+
+        public bool IsSparse { get; }
+
+        public static implicit operator AttributeDescriptor(string name) => new AttributeDescriptor(name, true);
+    }
+}

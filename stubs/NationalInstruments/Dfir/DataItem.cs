@@ -1,0 +1,49 @@
+// Stand-in for the host framework's DataItem: a control or indicator of a DfirRoot, read and written
+// on the diagram through data accessors and, when on the connector pane, passed by callers.
+using System.Collections.Generic;
+using System.Linq;
+using NationalInstruments.DataTypes;
+
+namespace NationalInstruments.Dfir
+{
+    public class DataItem
+    {
+        private readonly List<DataAccessor> _accessors = new List<DataAccessor>();
+
+        private DataItem(DfirRoot root, string name, NIType dataType, int connectorPaneIndex, DataItemConnectorPaneConfiguration configuration)
+        {
+            DfirRoot = root;
+            Name = name;
+            DataType = dataType;
+            ConnectorPaneIndex = connectorPaneIndex;
+            ConnectorPaneConfiguration = configuration;
+            AdaptToDiagramType = true;
+            root.AddDataItem(this);
+        }
+
+        /// <summary>Adds a data item to <paramref name="root"/> (connector pane index -1 when not on the pane).</summary>
+        public static DataItem Create(DfirRoot root, string name, NIType dataType, int connectorPaneIndex, DataItemConnectorPaneConfiguration configuration) =>
+            new DataItem(root, name, dataType, connectorPaneIndex, configuration);
+
+        public DfirRoot DfirRoot { get; }
+
+        public string Name { get; set; }
+
+        public NIType DataType { get; set; }
+
+        public int ConnectorPaneIndex { get; set; }
+
+        public DataItemConnectorPaneConfiguration ConnectorPaneConfiguration { get; set; }
+
+        /// <summary>Whether the item takes the type of what is wired to it on the diagram.</summary>
+        public bool AdaptToDiagramType { get; set; }
+
+        public bool IsOutput => ConnectorPaneConfiguration == DataItemConnectorPaneConfiguration.Indicator;
+
+        public IEnumerable<DataAccessor> DataAccessors => _accessors.Where(a => a.ParentNode != null && a.DfirRoot == DfirRoot).ToList();
+
+        internal void AddAccessor(DataAccessor accessor) => _accessors.Add(accessor);
+
+        public override string ToString() => "DataItem " + Name;
+    }
+}

@@ -1,0 +1,101 @@
+// Stand-in for the host framework's DfirRoot: the root of a DFIR graph (a VI or template) holding
+// its block diagram, data items, name, build spec and named attribute tokens.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NationalInstruments.Compiler;
+using NationalInstruments.DataTypes;
+using NationalInstruments.Linking;
+
+namespace NationalInstruments.Dfir
+{
+    public class DfirRoot : Node
+    {
+        private readonly Dictionary<string, object> _tokens = new Dictionary<string, object>();
+        private readonly List<DataItem> _dataItems = new List<DataItem>();
+        private int _nextUniqueId;
+
+        protected DfirRoot()
+            : base((Node)null)
+        {
+            BlockDiagram = new Diagram(this);
+        }
+
+        /// <summary>Makes an empty root with an empty block diagram.</summary>
+        public static DfirRoot Create() => new DfirRoot();
+
+        /// <summary>Makes an empty root of the given name.</summary>
+        public static DfirRoot Create(SpecAndQName specAndQName)
+        {
+            var root = new DfirRoot();
+            root.SpecAndQName = specAndQName;
+            return root;
+        }
+
+        public DfirRoot DfirRootProperty => this;
+
+        public Diagram BlockDiagram { get; }
+
+        public IEnumerable<Diagram> Diagrams => new[] { BlockDiagram };
+
+        public IList<DataItem> DataItems => _dataItems.AsReadOnly();
+
+        public SpecAndQName SpecAndQName { get; set; }
+
+        public ExtendedQualifiedName Name => SpecAndQName?.QualifiedName;
+
+        public BuildSpec BuildSpec
+        {
+            get { return SpecAndQName?.BuildSpec; }
+        }
+
+        /// <summary>The class that declares this root (for class members), else unset.</summary>
+        public NIType DeclaringType { get; set; }
+
+        public NIType GetDeclaringType() => DeclaringType;
+
+        /// <summary>The type of the root as a callable method (its connector pane).</summary>
+        public NIType MethodType { get; set; }
+
+        internal int NextUniqueId() => ++_nextUniqueId;
+
+        internal void AddDataItem(DataItem item) => _dataItems.Add(item);
+
+        internal void RemoveDataItem(DataItem item) => _dataItems.Remove(item);
+
+        #region Attribute tokens
+
+        public bool HasNamedBaseAttributeToken(AttributeDescriptor descriptor) => _tokens.ContainsKey(descriptor.Name);
+
+        public SparseAttributeToken<T> GetOrCreateNamedSparseAttributeToken<T>(AttributeDescriptor descriptor)
+        {
+            if (!_tokens.TryGetValue(descriptor.Name, out var token))
+            {
+                token = new SparseAttributeToken<T>(descriptor.Name);
+                _tokens[descriptor.Name] = token;
+            }
+            return (SparseAttributeToken<T>)token;
+        }
+
+        /// <summary>The token of that name; throws when it was never made.</summary>
+        public SparseAttributeToken<T> GetNamedSparseAttributeToken<T>(AttributeDescriptor descriptor)
+        {
+            if (!_tokens.TryGetValue(descriptor.Name, out var token))
+            {
+                throw new KeyNotFoundException(descriptor.Name);
+            }
+            return (SparseAttributeToken<T>)token;
+        }
+
+        public AttributeToken<T> GetNamedAttributeToken<T>(AttributeDescriptor descriptor) => GetNamedSparseAttributeToken<T>(descriptor);
+
+        #endregion
+
+        internal override void AdoptChild(Node child)
+        {
+        }
+
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) =>
+            throw new NotSupportedException("A DfirRoot is not copied into another node.");
+    }
+}

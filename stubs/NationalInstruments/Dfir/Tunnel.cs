@@ -1,0 +1,24 @@
+// Stand-in for the host framework's DFIR Tunnel: a border node passing one value into or out of a structure.
+namespace NationalInstruments.Dfir
+{
+    public class Tunnel : BorderNode
+    {
+        private Tunnel(Structure parent, Direction direction)
+            : base(parent)
+        {
+            Direction = direction;
+            CreateStandardTerminals(direction, 1, 1, DataTypes.NIType.Unset);
+        }
+
+        private Tunnel(Structure parent, Tunnel tunnelToCopy, NodeCopyInfo copyInfo)
+            : base(parent, tunnelToCopy, copyInfo)
+        {
+        }
+
+        public static Tunnel Create(Structure parent, Direction direction) => new Tunnel(parent, direction);
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitTunnel(this);
+
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new Tunnel((Structure)newParentNode, this, copyInfo);
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the host framework's TypeSpecificTerminalData: the name of one terminal of a primitive.
+namespace NationalInstruments.Dfir
+{
+    public class TypeSpecificTerminalData
+    {
+        public TypeSpecificTerminalData(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+}

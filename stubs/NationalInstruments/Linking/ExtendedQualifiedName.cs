@@ -1,0 +1,35 @@
+// Stand-in for the host framework's ExtendedQualifiedName: a qualified name within a component.
+using System;
+using NationalInstruments.Core;
+
+namespace NationalInstruments.Linking
+{
+    public sealed class ExtendedQualifiedName : IEquatable<ExtendedQualifiedName>
+    {
+        /// <summary>The component name of a name that belongs to no component.</summary>
+        public const string NoComponent = "";
+
+        public static readonly ExtendedQualifiedName Empty = new ExtendedQualifiedName(QualifiedName.Empty, NoComponent);
+
+        private ExtendedQualifiedName(QualifiedName name, string componentName)
+        {
+            Name = name ?? QualifiedName.Empty;
+            ComponentName = componentName ?? NoComponent;
+        }
+
+        public QualifiedName Name { get; }
+
+        public string ComponentName { get; }
+
+        /// <summary>The name of a definition <paramref name="name"/> in component <paramref name="componentName"/>.</summary>
+        public static ExtendedQualifiedName CreateDefinitionName(QualifiedName name, string componentName) => new ExtendedQualifiedName(name, componentName);
+
+        public bool Equals(ExtendedQualifiedName other) => other != null && Name.Equals(other.Name) && ComponentName == other.ComponentName;
+
+        public override bool Equals(object obj) => Equals(obj as ExtendedQualifiedName);
+
+        public override int GetHashCode() => Name.GetHashCode() ^ ComponentName.GetHashCode();
+
+        public override string ToString() => string.IsNullOrEmpty(ComponentName) ? Name.ToString() : ComponentName + "::" + Name;
+    }
+}
