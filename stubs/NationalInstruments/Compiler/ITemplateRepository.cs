@@ -8,6 +8,6 @@ namespace NationalInstruments.Compiler
     public interface ITemplateRepository
     {
         /// <summary>A fresh DfirRoot of the template, or null when there is no such template.</summary>
-        Task<DfirRoot> GetDfirRootAsync(QualifiedName templateName, Diagram callerDiagram, ReadOnlySymbolTable symbols, CompileCancellationToken cancellationToken);
+        Task<DfirRoot> GetDfirRootAsync(QualifiedName templateName, Diagram callerDiagram, IReadOnlySymbolTable symbols, CompileCancellationToken cancellationToken);
     }
 }

@@ -1,19 +1,25 @@
-// Stand-in for the host framework's ReadOnlySymbolTable: named symbols (build symbols) that can be looked up.
+// Stand-in for the host framework's read-only symbol table (NationalInstruments.Compiler.ReadOnlySymbolTable).
+using System.Collections;
 using System.Collections.Generic;
 
 namespace NationalInstruments.Compiler
 {
-    public class ReadOnlySymbolTable
+    /// <summary>Symbols by name, in the order they were added.</summary>
+    public class ReadOnlySymbolTable : IReadOnlySymbolTable
     {
-        private readonly Dictionary<string, object> _symbols;
+        /// <summary>The table without symbols.</summary>
+        public static readonly IReadOnlySymbolTable Empty = new ReadOnlySymbolTable();
 
-        public ReadOnlySymbolTable(IDictionary<string, object> symbols)
+        protected readonly List<Symbol> Symbols = new List<Symbol>();
+
+        public bool TryGetSymbol(string name, out Symbol symbol)
         {
-            _symbols = new Dictionary<string, object>(symbols);
+            symbol = Symbols.Find(s => s.Name == name);
+            return symbol != null;
         }
 
-        public static readonly ReadOnlySymbolTable Empty = new ReadOnlySymbolTable(new Dictionary<string, object>());
+        public IEnumerator<Symbol> GetEnumerator() => Symbols.GetEnumerator();
 
-        public bool TryGetSymbol(string name, out object value) => _symbols.TryGetValue(name, out value);
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
