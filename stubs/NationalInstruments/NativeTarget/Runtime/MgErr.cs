@@ -11,5 +11,15 @@ namespace NationalInstruments.NativeTarget.Runtime
         FileNotFound = 7,
         InvalidFile = 8,
         Paraphrase = 1000,
+
+        // Data file errors (the data IO exports).
+        DataIONativeFileOpenFailed = 2500,
+        DataIONativeFileDeleteNotAllowed = 2501,
+        TDMSFileEmpty = 2502,
+        DataIOFileExists = 2503,
+        DataIOFileReadOnly = 2504,
+        DataIONotFound = 2505,
+        DataIONameInUse = 2506,
+        DataIOTypeMismatch = 2507,
     }
 }
