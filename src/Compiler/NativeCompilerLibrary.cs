@@ -249,7 +249,7 @@ namespace NationalInstruments.NativeTarget.Compiler
         public void Compile(
             Utf8StringBuilder serializedDfir,
             MarshalValueCallback marshalValue,
-            Dfir.Reentrancy reentrancy,
+            NationalInstruments.Dfir.Reentrancy reentrancy,
             string declaringClassRuntimeName,
             out ManagedFlattenedObjectBuffer flatCompiledVI,
             out uint connectorPaneSettings,
@@ -279,7 +279,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             CodeId codeId,
             Utf8StringBuilder serializedDfir,
             MarshalValueCallback marshalValue,
-            Dfir.Reentrancy reentrancy,
+            NationalInstruments.Dfir.Reentrancy reentrancy,
             string declaringClassRuntimeName,
             out ManagedFlattenedObjectBuffer flatCompiledVI,
             out uint connectorPaneSettings,

@@ -1,0 +1,46 @@
+// Stand-in for the runtime engine's managed side: the execution library the host itself loads.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace NationalInstruments.NativeTarget.Runtime
+{
+    /// <summary>
+    /// The host's own library over the runtime engine's execution exports; the plug-in's
+    /// NativeExecutionLibrary derives from it.
+    /// </summary>
+    public class NativeRuntimeExecutionLibrary : NativeDataLibrary
+    {
+        private static readonly Lazy<NativeRuntimeExecutionLibrary> _instance =
+            new Lazy<NativeRuntimeExecutionLibrary>(() => new NativeRuntimeExecutionLibrary());
+
+        protected NativeRuntimeExecutionLibrary()
+        {
+        }
+
+        /// <summary>The host's instance.</summary>
+        public static NativeRuntimeExecutionLibrary Instance => _instance.Value;
+
+        /// <summary>The clones of the VI loaded under <paramref name="runtimeName"/> in <paramref name="context"/>.</summary>
+        public IEnumerable<CloneVIInfo> GetAllClones(string runtimeName, NativeLVContext context)
+        {
+            return NativeInstance.Engine.GetClones(runtimeName, context).Select(c => new CloneVIInfo(c.Key, c.Value)).ToList();
+        }
+
+        /// <summary>Releases a type description the engine handed out.</summary>
+        public void DeleteNativeType(TdrPointer type)
+        {
+            NativeInstance.Engine.DisposeType(type);
+        }
+
+        /// <summary>Bytes data of the type takes in place.</summary>
+        public int GetNativeDataSize(NativeDataType type) => NativeInstance.Engine.FindType(type.TdrPointer).Size;
+
+        /// <summary>Frees what data of the type holds and sets it back to the type's default value.</summary>
+        public void ResetToNativeDefaultData(NativeDataType type, IntPtr data)
+        {
+            NativeInstance.Engine.NCGDeflateData(type.TdrPointer, data);
+            NativeInstance.Engine.NCGInflateDefaultData(type.TdrPointer, data);
+        }
+    }
+}
