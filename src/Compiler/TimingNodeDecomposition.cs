@@ -28,8 +28,8 @@ namespace NationalInstruments.NativeTarget.Compiler
                 {
                     // Only 32-bit millisecond timing nodes have a legacy equivalent here; every
                     // other unit or counter size is left unchanged.
-                    if (timingNode.Units == TimingUnit.Milliseconds &&
-                        timingNode.CounterSize == TimingCounterSize.ThirtyTwoBit)
+                    if (timingNode.Units == TimingUnit.MilliSeconds &&
+                        timingNode.CounterSize == TimingCounterSize.Bits32)
                     {
                         ReplaceThirtyTwoBitMillisecondTimingNodeWithLegacyPrimitive(timingNode);
                     }
@@ -99,7 +99,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             }
 
             // Every primitive gets the same display name; only primitiveId tells them apart.
-            return LegacyPrimitive.Create(node.ParentDiagram, "Tick Count (ms)", primitiveId, ioParam: false, fpgaCompatible: fpgaCompatible, accessScope: pollingNode ? LiveUI.LiveAccessScope.Pollable : LiveUI.LiveAccessScope.Programmatic);
+            return LegacyPrimitive.Create(node.ParentDiagram, "Tick Count (ms)", primitiveId, isFunctional: false, isAsynchronous: pollingNode, terminalCount: node.Terminals.Count);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
                 var terminal = accessor.Terminal;
                 // Only unwired output terminals are patched. Wired or input terminals already get
                 // their type from their connection.
-                if (terminal.IsConnected || terminal.Direction != Dfir.Direction.Output)
+                if (terminal.IsConnected || terminal.Direction != NationalInstruments.Dfir.Direction.Output)
                 {
                     // This is not a dangling output terminal.
                     continue;
@@ -82,7 +82,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
                 var mName = ")Channel.gvi";
                 var nNewName = new QualifiedName(path.Append(mName));
                 var xne = ExtendedQualifiedName.CreateDefinitionName(nNewName, path.Last());
-                Dfir.BuildSpec iSpec = MethodCall.GetTargetBuildSpec(xne, dfirRoot);
+                NationalInstruments.Dfir.BuildSpec iSpec = MethodCall.GetTargetBuildSpec(xne, dfirRoot);
                 var xSpecAndQName = new SpecAndQName(iSpec, xne);
                 var dfirRootT = await _anyMocCompiler.GetTargetDfirAsync(xSpecAndQName, cancellationToken, new ProgressToken(), "PatchInstantiateVIsAsync");
                 // A null result means the first name did not resolve, so the alternative name is

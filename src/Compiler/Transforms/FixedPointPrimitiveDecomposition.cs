@@ -48,7 +48,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
         /// <summary>
         /// Find out whether all input terminals in a given node are connected.
         /// </summary>
-        public static bool IsConnected(Dfir.Node node)
+        public static bool IsConnected(NationalInstruments.Dfir.Node node)
         {
             // A single unwired input makes the node ineligible.
             return node.InputTerminals.All(Terminal.IsConnectedPredicate);

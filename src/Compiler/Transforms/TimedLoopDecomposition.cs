@@ -122,11 +122,11 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
 			var structureTerminal = timingSource.GetInputTerminalByName(
 				TimingSourceTerminals.Structure);
 			return new NativeTimedLoopDefaultTimingSourceInfo(
-				hasSourceInput: sourceTerminal.IsConnected,
-				hasStructureInput: structureTerminal.IsConnected,
+				isSourceWired: sourceTerminal.IsConnected,
+				isStructureNameWired: structureTerminal.IsConnected,
 				alarmName: timingSource.AlarmName,
-				defaultTimingSourceName: timingSource.DefaultTimingSourceName,
-				defaultTimingSourceType: timingSource.DefaultTimingSourceType);
+				defaultSourceName: timingSource.DefaultTimingSourceName,
+				defaultSourceType: timingSource.DefaultTimingSourceType);
 		}
 
 		internal static bool IsTimedLoopBuiltIn(Node node)

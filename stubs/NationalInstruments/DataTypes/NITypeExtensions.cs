@@ -25,6 +25,28 @@ namespace NationalInstruments.DataTypes
         public static NIType MakeTypedef(this NIType type, string name) =>
             type.With(d => { d.Name = name; d.IsTypedef = true; });
 
+        /// <summary>A named (typedef) type over <paramref name="type"/>, defined in component <paramref name="componentName"/>.</summary>
+        public static NIType MakeTypedef(this NIType type, string name, string componentName) =>
+            type.MakeTypedef(name).WithAttribute("Component", componentName);
+
+        /// <summary>An enumeration over an unsigned integer type with the given names.</summary>
+        public static NIType MakeEnumeration(this NIType integerType, params string[] names) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Enum, Inner = integerType, EnumNames = names });
+
+        /// <summary>The qualified name of the definition of a typedef or class, else null.</summary>
+        public static Core.QualifiedName GetTypeDefinitionQualifiedName(this NIType type) =>
+            (type.IsTypedef() || type.IsClass()) && type.GetName() != null ? Core.QualifiedName.Parse(type.GetName()) : null;
+
+        /// <summary>The component that defines a typedef or class; "" when the type does not say.</summary>
+        public static string GetDefiningComponentName(this NIType type) => type.GetAttributeValue("Component") as string ?? string.Empty;
+
+        /// <summary>The same type with attribute <paramref name="key"/> set to <paramref name="value"/>.</summary>
+        public static NIType WithAttribute(this NIType type, string key, object value) =>
+            type.With(d => d.Attributes = d.Attributes.Where(a => a.Key != key).Concat(new[] { new KeyValuePair<string, object>(key, value) }).OrderBy(a => a.Key).ToArray());
+
+        /// <summary>The value of attribute <paramref name="key"/>, or null.</summary>
+        public static object GetAttributeValue(this NIType type, string key) => type.Data.Attributes.FirstOrDefault(a => a.Key == key).Value;
+
         #region Kinds
 
         public static bool IsUnset(this NIType type) => type.Kind == NITypeKind.Unset;
@@ -268,6 +290,32 @@ namespace NationalInstruments.DataTypes
         public static double RangeMin(this NIType type) => type.IsSigned() ? -Math.Pow(2, type.GetLeft() - 1) : 0;
 
         #endregion
+
+        /// <summary>Applies <paramref name="replace"/> to the type, or, when that changes nothing, to the types inside it.</summary>
+        public static NIType ReplaceInside(NIType type, Func<NIType, NIType> replace)
+        {
+            if (type.IsUnset())
+            {
+                return type;
+            }
+            var replaced = replace(type);
+            if (replaced != type)
+            {
+                return replaced;
+            }
+            var data = type.Data;
+            var inner = ReplaceInside(data.Inner, replace);
+            var children = data.Children.Select(c => ReplaceInside(c, replace)).ToArray();
+            if (inner == data.Inner && children.SequenceEqual(data.Children))
+            {
+                return type;
+            }
+            return type.With(d =>
+            {
+                d.Inner = inner;
+                d.Children = children;
+            });
+        }
 
         /// <summary>The default value of the type (see <see cref="DataServices"/> for the forms).</summary>
         public static object CreateDefaultValue(this NIType type) => DataServices.CreateDefaultValue(type);

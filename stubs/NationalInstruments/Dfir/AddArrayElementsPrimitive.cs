@@ -19,6 +19,9 @@ namespace NationalInstruments.Dfir
 
         public Terminal SumTerminal => Named("Sum");
 
+        /// <summary>Takes arrays as they are (not element by element).</summary>
+        public override bool TakesArrays => true;
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new AddArrayElementsPrimitive((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -57,6 +57,27 @@ namespace NationalInstruments.Dfir
         /// <summary>The type of the root as a callable method (its connector pane).</summary>
         public NIType MethodType { get; set; }
 
+        private readonly List<SignatureDependency> _signatureDependencies = new List<SignatureDependency>();
+
+        /// <summary>The type definitions this root depends on.</summary>
+        public IEnumerable<SignatureDependency> SignatureDependencies => _signatureDependencies;
+
+        /// <summary>Records dependencies of <paramref name="node"/> on this root.</summary>
+        public void AddDependencies(Node node, IEnumerable<object> runnableExistenceDependencies = null, IEnumerable<SignatureDependency> signatureDependencies = null)
+        {
+            foreach (var dependency in signatureDependencies ?? Enumerable.Empty<SignatureDependency>())
+            {
+                if (!_signatureDependencies.Any(d => d.Name.Equals(dependency.Name)))
+                {
+                    _signatureDependencies.Add(dependency);
+                }
+            }
+        }
+
+        /// <summary>The name a call from this root gives the item <paramref name="identifiers"/> of component <paramref name="componentName"/>.</summary>
+        public ExtendedQualifiedName MakeQualifiedNameForMethodCall(IEnumerable<string> identifiers, string componentName) =>
+            ExtendedQualifiedName.CreateDefinitionName(new Core.QualifiedName(identifiers), componentName);
+
         internal int NextUniqueId() => ++_nextUniqueId;
 
         internal void AddDataItem(DataItem item) => _dataItems.Add(item);

@@ -68,6 +68,22 @@ namespace NationalInstruments.Dfir
             return call;
         }
 
+        /// <summary>A call of a native method with "error in"/"error out" terminals besides its parameters.</summary>
+        public static MethodCall CreateNativeCallWithErrorTerminals(Diagram parentDiagram, NIType methodType)
+        {
+            var call = Create(parentDiagram, methodType);
+            call.CreateTerminal(Direction.Input, PFTypes.Error, "error in");
+            call.CreateTerminal(Direction.Output, PFTypes.Error, "error out");
+            return call;
+        }
+
+        /// <summary>The build spec a call from <paramref name="caller"/> builds <paramref name="targetName"/> with: the caller's.</summary>
+        public static BuildSpec GetTargetBuildSpec(ExtendedQualifiedName targetName, DfirRoot caller) => caller.BuildSpec;
+
+        public Terminal ErrorInputTerminal => GetInputTerminalByName("error in");
+
+        public Terminal ErrorOutputTerminal => GetOutputTerminalByName("error out");
+
         /// <summary>The called root, when the call was made from one.</summary>
         public DfirRoot Callee { get; private set; }
 

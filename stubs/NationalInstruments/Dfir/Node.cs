@@ -116,6 +116,18 @@ namespace NationalInstruments.Dfir
 
         #endregion
 
+        /// <summary>Moves the (unconnected) node onto <paramref name="diagram"/>.</summary>
+        public void MoveTo(Diagram diagram)
+        {
+            ParentNode?.ReleaseChild(this);
+            ParentNode = diagram;
+            diagram.AdoptChild(this);
+            foreach (var terminal in OwnTerminals.Where(t => !t.IsInnerTerminal))
+            {
+                terminal.OwningDiagram = diagram;
+            }
+        }
+
         #region Removing
 
         /// <summary>Takes the node out of its parent; its terminals are disconnected.</summary>

@@ -37,6 +37,9 @@ namespace NationalInstruments.Dfir
 
         public TypeSpecificPrimitiveData TypeSpecificData { get; }
 
+        /// <summary>Whether the primitive works on whole arrays; others work on scalars, element by element.</summary>
+        public virtual bool TakesArrays => false;
+
         protected Terminal Named(string name) => Terminals.First(t => t.Name == name);
 
         public override bool IsFunctionallyEquivalentTo(Node compareAgainst) =>

@@ -23,6 +23,9 @@ namespace NationalInstruments.Dfir
 
         public Terminal IndexOfElementTerminal => Named("IndexOfElement");
 
+        /// <summary>Takes arrays as they are (not element by element).</summary>
+        public override bool TakesArrays => true;
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new Search1DArrayPrimitive((Diagram)newParentNode, this, copyInfo);
     }
 }

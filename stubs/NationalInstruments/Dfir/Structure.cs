@@ -95,6 +95,10 @@ namespace NationalInstruments.Dfir
                 var newDiagram = (Diagram)copyInfo.GetMappingFor(diagram);
                 foreach (var node in diagram.Nodes.Where(n => !(n is Wire)).ToList())
                 {
+                    if (copyInfo.GetMappingFor(node) != null)
+                    {
+                        continue;
+                    }
                     node.Copy(newDiagram, copyInfo);
                 }
                 foreach (var wire in diagram.Nodes.OfType<Wire>().ToList())

@@ -13,9 +13,13 @@ namespace NationalInstruments.Dfir
         private Tunnel(Structure parent, Tunnel tunnelToCopy, NodeCopyInfo copyInfo)
             : base(parent, tunnelToCopy, copyInfo)
         {
+            IsIndexing = tunnelToCopy.IsIndexing;
         }
 
         public static Tunnel Create(Structure parent, Direction direction) => new Tunnel(parent, direction);
+
+        /// <summary>Whether the tunnel indexes (one array element per iteration in, an array built out).</summary>
+        public bool IsIndexing { get; set; }
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitTunnel(this);
 

@@ -1,0 +1,7 @@
+// Stand-in for the host framework's ISemanticAnalysisTargetInfo: what semantic analysis knows of the target.
+namespace NationalInstruments.Compiler.SemanticAnalysis
+{
+    public interface ISemanticAnalysisTargetInfo
+    {
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for the host framework's DFIR CaseStructure: runs one of its diagrams, chosen by its selector.
+namespace NationalInstruments.Dfir
+{
+    public class CaseStructure : Structure
+    {
+        private CaseStructure(Diagram parentDiagram, int caseCount)
+            : base(parentDiagram, caseCount)
+        {
+            Selector = new CaseSelector(this);
+        }
+
+        private CaseStructure(Diagram newParentDiagram, CaseStructure nodeToCopy, NodeCopyInfo copyInfo)
+            : base(newParentDiagram, nodeToCopy, copyInfo)
+        {
+        }
+
+        public static CaseStructure Create(Diagram parentDiagram, int caseCount) => new CaseStructure(parentDiagram, caseCount);
+
+        public CaseSelector Selector { get; internal set; }
+
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
+        {
+            var copy = new CaseStructure((Diagram)newParentNode, this, copyInfo);
+            copy.CloneDiagrams(this, copyInfo);
+            copy.CloneBorderNodes(this, copyInfo);
+            copy.CopyContents(this, copyInfo);
+            return copy;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for the host framework's DebugPoint: a probe/breakpoint node attached to wires, one terminal per attachment.
+namespace NationalInstruments.Dfir
+{
+    public class DebugPoint : Node
+    {
+        private DebugPoint(Diagram parentDiagram)
+            : base(parentDiagram)
+        {
+        }
+
+        private DebugPoint(Diagram newParentDiagram, DebugPoint nodeToCopy, NodeCopyInfo copyInfo)
+            : base(newParentDiagram, nodeToCopy, copyInfo)
+        {
+        }
+
+        public static DebugPoint Create(Diagram parentDiagram) => new DebugPoint(parentDiagram);
+
+        /// <summary>Adds an attachment terminal.</summary>
+        public Terminal AddConnection() => CreateTerminal(Direction.Input);
+
+        /// <summary>Drops the attachment terminal <paramref name="terminal"/>.</summary>
+        public void RemoveConnection(Terminal terminal)
+        {
+            terminal.Disconnect();
+            RemoveTerminal(terminal);
+        }
+
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new DebugPoint((Diagram)newParentNode, this, copyInfo);
+    }
+}

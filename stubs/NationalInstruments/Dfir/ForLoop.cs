@@ -1,0 +1,27 @@
+// Stand-in for the host framework's DFIR ForLoop: a loop that runs once per element of its indexing input tunnels.
+namespace NationalInstruments.Dfir
+{
+    public class ForLoop : Loop
+    {
+        private ForLoop(Diagram parentDiagram)
+            : base(parentDiagram)
+        {
+        }
+
+        private ForLoop(Diagram newParentDiagram, ForLoop loopToCopy, NodeCopyInfo copyInfo)
+            : base(newParentDiagram, loopToCopy, copyInfo)
+        {
+        }
+
+        public static new ForLoop Create(Diagram parentDiagram) => new ForLoop(parentDiagram);
+
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
+        {
+            var loop = new ForLoop((Diagram)newParentNode, this, copyInfo);
+            loop.CloneDiagrams(this, copyInfo);
+            loop.CloneBorderNodes(this, copyInfo);
+            loop.CopyContents(this, copyInfo);
+            return loop;
+        }
+    }
+}

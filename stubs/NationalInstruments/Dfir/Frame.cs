@@ -1,0 +1,33 @@
+// Stand-in for the host framework's DFIR Frame: a structure with one diagram, optionally holding the code
+// of a VI procedure other than its run (reserve, unreserve, abort).
+namespace NationalInstruments.Dfir
+{
+    public class Frame : Structure
+    {
+        private Frame(Diagram parentDiagram)
+            : base(parentDiagram, 1)
+        {
+        }
+
+        private Frame(Diagram newParentDiagram, Frame frameToCopy, NodeCopyInfo copyInfo)
+            : base(newParentDiagram, frameToCopy, copyInfo)
+        {
+            CodeProcedure = frameToCopy.CodeProcedure;
+        }
+
+        public static Frame Create(Diagram parentDiagram) => new Frame(parentDiagram);
+
+        public CodeProcedure CodeProcedure { get; set; }
+
+        public CodeProcedure GetCodeProcedure() => CodeProcedure;
+
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
+        {
+            var frame = new Frame((Diagram)newParentNode, this, copyInfo);
+            frame.CloneDiagrams(this, copyInfo);
+            frame.CloneBorderNodes(this, copyInfo);
+            frame.CopyContents(this, copyInfo);
+            return frame;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the host framework's OverrideAttributes: a terminal's overridden output type and its
+// word length reduction (quantization, overflow) modes, kept in a named attribute token of the root.
+using NationalInstruments.DataTypes;
+
+namespace NationalInstruments.Dfir
+{
+    public class OverrideAttributes
+    {
+        /// <summary>The name of the root's token holding the overrides of its terminals.</summary>
+        public static readonly AttributeDescriptor DefaultTokenName = new AttributeDescriptor("TerminalOverrides", true);
+
+        public OverrideAttributes(bool isOverridden, NIType overrideType, WordLengthReductionMode wordLengthReductionMode)
+        {
+            IsOverridden = isOverridden;
+            OverrideType = overrideType;
+            WordLengthReductionMode = wordLengthReductionMode;
+        }
+
+        public bool IsOverridden { get; }
+
+        public NIType OverrideType { get; }
+
+        public WordLengthReductionMode WordLengthReductionMode { get; }
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for the host framework's InlineSubroutineTransform: replaces a call by a copy of the called diagram.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace NationalInstruments.Dfir.Transforms
+{
+    public static class InlineSubroutineTransform
+    {
+        /// <summary>
+        /// Copies the block diagram of <paramref name="subroutine"/> onto <paramref name="diagram"/>, joins the
+        /// copied data accessors to what the call's terminals were wired to (by connector pane index), then
+        /// removes those accessors and the call.
+        /// </summary>
+        public static void ReplaceNodeWithSubroutine(MethodCall call, DfirRoot subroutine, Diagram diagram)
+        {
+            var copyInfo = new NodeCopyInfo();
+            var nodes = subroutine.BlockDiagram.Nodes.ToList();
+            var copies = nodes.Where(n => !(n is Wire)).Select(n => n.Copy(diagram, copyInfo)).ToList();
+            foreach (var wire in nodes.OfType<Wire>())
+            {
+                wire.Copy(diagram, copyInfo);
+            }
+            foreach (var accessor in copies.OfType<DataAccessor>())
+            {
+                var index = accessor.DataItem.ConnectorPaneIndex;
+                if (accessor.Terminal.Direction == Direction.Output)
+                {
+                    var source = call.GetTerminalFromCallIndex(index, Direction.Input)?.GetImmediateSourceTerminal();
+                    var sinks = SinksOf(accessor.Terminal);
+                    accessor.RemoveFromGraphWithUnwire();
+                    if (source != null)
+                    {
+                        sinks.ForEach(sink => WiringHelpers.WireTogether(source, sink));
+                    }
+                }
+                else
+                {
+                    var source = accessor.Terminal.GetImmediateSourceTerminal();
+                    var callOutput = call.GetTerminalFromCallIndex(index, Direction.Output);
+                    var sinks = callOutput == null ? new List<Terminal>() : SinksOf(callOutput);
+                    accessor.RemoveFromGraphWithUnwire();
+                    if (callOutput != null)
+                    {
+                        WiringHelpers.UnwireJustTheBranch(callOutput);
+                    }
+                    if (source != null)
+                    {
+                        sinks.ForEach(sink => WiringHelpers.WireTogether(source, sink));
+                    }
+                }
+            }
+            call.RemoveFromGraphWithUnwire();
+        }
+
+        private static List<Terminal> SinksOf(Terminal output)
+        {
+            var end = output.ConnectedTerminal;
+            if (end?.ParentNode is Wire wire)
+            {
+                return wire.SinkTerminals.Select(s => s.ConnectedTerminal).Where(t => t != null).ToList();
+            }
+            return end == null ? new List<Terminal>() : new List<Terminal> { end };
+        }
+    }
+}

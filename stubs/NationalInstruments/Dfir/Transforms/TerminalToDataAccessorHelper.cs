@@ -1,0 +1,22 @@
+// Stand-in for the host framework's TerminalToDataAccessorHelper: finds the data accessor of a subroutine
+// that stands for a terminal of a node calling it.
+using System.Linq;
+
+namespace NationalInstruments.Dfir.Transforms
+{
+    public static class TerminalToDataAccessorHelper
+    {
+        /// <summary>
+        /// The accessor of the data item of <paramref name="subroutine"/> whose connector pane index is the
+        /// terminal's position (else whose name is the terminal's name). An item without accessor gets one on
+        /// the block diagram (a reader for controls, a writer for indicators).
+        /// </summary>
+        public static DataAccessor MapMethodCallTerminalToDataAccessor(Terminal terminal, DfirRoot subroutine)
+        {
+            var item = subroutine.DataItems.FirstOrDefault(i => i.ConnectorPaneIndex == terminal.Index)
+                ?? subroutine.DataItems.First(i => i.Name == terminal.Name);
+            return item.DataAccessors.FirstOrDefault()
+                ?? DataAccessor.Create(subroutine.BlockDiagram, item, item.IsOutput ? Direction.Input : Direction.Output);
+        }
+    }
+}
