@@ -6,7 +6,7 @@ namespace NationalInstruments
     /// <summary>Argument and value checks that throw when a condition fails.</summary>
     public static class Verifier
     {
-        public static void VerifyArgumentIsNotNull(object argument, string name)
+        public static void VerifyArgumentIsNotNull(this object argument, string name)
         {
             if (argument == null)
             {

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NationalInstruments.DataValues;
 
 namespace NationalInstruments.DataTypes
 {
@@ -169,26 +168,6 @@ namespace NationalInstruments.DataTypes
         public static bool IsFixedSizeArray(this NIType type) =>
             type.IsArray() && type.Data.FixedSizes != null && type.Data.FixedSizes.Any(s => s >= 0);
 
-        public static bool IsOrContainsFixedSizeArray(this NIType type) => type.IsOrContains(t => t.IsFixedSizeArray());
-
-        /// <summary>The same type with every fixed-size array, at any depth, made of variable size.</summary>
-        public static NIType ChangeFixedSizeArrayToVariable(this NIType type)
-        {
-            if (type.IsUnset() || !type.IsOrContainsFixedSizeArray())
-            {
-                return type;
-            }
-            return type.With(d =>
-            {
-                if (d.Kind == NITypeKind.Array)
-                {
-                    d.FixedSizes = null;
-                }
-                d.Inner = d.Inner.ChangeFixedSizeArrayToVariable();
-                d.Children = d.Children.Select(c => c.ChangeFixedSizeArrayToVariable()).ToArray();
-            });
-        }
-
         #endregion
 
         #region Fixed-point and numeric sizes
@@ -316,8 +295,5 @@ namespace NationalInstruments.DataTypes
                 d.Children = children;
             });
         }
-
-        /// <summary>The default value of the type (see <see cref="DataServices"/> for the forms).</summary>
-        public static object CreateDefaultValue(this NIType type) => DataServices.CreateDefaultValue(type);
     }
 }

@@ -22,6 +22,8 @@ namespace NationalInstruments.Dfir
 
         public static implicit operator PropertyPath(string[] memberNames) => new PropertyPath(memberNames);
 
+        public static implicit operator PropertyPath(string memberName) => new PropertyPath(memberName);
+
         public IEnumerable<string> MemberNames => _elements.Select(e => e.MemberName);
 
         public bool Equals(PropertyPath other) => other != null && MemberNames.SequenceEqual(other.MemberNames);

@@ -1,8 +1,7 @@
 // Stand-in for the host framework's type walker: replaces types found anywhere inside a type.
 using System;
-using NationalInstruments.DataTypes;
 
-namespace NationalInstruments.Dfir.Transforms
+namespace NationalInstruments.DataTypes
 {
     public static class ReplaceTypeWithTypeWalkerExtensions
     {
