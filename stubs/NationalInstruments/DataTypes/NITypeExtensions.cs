@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NationalInstruments.DataValues;
 
 namespace NationalInstruments.DataTypes
 {
@@ -24,6 +23,28 @@ namespace NationalInstruments.DataTypes
         /// <summary>A named (typedef) type over <paramref name="type"/>.</summary>
         public static NIType MakeTypedef(this NIType type, string name) =>
             type.With(d => { d.Name = name; d.IsTypedef = true; });
+
+        /// <summary>A named (typedef) type over <paramref name="type"/>, defined in component <paramref name="componentName"/>.</summary>
+        public static NIType MakeTypedef(this NIType type, string name, string componentName) =>
+            type.MakeTypedef(name).WithAttribute("Component", componentName);
+
+        /// <summary>An enumeration over an unsigned integer type with the given names.</summary>
+        public static NIType MakeEnumeration(this NIType integerType, params string[] names) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Enum, Inner = integerType, EnumNames = names });
+
+        /// <summary>The qualified name of the definition of a typedef or class, else null.</summary>
+        public static Core.QualifiedName GetTypeDefinitionQualifiedName(this NIType type) =>
+            (type.IsTypedef() || type.IsClass()) && type.GetName() != null ? Core.QualifiedName.Parse(type.GetName()) : null;
+
+        /// <summary>The component that defines a typedef or class; "" when the type does not say.</summary>
+        public static string GetDefiningComponentName(this NIType type) => type.GetAttributeValue("Component") as string ?? string.Empty;
+
+        /// <summary>The same type with attribute <paramref name="key"/> set to <paramref name="value"/>.</summary>
+        public static NIType WithAttribute(this NIType type, string key, object value) =>
+            type.With(d => d.Attributes = d.Attributes.Where(a => a.Key != key).Concat(new[] { new KeyValuePair<string, object>(key, value) }).OrderBy(a => a.Key).ToArray());
+
+        /// <summary>The value of attribute <paramref name="key"/>, or null.</summary>
+        public static object GetAttributeValue(this NIType type, string key) => type.Data.Attributes.FirstOrDefault(a => a.Key == key).Value;
 
         #region Kinds
 
@@ -147,26 +168,6 @@ namespace NationalInstruments.DataTypes
         public static bool IsFixedSizeArray(this NIType type) =>
             type.IsArray() && type.Data.FixedSizes != null && type.Data.FixedSizes.Any(s => s >= 0);
 
-        public static bool IsOrContainsFixedSizeArray(this NIType type) => type.IsOrContains(t => t.IsFixedSizeArray());
-
-        /// <summary>The same type with every fixed-size array, at any depth, made of variable size.</summary>
-        public static NIType ChangeFixedSizeArrayToVariable(this NIType type)
-        {
-            if (type.IsUnset() || !type.IsOrContainsFixedSizeArray())
-            {
-                return type;
-            }
-            return type.With(d =>
-            {
-                if (d.Kind == NITypeKind.Array)
-                {
-                    d.FixedSizes = null;
-                }
-                d.Inner = d.Inner.ChangeFixedSizeArrayToVariable();
-                d.Children = d.Children.Select(c => c.ChangeFixedSizeArrayToVariable()).ToArray();
-            });
-        }
-
         #endregion
 
         #region Fixed-point and numeric sizes
@@ -269,7 +270,30 @@ namespace NationalInstruments.DataTypes
 
         #endregion
 
-        /// <summary>The default value of the type (see <see cref="DataServices"/> for the forms).</summary>
-        public static object CreateDefaultValue(this NIType type) => DataServices.CreateDefaultValue(type);
+        /// <summary>Applies <paramref name="replace"/> to the type, or, when that changes nothing, to the types inside it.</summary>
+        public static NIType ReplaceInside(NIType type, Func<NIType, NIType> replace)
+        {
+            if (type.IsUnset())
+            {
+                return type;
+            }
+            var replaced = replace(type);
+            if (replaced != type)
+            {
+                return replaced;
+            }
+            var data = type.Data;
+            var inner = ReplaceInside(data.Inner, replace);
+            var children = data.Children.Select(c => ReplaceInside(c, replace)).ToArray();
+            if (inner == data.Inner && children.SequenceEqual(data.Children))
+            {
+                return type;
+            }
+            return type.With(d =>
+            {
+                d.Inner = inner;
+                d.Children = children;
+            });
+        }
     }
 }

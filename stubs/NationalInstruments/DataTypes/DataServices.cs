@@ -1,9 +1,9 @@
 // Stand-in for the host framework's DataServices: default values and value conversion to a type.
 using System;
 using System.Linq;
-using NationalInstruments.DataTypes;
+using NationalInstruments.DataValues;
 
-namespace NationalInstruments.DataValues
+namespace NationalInstruments.DataTypes
 {
     public static class DataServices
     {
