@@ -15,6 +15,12 @@ namespace NationalInstruments.DataTypes
 
         public string Name { get; }
 
+        /// <summary>Whether the function is static (not a member called on an instance).</summary>
+        public bool IsStatic { get; set; }
+
+        /// <summary>True when a parameter takes a class, so calls dispatch on the object passed.</summary>
+        public bool IsDynamicDispatchMethod() => _parameters.Any(p => p.DataType.IsClass());
+
         /// <summary>Adds a parameter, in order.</summary>
         public NIParameterBuilder DefineParameter(NIType type, string name, NIParameterPassingRule input, NIParameterPassingRule output)
         {
@@ -23,11 +29,15 @@ namespace NationalInstruments.DataTypes
             return parameter;
         }
 
-        public override NIType CreateType() => new NIType(new NITypeData
+        public override NIType CreateType()
         {
-            Kind = NITypeKind.Function,
-            Name = Name,
-            Children = _parameters.Select(p => p.CreateType()).ToArray(),
-        });
+            var type = WithAttributes(new NIType(new NITypeData
+            {
+                Kind = NITypeKind.Function,
+                Name = Name,
+                Children = _parameters.Select(p => p.CreateType()).ToArray(),
+            }));
+            return IsStatic ? type.WithAttribute("IsStatic", true) : type;
+        }
     }
 }

@@ -17,13 +17,13 @@ namespace NationalInstruments.DataTypes
 
         public NIParameterPassingRule OutputParameterPassingRule { get; set; }
 
-        public override NIType CreateType() => new NIType(new NITypeData
+        public override NIType CreateType() => WithAttributes(new NIType(new NITypeData
         {
             Kind = NITypeKind.Parameter,
             Name = Name,
             Inner = DataType,
             InputRule = InputParameterPassingRule,
             OutputRule = OutputParameterPassingRule,
-        });
+        }));
     }
 }

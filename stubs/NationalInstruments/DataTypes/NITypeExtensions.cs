@@ -43,6 +43,24 @@ namespace NationalInstruments.DataTypes
         public static NIType WithAttribute(this NIType type, string key, object value) =>
             type.With(d => d.Attributes = d.Attributes.Where(a => a.Key != key).Concat(new[] { new KeyValuePair<string, object>(key, value) }).OrderBy(a => a.Key).ToArray());
 
+        /// <summary>True when the type is or holds a refnum (a reference to data held elsewhere).</summary>
+        public static bool IsOrContainsReferenceType(this NIType type) => type.IsOrContains(t => t.IsRefnum());
+
+        /// <summary>The type with each typedef in it (itself included) replaced by <paramref name="replace"/>'s answer.</summary>
+        public static NIType ReplaceTypeDefinitionType(this NIType type, Func<NIType, NIType> replace)
+        {
+            if (type.IsUnset())
+            {
+                return type;
+            }
+            var rebuilt = type.With(d =>
+            {
+                d.Inner = d.Inner.ReplaceTypeDefinitionType(replace);
+                d.Children = d.Children.Select(c => c.ReplaceTypeDefinitionType(replace)).ToArray();
+            });
+            return rebuilt.IsTypedef() ? replace(rebuilt) : rebuilt;
+        }
+
         /// <summary>The value of attribute <paramref name="key"/>, or null.</summary>
         public static object GetAttributeValue(this NIType type, string key) => type.Data.Attributes.FirstOrDefault(a => a.Key == key).Value;
 

@@ -20,6 +20,15 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             public RecordCompleteCallback RecordComplete { get; internal set; }
         }
 
+        /// <summary>The recording in progress for a VI, or null.</summary>
+        public PanelRecording FindRecording(VIReference viRef)
+        {
+            lock (_lock)
+            {
+                return _recordings.TryGetValue(viRef, out var recording) ? recording : null;
+            }
+        }
+
         public MgErr NCGStartPanelRecording(VIReference viRef, string logPath, IntPtr timeStamp, string[] compiledControlNames,
             string[] controlNames, int numControls, RecordCompleteCallback recordComplete)
         {

@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using System.Text;
+using NationalInstruments.Dfir;
+using NationalInstruments.NativeTarget.Compiler;
+using NationalInstruments.NativeTarget.Runtime;
+using NationalInstruments.NativeTarget.Runtime.Engine;
+using NationalInstruments.Restricted.NativeTarget.Runtime;
+using Xunit;
+
+namespace NationalInstruments.NativeTarget.Tests.Runtime
+{
+    /// <summary>The plug-in's engine libraries, bound to the runtime engine by export name.</summary>
+    public class NativeLibraryTests
+    {
+        [Fact]
+        public void Libraries_BindEveryExport_AndReadTheCompilerApiVersion()
+        {
+            // Building either instance binds all of its exports; a missing or mismatched one throws here.
+            Assert.Equal(NativeEngine.CompilerApiVersion, NativeCompilerLibrary.Instance.CompilerApiVersion);
+            Assert.NotNull(NativeExecutionLibrary.Instance);
+        }
+
+        [Fact]
+        public void LVContext_IsAllocatedAndDisposedInTheEngine()
+        {
+            var library = NativeExecutionLibrary.Instance;
+            var context = library.AllocateLVContext("project");
+            Assert.Equal(0, library.CheckHostAndCleanupSharedResources(context));
+
+            library.DisposeLVContext(context);
+            // The dispose is queued on the engine's thread; a call waited for behind it sees it done.
+            NativeCompilerLibrary.Instance.Invoke(() => { });
+            Assert.Equal(-1, library.CheckHostAndCleanupSharedResources(context));
+        }
+
+        [Fact]
+        public void Compile_HandsTheEngineTheDfir_AndCopiesBackTheFlattenedVI()
+        {
+            var dfir = new Utf8StringBuilder().Append("{\"vi\":\"Main.vi\"}");
+            NativeCompilerLibrary.Instance.Compile(dfir, (id, buffer, tdr) => { }, Reentrancy.PooledReentrant, string.Empty,
+                out var flattened, out uint connectorPane, out int checksum, out uint[] parameterSettings);
+
+            Assert.Equal(Encoding.UTF8.GetBytes(dfir.ToString()), flattened.RawBytes());
+            Assert.Equal(NativeCompilerLibrary.MaxConnecterPaneTerminals, parameterSettings.Length);
+        }
+
+        [Fact]
+        public void OpenedVI_ReportsItsErrorMessage_AndRecordsItsPanel()
+        {
+            var library = NativeExecutionLibrary.Instance;
+            var context = library.AllocateLVContext("panel");
+            var built = new ManagedFlattenedObjectBuffer(new Utf8StringBuilder().Append("compiled"));
+            var vi = library.OpenVirtualInstrument(built.AllocateNativeFlattenedObjectBuffer(library), "Main.vi", context);
+            Assert.NotEqual(VIReference.Zero, vi);
+            Assert.Equal(string.Empty, library.GetErrorMessage(vi));
+
+            string recorded = null;
+            var marshal = new NationalInstruments.NativeTarget.Runtime.Marshaling.NativeMarshal(library, JsonTypeSerialization.Default, context);
+            var host = new NationalInstruments.Composition.CompositionHost();
+            var started = library.StartPanelRecording(host, vi, "panel.log", new Core.PrecisionDateTime(5, 1UL << 63),
+                new[] { "c1" }, new[] { "Control 1" },
+                (name, length) => recorded = Utf8Marshaler.NativeToString(name, length), marshal);
+            Assert.Equal(MgErr.NoError, started);
+            Assert.Equal(new byte[] { 5, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0x80 }, NativeEngine.Instance.FindRecording(vi).Timestamp);
+
+            library.StopPanelRecording(vi);
+            Assert.Equal("panel.log", recorded);
+        }
+    }
+}
