@@ -148,6 +148,7 @@ namespace NationalInstruments.Dfir
             _orderUpstream.Clear();
             _orderDownstream.Clear();
             ParentNode?.ReleaseChild(this);
+            ParentNode = null;
         }
 
         /// <summary>Takes the node out of its parent and removes the wire branches joined to it; a wire left without source or sinks goes too.</summary>
