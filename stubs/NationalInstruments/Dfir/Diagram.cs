@@ -48,6 +48,7 @@ namespace NationalInstruments.Dfir
         /// </summary>
         public void DisconnectAndMove(NodeGroup group, IDictionary<Terminal, Terminal> disconnectedTerminals, ISet<OrderConnection> orderConnections)
         {
+            group.RecordPerimeter();
             foreach (var terminal in group.PerimeterTerminals)
             {
                 disconnectedTerminals[terminal] = terminal.ConnectedTerminal;

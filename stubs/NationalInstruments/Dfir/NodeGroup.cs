@@ -7,6 +7,7 @@ namespace NationalInstruments.Dfir
     public class NodeGroup
     {
         private readonly List<Node> _nodes = new List<Node>();
+        private List<Terminal> _recordedPerimeter;
 
         public void AddNode(Node node)
         {
@@ -20,8 +21,13 @@ namespace NationalInstruments.Dfir
 
         public bool Contains(Node node) => _nodes.Contains(node);
 
-        /// <summary>Terminals of the group's nodes connected to terminals of nodes outside the group.</summary>
+        /// <summary>
+        /// Terminals of the group's nodes connected to terminals of nodes outside the group; once the group
+        /// was moved (<see cref="Diagram.DisconnectAndMove"/>), the ones that were connected before the move.
+        /// </summary>
         public IEnumerable<Terminal> PerimeterTerminals =>
-            _nodes.SelectMany(n => n.Terminals).Where(t => t.IsConnected && !Contains(t.ConnectedTerminal.ParentNode)).ToList();
+            _recordedPerimeter ?? _nodes.SelectMany(n => n.Terminals).Where(t => t.IsConnected && !Contains(t.ConnectedTerminal.ParentNode)).ToList();
+
+        internal void RecordPerimeter() => _recordedPerimeter = PerimeterTerminals.ToList();
     }
 }
