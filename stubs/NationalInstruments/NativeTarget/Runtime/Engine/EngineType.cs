@@ -210,12 +210,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }
             if (Kind != "Array")
             {
-                var bytes = reader.ReadBytes(reader.ReadInt32());
-                IntPtr handle = engine.DSNewHandle(4 + bytes.Length);
-                IntPtr block = Marshal.ReadIntPtr(handle);
-                Marshal.WriteInt32(block, bytes.Length);
-                Marshal.Copy(bytes, 0, block + 4, bytes.Length);
-                Marshal.WriteIntPtr(data, handle);
+                Marshal.WriteIntPtr(data, engine.NewStringHandle(reader.ReadBytes(reader.ReadInt32())));
                 return;
             }
             var sizes = Enumerable.Range(0, Rank).Select(_ => reader.ReadInt32()).ToArray();

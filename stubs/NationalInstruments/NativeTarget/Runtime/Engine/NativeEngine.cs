@@ -50,9 +50,11 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         }
 
         /// <summary>A new engine handle holding a length-prefixed UTF-8 string.</summary>
-        private IntPtr NewStringHandle(string text)
+        internal IntPtr NewStringHandle(string text) => NewStringHandle(Encoding.UTF8.GetBytes(text ?? string.Empty));
+
+        /// <summary>A new engine handle holding an int32 length and <paramref name="bytes"/>.</summary>
+        internal IntPtr NewStringHandle(byte[] bytes)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
             IntPtr handle = DSNewHandle(4 + bytes.Length);
             IntPtr block = Marshal.ReadIntPtr(handle);
             Marshal.WriteInt32(block, bytes.Length);

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using NationalInstruments.Core;
 using NationalInstruments.DataTypes;
 using NationalInstruments.DataValues;
@@ -84,12 +83,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                     return;
                 case "String":
                 case "Path":
-                    byte[] bytes = Encoding.UTF8.GetBytes(value?.ToString() ?? string.Empty);
-                    IntPtr handle = Engine.DSNewHandle(4 + bytes.Length);
-                    IntPtr block = Marshal.ReadIntPtr(handle);
-                    Marshal.WriteInt32(block, bytes.Length);
-                    Marshal.Copy(bytes, 0, block + 4, bytes.Length);
-                    Marshal.WriteIntPtr(data, handle);
+                    Marshal.WriteIntPtr(data, Engine.NewStringHandle(value?.ToString()));
                     return;
                 case "Array":
                     var array = (Array)value;
