@@ -116,6 +116,18 @@ namespace NationalInstruments.Dfir
 
         #endregion
 
+        /// <summary>Moves the (unconnected) node onto <paramref name="diagram"/>.</summary>
+        public void MoveTo(Diagram diagram)
+        {
+            ParentNode?.ReleaseChild(this);
+            ParentNode = diagram;
+            diagram.AdoptChild(this);
+            foreach (var terminal in OwnTerminals.Where(t => !t.IsInnerTerminal))
+            {
+                terminal.OwningDiagram = diagram;
+            }
+        }
+
         #region Removing
 
         /// <summary>Takes the node out of its parent; its terminals are disconnected.</summary>
@@ -136,6 +148,7 @@ namespace NationalInstruments.Dfir
             _orderUpstream.Clear();
             _orderDownstream.Clear();
             ParentNode?.ReleaseChild(this);
+            ParentNode = null;
         }
 
         /// <summary>Takes the node out of its parent and removes the wire branches joined to it; a wire left without source or sinks goes too.</summary>
