@@ -24,5 +24,9 @@ namespace NationalInstruments.NativeTarget.Runtime
         public override bool Equals(object obj) => obj is TdrPointer other && Equals(other);
 
         public override int GetHashCode() => Value.GetHashCode();
+
+        public static bool operator ==(TdrPointer left, TdrPointer right) => left.Equals(right);
+
+        public static bool operator !=(TdrPointer left, TdrPointer right) => !left.Equals(right);
     }
 }

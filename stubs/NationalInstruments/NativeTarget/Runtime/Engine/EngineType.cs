@@ -96,7 +96,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         }
 
         /// <summary>True when data of this type is held behind a handle.</summary>
-        public bool IsHandle => Kind == "String" || Kind == "Path" || Kind == "Array";
+        public bool IsHandle => Kind == "String" || Kind == "Path" || Kind == "Array" || Kind == "Variant";
 
         /// <summary>Frees every handle inside data of this type at <paramref name="data"/> and zeroes it.</summary>
         public void Release(IntPtr data, NativeEngine engine)
@@ -164,6 +164,11 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 writer.Write(bytes);
                 return;
             }
+            if (Kind == "Variant")
+            {
+                EngineVariant.Flatten(data, writer);
+                return;
+            }
             IntPtr handle = Marshal.ReadIntPtr(data);
             IntPtr block = handle == IntPtr.Zero ? IntPtr.Zero : Marshal.ReadIntPtr(handle);
             if (Kind != "Array")
@@ -206,6 +211,11 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             {
                 var bytes = reader.ReadBytes(Size);
                 Marshal.Copy(bytes, 0, data, bytes.Length);
+                return;
+            }
+            if (Kind == "Variant")
+            {
+                EngineVariant.Unflatten(reader, data, engine);
                 return;
             }
             if (Kind != "Array")

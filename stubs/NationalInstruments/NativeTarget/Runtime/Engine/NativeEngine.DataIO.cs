@@ -275,7 +275,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 IntPtr values = valueCount == 0 ? IntPtr.Zero : Marshal.ReadIntPtr(propVals) + 4;
                 for (int i = 0; i < names.Count; i++)
                 {
-                    bool full = EngineVariant.Read(values + i * IntPtr.Size, this, out var typeText, out var value);
+                    bool full = EngineVariant.Read(values + i * IntPtr.Size, out var typeText, out var value);
                     owner.Properties.RemoveAll(p => p.Name == names[i]);
                     owner.Properties.Add(new DataProperty(names[i], full ? typeText : "{\"kind\":\"Void\"}", full ? value : new byte[0]));
                 }

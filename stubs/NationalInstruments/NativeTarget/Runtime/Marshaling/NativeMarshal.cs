@@ -15,7 +15,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
     /// type description (see <see cref="EngineType"/>). Managed forms: bool, the integer types,
     /// float, double, string (strings and paths), <see cref="PrecisionDateTime"/> (a DateTime is
     /// taken too), arrays (of the element's managed type), <see cref="ICluster"/> for clusters,
-    /// double for fixed-point, the underlying integer for enums.
+    /// double for fixed-point, the underlying integer for enums, <see cref="NIVariant"/> for variants.
     /// </summary>
     public class NativeMarshal
     {
@@ -108,8 +108,62 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                         offset += type.Fields[i].Value.Size;
                     }
                     return;
+                case "Variant":
+                    WriteVariant(data, (NIVariant)value);
+                    return;
                 default:
                     throw new NotSupportedException($"Values of kind {type.Kind} are not marshaled.");
+            }
+        }
+
+        /// <summary>Writes a variant (null for an empty one) in the engine's variant layout (see <see cref="EngineVariant"/>).</summary>
+        private void WriteVariant(IntPtr data, NIVariant variant)
+        {
+            if (variant == null)
+            {
+                return;
+            }
+            string typeText = (string)EngineJson.Parse(Serializer.BasicTypeFromNIType(variant.Type, NativeDataType.RuntimeTypeInfo));
+            var type = EngineType.Parse(typeText);
+            IntPtr buffer = Engine.DSNewPClr(new UIntPtr((ulong)type.Size));
+            try
+            {
+                Write(buffer, type, variant.Data);
+                var stream = new System.IO.MemoryStream();
+                using (var writer = new System.IO.BinaryWriter(stream))
+                {
+                    type.Flatten(buffer, writer);
+                }
+                Marshal.WriteIntPtr(data, EngineVariant.NewHandle(typeText, stream.ToArray(), Engine));
+            }
+            finally
+            {
+                type.Release(buffer, Engine);
+                Engine.DSDisposePointer(buffer);
+            }
+        }
+
+        /// <summary>Reads a variant; null for an empty one.</summary>
+        private NIVariant ReadVariant(IntPtr data)
+        {
+            if (!EngineVariant.Read(data, out var typeText, out var flattenedValue))
+            {
+                return null;
+            }
+            var type = EngineType.Parse(typeText);
+            IntPtr buffer = Engine.DSNewPClr(new UIntPtr((ulong)type.Size));
+            try
+            {
+                using (var reader = new System.IO.BinaryReader(new System.IO.MemoryStream(flattenedValue)))
+                {
+                    type.Unflatten(reader, buffer, Engine);
+                }
+                return new NIVariant(Read(buffer, type), Serializer.NITypeFromTypeText(typeText));
+            }
+            finally
+            {
+                type.Release(buffer, Engine);
+                Engine.DSDisposePointer(buffer);
             }
         }
 
@@ -167,6 +221,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                         offset += type.Fields[i].Value.Size;
                     }
                     return new DynamicCluster(type.Fields.Select(f => f.Key), values);
+                case "Variant": return ReadVariant(data);
                 default:
                     throw new NotSupportedException($"Values of kind {type.Kind} are not marshaled.");
             }
@@ -192,6 +247,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                 case "String": case "Path": return typeof(string);
                 case "Array": return type.Rank == 1 ? ManagedType(type.Element).MakeArrayType() : ManagedType(type.Element).MakeArrayType(type.Rank);
                 case "Cluster": return typeof(ICluster);
+                case "Variant": return typeof(NIVariant);
                 default: return typeof(object);
             }
         }
