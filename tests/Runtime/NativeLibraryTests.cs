@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using NationalInstruments.Dfir;
+using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget.Compiler;
 using NationalInstruments.NativeTarget.Runtime;
 using NationalInstruments.NativeTarget.Runtime.Engine;

@@ -1,5 +1,6 @@
 // Stand-in for the runtime engine: breakpoints, probes, stepping, highlighting and debug maps.
 using System;
+using NationalInstruments.ExecutionFramework;
 using System.Collections.Generic;
 using NationalInstruments.Restricted.NativeTarget.Runtime;
 

@@ -1,5 +1,6 @@
 // Stand-in for the runtime engine: contexts, loading and unloading VIs, classes and components.
 using System;
+using NationalInstruments.ExecutionFramework;
 using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.Restricted.NativeTarget.Runtime;

@@ -1,5 +1,6 @@
 // Stand-in for the runtime engine: front-panel recording of a running VI.
 using System;
+using NationalInstruments.ExecutionFramework;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 

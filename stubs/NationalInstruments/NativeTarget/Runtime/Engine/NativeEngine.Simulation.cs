@@ -1,6 +1,8 @@
 // Stand-in for the runtime engine: simulation ids of VIs.
 using System.Collections.Generic;
 
+using NationalInstruments.ExecutionFramework;
+
 namespace NationalInstruments.NativeTarget.Runtime.Engine
 {
     /// <summary>Simulation exports: ids handed out and the id each VI runs under.</summary>

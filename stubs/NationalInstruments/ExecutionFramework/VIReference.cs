@@ -1,5 +1,5 @@
-// Stand-in for the runtime engine's managed wrapper: a handle to a VI loaded in the engine.
-namespace NationalInstruments.NativeTarget.Runtime
+// Stand-in for the host framework's execution framework: a handle to a VI loaded in the runtime engine.
+namespace NationalInstruments.ExecutionFramework
 {
     /// <summary>A handle to a VI loaded in the runtime engine; 0 is no VI.</summary>
     public enum VIReference : long
