@@ -12,7 +12,7 @@ namespace NationalInstruments.NativeTarget.Tests
         private const string NamespaceName = "http://www.ni.com/LabVIEW.NativeBackEndCompiler";
 
         [Fact]
-        public void TargetElement_IsParsedIntoAComposedDefinition()
+        public void TargetElementAndKeywords_CreateAComposedDefinition()
         {
             using (var host = new CompositionHost(typeof(NativeTargetDefinition).Assembly))
             {
@@ -23,6 +23,10 @@ namespace NationalInstruments.NativeTarget.Tests
                 Assert.Same(host, definition.Host);
                 Assert.Equal(XName.Get("InProcessNativeDesktopTarget", NamespaceName), definition.XmlElementName);
                 Assert.Throws<XmlParserException>(() => parser.Parse(new XElement(XName.Get("InProcessNativeDesktopTarget", "urn:other"))));
+
+                var factories = new DefinitionFactoryCatalog(host, typeof(NativeTargetDefinition).Assembly);
+                Assert.Same(host, Assert.IsType<NativeTargetDefinition>(factories.CreateDefinition("InProcessNativeDesktopTarget")).Host);
+                Assert.IsType<NativeTargetDefinition>(factories.CreateDefinition("Native"));
             }
         }
 
