@@ -145,8 +145,9 @@ namespace NationalInstruments.DataTypes
         /// <summary>The type a class derives from.</summary>
         public static NIType GetBaseType(this NIType type) => type.Data.BaseType;
 
+        /// <summary>Whether values of the type are copied (everything but refnums and reference classes).</summary>
         public static bool IsValueType(this NIType type) =>
-            !type.IsClass() && !type.IsRefnum() && !type.IsUnset() && !type.IsVoid();
+            !type.IsRefnum() && !type.IsUnset() && !type.IsVoid() && !(type.GetAttributeValue("ReferenceClass") as bool? ?? false);
 
         /// <summary>A cluster holding the fields of a class, in order.</summary>
         public static NIType CreateClusterFromClassFields(this NIType type) =>

@@ -22,6 +22,12 @@ namespace NationalInstruments.DataTypes
         /// <summary>Starts a cluster; add fields with DefineField, then CreateType.</summary>
         public NIClusterBuilder DefineCluster() => new NIClusterBuilder();
 
+        /// <summary>Starts a class whose values are copied like clusters.</summary>
+        public NIClassBuilder DefineClass(string name) => new NIClassBuilder(name, false);
+
+        /// <summary>Starts a class whose values are references.</summary>
+        public NIClassBuilder DefineReferenceClass(string name) => new NIClassBuilder(name, true);
+
         /// <summary>Starts a function (method signature) of the given name.</summary>
         public NIFunctionBuilder DefineFunction(string name) => new NIFunctionBuilder(name);
 
