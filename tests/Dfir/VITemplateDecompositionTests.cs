@@ -29,6 +29,45 @@ namespace NationalInstruments.NativeTarget.Tests.Dfir
             return sine;
         }
 
+        private static DfirRoot TimingTemplate()
+        {
+            var template = DfirRoot.Create();
+            var diagram = template.BlockDiagram;
+            var choice = CaseStructure.Create(diagram, 3);
+            var units = Tunnel.Create(choice, Direction.Input);
+            WiringHelpers.WireTogether(Constant.Create(diagram, 9).OutputTerminal, choice.Selector.GetOuterTerminal(0));
+            WiringHelpers.WireTogether(Constant.Create(diagram, 9).OutputTerminal, units.GetOuterTerminal(0));
+            foreach (var name in new[] { "time to wait", "multiple to wait" })
+            {
+                var item = DataItem.Create(template, name, PFTypes.UInt32, template.DataItems.Count, DataItemConnectorPaneConfiguration.Control);
+                WiringHelpers.WireTogether(DataAccessor.Create(diagram, item, Direction.Output).Terminal, Tunnel.Create(choice, Direction.Input).GetOuterTerminal(0));
+            }
+            DataAccessor.Create(diagram, DataItem.Create(template, "value", PFTypes.UInt32, 2, DataItemConnectorPaneConfiguration.Indicator), Direction.Input);
+            return template;
+        }
+
+        [Fact]
+        public void TimingNodes_OtherThan32BitMilliseconds_CallTheTimingTemplateSetForTheirKindUnitAndSize()
+        {
+            var templates = new TestTemplates().Add("node_template_TimingPrimitives.gvi", TimingTemplate);
+            var root = TestGraph.NewRoot();
+            var wait = WaitNode.Create(root.BlockDiagram, TimingUnit.Ticks, TimingCounterSize.Bits16);
+            var kept = WaitNode.Create(root.BlockDiagram, TimingUnit.MilliSeconds, TimingCounterSize.Bits32);
+            var loopTimer = LoopTimerNode.Create(root.BlockDiagram, TimingUnit.Ticks, TimingCounterSize.Bits16);
+
+            TestGraph.Run(new NodeDecompositionUsingVITemplate<TimingNodeBase>(new TimingNodeBaseDecomposition(), root.BuildSpec, templates), root);
+
+            Assert.Null(wait.ParentNode);
+            Assert.Same(root.BlockDiagram, kept.ParentNode);
+            Assert.Same(root.BlockDiagram, loopTimer.ParentNode);
+            var template = root.BlockDiagram.Nodes.OfType<MethodCall>().Single().Callee;
+            var choice = template.BlockDiagram.Nodes.OfType<CaseStructure>().Single();
+            Assert.Equal(0, ((Constant)choice.Selector.GetOuterTerminal(0).GetImmediateSourceTerminal().ParentNode).Value);
+            Assert.Equal(0, ((Constant)choice.Tunnels.First().GetOuterTerminal(0).GetImmediateSourceTerminal().ParentNode).Value);
+            Assert.Equal(new[] { "time to wait" }, template.BlockDiagram.Nodes.OfType<DataAccessor>().Where(a => a.Terminal.Direction == Direction.Output).Select(a => a.DataItem.Name));
+            Assert.All(template.BlockDiagram.Nodes.OfType<Constant>(), c => Assert.Equal(PFTypes.UInt16, c.DataType));
+        }
+
         [Fact]
         public void FixedPointSine_IsReplacedByACallOfItsTemplate_OthersStay_BadSignatureAborts()
         {

@@ -4,7 +4,7 @@ namespace NationalInstruments.Dfir
     public class LoopTimerNode : TimingNodeBase
     {
         private LoopTimerNode(Diagram parentDiagram, TimingUnit units, TimingCounterSize counterSize)
-            : base(parentDiagram, units, counterSize, "in:Count", "out:Value")
+            : base(parentDiagram, units, counterSize, "in:time to wait", "out:value")
         {
         }
 

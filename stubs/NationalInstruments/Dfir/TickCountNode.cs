@@ -4,7 +4,7 @@ namespace NationalInstruments.Dfir
     public class TickCountNode : TimingNodeBase
     {
         private TickCountNode(Diagram parentDiagram, TimingUnit units, TimingCounterSize counterSize)
-            : base(parentDiagram, units, counterSize, "out:Value")
+            : base(parentDiagram, units, counterSize, "out:value")
         {
         }
 

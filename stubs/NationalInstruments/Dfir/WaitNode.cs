@@ -4,7 +4,7 @@ namespace NationalInstruments.Dfir
     public class WaitNode : TimingNodeBase
     {
         private WaitNode(Diagram parentDiagram, TimingUnit units, TimingCounterSize counterSize)
-            : base(parentDiagram, units, counterSize, "in:Count", "out:Value")
+            : base(parentDiagram, units, counterSize, "in:time to wait", "out:value")
         {
         }
 

@@ -4,7 +4,7 @@ namespace NationalInstruments.Dfir
     public class WaitUntilNextMultipleNode : TimingNodeBase
     {
         private WaitUntilNextMultipleNode(Diagram parentDiagram, TimingUnit units, TimingCounterSize counterSize)
-            : base(parentDiagram, units, counterSize, "in:Multiple", "out:Value")
+            : base(parentDiagram, units, counterSize, "in:multiple to wait", "out:value")
         {
         }
 

@@ -52,10 +52,25 @@ namespace NationalInstruments.Dfir
             return wire;
         }
 
-        /// <summary>Moves the connection of <paramref name="oldTerminal"/> to <paramref name="newTerminal"/>.</summary>
+        /// <summary>
+        /// Moves the connection of <paramref name="oldTerminal"/> to <paramref name="newTerminal"/>. When both
+        /// are sources and the new one already feeds a wire, the old wire's sinks become branches of that wire.
+        /// </summary>
         public static void ReconnectTo(Terminal oldTerminal, Terminal newTerminal)
         {
-            oldTerminal.ConnectedTerminal?.ConnectTo(newTerminal);
+            var end = oldTerminal.ConnectedTerminal;
+            if (end == null)
+            {
+                return;
+            }
+            if (newTerminal.IsConnected && end.ParentNode is Wire wire && end == wire.SourceTerminal)
+            {
+                var sinks = wire.SinkTerminals.Select(s => s.ConnectedTerminal).Where(t => t != null).ToList();
+                wire.RemoveFromGraph();
+                sinks.ForEach(sink => WireTogether(newTerminal, sink));
+                return;
+            }
+            end.ConnectTo(newTerminal);
         }
 
         /// <summary>

@@ -7,14 +7,14 @@ namespace NationalInstruments.Dfir.Transforms
     public static class TerminalToDataAccessorHelper
     {
         /// <summary>
-        /// The accessor of the data item of <paramref name="subroutine"/> whose connector pane index is the
-        /// terminal's position (else whose name is the terminal's name). An item without accessor gets one on
-        /// the block diagram (a reader for controls, a writer for indicators).
+        /// The accessor of the data item of <paramref name="subroutine"/> named as the terminal (else whose
+        /// connector pane index is the terminal's position). An item without accessor gets one on the block
+        /// diagram (a reader for controls, a writer for indicators).
         /// </summary>
         public static DataAccessor MapMethodCallTerminalToDataAccessor(Terminal terminal, DfirRoot subroutine)
         {
-            var item = subroutine.DataItems.FirstOrDefault(i => i.ConnectorPaneIndex == terminal.Index)
-                ?? subroutine.DataItems.First(i => i.Name == terminal.Name);
+            var item = subroutine.DataItems.FirstOrDefault(i => terminal.Name != null && i.Name == terminal.Name)
+                ?? subroutine.DataItems.First(i => i.ConnectorPaneIndex == terminal.Index);
             return item.DataAccessors.FirstOrDefault()
                 ?? DataAccessor.Create(subroutine.BlockDiagram, item, item.IsOutput ? Direction.Input : Direction.Output);
         }
