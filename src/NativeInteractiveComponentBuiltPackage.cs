@@ -6,6 +6,7 @@ using NationalInstruments.Compiler;
 using NationalInstruments.Core;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.Linking;
+using NationalInstruments.NativeTarget.Compiler;
 
 namespace NationalInstruments.NativeTarget
 {

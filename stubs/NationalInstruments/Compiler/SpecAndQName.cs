@@ -1,20 +1,43 @@
-// Stand-in for the host framework's SpecAndQName: a build spec and the name of the item built with it.
+// Stand-in for the host framework's SpecAndQName: a build spec and the name of the item built with it;
+// the identity of a built package (equal when the names and target compilers are).
+using System;
+using NationalInstruments.Core;
 using NationalInstruments.Dfir;
+using NationalInstruments.ExecutionFramework;
 using NationalInstruments.Linking;
 
 namespace NationalInstruments.Compiler
 {
-    public class SpecAndQName
+    [Serializable]
+    public class SpecAndQName : IRuntimeEntityIdentity, IEquatable<SpecAndQName>, IComparable
     {
+        [NonSerialized]
+        private readonly BuildSpec _buildSpec;
+
         public SpecAndQName(BuildSpec buildSpec, ExtendedQualifiedName qualifiedName)
         {
-            BuildSpec = buildSpec;
+            _buildSpec = buildSpec;
             QualifiedName = qualifiedName;
         }
 
-        public BuildSpec BuildSpec { get; }
+        public BuildSpec BuildSpec => _buildSpec;
 
         public ExtendedQualifiedName QualifiedName { get; }
+
+        /// <summary>The name the runtime engine knows the item by ("component::name").</summary>
+        public string RuntimeName => ExtendedQualifiedNameHelper.DfirRootNameToRuntimeString(QualifiedName);
+
+        /// <summary>The name the editor shows.</summary>
+        public string EditorName => QualifiedName?.ToString() ?? string.Empty;
+
+        public bool Equals(SpecAndQName other) =>
+            other != null && Equals(QualifiedName, other.QualifiedName) && ReferenceEquals(BuildSpec?.TargetCompiler, other.BuildSpec?.TargetCompiler);
+
+        public override bool Equals(object obj) => Equals(obj as SpecAndQName);
+
+        public override int GetHashCode() => QualifiedName?.GetHashCode() ?? 0;
+
+        public int CompareTo(object obj) => string.CompareOrdinal(ToString(), obj?.ToString());
 
         public override string ToString() => QualifiedName?.ToString() ?? string.Empty;
     }

@@ -34,6 +34,12 @@ namespace NationalInstruments.Core
 
         public bool IsEmpty => Identifiers.Count == 0;
 
+        /// <summary>The name without its last identifier.</summary>
+        public QualifiedName BeginningSegment => new QualifiedName(Identifiers.Take(Math.Max(0, Identifiers.Count - 1)));
+
+        /// <summary>The name as text that <see cref="Parse"/> reads back.</summary>
+        public string ToEncodedString() => ToString();
+
         public static QualifiedName Join(params QualifiedName[] names) => new QualifiedName(names.SelectMany(n => n.Identifiers));
 
         public static QualifiedName Parse(string text) => new QualifiedName(text.Split(Separator));

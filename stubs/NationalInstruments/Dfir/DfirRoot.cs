@@ -72,7 +72,40 @@ namespace NationalInstruments.Dfir
                     _signatureDependencies.Add(dependency);
                 }
             }
+            foreach (var dependency in (runnableExistenceDependencies ?? Enumerable.Empty<object>()).OfType<RunnableExistenceDependency>())
+            {
+                _runnableExistenceDependencies.Add(dependency);
+            }
         }
+
+        #region Compile information
+
+        private readonly List<RunnableExistenceDependency> _runnableExistenceDependencies = new List<RunnableExistenceDependency>();
+        private readonly List<CodeDependency> _codeDependencies = new List<CodeDependency>();
+        private readonly List<ExistenceDependency> _existenceDependencies = new List<ExistenceDependency>();
+
+        /// <summary>What kind of item the root is; picks the compile handler.</summary>
+        public DfirRootRuntimeType RuntimeType { get; set; } = DfirRootRuntimeType.FunctionType;
+
+        public Reentrancy Reentrancy { get; set; }
+
+        /// <summary>Whether callers inline this root.</summary>
+        public bool InlineIntoCaller { get; set; }
+
+        /// <summary>Bumped by the host whenever the meaning of the root changes.</summary>
+        public long SemanticRevision { get; set; }
+
+        public IEnumerable<RunnableExistenceDependency> RunnableExistenceDependencies => _runnableExistenceDependencies;
+
+        public IEnumerable<CodeDependency> CodeDependencies => _codeDependencies;
+
+        public IEnumerable<ExistenceDependency> ExistenceDependencies => _existenceDependencies;
+
+        public void AddCodeDependency(CodeDependency dependency) => _codeDependencies.Add(dependency);
+
+        public void AddExistenceDependency(ExistenceDependency dependency) => _existenceDependencies.Add(dependency);
+
+        #endregion
 
         /// <summary>The name a call from this root gives the item <paramref name="identifiers"/> of component <paramref name="componentName"/>.</summary>
         public ExtendedQualifiedName MakeQualifiedNameForMethodCall(IEnumerable<string> identifiers, string componentName) =>

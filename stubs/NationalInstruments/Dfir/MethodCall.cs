@@ -89,6 +89,9 @@ namespace NationalInstruments.Dfir
 
         public ExtendedQualifiedName TargetName { get; private set; }
 
+        /// <summary>Whether the call is inlined into its caller: the callee root asks for it.</summary>
+        public bool ShouldInlineIntoCaller => Callee?.InlineIntoCaller ?? false;
+
         public IList<NIType> Overloads => _overloads.AsReadOnly();
 
         public int ResolvedOverload { get; set; }

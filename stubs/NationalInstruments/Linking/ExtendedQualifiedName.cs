@@ -21,6 +21,15 @@ namespace NationalInstruments.Linking
 
         public string ComponentName { get; }
 
+        /// <summary>The id of the source model element the name comes from (0: none).</summary>
+        public long SourceModelId { get; }
+
+        /// <summary>The part of the element the name stands for (empty: the whole).</summary>
+        public string SubpartId { get; } = string.Empty;
+
+        /// <summary>Extra information about the name (empty: none).</summary>
+        public string ExtraInfo { get; } = string.Empty;
+
         /// <summary>The name of a definition <paramref name="name"/> in component <paramref name="componentName"/>.</summary>
         public static ExtendedQualifiedName CreateDefinitionName(QualifiedName name, string componentName) => new ExtendedQualifiedName(name, componentName);
 

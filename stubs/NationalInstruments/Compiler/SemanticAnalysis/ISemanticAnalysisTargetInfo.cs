@@ -3,5 +3,7 @@ namespace NationalInstruments.Compiler.SemanticAnalysis
 {
     public interface ISemanticAnalysisTargetInfo
     {
+        /// <summary>The kind of target (which rules apply).</summary>
+        string TargetKind { get; }
     }
 }

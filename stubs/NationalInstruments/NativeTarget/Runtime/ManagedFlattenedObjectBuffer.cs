@@ -3,9 +3,9 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using NationalInstruments.NativeTarget.Runtime;
+using NationalInstruments.Restricted.NativeTarget.Runtime;
 
-namespace NationalInstruments.Restricted.NativeTarget.Runtime
+namespace NationalInstruments.NativeTarget.Runtime
 {
     /// <summary>A flattened object (compiled VI or class) as managed bytes; equal when the bytes are.</summary>
     [Serializable]

@@ -1,0 +1,13 @@
+// Stand-in for the host framework's CodeDependency: an item whose code is linked into the dependent.
+namespace NationalInstruments.Compiler
+{
+    public class CodeDependency
+    {
+        public CodeDependency(SpecAndQName specAndQName)
+        {
+            SpecAndQName = specAndQName;
+        }
+
+        public SpecAndQName SpecAndQName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the runtime engine's managed side: how a compiled VI stores one data item's value.
+namespace NationalInstruments.NativeTarget.Runtime
+{
+    public interface INativeDataItemStorage
+    {
+    }
+}
