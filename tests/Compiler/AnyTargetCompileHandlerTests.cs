@@ -82,16 +82,6 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
                 : base(null, null, null, new QualifiedName("Target"), factories)
             {
             }
-
-            public override CodeId TargetCodeId => CodeId.NativeTargetJitX64;
-
-            public override string TargetKind => "Test";
-
-            public override BuildSpec CreateChildBuildSpec(BuildSpec parentBuildSpec, ExtendedQualifiedName childQualifiedName) =>
-                new BuildSpec(parentBuildSpec, childQualifiedName, new[] { childQualifiedName });
-
-            public override BuildSpec CreateDefaultBuildSpec(ExtendedQualifiedName topLevelSourceModelName, IReadOnlySymbolTable symbolTable) =>
-                new BuildSpec(topLevelSourceModelName, "ObjFile", symbolTable, this, topLevelSourceModelName);
         }
     }
 }

@@ -17,9 +17,9 @@ namespace NationalInstruments.Compiler
             templateRepository.GetDfirRootAsync(templateName, diagram, ReadOnlySymbolTable.Empty, cancellationToken);
 
         /// <summary>The kind of code the compiler makes.</summary>
-        public abstract CodeId TargetCodeId { get; }
+        public virtual CodeId TargetCodeId => default(CodeId);
 
-        public abstract string TargetKind { get; }
+        public virtual string TargetKind => string.Empty;
 
         public virtual IEnumerable<string> GetReservedPropertyNames() => new string[0];
 
@@ -37,9 +37,11 @@ namespace NationalInstruments.Compiler
         public virtual ITargetTypeSerializer TargetTypeSerializer => null;
 
         /// <summary>The build spec of a dependency compiled while compiling with <paramref name="parentBuildSpec"/>.</summary>
-        public abstract BuildSpec CreateChildBuildSpec(BuildSpec parentBuildSpec, ExtendedQualifiedName childQualifiedName);
+        public virtual BuildSpec CreateChildBuildSpec(BuildSpec parentBuildSpec, ExtendedQualifiedName childQualifiedName) =>
+            new BuildSpec(parentBuildSpec, childQualifiedName, new[] { childQualifiedName });
 
         /// <summary>The build spec of a top-level item.</summary>
-        public abstract BuildSpec CreateDefaultBuildSpec(ExtendedQualifiedName topLevelSourceModelName, IReadOnlySymbolTable symbolTable);
+        public virtual BuildSpec CreateDefaultBuildSpec(ExtendedQualifiedName topLevelSourceModelName, IReadOnlySymbolTable symbolTable) =>
+            new BuildSpec(topLevelSourceModelName, string.Empty, symbolTable, this, topLevelSourceModelName);
     }
 }
