@@ -84,6 +84,7 @@ namespace NationalInstruments.DataTypes
         public static bool IsTypedef(this NIType type) => type.Data.IsTypedef;
         public static bool IsIntPtr(this NIType type) => type.Kind == NITypeKind.IntPtr;
         public static bool IsUIntPtr(this NIType type) => type.Kind == NITypeKind.UIntPtr;
+        public static bool IsVIRefnum(this NIType type) => type.IsRefnum() && type.GetName() == "VIRefnum";
         public static bool IsError(this NIType type) => type.Equals(PFTypes.Error);
         public static bool IsWaveform(this NIType type) => type.IsTypedef() && type.GetName() != null && type.GetName().StartsWith("Waveform", StringComparison.Ordinal);
 
@@ -140,6 +141,13 @@ namespace NationalInstruments.DataTypes
 
         public static IEnumerable<NIType> GetParameters(this NIType type) =>
             type.IsFunction() ? type.Data.Children : Enumerable.Empty<NIType>();
+
+        /// <summary>The name a user gave the field, parameter or type.</summary>
+        public static string GetUserDefinedName(this NIType type) => type.GetName();
+
+        public static bool IsInputOnlyParameter(this NIType type) => type.IsInputParameter() && !type.IsOutputParameter();
+
+        public static bool IsOutputOnlyParameter(this NIType type) => type.IsOutputParameter() && !type.IsInputParameter();
 
         public static NIParameterPassingRule GetInputParameterPassingRule(this NIType type) => type.Data.InputRule;
 

@@ -26,6 +26,8 @@ namespace NationalInstruments.Dfir
 
         public override bool CausesRuntimeSideEffects => true;
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitAutomaticErrorHandlerNode(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new AutomaticErrorHandlerNode((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -17,6 +17,8 @@ namespace NationalInstruments.Dfir
         {
         }
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitCaseSelector(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
             var copy = new CaseSelector((Structure)newParentNode, this, copyInfo);

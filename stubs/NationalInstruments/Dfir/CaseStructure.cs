@@ -18,6 +18,10 @@ namespace NationalInstruments.Dfir
 
         public CaseSelector Selector { get; internal set; }
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitCaseStructure(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitCaseStructureAsync(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
             var copy = new CaseStructure((Diagram)newParentNode, this, copyInfo);

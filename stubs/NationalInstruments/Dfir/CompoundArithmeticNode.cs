@@ -40,6 +40,8 @@ namespace NationalInstruments.Dfir
         public override bool IsFunctionallyEquivalentTo(Node compareAgainst) =>
             base.IsFunctionallyEquivalentTo(compareAgainst) && ((CompoundArithmeticNode)compareAgainst).Mode == Mode;
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitCompoundArithmeticNode(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new CompoundArithmeticNode((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -35,6 +35,19 @@ namespace NationalInstruments.Dfir
 
         public DataItemConnectorPaneConfiguration ConnectorPaneConfiguration { get; set; }
 
+        /// <summary>The position name of the item on the connector pane.</summary>
+        public string ConnectorPaneName { get; set; }
+
+        public NIParameterPassingRule ConnectorPaneInputPassingRule { get; set; } = NIParameterPassingRule.Optional;
+
+        public NIParameterPassingRule ConnectorPaneOutputPassingRule { get; set; } = NIParameterPassingRule.Optional;
+
+        /// <summary>The number of values kept for a buffered item (0 when not buffered).</summary>
+        public int BufferSize { get; set; }
+
+        /// <summary>Whether a Boolean control latches (returns to its default once read).</summary>
+        public bool IsLatched { get; set; }
+
         /// <summary>Whether the item takes the type of what is wired to it on the diagram.</summary>
         public bool AdaptToDiagramType { get; set; }
 

@@ -25,6 +25,8 @@ namespace NationalInstruments.Dfir
             RemoveTerminal(terminal);
         }
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDebugPoint(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new DebugPoint((Diagram)newParentNode, this, copyInfo);
     }
 }

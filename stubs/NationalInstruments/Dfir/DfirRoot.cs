@@ -116,6 +116,10 @@ namespace NationalInstruments.Dfir
         {
         }
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDfirRoot(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDfirRootAsync(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) =>
             throw new NotSupportedException("A DfirRoot is not copied into another node.");
     }

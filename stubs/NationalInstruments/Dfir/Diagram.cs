@@ -25,6 +25,9 @@ namespace NationalInstruments.Dfir
         /// <summary>The nodes on this diagram, wires included (not the nodes inside its structures).</summary>
         public IList<Node> Nodes => _nodes.AsReadOnly();
 
+        /// <summary>The position of this diagram among its structure's diagrams (0 for a block diagram).</summary>
+        public int DiagramIndex => ParentStructure?.Diagrams.IndexOf(this) ?? 0;
+
         /// <summary>The structure that owns this diagram, or null for a block diagram.</summary>
         public Structure ParentStructure => ParentNode as Structure;
 
@@ -94,6 +97,8 @@ namespace NationalInstruments.Dfir
         }
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDiagram(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDiagramAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new Diagram(newParentNode, this, copyInfo);
     }

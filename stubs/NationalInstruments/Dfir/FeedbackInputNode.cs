@@ -28,6 +28,8 @@ namespace NationalInstruments.Dfir
 
         public Terminal InputTerminal => Terminals[0];
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitFeedbackInputNode(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new FeedbackInputNode((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -15,6 +15,10 @@ namespace NationalInstruments.Dfir
 
         public static new ForLoop Create(Diagram parentDiagram) => new ForLoop(parentDiagram);
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitForLoop(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitForLoopAsync(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
             var loop = new ForLoop((Diagram)newParentNode, this, copyInfo);

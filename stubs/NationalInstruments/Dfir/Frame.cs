@@ -21,6 +21,10 @@ namespace NationalInstruments.Dfir
 
         public CodeProcedure GetCodeProcedure() => CodeProcedure;
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitFrame(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitFrameAsync(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
             var frame = new Frame((Diagram)newParentNode, this, copyInfo);

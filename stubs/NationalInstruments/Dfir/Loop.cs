@@ -19,7 +19,7 @@ namespace NationalInstruments.Dfir
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitLoop(this);
 
-        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitLoopAsync(this);
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitLoopAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {

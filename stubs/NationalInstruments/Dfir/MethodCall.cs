@@ -117,6 +117,8 @@ namespace NationalInstruments.Dfir
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitMethodCall(this);
 
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitMethodCallAsync(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new MethodCall((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -46,5 +46,6 @@ namespace NationalInstruments.Dfir
             base.IsFunctionallyEquivalentTo(compareAgainst) && ((Primitive)compareAgainst).ResourceId == ResourceId;
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitPrimitive(this);
+
     }
 }

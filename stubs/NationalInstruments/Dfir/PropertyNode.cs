@@ -74,6 +74,8 @@ namespace NationalInstruments.Dfir
         public override bool IsFunctionallyEquivalentTo(Node compareAgainst) =>
             base.IsFunctionallyEquivalentTo(compareAgainst) && this.PropertyNodeInterfaceFieldsFunctionallyEquivalent((PropertyNode)compareAgainst);
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitPropertyNode(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new PropertyNode((Diagram)newParentNode, this, copyInfo);
     }
 }

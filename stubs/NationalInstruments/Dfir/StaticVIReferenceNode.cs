@@ -44,6 +44,10 @@ namespace NationalInstruments.Dfir
 
         public Terminal VIReferenceOutTerminal => Terminals[0];
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitStaticVIReferenceNode(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitStaticVIReferenceNodeAsync(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new StaticVIReferenceNode((Diagram)newParentNode, this, copyInfo);
     }
 }

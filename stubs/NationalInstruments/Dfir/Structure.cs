@@ -109,5 +109,8 @@ namespace NationalInstruments.Dfir
         }
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitStructure(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitStructureAsync(this);
+
     }
 }

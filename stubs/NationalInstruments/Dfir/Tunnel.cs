@@ -13,13 +13,21 @@ namespace NationalInstruments.Dfir
         private Tunnel(Structure parent, Tunnel tunnelToCopy, NodeCopyInfo copyInfo)
             : base(parent, tunnelToCopy, copyInfo)
         {
-            IsIndexing = tunnelToCopy.IsIndexing;
+            IsAutoIndexed = tunnelToCopy.IsAutoIndexed;
+            IsConcatenating = tunnelToCopy.IsConcatenating;
+            IsConditional = tunnelToCopy.IsConditional;
         }
 
         public static Tunnel Create(Structure parent, Direction direction) => new Tunnel(parent, direction);
 
         /// <summary>Whether the tunnel indexes (one array element per iteration in, an array built out).</summary>
-        public bool IsIndexing { get; set; }
+        public bool IsAutoIndexed { get; set; }
+
+        /// <summary>Whether an output tunnel concatenates the arrays of all iterations.</summary>
+        public bool IsConcatenating { get; set; }
+
+        /// <summary>Whether an output tunnel takes a value only on iterations its condition allows.</summary>
+        public bool IsConditional { get; set; }
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitTunnel(this);
 

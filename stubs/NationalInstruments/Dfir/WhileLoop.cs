@@ -33,6 +33,10 @@ namespace NationalInstruments.Dfir
             base.ReleaseChild(child);
         }
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitWhileLoop(this);
+
+        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitWhileLoopAsync(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
             var loop = new WhileLoop((Diagram)newParentNode, this, copyInfo);

@@ -37,9 +37,9 @@ namespace NationalInstruments.Dfir.Transforms
             foreach (var pair in sources.Where(p => p.Value != null))
             {
                 var tunnel = Tunnel.Create(loop, Direction.Input);
-                tunnel.IsIndexing = pair.Value.DataType.IsArray();
+                tunnel.IsAutoIndexed = pair.Value.DataType.IsArray();
                 tunnel.GetOuterTerminal(0).DataType = pair.Value.DataType;
-                var elementType = tunnel.IsIndexing ? pair.Value.DataType.GetElementType() : pair.Value.DataType;
+                var elementType = tunnel.IsAutoIndexed ? pair.Value.DataType.GetElementType() : pair.Value.DataType;
                 tunnel.GetInnerTerminal(0, 0).DataType = elementType;
                 pair.Key.DataType = elementType;
                 WiringHelpers.WireTogether(pair.Value, tunnel.GetOuterTerminal(0));
@@ -48,7 +48,7 @@ namespace NationalInstruments.Dfir.Transforms
             foreach (var pair in sinks.Where(p => p.Value.Count > 0))
             {
                 var tunnel = Tunnel.Create(loop, Direction.Output);
-                tunnel.IsIndexing = true;
+                tunnel.IsAutoIndexed = true;
                 tunnel.GetInnerTerminal(0, 0).DataType = pair.Key.DataType;
                 tunnel.GetOuterTerminal(0).DataType = pair.Key.DataType.MakeArray(1);
                 WiringHelpers.WireTogether(pair.Key, tunnel.GetInnerTerminal(0, 0));

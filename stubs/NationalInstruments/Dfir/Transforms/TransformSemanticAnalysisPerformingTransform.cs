@@ -91,13 +91,13 @@ namespace NationalInstruments.Dfir.Transforms
                     var inners = tunnel.InnerTerminals.ToList();
                     if (tunnel.Direction == Direction.Input)
                     {
-                        var innerType = tunnel.IsIndexing && outer.DataType.IsArray() ? outer.DataType.GetElementType() : outer.DataType;
+                        var innerType = tunnel.IsAutoIndexed && outer.DataType.IsArray() ? outer.DataType.GetElementType() : outer.DataType;
                         inners.ForEach(inner => changed |= Set(inner, innerType));
                     }
                     else
                     {
                         var innerType = inners.Select(i => i.DataType).FirstOrDefault(t => !t.IsUnset());
-                        changed |= Set(outer, tunnel.IsIndexing && !innerType.IsUnset() ? innerType.MakeArray(1) : innerType);
+                        changed |= Set(outer, tunnel.IsAutoIndexed && !innerType.IsUnset() ? innerType.MakeArray(1) : innerType);
                     }
                     break;
                 case DataAccessor accessor:
