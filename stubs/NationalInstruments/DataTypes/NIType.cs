@@ -13,7 +13,7 @@ namespace NationalInstruments.DataTypes
         Unset, Void, Unknown, Boolean, Int8, Int16, Int32, Int64, UInt8, UInt16, UInt32, UInt64,
         IntPtr, UIntPtr, Single, Double, Extended, ComplexSingle, ComplexDouble, ComplexExtended,
         FixedPoint, ComplexFixedPoint, String, Path, Timestamp, Variant, Array, Cluster, Class,
-        Refnum, Enum, Field, Parameter, Function, Occurrence,
+        Refnum, Enum, Field, Parameter, Function, Occurrence, Pointer,
     }
 
     /// <summary>A data type. The default value is <see cref="Unset"/>.</summary>

@@ -20,6 +20,10 @@ namespace NationalInstruments.DataTypes
         internal static NIType MakeRefnum(string name, NIType referenced) =>
             new NIType(new NITypeData { Kind = NITypeKind.Refnum, Name = name, Inner = referenced });
 
+        /// <summary>A pointer to data of <paramref name="type"/>.</summary>
+        public static NIType MakePointer(this NIType type) =>
+            new NIType(new NITypeData { Kind = NITypeKind.Pointer, Inner = type });
+
         /// <summary>A named (typedef) type over <paramref name="type"/>.</summary>
         public static NIType MakeTypedef(this NIType type, string name) =>
             type.With(d => { d.Name = name; d.IsTypedef = true; });
@@ -63,6 +67,12 @@ namespace NationalInstruments.DataTypes
         public static bool IsParameter(this NIType type) => type.Kind == NITypeKind.Parameter;
         public static bool IsFunction(this NIType type) => type.Kind == NITypeKind.Function;
         public static bool IsOccurrence(this NIType type) => type.Kind == NITypeKind.Occurrence;
+        public static bool IsGenericRefnum(this NIType type) => type.IsRefnum() && type.GetName() == "GenericRefnum";
+        public static bool IsQueue(this NIType type) => type.IsRefnum() && type.GetName() == "Queue";
+        public static bool IsNotifier(this NIType type) => type.IsRefnum() && type.GetName() == "Notifier";
+        public static bool IsDataValueReference(this NIType type) => type.IsRefnum() && type.GetName() == "DataValueReference";
+        public static bool IsExternalDataValueReference(this NIType type) => type.IsRefnum() && type.GetName() == "ExternalDataValueReference";
+        public static bool IsVIRefnum(this NIType type) => type.IsRefnum() && type.GetName() == "VIRefnum";
         public static bool IsTypedef(this NIType type) => type.Data.IsTypedef;
         public static bool IsIntPtr(this NIType type) => type.Kind == NITypeKind.IntPtr;
         public static bool IsUIntPtr(this NIType type) => type.Kind == NITypeKind.UIntPtr;

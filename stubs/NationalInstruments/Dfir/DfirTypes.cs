@@ -13,7 +13,7 @@ namespace NationalInstruments.Dfir
         public static NIType MakeAsyncChannelType(NIType elementType, NIType flushType) =>
             new NIType(new NITypeData { Kind = NITypeKind.Refnum, Name = "AsyncChannel", Inner = elementType, Children = new[] { flushType } });
 
-        public static bool IsAsyncChannelType(NIType type) => type.IsRefnum() && type.GetName() == "AsyncChannel";
+        public static bool IsAsyncChannelType(this NIType type) => type.IsRefnum() && type.GetName() == "AsyncChannel";
 
         public static void ReadAsyncChannelCoreTypes(NIType channelType, out NIType elementType, out NIType flushType)
         {
