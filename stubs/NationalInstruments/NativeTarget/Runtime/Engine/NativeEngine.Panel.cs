@@ -1,5 +1,6 @@
 // Stand-in for the runtime engine: front-panel recording of a running VI.
 using System;
+using NationalInstruments.ExecutionFramework;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
@@ -18,6 +19,15 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             public string[] CompiledControlNames { get; internal set; }
             public string[] ControlNames { get; internal set; }
             public RecordCompleteCallback RecordComplete { get; internal set; }
+        }
+
+        /// <summary>The recording in progress for a VI, or null.</summary>
+        public PanelRecording FindRecording(VIReference viRef)
+        {
+            lock (_lock)
+            {
+                return _recordings.TryGetValue(viRef, out var recording) ? recording : null;
+            }
         }
 
         public MgErr NCGStartPanelRecording(VIReference viRef, string logPath, IntPtr timeStamp, string[] compiledControlNames,
