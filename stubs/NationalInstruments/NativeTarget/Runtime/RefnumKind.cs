@@ -11,5 +11,6 @@ namespace NationalInstruments.NativeTarget.Runtime
         Occurrence,
         ActiveX,
         AsynchronousChannel,
+        ExecutionReference,
     }
 }
