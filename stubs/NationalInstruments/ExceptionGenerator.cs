@@ -7,5 +7,9 @@ namespace NationalInstruments
     public static class ExceptionGenerator
     {
         public static void InvalidOperation(string message) => throw new InvalidOperationException(message);
+
+        public static void InvalidState(string message) => throw new InvalidOperationException(message);
+
+        public static void Argument(string message) => throw new ArgumentException(message);
     }
 }

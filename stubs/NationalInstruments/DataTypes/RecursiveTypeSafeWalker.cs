@@ -1,5 +1,5 @@
-// Stand-in for the host framework's RecursiveTypeSafeWalker: walks a type and the types inside it (fields of
-// clusters and classes, elements of arrays), calling a visit method per kind.
+// Stand-in for the host framework's RecursiveTypeSafeWalker: walks a type and the types inside it (typedefs' types,
+// fields of clusters and classes, elements of arrays, parameters of functions), calling a visit method per kind.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,7 +11,15 @@ namespace NationalInstruments.DataTypes
         protected virtual void DispatchToType(VisitedNIType type)
         {
             var underlying = type.VisitedType;
-            if (underlying.IsCluster() || underlying.IsClass())
+            if (underlying.IsTypedef())
+            {
+                VisitTypedef(type);
+            }
+            else if (underlying.IsFunction())
+            {
+                VisitFunction(type);
+            }
+            else if (underlying.IsCluster() || underlying.IsClass())
             {
                 VisitComposite(type);
             }
@@ -25,6 +33,21 @@ namespace NationalInstruments.DataTypes
                 {
                     VisitVariableArray(type);
                 }
+            }
+        }
+
+        /// <summary>Walks the type a typedef names.</summary>
+        public virtual void VisitTypedef(VisitedNIType type) => DispatchToType(new VisitedNIType(type.VisitedType.Data.Inner));
+
+        /// <summary>Walks a type that carries attributes as the type itself.</summary>
+        public virtual void VisitAttributed(VisitedNIType type) => DispatchToType(new VisitedNIType(type.VisitedType));
+
+        /// <summary>Walks the parameter types of a function.</summary>
+        public virtual void VisitFunction(VisitedNIType type)
+        {
+            foreach (var parameter in type.VisitedType.GetParameters())
+            {
+                DispatchToType(new VisitedNIType(parameter.GetDataType()));
             }
         }
 

@@ -9,5 +9,8 @@ namespace NationalInstruments.DataTypes
         }
 
         public NIType VisitedType { get; }
+
+        /// <summary>The visited type with its attributes (the stand-in's types carry them on themselves).</summary>
+        public NIType TypeWithAttributes => VisitedType;
     }
 }

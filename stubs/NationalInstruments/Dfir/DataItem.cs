@@ -33,6 +33,9 @@ namespace NationalInstruments.Dfir
 
         public int ConnectorPaneIndex { get; set; }
 
+        /// <summary>Whether the item has a place on the connector pane.</summary>
+        public bool IsOnConnectorPane => ConnectorPaneIndex >= 0;
+
         public DataItemConnectorPaneConfiguration ConnectorPaneConfiguration { get; set; }
 
         /// <summary>The position name of the item on the connector pane.</summary>

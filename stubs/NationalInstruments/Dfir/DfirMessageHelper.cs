@@ -26,7 +26,7 @@ namespace NationalInstruments.Dfir
             _messages.TryGetValue(element, out var list) ? list.ToList() : Enumerable.Empty<DfirMessage>();
 
         /// <summary>Records that messages of <paramref name="category"/> may have changed on <paramref name="root"/>.</summary>
-        public static void MarkErrorCategoryChanged(DfirRoot root, string category) => _changedCategories.GetOrCreateValue(root).Add(category);
+        public static void MarkErrorCategoryChanged(this DfirRoot root, string category) => _changedCategories.GetOrCreateValue(root).Add(category);
 
         /// <summary>Whether any element of the root (the root, its nodes, their terminals, its data items) has an error.</summary>
         public static bool HasAnyErrors(this DfirRoot root) =>

@@ -101,6 +101,11 @@ namespace NationalInstruments.Dfir
 
         public IEnumerable<ExistenceDependency> ExistenceDependencies => _existenceDependencies;
 
+        /// <summary>Whether the host will compile the root again when the project loads.</summary>
+        public bool WillRecompileOnProjectLoad { get; set; }
+
+        public bool IsMarkedWillRecompileOnProjectLoad() => WillRecompileOnProjectLoad;
+
         public void AddCodeDependency(CodeDependency dependency) => _codeDependencies.Add(dependency);
 
         public void AddExistenceDependency(ExistenceDependency dependency) => _existenceDependencies.Add(dependency);

@@ -31,6 +31,9 @@ namespace NationalInstruments.SourceModel.Envoys
 
         public Envoy Parent { get; }
 
+        /// <summary>The scope the envoy lives in (its parent envoy here).</summary>
+        public Envoy ParentScope => Parent;
+
         /// <summary>
         /// The services of this envoy that are <typeparamref name="T"/>, creating and attaching those
         /// whose factory exports a service type assignable to T and binds to this envoy's keyword.

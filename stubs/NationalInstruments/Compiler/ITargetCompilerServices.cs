@@ -1,0 +1,9 @@
+// Stand-in for the host framework's ITargetCompilerServices: the compile services a target envoy offers.
+namespace NationalInstruments.Compiler
+{
+    public interface ITargetCompilerServices
+    {
+        /// <summary>The target's compiler.</summary>
+        TargetCompiler Compiler { get; }
+    }
+}

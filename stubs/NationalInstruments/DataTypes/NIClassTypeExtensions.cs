@@ -1,0 +1,27 @@
+// Stand-in for the host framework's queries on classes and their member functions.
+using System.Linq;
+
+namespace NationalInstruments.DataTypes
+{
+    public static class NIClassTypeExtensions
+    {
+        /// <summary>Whether the type is a class defined by a user.</summary>
+        public static bool IsUserDefinedClass(this NIType type) => PFTypes.IsUserDefinedClass(type);
+
+        /// <summary>Whether the type is the root of all classes (which the stand-in writes as an unset base type).</summary>
+        public static bool IsGObject(this NIType type) => type.IsUnset() || (type.IsClass() && type.GetName() == "GObject");
+
+        /// <summary>Whether a plug-in defines the type at the top level (marked "TopLevelPluginType").</summary>
+        public static bool IsTopLevelPluginType(this NIType type) => type.GetAttributeValue("TopLevelPluginType") as bool? ?? false;
+
+        /// <summary>Whether a member function dispatches on its class: it has a class parameter and is not static.</summary>
+        public static bool IsDynamicDispatchMethod(this NIType function) =>
+            function.IsFunction() && !function.GetIsStatic() && function.GetParameters().Any(p => p.GetDataType().IsClass());
+
+        /// <summary>Whether a member function is static (marked "IsStatic").</summary>
+        public static bool GetIsStatic(this NIType function) => function.GetAttributeValue("IsStatic") as bool? ?? false;
+
+        /// <summary>The names of a class's member functions (its "FunctionNames" attribute).</summary>
+        public static string[] GetFunctionNames(this NIType classType) => classType.GetAttributeValue("FunctionNames") as string[] ?? new string[0];
+    }
+}

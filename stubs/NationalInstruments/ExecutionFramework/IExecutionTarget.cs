@@ -1,0 +1,7 @@
+// Stand-in for the host framework's IExecutionTarget: where built and deployed items run.
+namespace NationalInstruments.ExecutionFramework
+{
+    public interface IExecutionTarget
+    {
+    }
+}
