@@ -32,6 +32,10 @@ namespace NationalInstruments.DataTypes
         public static NIType MakeEnumeration(this NIType integerType, params string[] names) =>
             new NIType(new NITypeData { Kind = NITypeKind.Enum, Inner = integerType, EnumNames = names });
 
+        /// <summary>The type a typedef names (a typedef's own name and attributes dropped); any other type is returned as it is.</summary>
+        public static NIType GetUnderlyingType(this NIType type) =>
+            type.IsTypedef() ? type.With(d => { d.IsTypedef = false; d.Name = null; d.Attributes = new KeyValuePair<string, object>[0]; }) : type;
+
         /// <summary>The qualified name of the definition of a typedef or class, else null.</summary>
         public static Core.QualifiedName GetTypeDefinitionQualifiedName(this NIType type) =>
             (type.IsTypedef() || type.IsClass()) && type.GetName() != null ? Core.QualifiedName.Parse(type.GetName()) : null;

@@ -69,6 +69,34 @@ namespace NationalInstruments.Dfir.Transforms
             return attributes != null && attributes.IsOverridden ? attributes.OverrideType : NIType.Unset;
         }
 
+        /// <summary>The type an output gets when nothing fixed it: from the node's kind, else its first input's type.</summary>
+        private static NIType OutputTypeOf(Node node, Terminal output, NIType firstInput)
+        {
+            switch (node)
+            {
+                case TypeCastPrimitive typeCast:
+                    return typeCast.TypeTerminal.DataType;
+                case ReinterpretNumber reinterpret:
+                    return reinterpret.TypeTerminal.DataType;
+                case ToFixedPointPrimitive toFixedPoint when output == toFixedPoint.OverflowTerminal:
+                    return PFTypes.Boolean;
+                case ToTimeStampPrimitive _:
+                    return PFTypes.Timestamp;
+                case Search1DArrayPrimitive _:
+                    return PFTypes.Int32;
+                case AddArrayElementsPrimitive _:
+                    return firstInput.GetElementType();
+                case ComplexToReOrImPrimitive _:
+                case ComplexToPolarPrimitive _:
+                    return firstInput.DemoteComplexToReal();
+                case ReOrImToComplexPrimitive _:
+                case PolarToComplexPrimitive _:
+                    return firstInput.PromoteRealToComplex();
+                default:
+                    return firstInput;
+            }
+        }
+
         private static async Task<bool> PropagateAsync(Node node, CompileCancellationToken cancellationToken)
         {
             bool changed = false;
@@ -134,9 +162,9 @@ namespace NationalInstruments.Dfir.Transforms
                         {
                             changed |= Set(output, overrideType);
                         }
-                        else if ((output.DataType.IsUnset() || output.DataType == PFTypes.Unknown) && !firstInput.IsUnset())
+                        else if (output.DataType.IsUnset() || output.DataType == PFTypes.Unknown)
                         {
-                            changed |= Set(output, firstInput);
+                            changed |= Set(output, OutputTypeOf(node, output, firstInput));
                         }
                     }
                     break;
