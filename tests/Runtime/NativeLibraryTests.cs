@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Text;
+using NationalInstruments.DataTypes;
+using NationalInstruments.DataValues;
 using NationalInstruments.Dfir;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget.Compiler;
@@ -67,6 +69,32 @@ namespace NationalInstruments.NativeTarget.Tests.Runtime
 
             library.StopPanelRecording(vi);
             Assert.Equal("panel.log", recorded);
+        }
+
+        [Fact]
+        public void FlattenTdrData_GivesTheEngineFlatFormOfAValue_WhichReadsBack()
+        {
+            var library = NativeExecutionLibrary.Instance;
+            var clusterType = PFTypes.Factory.DefineCluster()
+                .DefineField(PFTypes.Int32, "a").DefineField(PFTypes.String, "s").DefineField(PFTypes.Double.MakeArray(1), "d").CreateType();
+            var marshal = new NationalInstruments.NativeTarget.Runtime.Marshaling.NativeMarshal(library, JsonTypeSerialization.Default);
+            var value = new DynamicCluster(new[] { "a", "s", "d" }, new object[] { 7, "hi", new[] { 1.5, 2.5 } });
+            using (var type = NativeDataType.FromNIType(clusterType, JsonTypeSerialization.Default, library))
+            {
+                var data = marshal.WriteIntoNativeHandle(type, value);
+                byte[] flat = library.FlattenTdrData(type, data);
+
+                var expected = BitConverter.GetBytes(7).Concat(BitConverter.GetBytes(2)).Concat(Encoding.UTF8.GetBytes("hi"))
+                    .Concat(BitConverter.GetBytes(2)).Concat(BitConverter.GetBytes(1.5)).Concat(BitConverter.GetBytes(2.5));
+                Assert.Equal(expected, flat);
+                using (var copy = NativeDataBuffer.CreateNativeDataBuffer(marshal, data, type))
+                {
+                    library.FreeTdrDataBuffer(type, data);
+                    var read = (ICluster)copy.GetManagedValue();
+                    Assert.Equal(new object[] { 7, "hi" }, new[] { read[0], read[1] });
+                    Assert.Equal(new[] { 1.5, 2.5 }, read[2]);
+                }
+            }
         }
     }
 }

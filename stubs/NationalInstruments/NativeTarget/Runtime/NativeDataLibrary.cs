@@ -20,6 +20,20 @@ namespace NationalInstruments.NativeTarget.Runtime
         public const string PtabAttributeName = "Ptab";
         public const string IndexAttributeName = "Index";
 
+        /// <summary>The flavors of refnum an engine type description can be.</summary>
+        public enum RefnumFlavor
+        {
+            GenericRefnum,
+            EventQueue,
+            Notifier,
+            DvrRef,
+            VIRef,
+            UserEvent,
+            Class,
+            ActiveX,
+            DotNetRefnum,
+        }
+
         private static readonly PlatformDispatcher _mainNativeThreadDispatcher = new PlatformDispatcher("Runtime engine main thread");
 
         protected NativeDataLibrary()

@@ -30,6 +30,29 @@ namespace NationalInstruments.NativeTarget.Runtime
         public NativeTypeCode NativeTypeCode =>
             (NativeTypeCode)Enum.Parse(typeof(NativeTypeCode), _library.NativeInstance.Engine.FindType(TdrPointer).Kind);
 
+        /// <summary>The flavor of a refnum type (from the refnum's name); GenericRefnum for any other refnum.</summary>
+        public NativeDataLibrary.RefnumFlavor RefnumFlavor
+        {
+            get
+            {
+                switch (_library.NativeInstance.Engine.FindType(TdrPointer).Name)
+                {
+                    case "Queue": return NativeDataLibrary.RefnumFlavor.EventQueue;
+                    case "Notifier": return NativeDataLibrary.RefnumFlavor.Notifier;
+                    case "DataValueReference":
+                    case "ExternalDataValueReference": return NativeDataLibrary.RefnumFlavor.DvrRef;
+                    case "VIRefnum": return NativeDataLibrary.RefnumFlavor.VIRef;
+                    case "UserEvent": return NativeDataLibrary.RefnumFlavor.UserEvent;
+                    case "ActiveX": return NativeDataLibrary.RefnumFlavor.ActiveX;
+                    case "DotNet": return NativeDataLibrary.RefnumFlavor.DotNetRefnum;
+                    default: return NativeDataLibrary.RefnumFlavor.GenericRefnum;
+                }
+            }
+        }
+
+        /// <summary>True for a data value reference to data held outside the engine.</summary>
+        public bool IsDataValueReferenceExternal() => _library.NativeInstance.Engine.FindType(TdrPointer).Name == "ExternalDataValueReference";
+
         /// <summary>The engine type description of <paramref name="type"/>, written by <paramref name="serializer"/>.</summary>
         public static NativeDataType FromNIType(NIType type, IJsonTypeSerialization serializer, NativeDataLibrary library)
         {

@@ -51,6 +51,15 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
         /// <summary>Writes <paramref name="value"/> into data (holding the type's default value) at <paramref name="data"/>.</summary>
         public void Write(IntPtr data, TdrPointer tdr, object value) => Write(data, Engine.FindType(tdr), value);
 
+        /// <summary>A new zeroed data buffer of the type holding <paramref name="value"/> (freed with NCGFreeTdrDataBuffer).</summary>
+        public IntPtr WriteIntoNativeHandle(NativeDataType type, object value)
+        {
+            var engineType = Engine.FindType(type.TdrPointer);
+            IntPtr data = InteropLibrary.DSNewPClr((UIntPtr)(uint)engineType.Size);
+            Write(data, engineType, value);
+            return data;
+        }
+
         public object Read(IntPtr data, NativeDataType type) => Read(data, type.TdrPointer);
 
         /// <summary>Reads the value of the data at <paramref name="data"/>.</summary>

@@ -1,4 +1,5 @@
 // Stand-in for the runtime engine's managed wrapper: the engine's name for a running VI.
+using NationalInstruments.Core;
 using NationalInstruments.NativeTarget.Runtime;
 
 namespace NationalInstruments.Restricted.NativeTarget.Runtime
@@ -25,5 +26,12 @@ namespace NationalInstruments.Restricted.NativeTarget.Runtime
 
         /// <summary>The runtime name of the component the VI belongs to.</summary>
         public string ComponentName { get; }
+
+        /// <summary>The id under the VI's editor name on the target <paramref name="targetName"/>.</summary>
+        public NativeExecutableId ToManagedEditorId(QualifiedName targetName) =>
+            new NativeExecutableId(ExtendedQualifiedNameHelper.RuntimeNameToEditorName(Name, targetName), CloneNumber, Context, ComponentName);
+
+        /// <summary>The id under the VI's runtime name.</summary>
+        public NativeExecutableId ToManagedRuntimeId() => new NativeExecutableId(Name, CloneNumber, Context, ComponentName);
     }
 }

@@ -15,7 +15,16 @@ namespace NationalInstruments.Restricted.NativeTarget.Runtime
             CompiledComponentName = compiledComponentName;
         }
 
+        /// <summary>The id of the VI itself (clone number 0).</summary>
+        public NativeExecutableId(string name, NativeLVContext context, string compiledComponentName)
+            : this(name, 0, context, compiledComponentName)
+        {
+        }
+
         public string Name { get; }
+
+        /// <summary>True for a clone of a reentrant VI.</summary>
+        public bool IsClone => CloneNumber != 0;
 
         public int CloneNumber { get; }
 
