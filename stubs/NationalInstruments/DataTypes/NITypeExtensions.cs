@@ -94,7 +94,6 @@ namespace NationalInstruments.DataTypes
         public static bool IsTypedef(this NIType type) => type.Data.IsTypedef;
         public static bool IsIntPtr(this NIType type) => type.Kind == NITypeKind.IntPtr;
         public static bool IsUIntPtr(this NIType type) => type.Kind == NITypeKind.UIntPtr;
-        public static bool IsVIRefnum(this NIType type) => type.IsRefnum() && type.GetName() == "VIRefnum";
         public static bool IsError(this NIType type) => type.Equals(PFTypes.Error);
         public static bool IsWaveform(this NIType type) => type.IsTypedef() && type.GetName() != null && type.GetName().StartsWith("Waveform", StringComparison.Ordinal);
 
