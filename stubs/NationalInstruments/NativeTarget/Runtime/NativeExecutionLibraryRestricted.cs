@@ -1,84 +1,113 @@
-// Stand-in for the runtime engine's managed side: type and data flattening over the host's execution library.
+// Stand-in for the runtime engine's managed side: the host's flattener calls into the engine.
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using NationalInstruments.Core;
+using NationalInstruments.NativeTarget.Runtime.Engine;
 
 namespace NationalInstruments.NativeTarget.Runtime
 {
     /// <summary>
-    /// Flattens types and data through the host's execution library
-    /// (<see cref="NativeRuntimeExecutionLibrary.Instance"/>). A flattened variant is the int32
-    /// application version followed by the flattened type.
+    /// Flattens and unflattens types and data through the runtime engine's flattener exports. An
+    /// engine error comes out as an <see cref="NIErrorException"/>.
     /// </summary>
     public static class NativeExecutionLibraryRestricted
     {
         private static NativeRuntimeExecutionLibrary Library => NativeRuntimeExecutionLibrary.Instance;
 
-        /// <summary>
-        /// The type description of JSON type text (as the type serializer writes it, or that text
-        /// as a JSON string literal), named <paramref name="topLevelTypeName"/>; the null type
-        /// when the text is no type.
-        /// </summary>
+        private static NativeEngine Engine => Library.NativeInstance.Engine;
+
+        /// <summary>The type that <paramref name="typeAsJson"/> describes; its TDR is null when the engine can't read it.</summary>
         public static NativeDataType CreateNativeDataTypeFromJsonFlatTDR(string typeAsJson, string topLevelTypeName, NativeLVContext context)
         {
-            try
-            {
-                object parsed = Engine.EngineJson.Parse(typeAsJson);
-                var json = (System.Collections.Generic.Dictionary<string, object>)(parsed is string text ? Engine.EngineJson.Parse(text) : parsed);
-                if (!json.ContainsKey("kind"))
-                {
-                    return new NativeDataType(TdrPointer.NullTdr, Library);
-                }
-                if (!string.IsNullOrEmpty(topLevelTypeName))
-                {
-                    json["name"] = topLevelTypeName;
-                }
-                return new NativeDataType(Library.NativeInstance.Engine.NewType(Engine.EngineJson.Write(json)), Library);
-            }
-            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is IndexOutOfRangeException)
-            {
-                return new NativeDataType(TdrPointer.NullTdr, Library);
-            }
+            return new NativeDataType(Engine.NCGCreateTypeFromJsonFlatTDR(typeAsJson, topLevelTypeName), Library);
         }
 
-        public static byte[] FlattenNativeDataType(NativeLVContext context, NativeDataType type) => Library.FlattenNativeDataType(context, type);
+        /// <summary>The flat form of a type.</summary>
+        public static byte[] FlattenNativeDataType(NativeLVContext context, NativeDataType nativeType)
+        {
+            ThrowIfError(Engine.NCGFlattenType(nativeType.TdrPointer, out IntPtr handle));
+            return TakeHandle(handle);
+        }
 
-        public static NativeDataType UnflattenNativeDataType(NativeLVContext context, byte[] flattenedType) => Library.UnflattenNativeDataType(context, flattenedType);
+        /// <summary>The flat form of a typed variant of the type, for the given major application version.</summary>
+        public static byte[] FlattenNativeDataTypeAsVariant(NativeLVContext context, NativeDataType nativeType, int majorApplicationVersion)
+        {
+            ThrowIfError(Engine.NCGFlattenTypeAsVariant(nativeType.TdrPointer, majorApplicationVersion, out IntPtr handle));
+            return TakeHandle(handle);
+        }
 
-        public static byte[] FlattenNativeDataTypeAsVariant(NativeLVContext context, NativeDataType type, int majorApplicationVersion) =>
-            BitConverter.GetBytes(majorApplicationVersion).Concat(FlattenNativeDataType(context, type)).ToArray();
+        /// <summary>The type of a flat type.</summary>
+        public static NativeDataType UnflattenNativeDataType(NativeLVContext context, byte[] flattenedType)
+        {
+            return WithBytes(flattenedType, (pointer, length) =>
+            {
+                ThrowIfError(Engine.NCGUnflattenType(pointer, length, out var tdr));
+                return new NativeDataType(tdr, Library);
+            });
+        }
 
+        /// <summary>The type of the value in a flat typed variant.</summary>
         public static NativeDataType ExtractNativeDataTypeFromFlattenedVariant(NativeLVContext context, byte[] flattenedVariant)
         {
-            if (flattenedVariant.Length < sizeof(int))
+            return WithBytes(flattenedVariant, (pointer, length) =>
             {
-                throw new NIErrorException((int)MgErr.InvalidFile, "Not a flattened variant.");
-            }
-            return UnflattenNativeDataType(context, flattenedVariant.Skip(sizeof(int)).ToArray());
+                ThrowIfError(Engine.NCGGetTypeFromFlattenedVariant(pointer, length, out var tdr));
+                return new NativeDataType(tdr, Library);
+            });
         }
 
-        /// <summary>The engine's flat form of the data in <paramref name="data"/>.</summary>
-        public static byte[] FlattenTdrData(NativeDataType type, IntPtr data)
+        /// <summary>The flat form of the data of the type at <paramref name="data"/>.</summary>
+        public static byte[] FlattenTdrData(NativeDataType nativeType, IntPtr data)
         {
-            var engine = Library.NativeInstance.Engine;
-            engine.NCGFlattenTdrData(type.TdrPointer, data, out uint size, out IntPtr handle).ThrowIfError("NCGFlattenTdrData");
+            ThrowIfError(Engine.NCGFlattenTdrData(nativeType.TdrPointer, data, out uint size, out IntPtr handle));
+            return TakeHandle(handle);
+        }
+
+        /// <summary>A new data buffer of the type holding its default value (the engine's buffers always start so).</summary>
+        public static IntPtr AllocateTdrDataBuffer(NativeDataType nativeType, bool initializeToDefault)
+        {
+            ThrowIfError(Engine.NCGAllocateTdrDataBuffer(nativeType.TdrPointer, out IntPtr buffer));
+            return buffer;
+        }
+
+        /// <summary>Reads data of the type from <paramref name="length"/> flat bytes, from <paramref name="offset"/>, into <paramref name="data"/>.</summary>
+        public static void UnflattenDataToTdrDataPointer(byte[] flattenedData, int length, int offset, NativeDataType nativeType, IntPtr data)
+        {
+            WithBytes(flattenedData, (pointer, size) =>
+            {
+                ThrowIfError(Engine.NCGUnflattenTdrData(pointer, Math.Min(length, size), offset, nativeType.TdrPointer, data));
+                return 0;
+            });
+        }
+
+        private static T WithBytes<T>(byte[] bytes, Func<IntPtr, int, T> use)
+        {
+            IntPtr pointer = Library.DSNewPtr(bytes.Length);
             try
             {
-                var bytes = new byte[size];
-                Marshal.Copy(Marshal.ReadIntPtr(handle), bytes, 0, bytes.Length);
-                return bytes;
+                Marshal.Copy(bytes, 0, pointer, bytes.Length);
+                return use(pointer, bytes.Length);
             }
             finally
             {
-                engine.DSDisposeHandle(handle);
+                Library.DSDisposePointer(pointer);
             }
         }
 
-        public static IntPtr AllocateTdrDataBuffer(NativeDataType type, bool initializeToDefault) => Library.AllocateTdrDataBuffer(type, initializeToDefault);
+        private static byte[] TakeHandle(IntPtr handle)
+        {
+            var bytes = new byte[Engine.DSGetHandleSize(handle)];
+            Marshal.Copy(Marshal.ReadIntPtr(handle), bytes, 0, bytes.Length);
+            Library.DSDisposeHandle(handle);
+            return bytes;
+        }
 
-        public static void UnflattenDataToTdrDataPointer(byte[] data, int length, int offset, NativeDataType type, IntPtr buffer) =>
-            Library.UnflattenDataToTdrDataPointer(data, length, offset, type, buffer);
+        private static void ThrowIfError(MgErr error)
+        {
+            if (error != MgErr.NoError)
+            {
+                throw new NIErrorException((int)error, ErrorDatabase.GetDescription((int)error));
+            }
+        }
     }
 }

@@ -1,10 +1,7 @@
 // Stand-in for the runtime engine's managed side: the execution library the host itself loads.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
-using NationalInstruments.Core;
 using NationalInstruments.DataTypes;
 
 namespace NationalInstruments.NativeTarget.Runtime
@@ -35,45 +32,17 @@ namespace NationalInstruments.NativeTarget.Runtime
         public NativeDataType CreateNativeDataTypeFromNIType(NIType type, IJsonTypeSerialization serializer) =>
             NativeDataType.FromNIType(type, serializer, this);
 
-        /// <summary>
-        /// A type description read back from its flattened form (the UTF-8 type text); throws
-        /// <see cref="NIErrorException"/> for bytes that are no type.
-        /// </summary>
-        public NativeDataType UnflattenNativeDataType(NativeLVContext context, byte[] flattenedType)
-        {
-            try
-            {
-                return new NativeDataType(NativeInstance.Engine.NewType(Encoding.UTF8.GetString(flattenedType)), this);
-            }
-            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is KeyNotFoundException
-                || e is ArgumentException || e is IndexOutOfRangeException)
-            {
-                throw new NIErrorException((int)MgErr.InvalidFile, "Not a flattened type.");
-            }
-        }
+        /// <summary>A type description read back from its flat form.</summary>
+        public NativeDataType UnflattenNativeDataType(NativeLVContext context, byte[] flattenedType) =>
+            NativeExecutionLibraryRestricted.UnflattenNativeDataType(context, flattenedType);
 
-        /// <summary>The flattened form of a type description (its UTF-8 type text).</summary>
-        public byte[] FlattenNativeDataType(NativeLVContext context, NativeDataType type) =>
-            Encoding.UTF8.GetBytes(NativeInstance.Engine.FindType(type.TdrPointer).Text);
+        /// <summary>A new data buffer of the type holding its default value.</summary>
+        public IntPtr AllocateTdrDataBuffer(NativeDataType type, bool initializeToDefault) =>
+            NativeExecutionLibraryRestricted.AllocateTdrDataBuffer(type, initializeToDefault);
 
-        /// <summary>
-        /// A data buffer for the type (freed with DSDisposePointer after its contents are deflated);
-        /// set to the type's default value when <paramref name="initializeToDefault"/>.
-        /// </summary>
-        public IntPtr AllocateTdrDataBuffer(NativeDataType type, bool initializeToDefault)
-        {
-            int size = GetNativeDataSize(type);
-            return initializeToDefault ? DSNewPClr((UIntPtr)(uint)size) : DSNewPtr(size);
-        }
-
-        /// <summary>Reads flattened data (from <paramref name="offset"/>) into a data buffer of the type.</summary>
-        public void UnflattenDataToTdrDataPointer(byte[] data, int length, int offset, NativeDataType type, IntPtr buffer)
-        {
-            using (var reader = new BinaryReader(new MemoryStream(data, offset, length - offset)))
-            {
-                NativeInstance.Engine.FindType(type.TdrPointer).Unflatten(reader, buffer, NativeInstance.Engine);
-            }
-        }
+        /// <summary>Reads flat data (from <paramref name="offset"/>) into a data buffer of the type.</summary>
+        public void UnflattenDataToTdrDataPointer(byte[] data, int length, int offset, NativeDataType type, IntPtr buffer) =>
+            NativeExecutionLibraryRestricted.UnflattenDataToTdrDataPointer(data, length, offset, type, buffer);
 
         /// <summary>Releases a type description the engine handed out.</summary>
         public void DeleteNativeType(TdrPointer type)
