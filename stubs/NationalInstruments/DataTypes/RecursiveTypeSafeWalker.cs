@@ -1,5 +1,6 @@
-// Stand-in for the host framework's RecursiveTypeSafeWalker: walks a type and everything inside it,
-// one Visit method per kind of type; each Visit method's base walks on into the types inside.
+// Stand-in for the host framework's RecursiveTypeSafeWalker: walks a type and the types inside it (fields of
+// clusters and classes, elements of arrays, parameters of functions, what typedefs and attributed types
+// wrap), one Visit method per kind; each Visit method's base walks on into the types inside.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -49,12 +50,14 @@ namespace NationalInstruments.DataTypes
         public virtual void VisitTypedef(VisitedNIType type) =>
             DispatchToType(new VisitedNIType(type.VisitedType.GetUnderlyingType(), type.TypeWithAttributes));
 
-        /// <summary>Walks on into the types of the fields.</summary>
+        /// <summary>Visits the types of the fields as the composite's constraints, then walks on into each.</summary>
         public virtual void VisitComposite(VisitedNIType type)
         {
-            foreach (var field in type.VisitedType.GetFields().ToList())
+            var fields = type.VisitedType.GetFields().Select(f => f.GetDataType()).ToList();
+            VisitConstraintsProperty(fields);
+            foreach (var field in fields)
             {
-                DispatchToType(new VisitedNIType(field.GetDataType()));
+                DispatchToType(new VisitedNIType(field));
             }
         }
 
@@ -71,13 +74,9 @@ namespace NationalInstruments.DataTypes
             }
         }
 
-        /// <summary>Walks on into each constraint type.</summary>
-        public virtual void VisitConstraintsProperty(IReadOnlyCollection<NIType> constraints)
+        /// <summary>Visits the types a composite is made of (the walk into them is VisitComposite's).</summary>
+        public virtual void VisitConstraintsProperty(IReadOnlyCollection<NIType> type)
         {
-            foreach (var constraint in constraints)
-            {
-                DispatchToType(new VisitedNIType(constraint));
-            }
         }
     }
 }
