@@ -1,5 +1,6 @@
 // Stand-in for the host framework's argument checks (NationalInstruments.Verifier).
 using System;
+using NationalInstruments.DataTypes;
 
 namespace NationalInstruments
 {
@@ -28,6 +29,14 @@ namespace NationalInstruments
             if (!condition)
             {
                 onFailure(message);
+            }
+        }
+
+        public static void VerifyTypeArgumentIsNotUnset(NIType argument, string name)
+        {
+            if (argument.IsUnset())
+            {
+                throw new ArgumentException("The type argument is unset.", name);
             }
         }
     }

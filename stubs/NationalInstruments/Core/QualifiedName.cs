@@ -32,6 +32,8 @@ namespace NationalInstruments.Core
         /// <summary>The last identifier, or "" when there is none.</summary>
         public string Last => Identifiers.LastOrDefault() ?? string.Empty;
 
+        public string First => Identifiers.FirstOrDefault() ?? string.Empty;
+
         public bool IsEmpty => Identifiers.Count == 0;
 
         /// <summary>The name without its last identifier.</summary>

@@ -24,6 +24,7 @@ namespace NationalInstruments.DataTypes
         public static readonly NIType UIntPtr = Make(NITypeKind.UIntPtr);
         public static readonly NIType Single = Make(NITypeKind.Single, true);
         public static readonly NIType Double = Make(NITypeKind.Double, true);
+        public static readonly NIType Extended = Make(NITypeKind.Extended, true);
         public static readonly NIType ComplexSingle = Make(NITypeKind.ComplexSingle, true);
         public static readonly NIType ComplexDouble = Make(NITypeKind.ComplexDouble, true);
         public static readonly NIType String = Make(NITypeKind.String);

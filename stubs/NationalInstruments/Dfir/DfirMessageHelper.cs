@@ -18,6 +18,14 @@ namespace NationalInstruments.Dfir
 
         public static void SetDfirMessage(this Terminal terminal, DfirMessage message) => SetDfirMessage((object)terminal, message);
 
+        public static void SetDfirMessage(this DataItem dataItem, DfirMessage message) => SetDfirMessage((object)dataItem, message);
+
+        /// <summary>Whether an error is set on the node itself.</summary>
+        public static bool HasAnyErrors(this Node node) => node.GetDfirMessages().Any(m => m.IsError);
+
+        /// <summary>Whether an error is set on the terminal.</summary>
+        public static bool HasAnyErrors(this Terminal terminal) => terminal.GetDfirMessages().Any(m => m.IsError);
+
         public static void SetDfirMessage(this Node node, MessageSeverity severity, string category, MessageDescriptor descriptor, params object[] arguments) =>
             SetDfirMessage((object)node, new DfirMessage(severity, category, descriptor, arguments));
 

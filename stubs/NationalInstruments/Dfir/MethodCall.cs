@@ -92,6 +92,18 @@ namespace NationalInstruments.Dfir
         /// <summary>Whether the call is inlined into its caller: the callee root asks for it.</summary>
         public bool ShouldInlineIntoCaller => Callee?.InlineIntoCaller ?? false;
 
+        /// <summary>Whether the call goes through a VI reference rather than to a named callee.</summary>
+        public bool IsCalledByReference { get; set; }
+
+        /// <summary>Whether the callee is a VI of the source (compiled from DFIR) rather than a method type.</summary>
+        public bool IsSourceBasedSubroutine => TargetName != null && TargetName.HasNonDefaultValue() && !MethodType.IsNativeMethodType();
+
+        /// <summary>The root attribute that marks calls the target cannot make.</summary>
+        public static readonly AttributeDescriptor UnsupportedTargetAttribute = new AttributeDescriptor("NationalInstruments.Dfir.MethodCall.UnsupportedTarget", true);
+
+        /// <summary>Whether the method type calls a .NET method (marked "DotNetMethod").</summary>
+        public static bool IsDotNetMethodTypeHack(NIType methodType) => methodType.GetAttributeValue("DotNetMethod") as bool? ?? false;
+
         public IList<NIType> Overloads => _overloads.AsReadOnly();
 
         public int ResolvedOverload { get; set; }

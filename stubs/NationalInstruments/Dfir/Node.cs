@@ -60,6 +60,9 @@ namespace NationalInstruments.Dfir
 
         public virtual IList<Terminal> Terminals => _terminals.AsReadOnly();
 
+        /// <summary>The terminals that belong to the node itself.</summary>
+        public IList<Terminal> OwnedTerminals => Terminals;
+
         public IList<Terminal> InputTerminals => Terminals.Where(t => t.Direction == Direction.Input).ToList().AsReadOnly();
 
         public IList<Terminal> OutputTerminals => Terminals.Where(t => t.Direction == Direction.Output).ToList().AsReadOnly();

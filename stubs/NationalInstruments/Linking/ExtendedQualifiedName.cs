@@ -39,6 +39,9 @@ namespace NationalInstruments.Linking
 
         public override int GetHashCode() => Name.GetHashCode() ^ ComponentName.GetHashCode();
 
+        /// <summary>Whether the name is set (not empty).</summary>
+        public bool HasNonDefaultValue() => !Name.IsEmpty;
+
         public override string ToString() => string.IsNullOrEmpty(ComponentName) ? Name.ToString() : ComponentName + "::" + Name;
     }
 }

@@ -6,5 +6,8 @@ namespace NationalInstruments.NativeTarget.Runtime
     {
         /// <summary>The build the host finds at run time.</summary>
         NotHardcoded,
+
+        /// <summary>The 2.0 build of the engine library.</summary>
+        NCGv20,
     }
 }
