@@ -96,5 +96,52 @@ namespace NationalInstruments.NativeTarget.Tests.Runtime
                 }
             }
         }
+
+        [Fact]
+        public void ReadSharedLibraryExports_ReadsThePEExportNames_DecoratedAndNot()
+        {
+            string path = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllBytes(path, MinimalPEWithExports("_Add@8", "?Scale@@YAHH@Z", "Plain"));
+                NativeCompilerLibrary.Instance.ReadSharedLibraryExports(path, out string[] undecorated, out string[] decorated);
+
+                Assert.Equal(new[] { "Add", "Scale", "Plain" }, undecorated);
+                Assert.Equal(new[] { "_Add@8", "?Scale@@YAHH@Z", "Plain" }, decorated);
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
+        /// <summary>A PE32 file with one section (raw 0x200, address 0x1000) holding an export directory of these names.</summary>
+        private static byte[] MinimalPEWithExports(params string[] names)
+        {
+            var file = new byte[0x400];
+            Action<int, int> put = (offset, value) => BitConverter.GetBytes(value).CopyTo(file, offset);
+            file[0] = (byte)'M';
+            file[1] = (byte)'Z';
+            put(0x3C, 0x40);
+            put(0x40, 0x00004550);
+            put(0x46, 1);                    // one section
+            put(0x54, 0xE0);                 // optional header size
+            put(0x58, 0x10B);                // PE32
+            put(0x58 + 96, 0x1000);          // export directory address
+            put(0x138 + 8, 0x200);           // section: virtual size, address, raw size, raw offset
+            put(0x138 + 12, 0x1000);
+            put(0x138 + 16, 0x200);
+            put(0x138 + 20, 0x200);
+            put(0x200 + 24, names.Length);   // export directory: number of names, address of names
+            put(0x200 + 32, 0x1040);
+            int text = 0x80;
+            for (int i = 0; i < names.Length; i++)
+            {
+                put(0x240 + 4 * i, 0x1000 + text);
+                Encoding.ASCII.GetBytes(names[i]).CopyTo(file, 0x200 + text);
+                text += names[i].Length + 1;
+            }
+            return file;
+        }
     }
 }
