@@ -134,7 +134,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
 
         /// <summary>
         /// A compiled VI here carries no debug maps until the compile records them, so each map is
-        /// empty (size 0, nothing to free).
+        /// empty (size 0, nothing to free). A map that is not empty is handed out in COM task memory
+        /// (its strings too), which the plug-in frees with Marshal.FreeCoTaskMem.
         /// </summary>
         private static MgErr NoDebugMap(ref int size)
         {

@@ -1,6 +1,5 @@
 // Stand-in for the runtime engine: one C# method per export the plug-in binds, named as the export.
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -60,26 +59,6 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             Marshal.WriteInt32(block, bytes.Length);
             Marshal.Copy(bytes, 0, block + 4, bytes.Length);
             return handle;
-        }
-
-        /// <summary>A zero-terminated UTF-8 copy of <paramref name="text"/> in COM task memory.</summary>
-        private static IntPtr NewCoTaskMemString(string text)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
-            IntPtr native = Marshal.AllocCoTaskMem(bytes.Length + 1);
-            Marshal.Copy(bytes, 0, native, bytes.Length);
-            Marshal.WriteByte(native, bytes.Length, 0);
-            return native;
-        }
-
-        /// <summary>Copies ints into COM task memory, as the debug map exports hand them out.</summary>
-        private static IntPtr NewCoTaskMemInts(IList<int> values)
-        {
-            var array = new int[values.Count];
-            values.CopyTo(array, 0);
-            IntPtr native = Marshal.AllocCoTaskMem(Math.Max(1, array.Length) * sizeof(int));
-            Marshal.Copy(array, 0, native, array.Length);
-            return native;
         }
     }
 }
