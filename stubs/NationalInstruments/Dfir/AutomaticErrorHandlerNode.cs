@@ -22,9 +22,14 @@ namespace NationalInstruments.Dfir
 
         public bool ShowErrors { get; }
 
+        /// <summary>Whether the node reports to the trace that an error came out.</summary>
+        public bool TraceErrorOutOccurred { get; set; }
+
         public Terminal ErrorInputTerminal => Terminals[0];
 
         public override bool CausesRuntimeSideEffects => true;
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitAutomaticErrorHandlerNode(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new AutomaticErrorHandlerNode((Diagram)newParentNode, this, copyInfo);
     }

@@ -24,6 +24,8 @@ namespace NationalInstruments.Dfir
 
         public Terminal ClusterOutTerminal => OutputTerminals.First();
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitBuildClusterNode(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new BuildClusterNode((Diagram)newParentNode, this, copyInfo);
     }
 }

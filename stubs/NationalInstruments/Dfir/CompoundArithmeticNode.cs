@@ -1,4 +1,5 @@
 // Stand-in for the host framework's CompoundArithmeticNode: an n-input add, multiply, and, or, xor.
+using System.Collections.Generic;
 using System.Linq;
 
 namespace NationalInstruments.Dfir
@@ -20,7 +21,7 @@ namespace NationalInstruments.Dfir
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
             Mode = nodeToCopy.Mode;
-            AnyInvertedInputs = nodeToCopy.AnyInvertedInputs;
+            InvertedInputs.AddRange(nodeToCopy.InvertedInputs);
             InvertedOutput = nodeToCopy.InvertedOutput;
         }
 
@@ -31,7 +32,10 @@ namespace NationalInstruments.Dfir
 
         public int NumberOfInputs => InputTerminals.Count;
 
-        public bool AnyInvertedInputs { get; set; }
+        /// <summary>Per input, whether it is inverted (negated or complemented) before the operation.</summary>
+        public List<bool> InvertedInputs { get; } = new List<bool>();
+
+        public bool AnyInvertedInputs => InvertedInputs.Any(inverted => inverted);
 
         public bool InvertedOutput { get; set; }
 
@@ -39,6 +43,8 @@ namespace NationalInstruments.Dfir
 
         public override bool IsFunctionallyEquivalentTo(Node compareAgainst) =>
             base.IsFunctionallyEquivalentTo(compareAgainst) && ((CompoundArithmeticNode)compareAgainst).Mode == Mode;
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitCompoundArithmeticNode(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new CompoundArithmeticNode((Diagram)newParentNode, this, copyInfo);
     }

@@ -25,6 +25,8 @@ namespace NationalInstruments.Dfir
 
         public Terminal Terminal => Terminals[0];
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDataAccessor(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new DataAccessor((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -15,6 +15,9 @@ namespace NationalInstruments.Dfir
 
         public static DebugPoint Create(Diagram parentDiagram) => new DebugPoint(parentDiagram);
 
+        /// <summary>Whether the debug point stands for its whole diagram (a breakpoint on the diagram).</summary>
+        public bool IsForDiagram { get; set; }
+
         /// <summary>Adds an attachment terminal.</summary>
         public Terminal AddConnection() => CreateTerminal(Direction.Input);
 
@@ -24,6 +27,8 @@ namespace NationalInstruments.Dfir
             terminal.Disconnect();
             RemoveTerminal(terminal);
         }
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDebugPoint(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new DebugPoint((Diagram)newParentNode, this, copyInfo);
     }

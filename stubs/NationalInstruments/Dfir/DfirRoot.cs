@@ -6,6 +6,7 @@ using System.Linq;
 using NationalInstruments.Compiler;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Linking;
+using System.Threading.Tasks;
 
 namespace NationalInstruments.Dfir
 {
@@ -115,6 +116,10 @@ namespace NationalInstruments.Dfir
         internal override void AdoptChild(Node child)
         {
         }
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDfirRoot(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDfirRootAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) =>
             throw new NotSupportedException("A DfirRoot is not copied into another node.");

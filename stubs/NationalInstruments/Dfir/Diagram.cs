@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.DataTypes;
+using System.Threading.Tasks;
 
 namespace NationalInstruments.Dfir
 {
@@ -93,6 +94,8 @@ namespace NationalInstruments.Dfir
         }
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDiagram(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDiagramAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new Diagram(newParentNode, this, copyInfo);
     }

@@ -16,6 +16,8 @@ namespace NationalInstruments.Dfir
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
             InitStyle = nodeToCopy.InitStyle;
+            Delay = nodeToCopy.Delay;
+            InitBorderNode = (FeedbackInitNode)copyInfo.GetMappingFor(nodeToCopy.InitBorderNode);
             OutputNode = (FeedbackOutputNode)copyInfo.GetMappingFor(nodeToCopy.OutputNode) ?? (FeedbackOutputNode)nodeToCopy.OutputNode.Copy(newParentDiagram, copyInfo);
         }
 
@@ -26,7 +28,21 @@ namespace NationalInstruments.Dfir
 
         public FeedbackOutputNode OutputNode { get; }
 
+        /// <summary>The number of runs a value takes from input to output.</summary>
+        public int Delay { get; set; } = 1;
+
+        /// <summary>The loop border node that initializes this feedback node (with <see cref="InitStyle.Feedback"/>), or null.</summary>
+        public FeedbackInitNode InitBorderNode { get; set; }
+
+        /// <summary>The enable input, or null when the node has none.</summary>
+        public Terminal EnableTerminal => GetInputTerminalByName("enable");
+
+        /// <summary>Adds the enable input.</summary>
+        public Terminal CreateEnableTerminal() => CreateTerminal(Direction.Input, DataTypes.PFTypes.Boolean, "enable");
+
         public Terminal InputTerminal => Terminals[0];
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitFeedbackInputNode(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new FeedbackInputNode((Diagram)newParentNode, this, copyInfo);
     }

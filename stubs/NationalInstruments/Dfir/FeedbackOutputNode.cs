@@ -19,6 +19,8 @@ namespace NationalInstruments.Dfir
 
         public Terminal OutputTerminal => Terminals[1];
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitFeedbackOutputNode(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new FeedbackOutputNode((Diagram)newParentNode, this, copyInfo);
     }
 }

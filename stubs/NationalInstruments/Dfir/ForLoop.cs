@@ -1,4 +1,6 @@
 // Stand-in for the host framework's DFIR ForLoop: a loop that runs once per element of its indexing input tunnels.
+using System.Threading.Tasks;
+
 namespace NationalInstruments.Dfir
 {
     public class ForLoop : Loop
@@ -14,6 +16,10 @@ namespace NationalInstruments.Dfir
         }
 
         public static new ForLoop Create(Diagram parentDiagram) => new ForLoop(parentDiagram);
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitForLoop(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitForLoopAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {

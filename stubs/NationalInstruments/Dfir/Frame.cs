@@ -1,4 +1,5 @@
 // Stand-in for the host framework's DFIR Frame: a structure with one diagram, optionally holding the code
+using System.Threading.Tasks;
 // of a VI procedure other than its run (reserve, unreserve, abort).
 namespace NationalInstruments.Dfir
 {
@@ -20,6 +21,10 @@ namespace NationalInstruments.Dfir
         public CodeProcedure CodeProcedure { get; set; }
 
         public CodeProcedure GetCodeProcedure() => CodeProcedure;
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitFrame(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitFrameAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {

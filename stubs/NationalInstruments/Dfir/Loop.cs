@@ -15,6 +15,9 @@ namespace NationalInstruments.Dfir
         {
         }
 
+        /// <summary>The stop condition, or null when the loop has none.</summary>
+        public LoopCondition LoopCondition { get; internal set; }
+
         public static Loop Create(Diagram parentDiagram) => new Loop(parentDiagram);
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitLoop(this);

@@ -21,6 +21,8 @@ namespace NationalInstruments.Dfir
 
         public LoopConditionType LoopConditionMode { get; set; }
 
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitLoopCondition(this);
+
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
             var copy = new LoopCondition((Structure)newParentNode, this, copyInfo);

@@ -2,6 +2,7 @@
 // method type). Its terminals follow the callee's connector pane: one per parameter, by call index.
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using NationalInstruments.Core;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Linking;
@@ -13,18 +14,20 @@ namespace NationalInstruments.Dfir
         private readonly Dictionary<Terminal, int> _callIndex = new Dictionary<Terminal, int>();
         private readonly List<NIType> _overloads = new List<NIType>();
 
-        private MethodCall(Diagram parentDiagram)
+        protected MethodCall(Diagram parentDiagram)
             : base(parentDiagram)
         {
         }
 
-        private MethodCall(Diagram newParentDiagram, MethodCall callToCopy, NodeCopyInfo copyInfo)
+        protected MethodCall(Diagram newParentDiagram, MethodCall callToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, callToCopy, copyInfo)
         {
             Callee = callToCopy.Callee;
             TargetName = callToCopy.TargetName;
             _overloads.AddRange(callToCopy._overloads);
             ResolvedOverload = callToCopy.ResolvedOverload;
+            IsCallParentMethod = callToCopy.IsCallParentMethod;
+            FixedTerminals = callToCopy.FixedTerminals;
             foreach (var pair in callToCopy._callIndex)
             {
                 _callIndex[copyInfo.GetMappingFor(pair.Key)] = pair.Value;
@@ -109,13 +112,43 @@ namespace NationalInstruments.Dfir
         public Terminal GetTerminalByUserVisibleName(string name, DfirRoot callee) => Terminals.FirstOrDefault(t => t.Name == name);
 
         /// <summary>The input and output terminal of a parameter of the method type (either may be null).</summary>
-        public Pair<Terminal, Terminal> GetTerminalInfo(NIType parameter)
+        public TerminalInfo GetTerminalInfo(NIType parameter)
         {
             var index = MethodType.GetParameters().ToList().IndexOf(parameter);
-            return new Pair<Terminal, Terminal>(GetTerminalFromCallIndex(index, Direction.Input), GetTerminalFromCallIndex(index, Direction.Output));
+            return new TerminalInfo(GetTerminalFromCallIndex(index, Direction.Input), GetTerminalFromCallIndex(index, Direction.Output));
         }
 
+        /// <summary>The parameter of the method type that <paramref name="terminal"/> passes.</summary>
+        public NIType GetParameterInfo(Terminal terminal) => MethodType.GetParameters().ElementAt(_callIndex[terminal]);
+
+        /// <summary>Whether the call is made through a VI reference rather than to a named callee.</summary>
+        public virtual bool IsCalledByReference => false;
+
+        /// <summary>Whether this is a Call Parent Method node of a class member.</summary>
+        public bool IsCallParentMethod { get; set; }
+
+        /// <summary>The number of leading terminals that are not parameters (reference and error terminals).</summary>
+        public int FixedTerminals { get; set; }
+
+        public Terminal InstanceInTerminal => GetInputTerminalByName("reference in");
+
+        public Terminal InstanceOutTerminal => GetOutputTerminalByName("reference out");
+
+        /// <summary>Adds the reference and error terminals an invoke node has before its parameters.</summary>
+        public void AddInstanceAndErrorTerminals(NIType instanceType)
+        {
+            CreateTerminal(Direction.Input, instanceType, "reference in");
+            CreateTerminal(Direction.Input, PFTypes.Error, "error in");
+            CreateTerminal(Direction.Output, instanceType, "reference out");
+            CreateTerminal(Direction.Output, PFTypes.Error, "error out");
+        }
+
+        /// <summary>Whether <paramref name="methodType"/> is a method of a .NET class.</summary>
+        public static bool IsDotNetMethodTypeHack(NIType methodType) => methodType.GetAttributeValue("DotNetMethod") is bool isDotNet && isDotNet;
+
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitMethodCall(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitMethodCallAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new MethodCall((Diagram)newParentNode, this, copyInfo);
     }

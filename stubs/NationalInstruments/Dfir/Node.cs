@@ -66,6 +66,11 @@ namespace NationalInstruments.Dfir
 
         public SourceModelIdCollection SourceModelIds { get; internal set; }
 
+        public string SourceModelIdentifierString => SourceModelIds.ToString();
+
+        /// <summary>Whether the node has a breakpoint set on it.</summary>
+        public bool HardBreakpoint { get; set; }
+
         public IEnumerable<Node> OrderUpstreamNodes => _orderUpstream;
 
         public IEnumerable<Node> OrderDownstreamNodes => _orderDownstream;

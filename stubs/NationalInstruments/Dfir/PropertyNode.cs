@@ -55,6 +55,8 @@ namespace NationalInstruments.Dfir
         public bool HasInstanceOutTerminal => true;
         public Terminal InstanceInTerminal => Terminals[0];
         public Terminal InstanceOutTerminal => Terminals[1];
+        /// <summary>The index of the first property item terminal.</summary>
+        public int PropertyItemsTerminalOffset => 2;
         public bool HasSubItemTerminal { get; set; }
         public Terminal SubItemTerminal => null;
         public bool HasErrorTerminals { get; set; }
@@ -73,6 +75,8 @@ namespace NationalInstruments.Dfir
 
         public override bool IsFunctionallyEquivalentTo(Node compareAgainst) =>
             base.IsFunctionallyEquivalentTo(compareAgainst) && this.PropertyNodeInterfaceFieldsFunctionallyEquivalent((PropertyNode)compareAgainst);
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitPropertyNode(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new PropertyNode((Diagram)newParentNode, this, copyInfo);
     }

@@ -1,4 +1,5 @@
 // Stand-in for the host framework's StaticVIReferenceNode: a node giving a (strictly typed) reference to a VI.
+using System.Threading.Tasks;
 using NationalInstruments.Compiler;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Linking;
@@ -35,6 +36,12 @@ namespace NationalInstruments.Dfir
 
         public string RuntimeName { get; }
 
+        public string RuntimeVIName => RuntimeName;
+
+        public bool StrictlyTypedVIReference => IsStrict;
+
+        public ExtendedQualifiedName FullTargetName => TargetName;
+
         public ExtendedQualifiedName TargetName { get; }
 
         public bool IsStrict { get; }
@@ -43,6 +50,10 @@ namespace NationalInstruments.Dfir
         public NIType ReferencedVIConnectorPaneType { get; set; }
 
         public Terminal VIReferenceOutTerminal => Terminals[0];
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitStaticVIReferenceNode(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitStaticVIReferenceNodeAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new StaticVIReferenceNode((Diagram)newParentNode, this, copyInfo);
     }

@@ -2,6 +2,7 @@
 // terminals are the outer terminals of its border nodes.
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace NationalInstruments.Dfir
 {
@@ -109,5 +110,7 @@ namespace NationalInstruments.Dfir
         }
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitStructure(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitStructureAsync(this);
     }
 }

@@ -1,4 +1,6 @@
 // Stand-in for the host framework's DFIR Tunnel: a border node passing one value into or out of a structure.
+using System.Linq;
+
 namespace NationalInstruments.Dfir
 {
     public class Tunnel : BorderNode
@@ -13,6 +15,9 @@ namespace NationalInstruments.Dfir
         private Tunnel(Structure parent, Tunnel tunnelToCopy, NodeCopyInfo copyInfo)
             : base(parent, tunnelToCopy, copyInfo)
         {
+            IsAutoIndexed = tunnelToCopy.IsAutoIndexed;
+            IsConcatenating = tunnelToCopy.IsConcatenating;
+            IsConditional = tunnelToCopy.IsConditional;
             IsIndexing = tunnelToCopy.IsIndexing;
         }
 
@@ -20,6 +25,19 @@ namespace NationalInstruments.Dfir
 
         /// <summary>Whether the tunnel indexes (one array element per iteration in, an array built out).</summary>
         public bool IsIndexing { get; set; }
+
+        /// <summary>Whether the tunnel indexes an array (one element per iteration).</summary>
+        public bool IsAutoIndexed { get; set; }
+
+        /// <summary>Whether an output tunnel concatenates the arrays of the iterations.</summary>
+        public bool IsConcatenating { get; set; }
+
+        /// <summary>Whether an output tunnel has a condition terminal choosing the iterations it keeps.</summary>
+        public bool IsConditional { get; set; }
+
+        public int OuterTerminalsCount => OuterTerminals.Count();
+
+        public int InnerTerminalsPerDiagramCount => ParentStructure.Diagrams.Count == 0 ? 0 : InnerTerminals.Count() / ParentStructure.Diagrams.Count;
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitTunnel(this);
 

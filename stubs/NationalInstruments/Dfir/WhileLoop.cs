@@ -1,4 +1,6 @@
 // Stand-in for the host framework's DFIR WhileLoop: a loop that runs until its condition says stop.
+using System.Threading.Tasks;
+
 namespace NationalInstruments.Dfir
 {
     public class WhileLoop : Loop
@@ -15,9 +17,6 @@ namespace NationalInstruments.Dfir
 
         public static WhileLoop Create(Diagram parentDiagram) => new WhileLoop(parentDiagram);
 
-        /// <summary>The stop condition, or null when the loop has none.</summary>
-        public LoopCondition LoopCondition { get; internal set; }
-
         public LoopCondition CreateLoopCondition(LoopConditionType mode)
         {
             LoopCondition = new LoopCondition(this, mode);
@@ -32,6 +31,10 @@ namespace NationalInstruments.Dfir
             }
             base.ReleaseChild(child);
         }
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitWhileLoop(this);
+
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitWhileLoopAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {

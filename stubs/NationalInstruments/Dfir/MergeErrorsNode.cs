@@ -1,0 +1,33 @@
+// Stand-in for the host framework's MergeErrorsNode: gives the first error among its error inputs.
+using System.Collections.Generic;
+
+namespace NationalInstruments.Dfir
+{
+    public class MergeErrorsNode : Node
+    {
+        private MergeErrorsNode(Diagram parentDiagram, int count)
+            : base(parentDiagram)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                CreateTerminal(Direction.Input, "error in " + i);
+            }
+            CreateTerminal(Direction.Output, "error out");
+        }
+
+        private MergeErrorsNode(Diagram newParentDiagram, MergeErrorsNode nodeToCopy, NodeCopyInfo copyInfo)
+            : base(newParentDiagram, nodeToCopy, copyInfo)
+        {
+        }
+
+        /// <summary>Makes the node with <paramref name="count"/> error inputs.</summary>
+        public static MergeErrorsNode Create(Diagram parentDiagram, int count) => new MergeErrorsNode(parentDiagram, count);
+
+        /// <summary>The error inputs, in order.</summary>
+        public IEnumerable<Terminal> ErrorInChunks => InputTerminals;
+
+        public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitMergeErrorsNode(this);
+
+        protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new MergeErrorsNode((Diagram)newParentNode, this, copyInfo);
+    }
+}
