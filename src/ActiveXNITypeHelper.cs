@@ -210,7 +210,7 @@ namespace NationalInstruments.NativeTarget
         /// </summary>
         /// <param name="activeXType">The Nitype to check.</param>
         /// <returns>True if the type is marked as an enum</returns>
-        public static bool HasEnumTypeAttribute(NIType activeXType)
+        public static bool HasEnumTypeAttribute(this NIType activeXType)
         {
             // An absent attribute means the type is not an enum. A present one returns its stored
             // value.

@@ -5285,7 +5285,11 @@ namespace NationalInstruments.NativeTarget.Compiler
             }
 
             WiresOutput.Append("]");
+            // AppendDownstreamNodes writes to VIOutput; the wire's ordering info belongs in WiresOutput.
+            var nodesOutput = VIOutput;
+            VIOutput = WiresOutput;
             AppendDownstreamNodes(wire);
+            VIOutput = nodesOutput;
             WiresOutput.Append(ObjectEnd);
         }
 

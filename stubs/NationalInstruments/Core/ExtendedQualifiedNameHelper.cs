@@ -10,6 +10,20 @@ namespace NationalInstruments.Core
     /// </summary>
     public static class ExtendedQualifiedNameHelper
     {
+        /// <summary>The name relative to the target <paramref name="targetName"/> (the target's qualified name taken off the front).</summary>
+        public static Linking.ExtendedQualifiedName EditorNameToRuntimeName(this Linking.ExtendedQualifiedName editorName, QualifiedName targetName)
+        {
+            var identifiers = editorName.Name.Identifiers;
+            var target = targetName ?? QualifiedName.Empty;
+            bool underTarget = !target.IsEmpty && identifiers.Count > target.Identifiers.Count && identifiers.Take(target.Identifiers.Count).SequenceEqual(target.Identifiers);
+            var name = underTarget ? new QualifiedName(identifiers.Skip(target.Identifiers.Count)) : editorName.Name;
+            return Linking.ExtendedQualifiedName.CreateDefinitionName(name, editorName.ComponentName);
+        }
+
+        /// <summary>The runtime name as the engine reads it: "component::name", or "name" outside a component.</summary>
+        public static string DfirRootNameToRuntimeString(this Linking.ExtendedQualifiedName runtimeName) =>
+            string.IsNullOrEmpty(runtimeName.ComponentName) ? runtimeName.Name.ToString() : runtimeName.ComponentName + ComponentSeparator + runtimeName.Name;
+
         /// <summary>Separates the component name from the rest of a runtime name.</summary>
         public const string ComponentSeparator = "::";
 

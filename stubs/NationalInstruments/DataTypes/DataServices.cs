@@ -38,6 +38,33 @@ namespace NationalInstruments.DataTypes
         private static int FirstSize(NIType type) => type.Data.FixedSizes[0];
 
         /// <summary>
+        /// Throws <see cref="ArgumentException"/> when <paramref name="value"/> is not a value of
+        /// <paramref name="type"/>: null only for types without a default value, a bool for Booleans, a
+        /// string for strings and paths, a number for numerics, a cluster for clusters, an array for arrays.
+        /// </summary>
+        public static void VerifyValueForNIType(object value, NIType type)
+        {
+            var dataType = type.IsTypedef() || type.IsEnumeration() ? type.GetDataType() : type;
+            bool fits;
+            switch (dataType.Kind)
+            {
+                case NITypeKind.Boolean: fits = value is bool; break;
+                case NITypeKind.String:
+                case NITypeKind.Path: fits = value is string; break;
+                case NITypeKind.Cluster: fits = value is ICluster; break;
+                case NITypeKind.Array: fits = value is Array; break;
+                case NITypeKind.Timestamp: fits = value is DateTime || value is Core.PrecisionDateTime; break;
+                default:
+                    fits = dataType.IsNumeric() ? value is Number || (value is IConvertible && !(value is string) && !(value is bool)) : value != null || CreateDefaultValue(type) == null;
+                    break;
+            }
+            if (!fits)
+            {
+                throw new ArgumentException(string.Format("The value {0} is not a value of {1}.", value ?? "null", type));
+            }
+        }
+
+        /// <summary>
         /// Converts a value to the CLR form of <paramref name="type"/>: integers and floating point to
         /// their CLR type, fixed-point to a <see cref="Number"/> rounded to the type's step and kept in its range.
         /// </summary>

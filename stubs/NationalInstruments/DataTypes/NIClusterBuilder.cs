@@ -1,20 +1,22 @@
 // Stand-in for the host framework's NIClusterBuilder: defines a cluster field by field.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace NationalInstruments.DataTypes
 {
     public class NIClusterBuilder : NITypeBuilder
     {
-        private readonly List<NIType> _fields = new List<NIType>();
+        /// <summary>The fields, in order; changing one changes the type made.</summary>
+        public List<NIFieldBuilder> FieldBuilders { get; } = new List<NIFieldBuilder>();
 
         /// <summary>Adds a field of the given type and name, in order.</summary>
         public NIClusterBuilder DefineField(NIType type, string name)
         {
-            _fields.Add(NITypeExtensions.MakeField(type, name));
+            FieldBuilders.Add(new NIFieldBuilder(type, name));
             return this;
         }
 
         public override NIType CreateType() =>
-            new NIType(new NITypeData { Kind = NITypeKind.Cluster, Children = _fields.ToArray() });
+            new NIType(new NITypeData { Kind = NITypeKind.Cluster, Children = FieldBuilders.Select(f => NITypeExtensions.MakeField(f.DataType, f.Name)).ToArray() });
     }
 }

@@ -18,6 +18,9 @@ namespace NationalInstruments.DataTypes
         /// <summary>Whether the function is static (not a member called on an instance).</summary>
         public bool IsStatic { get; set; }
 
+        /// <summary>The builder of the class the function belongs to, or null.</summary>
+        public NITypeBuilder DeclaringTypeBuilder { get; set; }
+
         /// <summary>True when a parameter takes a class, so calls dispatch on the object passed.</summary>
         public bool IsDynamicDispatchMethod() => _parameters.Any(p => p.DataType.IsClass());
 
@@ -37,6 +40,10 @@ namespace NationalInstruments.DataTypes
                 Name = Name,
                 Children = _parameters.Select(p => p.CreateType()).ToArray(),
             }));
+            if (DeclaringTypeBuilder != null)
+            {
+                type = type.WithAttribute(NITypeQueryExtensions.DeclaringTypeAttributeName, DeclaringTypeBuilder.CreateType());
+            }
             return IsStatic ? type.WithAttribute("IsStatic", true) : type;
         }
     }

@@ -37,7 +37,7 @@ namespace NationalInstruments.DataTypes
             (type.IsTypedef() || type.IsClass()) && type.GetName() != null ? Core.QualifiedName.Parse(type.GetName()) : null;
 
         /// <summary>The component that defines a typedef or class; "" when the type does not say.</summary>
-        public static string GetDefiningComponentName(this NIType type) => type.GetAttributeValue("Component") as string ?? string.Empty;
+        public static string GetDefiningComponentName(this NIType type) => type.GetAttributeValue("Component").Value as string ?? string.Empty;
 
         /// <summary>The same type with attribute <paramref name="key"/> set to <paramref name="value"/>.</summary>
         public static NIType WithAttribute(this NIType type, string key, object value) =>
@@ -62,7 +62,11 @@ namespace NationalInstruments.DataTypes
         }
 
         /// <summary>The value of attribute <paramref name="key"/>, or null.</summary>
-        public static object GetAttributeValue(this NIType type, string key) => type.Data.Attributes.FirstOrDefault(a => a.Key == key).Value;
+        public static NIAttribute GetAttributeValue(this NIType type, string key) => new NIAttribute(key, type.Data.Attributes.FirstOrDefault(a => a.Key == key).Value);
+
+        /// <summary>The attribute <paramref name="key"/> of the type, or null when the type has none of that name.</summary>
+        public static NIAttribute? TryGetAttributeValue(this NIType type, string key) =>
+            type.Data.Attributes.Any(a => a.Key == key) ? type.GetAttributeValue(key) : (NIAttribute?)null;
 
         #region Kinds
 
@@ -81,6 +85,7 @@ namespace NationalInstruments.DataTypes
         public static bool IsParameter(this NIType type) => type.Kind == NITypeKind.Parameter;
         public static bool IsFunction(this NIType type) => type.Kind == NITypeKind.Function;
         public static bool IsOccurrence(this NIType type) => type.Kind == NITypeKind.Occurrence;
+        public static bool IsVIRefnum(this NIType type) => type.IsRefnum() && type.GetName() == "VIRefnum";
         public static bool IsTypedef(this NIType type) => type.Data.IsTypedef;
         public static bool IsIntPtr(this NIType type) => type.Kind == NITypeKind.IntPtr;
         public static bool IsUIntPtr(this NIType type) => type.Kind == NITypeKind.UIntPtr;
@@ -138,8 +143,8 @@ namespace NationalInstruments.DataTypes
         public static IEnumerable<NIType> GetFields(this NIType type) =>
             type.IsCluster() || type.IsClass() ? type.Data.Children : Enumerable.Empty<NIType>();
 
-        public static IEnumerable<NIType> GetParameters(this NIType type) =>
-            type.IsFunction() ? type.Data.Children : Enumerable.Empty<NIType>();
+        public static IList<NIType> GetParameters(this NIType type) =>
+            type.IsFunction() ? type.Data.Children : new NIType[0];
 
         public static NIParameterPassingRule GetInputParameterPassingRule(this NIType type) => type.Data.InputRule;
 

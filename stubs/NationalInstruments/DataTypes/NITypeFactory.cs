@@ -22,6 +22,10 @@ namespace NationalInstruments.DataTypes
         /// <summary>Starts a cluster; add fields with DefineField, then CreateType.</summary>
         public NIClusterBuilder DefineCluster() => new NIClusterBuilder();
 
+        /// <summary>A builder of a reference (by-reference) class of the given name.</summary>
+        public NIAttributedBaseBuilder DefineReferenceClass(string name) =>
+            new NIAttributedBaseBuilder(new NIType(new NITypeData { Kind = NITypeKind.Class, Name = name }).WithAttribute("NI.ReferenceClass", true));
+
         /// <summary>Starts a function (method signature) of the given name.</summary>
         public NIFunctionBuilder DefineFunction(string name) => new NIFunctionBuilder(name);
 

@@ -12,6 +12,9 @@ namespace NationalInstruments.DataTypes
         private readonly string _unreserveCallback;
         private readonly string _abortCallback;
         private readonly bool _specifyPathOnDiagram;
+        private readonly CallingConvention _callingConvention;
+        private readonly NativeMethodErrorCheckingLevel _errorCheckingLevel;
+        private readonly NativeMethodStringEncoding _stringEncoding;
 
         public NativeMethodTypeBuilder(string libraryPath, string functionName, CallingConvention callingConvention)
             : this(libraryPath, functionName, callingConvention, false, NativeMethodThreadingRestriction.AnyThread,
@@ -30,6 +33,9 @@ namespace NationalInstruments.DataTypes
             _reserveCallback = reserveCallback;
             _unreserveCallback = unreserveCallback;
             _abortCallback = abortCallback;
+            _callingConvention = callingConvention;
+            _errorCheckingLevel = errorCheckingLevel;
+            _stringEncoding = stringEncoding;
         }
 
         /// <summary>Adds an input parameter.</summary>
@@ -44,6 +50,9 @@ namespace NationalInstruments.DataTypes
             .WithAttribute("ThreadingRestriction", _threading)
             .WithAttribute("ReserveCallback", _reserveCallback)
             .WithAttribute("UnreserveCallback", _unreserveCallback)
-            .WithAttribute("AbortCallback", _abortCallback);
+            .WithAttribute("AbortCallback", _abortCallback)
+            .WithAttribute("CallingConvention", _callingConvention)
+            .WithAttribute("ErrorCheckingLevel", _errorCheckingLevel)
+            .WithAttribute("StringEncoding", _stringEncoding);
     }
 }

@@ -31,6 +31,18 @@ namespace NationalInstruments.DataTypes
         public static readonly NIType Timestamp = Make(NITypeKind.Timestamp);
         public static readonly NIType Variant = Make(NITypeKind.Variant);
         public static readonly NIType Occurrence = Make(NITypeKind.Occurrence);
+
+        /// <summary>The digital table: transitions and data.</summary>
+        public static readonly NIType DigitalTable = Factory.DefineCluster()
+            .DefineField(UInt32.MakeArray(1), "transitions").DefineField(UInt8.MakeArray(2), "data")
+            .CreateType().MakeTypedef("DigitalTable");
+
+        /// <summary>The attribute naming the provider of the keywords of a type.</summary>
+        public const string TypeKeywordProviderAttributeName = "NI.TypeKeywordProvider";
+
+        /// <summary>Names the provider of the type's keywords on the type being built.</summary>
+        public static void AddTypeKeywordProviderAttribute(NITypeBuilder builder, string provider) =>
+            builder.AddAttribute(TypeKeywordProviderAttributeName, provider, true);
         public static readonly NIType StringArray1D = String.MakeArray(1);
         public static readonly NIType VariantArray1D = Variant.MakeArray(1);
 

@@ -11,5 +11,8 @@ namespace NationalInstruments.Dfir
         }
 
         public TargetCompiler TargetCompiler { get; }
+
+        /// <summary>The editor name of what is built.</summary>
+        public Linking.ExtendedQualifiedName OutputName { get; set; }
     }
 }

@@ -9,6 +9,7 @@ namespace NationalInstruments.Dfir
     public class DataItem
     {
         private readonly List<DataAccessor> _accessors = new List<DataAccessor>();
+        private string _connectorPaneName;
 
         private DataItem(DfirRoot root, string name, NIType dataType, int connectorPaneIndex, DataItemConnectorPaneConfiguration configuration)
         {
@@ -39,6 +40,28 @@ namespace NationalInstruments.Dfir
         public bool AdaptToDiagramType { get; set; }
 
         public bool IsOutput => ConnectorPaneConfiguration == DataItemConnectorPaneConfiguration.Indicator;
+
+        /// <summary>The name of the item's connector pane terminal (its own name unless set).</summary>
+        public string ConnectorPaneName
+        {
+            get { return _connectorPaneName ?? Name; }
+            set { _connectorPaneName = value; }
+        }
+
+        /// <summary>How a caller passes the item in (for controls on the connector pane).</summary>
+        public NIParameterPassingRule ConnectorPaneInputPassingRule { get; set; } = NIParameterPassingRule.Optional;
+
+        /// <summary>How a caller gets the item out (for indicators on the connector pane).</summary>
+        public NIParameterPassingRule ConnectorPaneOutputPassingRule { get; set; } = NIParameterPassingRule.Optional;
+
+        /// <summary>The number of values the item buffers (1 when it holds just one).</summary>
+        public int BufferSize { get; set; } = 1;
+
+        /// <summary>Whether a Boolean control returns to its default after it is read.</summary>
+        public bool IsLatched { get; set; }
+
+        /// <summary>The item's default value, or null for the type's default.</summary>
+        public object DefaultValue { get; set; }
 
         public IEnumerable<DataAccessor> DataAccessors => _accessors.Where(a => a.ParentNode != null && a.DfirRoot == DfirRoot).ToList();
 

@@ -55,6 +55,23 @@ namespace NationalInstruments.Dfir
 
         public NIType GetDeclaringType() => DeclaringType;
 
+        /// <summary>How the VI may be called while it runs.</summary>
+        public Reentrancy Reentrancy { get; set; }
+
+        /// <summary>The folder relative library paths of native calls are taken from, or null.</summary>
+        public string LibraryRootPath { get; set; }
+
+        /// <summary>Which outputs may reuse which inputs' data, or null.</summary>
+        public ThrallMap ThrallMap { get; set; }
+
+        public ThrallMap GetThrallMap() => ThrallMap;
+
+        /// <summary>The height of the connector pane pattern (from <see cref="MethodType"/>).</summary>
+        public int GetConnectorPaneHeight() => MethodType.GetConnectorPaneHeight();
+
+        /// <summary>The width of the connector pane pattern (from <see cref="MethodType"/>).</summary>
+        public int GetConnectorPaneWidth() => MethodType.GetConnectorPaneWidth();
+
         /// <summary>The type of the root as a callable method (its connector pane).</summary>
         public NIType MethodType { get; set; }
 

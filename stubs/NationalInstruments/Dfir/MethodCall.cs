@@ -144,7 +144,7 @@ namespace NationalInstruments.Dfir
         }
 
         /// <summary>Whether <paramref name="methodType"/> is a method of a .NET class.</summary>
-        public static bool IsDotNetMethodTypeHack(NIType methodType) => methodType.GetAttributeValue("DotNetMethod") is bool isDotNet && isDotNet;
+        public static bool IsDotNetMethodTypeHack(NIType methodType) => methodType.GetAttributeValue("DotNetMethod").Value is bool isDotNet && isDotNet;
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitMethodCall(this);
 

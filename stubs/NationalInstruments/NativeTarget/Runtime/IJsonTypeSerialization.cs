@@ -12,6 +12,9 @@ namespace NationalInstruments.NativeTarget.Runtime
         /// <summary>As above; <paramref name="includeTypedefNames"/> false leaves typedef names out.</summary>
         string BasicTypeFromNIType(NIType type, bool includeTypedefNames, IJsonSourceBasedTypeInfo typeInfo);
 
+        /// <summary>The type text of a native call's parameter (of its data type) or of a bare return type.</summary>
+        string BasicTypeFromIParameterInfo(NIType parameterInfo, IJsonSourceBasedTypeInfo typeInfo);
+
         /// <summary>The type that type text describes.</summary>
         NIType NITypeFromTypeText(string typeText);
     }

@@ -29,35 +29,13 @@ namespace NationalInstruments.NativeTarget.Runtime
             return Quote(text.ToString());
         }
 
+        public string BasicTypeFromIParameterInfo(NIType parameterInfo, IJsonSourceBasedTypeInfo typeInfo) =>
+            BasicTypeFromNIType(parameterInfo.IsParameter() ? parameterInfo.GetDataType() : parameterInfo, typeInfo);
+
         public NIType NITypeFromTypeText(string typeText) => Read((Dictionary<string, object>)EngineJson.Parse(typeText));
 
         /// <summary>Quotes and escapes text as a JSON string literal.</summary>
-        public static string Quote(string text)
-        {
-            var builder = new StringBuilder("\"");
-            foreach (char c in text)
-            {
-                switch (c)
-                {
-                    case '"': builder.Append("\\\""); break;
-                    case '\\': builder.Append("\\\\"); break;
-                    case '\n': builder.Append("\\n"); break;
-                    case '\r': builder.Append("\\r"); break;
-                    case '\t': builder.Append("\\t"); break;
-                    default:
-                        if (c < ' ')
-                        {
-                            builder.Append("\\u").Append(((int)c).ToString("x4", CultureInfo.InvariantCulture));
-                        }
-                        else
-                        {
-                            builder.Append(c);
-                        }
-                        break;
-                }
-            }
-            return builder.Append('"').ToString();
-        }
+        public static string Quote(string text) => Core.JsonSerializationHelper.EscapeStringLiteral(text, true);
 
         private static void Write(StringBuilder text, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
         {
