@@ -26,8 +26,8 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
         /// </summary>
         private static DfirRoot BuildGraph(out Constant five, out AddPrimitive add, out WhileLoop loop)
         {
-            var root = DfirRoot.Create(new SpecAndQName(new BuildSpec(null), ExtendedQualifiedName.CreateDefinitionName(new QualifiedName("Main.gvi"), "app")));
-            root.BuildSpec.OutputName = ExtendedQualifiedName.CreateDefinitionName(QualifiedName.Join(Target, new QualifiedName("Main.gvi")), "app");
+            var name = ExtendedQualifiedName.CreateDefinitionName(QualifiedName.Join(Target, new QualifiedName("Main.gvi")), "app");
+            var root = DfirRoot.Create(new SpecAndQName(new BuildSpec(null, "app", null, null, name), name));
             var diagram = root.BlockDiagram;
             var x = DataAccessor.Create(diagram, DataItem.Create(root, "x", PFTypes.Int32, 0, DataItemConnectorPaneConfiguration.Control), Direction.Output);
             var y = DataAccessor.Create(diagram, DataItem.Create(root, "y", PFTypes.Int32, 1, DataItemConnectorPaneConfiguration.Indicator), Direction.Input);

@@ -22,6 +22,8 @@ namespace NationalInstruments.Core
                     case '\n': builder.Append("\\n"); break;
                     case '\r': builder.Append("\\r"); break;
                     case '\t': builder.Append("\\t"); break;
+                    case '\b': builder.Append("\\b"); break;
+                    case '\f': builder.Append("\\f"); break;
                     default:
                         if (c < ' ')
                         {
