@@ -15,9 +15,6 @@ namespace NationalInstruments.DataTypes
         public const string ConstantAttributeName = "NI.Constant";
         public const string GObjectClassName = "GObject";
 
-        /// <summary>The name the user gave the field, parameter, event or function.</summary>
-        public static string GetUserDefinedName(this NIType type) => type.GetName() ?? string.Empty;
-
         /// <summary>The members (fields) of a cluster or class.</summary>
         public static IList<NIType> GetMembers(this NIType type) => type.GetFields().ToList();
 
@@ -43,10 +40,6 @@ namespace NationalInstruments.DataTypes
             }
             return false;
         }
-
-        public static bool IsInputOnlyParameter(this NIType type) => type.IsInputParameter() && !type.IsOutputParameter();
-
-        public static bool IsOutputOnlyParameter(this NIType type) => type.IsOutputParameter() && !type.IsInputParameter();
 
         /// <summary>Whether a native method parameter is passed as a constant (the callee does not change it).</summary>
         public static bool IsConstant(this NIType type) => type.GetAttributeValue(ConstantAttributeName).Value as bool? ?? false;

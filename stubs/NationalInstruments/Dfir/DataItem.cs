@@ -36,29 +36,27 @@ namespace NationalInstruments.Dfir
 
         public DataItemConnectorPaneConfiguration ConnectorPaneConfiguration { get; set; }
 
-        /// <summary>Whether the item takes the type of what is wired to it on the diagram.</summary>
-        public bool AdaptToDiagramType { get; set; }
-
-        public bool IsOutput => ConnectorPaneConfiguration == DataItemConnectorPaneConfiguration.Indicator;
-
-        /// <summary>The name of the item's connector pane terminal (its own name unless set).</summary>
+        /// <summary>The position name of the item on the connector pane (its own name unless set).</summary>
         public string ConnectorPaneName
         {
             get { return _connectorPaneName ?? Name; }
             set { _connectorPaneName = value; }
         }
 
-        /// <summary>How a caller passes the item in (for controls on the connector pane).</summary>
         public NIParameterPassingRule ConnectorPaneInputPassingRule { get; set; } = NIParameterPassingRule.Optional;
 
-        /// <summary>How a caller gets the item out (for indicators on the connector pane).</summary>
         public NIParameterPassingRule ConnectorPaneOutputPassingRule { get; set; } = NIParameterPassingRule.Optional;
 
-        /// <summary>The number of values the item buffers (1 when it holds just one).</summary>
-        public int BufferSize { get; set; } = 1;
+        /// <summary>The number of values kept for a buffered item (0 when not buffered).</summary>
+        public int BufferSize { get; set; }
 
-        /// <summary>Whether a Boolean control returns to its default after it is read.</summary>
+        /// <summary>Whether a Boolean control latches (returns to its default once read).</summary>
         public bool IsLatched { get; set; }
+
+        /// <summary>Whether the item takes the type of what is wired to it on the diagram.</summary>
+        public bool AdaptToDiagramType { get; set; }
+
+        public bool IsOutput => ConnectorPaneConfiguration == DataItemConnectorPaneConfiguration.Indicator;
 
         /// <summary>The item's default value, or null for the type's default.</summary>
         public object DefaultValue { get; set; }

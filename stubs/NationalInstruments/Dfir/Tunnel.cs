@@ -18,21 +18,17 @@ namespace NationalInstruments.Dfir
             IsAutoIndexed = tunnelToCopy.IsAutoIndexed;
             IsConcatenating = tunnelToCopy.IsConcatenating;
             IsConditional = tunnelToCopy.IsConditional;
-            IsIndexing = tunnelToCopy.IsIndexing;
         }
 
         public static Tunnel Create(Structure parent, Direction direction) => new Tunnel(parent, direction);
 
         /// <summary>Whether the tunnel indexes (one array element per iteration in, an array built out).</summary>
-        public bool IsIndexing { get; set; }
-
-        /// <summary>Whether the tunnel indexes an array (one element per iteration).</summary>
         public bool IsAutoIndexed { get; set; }
 
-        /// <summary>Whether an output tunnel concatenates the arrays of the iterations.</summary>
+        /// <summary>Whether an output tunnel concatenates the arrays of all iterations.</summary>
         public bool IsConcatenating { get; set; }
 
-        /// <summary>Whether an output tunnel has a condition terminal choosing the iterations it keeps.</summary>
+        /// <summary>Whether an output tunnel takes a value only on iterations its condition allows.</summary>
         public bool IsConditional { get; set; }
 
         public int OuterTerminalsCount => OuterTerminals.Count();
