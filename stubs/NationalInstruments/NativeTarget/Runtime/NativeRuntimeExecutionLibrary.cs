@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NationalInstruments.DataTypes;
 
 namespace NationalInstruments.NativeTarget.Runtime
 {
@@ -26,6 +27,22 @@ namespace NationalInstruments.NativeTarget.Runtime
         {
             return NativeInstance.Engine.GetClones(runtimeName, context).Select(c => new CloneVIInfo(c.Key, c.Value)).ToList();
         }
+
+        /// <summary>The engine type description of <paramref name="type"/>.</summary>
+        public NativeDataType CreateNativeDataTypeFromNIType(NIType type, IJsonTypeSerialization serializer) =>
+            NativeDataType.FromNIType(type, serializer, this);
+
+        /// <summary>A type description read back from its flat form.</summary>
+        public NativeDataType UnflattenNativeDataType(NativeLVContext context, byte[] flattenedType) =>
+            NativeExecutionLibraryRestricted.UnflattenNativeDataType(context, flattenedType);
+
+        /// <summary>A new data buffer of the type holding its default value.</summary>
+        public IntPtr AllocateTdrDataBuffer(NativeDataType type, bool initializeToDefault) =>
+            NativeExecutionLibraryRestricted.AllocateTdrDataBuffer(type, initializeToDefault);
+
+        /// <summary>Reads flat data (from <paramref name="offset"/>) into a data buffer of the type.</summary>
+        public void UnflattenDataToTdrDataPointer(byte[] data, int length, int offset, NativeDataType type, IntPtr buffer) =>
+            NativeExecutionLibraryRestricted.UnflattenDataToTdrDataPointer(data, length, offset, type, buffer);
 
         /// <summary>Releases a type description the engine handed out.</summary>
         public void DeleteNativeType(TdrPointer type)
