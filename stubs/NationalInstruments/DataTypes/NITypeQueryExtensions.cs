@@ -25,9 +25,6 @@ namespace NationalInstruments.DataTypes
 
         public static bool IsDigitalWaveform(this NIType type) => type.IsWaveform() && type.GetName().Contains("Digital");
 
-        /// <summary>A class defined by the user (not a refnum class of the host).</summary>
-        public static bool IsUserDefinedClass(this NIType type) => type.IsClass() && !type.IsRefnum();
-
         /// <summary>Whether the class is the GObject class or derives from it.</summary>
         public static bool IsOrDerivesFromGObject(this NIType type)
         {
