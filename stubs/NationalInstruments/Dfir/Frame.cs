@@ -1,4 +1,5 @@
 // Stand-in for the host framework's DFIR Frame: a structure with one diagram, optionally holding the code
+using System.Threading.Tasks;
 // of a VI procedure other than its run (reserve, unreserve, abort).
 namespace NationalInstruments.Dfir
 {
@@ -23,7 +24,7 @@ namespace NationalInstruments.Dfir
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitFrame(this);
 
-        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitFrameAsync(this);
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitFrameAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
