@@ -117,7 +117,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 }
                 foreach (var vi in _vis.Values.Where(v => v.Context == context).ToList())
                 {
-                    _vis.Remove(vi.Reference);
+                    Forget(vi.Reference);
                 }
             }
             return MgErr.NoError;
@@ -178,8 +178,17 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         {
             lock (_lock)
             {
-                _vis.Remove(reference);
+                Forget(reference);
             }
+        }
+
+        /// <summary>Drops a VI and everything the engine keeps for it (call under the lock).</summary>
+        private void Forget(VIReference reference)
+        {
+            _vis.Remove(reference);
+            _debugInfo.Remove(reference);
+            _recordings.Remove(reference);
+            _simulationIds.Remove(reference);
         }
 
         public IntPtr NCGGetErrorMessage(VIReference reference) => NewStringHandle(FindVI(reference)?.ErrorMessage);
