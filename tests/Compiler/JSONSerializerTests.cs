@@ -126,6 +126,20 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
         }
 
         [Fact]
+        public void Serialize_PrimitiveWithAnOverriddenTerminal_WritesItsConcreteModes()
+        {
+            var root = BuildGraph(out var five, out var add, out var loop);
+            add.XPlusYTerminal.Override(PFTypes.Int32, OverflowMode.Default, QuantizationMode.RoundToNegInfinity);
+            using (var serializer = new JSONSerializer(Target))
+            {
+                var vi = Serialize(serializer, root);
+                var primitive = Objects(Objects(vi["D"]).Single()["N"]).First(n => (string)n["t"] == "primitive");
+                Assert.Equal((int)OverflowMode.HardClip, (int)primitive["w"]);
+                Assert.Equal((int)QuantizationMode.RoundToNegInfinity, (int)primitive["W"]);
+            }
+        }
+
+        [Fact]
         public void Serialize_OrderConnections_AreListedOnNodesAndWires_AndTheJsonStaysValid()
         {
             var root = BuildGraph(out var five, out var add, out var loop);

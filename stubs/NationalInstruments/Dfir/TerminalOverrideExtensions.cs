@@ -13,10 +13,15 @@ namespace NationalInstruments.Dfir
         private static SparseAttributeToken<OverrideAttributes> Token(Terminal terminal) =>
             terminal.ParentNode.DfirRoot.GetOrCreateNamedSparseAttributeToken<OverrideAttributes>(OverrideAttributes.DefaultTokenName);
 
-        private static OverrideAttributes Get(Terminal terminal)
+        private static OverrideAttributes? Get(Terminal terminal)
         {
             var root = terminal.ParentNode.DfirRoot;
-            return root != null && root.HasNamedBaseAttributeToken(OverrideAttributes.DefaultTokenName) ? Token(terminal).GetAttribute(terminal) : null;
+            if (root == null || !root.HasNamedBaseAttributeToken(OverrideAttributes.DefaultTokenName))
+            {
+                return null;
+            }
+            var attributes = Token(terminal).GetAttribute(terminal);
+            return attributes.IsOverridden ? attributes : (OverrideAttributes?)null;
         }
 
         public static bool IsOverridden(this Terminal terminal) => Get(terminal)?.IsOverridden ?? false;
@@ -55,7 +60,7 @@ namespace NationalInstruments.Dfir
         {
             if (Get(terminal) != null)
             {
-                Token(terminal).SetAttribute(terminal, null);
+                Token(terminal).SetAttribute(terminal, default(OverrideAttributes));
             }
         }
     }

@@ -66,7 +66,7 @@ namespace NationalInstruments.Dfir.Transforms
                 return NIType.Unset;
             }
             var attributes = root.GetNamedSparseAttributeToken<OverrideAttributes>(OverrideAttributes.DefaultTokenName).GetAttribute(terminal);
-            return attributes != null && attributes.IsOverridden ? attributes.OverrideType : NIType.Unset;
+            return attributes.IsOverridden ? attributes.OverrideType : NIType.Unset;
         }
 
         /// <summary>The type an output gets when nothing fixed it: from the node's kind, else its first input's type.</summary>
