@@ -1,4 +1,6 @@
 // Stand-in for the host framework's DFIR Tunnel: a border node passing one value into or out of a structure.
+using System.Linq;
+
 namespace NationalInstruments.Dfir
 {
     public class Tunnel : BorderNode
@@ -28,6 +30,10 @@ namespace NationalInstruments.Dfir
 
         /// <summary>Whether an output tunnel takes a value only on iterations its condition allows.</summary>
         public bool IsConditional { get; set; }
+
+        public int OuterTerminalsCount => OuterTerminals.Count();
+
+        public int InnerTerminalsPerDiagramCount => ParentStructure.Diagrams.Count == 0 ? 0 : InnerTerminals.Count() / ParentStructure.Diagrams.Count;
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitTunnel(this);
 
