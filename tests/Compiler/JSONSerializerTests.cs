@@ -126,6 +126,40 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
         }
 
         [Fact]
+        public void Serialize_SubVICall_NamesTheCalleeAndItsTerminalsByConnectorPane()
+        {
+            var calleeName = ExtendedQualifiedName.CreateDefinitionName(QualifiedName.Join(Target, new QualifiedName("Callee.gvi")), "lib");
+            var callee = DfirRoot.Create(new SpecAndQName(new BuildSpec(null, "lib", null, null, calleeName), calleeName));
+            DataItem.Create(callee, "a", PFTypes.Int32, 0, DataItemConnectorPaneConfiguration.Control);
+            DataItem.Create(callee, "b", PFTypes.Int32, 1, DataItemConnectorPaneConfiguration.Indicator);
+            var function = PFTypes.Factory.DefineFunction("Callee.gvi");
+            function.DefineParameter(PFTypes.Int32, "a", NIParameterPassingRule.Required, NIParameterPassingRule.NotAllowed);
+            function.DefineParameter(PFTypes.Int32, "b", NIParameterPassingRule.NotAllowed, NIParameterPassingRule.Reference);
+            callee.MethodType = function.CreateType();
+
+            var root = BuildGraph(out var five, out var add, out var loop);
+            var call = MethodCall.Create(root.BlockDiagram, callee);
+            WiringHelpers.WireTogether(add.XPlusYTerminal, call.Terminals[0]);
+            var mapping = new NativeConnectorPaneInfoMapping((name, signature) => System.Threading.Tasks.Task.FromResult<NativeCompileSignature>(null));
+            mapping.UpdateConnectorPaneInfoAsync(calleeName, new ConnectorPaneSettings(7), new uint[] { 1, 2 }, new[] { "a", "b" }, 0).GetAwaiter().GetResult();
+            using (var serializer = new JSONSerializer(Target))
+            {
+                serializer.SerializeAsync(root, mapping, null).GetAwaiter().GetResult();
+                var vi = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(serializer.JsonString.ToString());
+                var subVI = Objects(Objects(vi["D"]).Single()["N"]).Single(n => (string)n["t"] == "subvi");
+
+                Assert.Equal("lib::Callee.gvi", subVI["name"]);
+                Assert.Equal(7, (int)subVI["CF"]);
+                var terminals = Objects(subVI["P"]).ToList();
+                Assert.Equal(call.Terminals.Select(t => t.UniqueId), terminals.Select(t => (int)t["I"]));
+                Assert.Equal(new[] { "a", "b" }, terminals.Select(t => (string)t["N"]));
+                Assert.Equal(new[] { 0, 1 }, terminals.Select(t => (int)t["i"]));
+                // The output passed by reference gets the reference bit on top of its connector pane settings.
+                Assert.Equal(new[] { 1, 2 | 2048 }, terminals.Select(t => (int)t["PT"]));
+            }
+        }
+
+        [Fact]
         public void Serialize_PrimitiveWithAnOverriddenTerminal_WritesItsConcreteModes()
         {
             var root = BuildGraph(out var five, out var add, out var loop);
