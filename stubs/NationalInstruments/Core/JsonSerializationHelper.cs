@@ -43,37 +43,7 @@ namespace NationalInstruments.Core
         public static string MakeStringLiteral(string text) => EscapeStringLiteral(text, true);
 
         /// <summary>The text a JSON string literal (quoted or not) stands for.</summary>
-        public static string UnescapeStringLiteral(string literal)
-        {
-            if (literal.Length >= 2 && literal[0] == '"' && literal[literal.Length - 1] == '"')
-            {
-                literal = literal.Substring(1, literal.Length - 2);
-            }
-            var builder = new StringBuilder();
-            for (int i = 0; i < literal.Length; i++)
-            {
-                char c = literal[i];
-                if (c != '\\' || i + 1 == literal.Length)
-                {
-                    builder.Append(c);
-                    continue;
-                }
-                char e = literal[++i];
-                switch (e)
-                {
-                    case 'n': builder.Append('\n'); break;
-                    case 'r': builder.Append('\r'); break;
-                    case 't': builder.Append('\t'); break;
-                    case 'b': builder.Append('\b'); break;
-                    case 'f': builder.Append('\f'); break;
-                    case 'u':
-                        builder.Append((char)int.Parse(literal.Substring(i + 1, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture));
-                        i += 4;
-                        break;
-                    default: builder.Append(e); break;
-                }
-            }
-            return builder.ToString();
-        }
+        public static string UnescapeStringLiteral(string literal) =>
+            StringUtilities.UnescapeJsonQuotedStringWithBackslashes(literal.Length >= 2 && literal[0] == '"' && literal[literal.Length - 1] == '"' ? literal : "\"" + literal + "\"");
     }
 }
