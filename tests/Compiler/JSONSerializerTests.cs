@@ -160,6 +160,40 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
         }
 
         [Fact]
+        public void Serialize_PairedNodes_AreWrittenOnce_AndCaseRangesInOrder()
+        {
+            var root = BuildGraph(out var five, out var add, out var loop);
+            var diagram = root.BlockDiagram;
+            var forLoop = ForLoop.Create(diagram);
+            var count = LoopMax.Create(forLoop);
+            var shiftRegister = RightShiftRegister.Create(forLoop);
+            var feedback = FeedbackInputNode.Create(forLoop.Diagram, InitStyle.Feedback);
+            feedback.InitBorderNode = FeedbackInitNode.Create(forLoop);
+            var caseStructure = CaseStructure.Create(diagram, 2);
+            caseStructure.Selector.AddRange(new CaseRange(7), 1);
+            caseStructure.Selector.AddRange(new CaseRange(1, 3), 0);
+            WiringHelpers.WireTogether(five.OutputTerminal, count.GetOuterTerminal(0));
+            using (var serializer = new JSONSerializer(Target))
+            {
+                var nodes = Objects(Objects(Serialize(serializer, root)["D"]).Single()["N"]).ToList();
+
+                // One object per shift register holding both ends, and the loop's feedback index shared with its feedback node.
+                var loopJson = nodes.Single(n => (string)n["t"] == "for");
+                Assert.Equal(new[] { "max", "shft" }, Objects(loopJson["B"]).Select(b => (string)b["t"]));
+                var register = Objects(loopJson["B"]).Single(b => (string)b["t"] == "shft");
+                var left = (Dictionary<string, object>)register["l"];
+                Assert.Equal(shiftRegister.AssociatedLeftShiftRegister.Terminals.Select(t => t.UniqueId), TerminalIds(left, "i").Concat(TerminalIds(left, "o")));
+                var feedbackJson = Objects(Objects(loopJson["D"]).Single()["N"]).Single();
+                Assert.Equal("feedback", feedbackJson["t"]);
+                Assert.Equal((int)loopJson["x"], (int)feedbackJson["x"]);
+
+                var caseJson = nodes.Single(n => (string)n["t"] == "case");
+                var selector = Objects(caseJson["B"]).Single(b => (string)b["t"] == "sel");
+                Assert.Equal(new[] { "1..3", "7" }, Objects(selector["r"]).Select(r => r.Keys.Single()));
+            }
+        }
+
+        [Fact]
         public void Serialize_PrimitiveWithAnOverriddenTerminal_WritesItsConcreteModes()
         {
             var root = BuildGraph(out var five, out var add, out var loop);
