@@ -59,7 +59,7 @@ namespace NationalInstruments.NativeTarget.Compiler
         {
             // The signature is fixed apart from the dfir, since an entry point has no arguments or
             // return value that could change it.
-            return GenerateCompileSignature(targetDfir,
+            return ExportedFunctionCompileHelper.GenerateCompileSignature(targetDfir,
                 argumentsHashCode: 0,
                 entryPointVersion: null,
                 isVoidReturn: true);

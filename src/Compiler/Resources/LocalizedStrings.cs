@@ -51,6 +51,15 @@ namespace NationalInstruments.NativeTarget.Compiler.Resources {
         }
 
         /// <summary>
+        /// Looks up the localized string for NativeTargetCompilerServices_TargetDisplayName.
+        /// </summary>
+        internal static string NativeTargetCompilerServices_TargetDisplayName {
+            get {
+                return ResourceManager.GetString("NativeTargetCompilerServices_TargetDisplayName", resourceCulture);
+            }
+        }
+
+        /// <summary>
         /// Looks up the localized string for ParsableNamespaceFeatureName.
         /// </summary>
         internal static string ParsableNamespaceFeatureName {

@@ -16,6 +16,11 @@ namespace NationalInstruments.Compiler
 
         public ExtendedQualifiedName Name => SpecAndQName.QualifiedName;
 
+        public Dfir.BuildSpec BuildSpec => SpecAndQName.BuildSpec;
+
+        /// <summary>Whether the dependent needs the dependency built and present to run (not only its signature).</summary>
+        public bool RequireRunnable { get; set; }
+
         /// <summary>The type the dependency defines.</summary>
         public NIType Signature { get; }
     }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.Core;
 using NationalInstruments.ExecutionFramework;
+using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 
 namespace NationalInstruments.Compiler
@@ -38,6 +39,29 @@ namespace NationalInstruments.Compiler
 
         /// <summary>The qualified name of the target: the name of its envoy.</summary>
         public QualifiedName GetTargetQualifiedName() => new QualifiedName(AssociatedEnvoy?.Name ?? AssociatedEnvoy?.Keyword ?? string.Empty);
+
+        /// <summary>The deployer of the target named <paramref name="targetIdentity"/>: this target's, the only one here.</summary>
+        public TargetDeployer GetTargetDeployer(string targetIdentity) =>
+            targetIdentity == GetTargetQualifiedName().ToString() || targetIdentity == (Compiler as DelegatingTargetCompiler)?.TargetName.ToString() ? DeployTarget : null;
+
+        /// <summary>Whether the item of that name belongs to a component used by reference.</summary>
+        public bool IsAssociatedWithByReferenceRoot(QualifiedName itemName) =>
+            AssociatedEnvoy != null && AssociatedEnvoy.Resolve(itemName).Any(e => e.GetOwningComponentDefinitionEnvoy()?.IsByReference == true);
+
+        protected virtual void ModelPropertyChanged(Element modelElement, string propertyName, TransactionItem transactionItem)
+        {
+        }
+
+        protected virtual void ComponentAdded(Element owner, Element newComponent, int insertedAtIndex, TransactionItem transactionItem)
+        {
+        }
+
+        protected virtual void ComponentRemoved(Element owner, Element oldComponent, TransactionItem transactionItem)
+        {
+        }
+
+        /// <summary>Returns whether the service stays attached once the element left the model.</summary>
+        protected virtual bool ModelDetached(Element modelElement) => true;
 
         /// <summary>Called when the target's name changes.</summary>
         protected virtual void TargetNameChanged(QualifiedName newTargetName)

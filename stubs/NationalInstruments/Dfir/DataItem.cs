@@ -50,6 +50,9 @@ namespace NationalInstruments.Dfir
 
         public NIParameterPassingRule ConnectorPaneOutputPassingRule { get; set; } = NIParameterPassingRule.Optional;
 
+        /// <summary>What the item is bound to outside the VI.</summary>
+        public System.Collections.Generic.IList<DataItemBindingInfo> BindingInfo { get; } = new System.Collections.Generic.List<DataItemBindingInfo>();
+
         /// <summary>The number of values kept for a buffered item (0 when not buffered).</summary>
         public int BufferSize { get; set; }
 

@@ -33,9 +33,13 @@ namespace NationalInstruments.Linking
         /// <summary>The name of a definition <paramref name="name"/> in component <paramref name="componentName"/>.</summary>
         public static ExtendedQualifiedName CreateDefinitionName(QualifiedName name, string componentName) => new ExtendedQualifiedName(name, componentName);
 
-        public bool Equals(ExtendedQualifiedName other) => other != null && Name.Equals(other.Name) && ComponentName == other.ComponentName;
+        public bool Equals(ExtendedQualifiedName other) => !(other is null) && Name.Equals(other.Name) && ComponentName == other.ComponentName;
 
         public override bool Equals(object obj) => Equals(obj as ExtendedQualifiedName);
+
+        public static bool operator ==(ExtendedQualifiedName left, ExtendedQualifiedName right) => left is null ? right is null : left.Equals(right);
+
+        public static bool operator !=(ExtendedQualifiedName left, ExtendedQualifiedName right) => !(left == right);
 
         public override int GetHashCode() => Name.GetHashCode() ^ ComponentName.GetHashCode();
 

@@ -7,6 +7,7 @@ namespace NationalInstruments.NativeTarget.Runtime
         NoError = 0,
         noErr = 0,
         MgNoErr = 0,
+        NoErr = 0,
         MgArgErr = 1,
         FileNotFound = 7,
         InvalidFile = 8,
@@ -21,5 +22,11 @@ namespace NationalInstruments.NativeTarget.Runtime
         DataIONotFound = 2505,
         DataIONameInUse = 2506,
         DataIOTypeMismatch = 2507,
+
+        // Open VI Reference by name, answered by the target compiler services.
+        TargetCompilerServicesCouldNotFindComponent = 2600,
+        TargetCompilerServicesCouldNotDeployVieComponentRef = 2601,
+        TargetCompilerServicesCouldNotCompileVoiComponentRef = 2602,
+        TargetCompilerServicesCouldNotFindExecutionServiceForVoiComponentRef = 2603,
     }
 }

@@ -20,6 +20,7 @@ namespace NationalInstruments.SourceModel.Envoys
             Project = project;
             Keyword = keyword;
             Parent = parent;
+            parent?._children.Add(this);
         }
 
         public Project Project { get; }
@@ -69,6 +70,68 @@ namespace NationalInstruments.SourceModel.Envoys
                 }
             }
         }
+
+        #region Project tree
+
+        private readonly List<Envoy> _children = new List<Envoy>();
+
+        /// <summary>The items under this one.</summary>
+        public IEnumerable<Envoy> Children => _children;
+
+        /// <summary>Whether the envoy is in a project that is open.</summary>
+        public bool Rooted => Project != null && !Project.IsClosing;
+
+        /// <summary>The kind of model the item's definition is.</summary>
+        public string ModelDefinitionType { get; set; }
+
+        /// <summary>The file the item is stored in.</summary>
+        public string FilePath { get; set; }
+
+        /// <summary>Whether the item is the definition of a component.</summary>
+        public bool IsComponentDefinition { get; set; }
+
+        /// <summary>Whether the component is used by reference (its items are not built into the caller).</summary>
+        public bool IsByReference { get; set; }
+
+        /// <summary>The items a component definition exports.</summary>
+        public ICollection<Envoy> ExportedMembers { get; } = new List<Envoy>();
+
+        public IDisposable AcquireModelReadLock() => Project.AcquireModelReadLock();
+
+        public string GetFilePath() => FilePath;
+
+        /// <summary>The items under this one whose names, one level each, are the identifiers of <paramref name="name"/>.</summary>
+        public IEnumerable<Envoy> LocalResolve(Core.QualifiedName name)
+        {
+            IEnumerable<Envoy> found = new[] { this };
+            foreach (var identifier in name.Identifiers)
+            {
+                found = found.SelectMany(e => e._children).Where(c => c.Name == identifier).ToList();
+            }
+            return found;
+        }
+
+        /// <summary>The items named <paramref name="name"/> under this one or under any item below it.</summary>
+        public IEnumerable<Envoy> Resolve(Core.QualifiedName name) =>
+            LocalResolve(name).Concat(_children.SelectMany(c => c.Resolve(name))).ToList();
+
+        /// <summary>The component definition that owns the item (itself when it is one), or null.</summary>
+        public Envoy GetOwningComponentDefinitionEnvoy()
+        {
+            var envoy = this;
+            while (envoy != null && !envoy.IsComponentDefinition)
+            {
+                envoy = envoy.Parent;
+            }
+            return envoy;
+        }
+
+        /// <summary>The name of the component that owns the item, or null.</summary>
+        public string GetComponentName() => GetOwningComponentDefinitionEnvoy()?.Name;
+
+        public bool IsMemberExportedByComponent(Envoy member) => ExportedMembers.Contains(member);
+
+        #endregion
 
         /// <summary>Detaches every service, as when the item leaves the project.</summary>
         public void DetachServices()

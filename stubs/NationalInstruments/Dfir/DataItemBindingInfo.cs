@@ -1,0 +1,14 @@
+// Stand-in for the host framework's DataItemBindingInfo: a binding of a data item to something outside the VI
+// (a front panel control, a channel), with the moderator that carries its values.
+namespace NationalInstruments.Dfir
+{
+    public class DataItemBindingInfo
+    {
+        public DataItemBindingInfo(IDataItemBindingModerator moderator)
+        {
+            Moderator = moderator;
+        }
+
+        public IDataItemBindingModerator Moderator { get; }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the host framework's TransactionItem: one change within a model transaction.
+namespace NationalInstruments.SourceModel
+{
+    public class TransactionItem
+    {
+    }
+}
