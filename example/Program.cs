@@ -10,7 +10,8 @@ namespace NativeTargetExample
         private const string Usage =
             "usage: mono NativeTargetExample.exe <command> [arguments]\n" +
             "commands:\n" +
-            "  help    print this text";
+            "  help    print this text\n" +
+            DataIOCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -18,6 +19,10 @@ namespace NativeTargetExample
             {
                 Console.WriteLine(Usage);
                 return args.Length == 0 ? 1 : 0;
+            }
+            switch (args[0])
+            {
+                case "dataio": return DataIOCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
