@@ -12,16 +12,16 @@ namespace NationalInstruments.DataTypes
         public static bool IsGObject(this NIType type) => type.IsUnset() || (type.IsClass() && type.GetName() == "GObject");
 
         /// <summary>Whether a plug-in defines the type at the top level (marked "TopLevelPluginType").</summary>
-        public static bool IsTopLevelPluginType(this NIType type) => type.GetAttributeValue("TopLevelPluginType") as bool? ?? false;
+        public static bool IsTopLevelPluginType(this NIType type) => type.GetAttributeValue("TopLevelPluginType").Value as bool? ?? false;
 
         /// <summary>Whether a member function dispatches on its class: it has a class parameter and is not static.</summary>
         public static bool IsDynamicDispatchMethod(this NIType function) =>
             function.IsFunction() && !function.GetIsStatic() && function.GetParameters().Any(p => p.GetDataType().IsClass());
 
         /// <summary>Whether a member function is static (marked "IsStatic").</summary>
-        public static bool GetIsStatic(this NIType function) => function.GetAttributeValue("IsStatic") as bool? ?? false;
+        public static bool GetIsStatic(this NIType function) => function.GetAttributeValue("IsStatic").Value as bool? ?? false;
 
         /// <summary>The names of a class's member functions (its "FunctionNames" attribute).</summary>
-        public static string[] GetFunctionNames(this NIType classType) => classType.GetAttributeValue("FunctionNames") as string[] ?? new string[0];
+        public static string[] GetFunctionNames(this NIType classType) => classType.GetAttributeValue("FunctionNames").Value as string[] ?? new string[0];
     }
 }

@@ -45,7 +45,7 @@ namespace NationalInstruments.DataTypes
             (type.IsTypedef() || type.IsClass()) && type.GetName() != null ? Core.QualifiedName.Parse(type.GetName()) : null;
 
         /// <summary>The component that defines a typedef or class; "" when the type does not say.</summary>
-        public static string GetDefiningComponentName(this NIType type) => type.GetAttributeValue("Component") as string ?? string.Empty;
+        public static string GetDefiningComponentName(this NIType type) => type.GetAttributeValue("Component").Value as string ?? string.Empty;
 
         /// <summary>The same type with attribute <paramref name="key"/> set to <paramref name="value"/>.</summary>
         public static NIType WithAttribute(this NIType type, string key, object value) =>
@@ -70,7 +70,11 @@ namespace NationalInstruments.DataTypes
         }
 
         /// <summary>The value of attribute <paramref name="key"/>, or null.</summary>
-        public static object GetAttributeValue(this NIType type, string key) => type.Data.Attributes.FirstOrDefault(a => a.Key == key).Value;
+        public static NIAttribute GetAttributeValue(this NIType type, string key) => new NIAttribute(key, type.Data.Attributes.FirstOrDefault(a => a.Key == key).Value);
+
+        /// <summary>The attribute <paramref name="key"/> of the type, or null when the type has none of that name.</summary>
+        public static NIAttribute? TryGetAttributeValue(this NIType type, string key) =>
+            type.Data.Attributes.Any(a => a.Key == key) ? type.GetAttributeValue(key) : (NIAttribute?)null;
 
         #region Kinds
 
@@ -152,8 +156,8 @@ namespace NationalInstruments.DataTypes
         public static IEnumerable<NIType> GetFields(this NIType type) =>
             type.IsCluster() || type.IsClass() ? type.Data.Children : Enumerable.Empty<NIType>();
 
-        public static IEnumerable<NIType> GetParameters(this NIType type) =>
-            type.IsFunction() ? type.Data.Children : Enumerable.Empty<NIType>();
+        public static IList<NIType> GetParameters(this NIType type) =>
+            type.IsFunction() ? type.Data.Children : new NIType[0];
 
         /// <summary>The name a user gave the field, parameter or type.</summary>
         public static string GetUserDefinedName(this NIType type) => type.GetName();
@@ -186,7 +190,7 @@ namespace NationalInstruments.DataTypes
 
         /// <summary>Whether values of the type are copied (everything but refnums and reference classes).</summary>
         public static bool IsValueType(this NIType type) =>
-            !type.IsRefnum() && !type.IsUnset() && !type.IsVoid() && !(type.GetAttributeValue("ReferenceClass") as bool? ?? false);
+            !type.IsRefnum() && !type.IsUnset() && !type.IsVoid() && !(type.GetAttributeValue("ReferenceClass").Value as bool? ?? false);
 
         /// <summary>A cluster holding the fields of a class, in order.</summary>
         public static NIType CreateClusterFromClassFields(this NIType type) =>

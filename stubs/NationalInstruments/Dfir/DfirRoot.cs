@@ -6,6 +6,7 @@ using System.Linq;
 using NationalInstruments.Compiler;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Linking;
+using System.Threading.Tasks;
 
 namespace NationalInstruments.Dfir
 {
@@ -53,6 +54,20 @@ namespace NationalInstruments.Dfir
         public NIType DeclaringType { get; set; }
 
         public NIType GetDeclaringType() => DeclaringType;
+
+        /// <summary>The folder relative library paths of native calls are taken from, or null.</summary>
+        public string LibraryRootPath { get; set; }
+
+        /// <summary>Which outputs may reuse which inputs' data, or null.</summary>
+        public ThrallMap ThrallMap { get; set; }
+
+        public ThrallMap GetThrallMap() => ThrallMap;
+
+        /// <summary>The height of the connector pane pattern (from <see cref="MethodType"/>).</summary>
+        public int GetConnectorPaneHeight() => MethodType.GetConnectorPaneHeight();
+
+        /// <summary>The width of the connector pane pattern (from <see cref="MethodType"/>).</summary>
+        public int GetConnectorPaneWidth() => MethodType.GetConnectorPaneWidth();
 
         /// <summary>The type of the root as a callable method (its connector pane).</summary>
         public NIType MethodType { get; set; }
@@ -156,7 +171,7 @@ namespace NationalInstruments.Dfir
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDfirRoot(this);
 
-        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDfirRootAsync(this);
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDfirRootAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) =>
             throw new NotSupportedException("A DfirRoot is not copied into another node.");

@@ -16,6 +16,8 @@ namespace NationalInstruments.Dfir
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
             InitStyle = nodeToCopy.InitStyle;
+            Delay = nodeToCopy.Delay;
+            InitBorderNode = (FeedbackInitNode)copyInfo.GetMappingFor(nodeToCopy.InitBorderNode);
             OutputNode = (FeedbackOutputNode)copyInfo.GetMappingFor(nodeToCopy.OutputNode) ?? (FeedbackOutputNode)nodeToCopy.OutputNode.Copy(newParentDiagram, copyInfo);
         }
 
@@ -25,6 +27,18 @@ namespace NationalInstruments.Dfir
         public InitStyle InitStyle { get; set; }
 
         public FeedbackOutputNode OutputNode { get; }
+
+        /// <summary>The number of runs a value takes from input to output.</summary>
+        public int Delay { get; set; } = 1;
+
+        /// <summary>The loop border node that initializes this feedback node (with <see cref="InitStyle.Feedback"/>), or null.</summary>
+        public FeedbackInitNode InitBorderNode { get; set; }
+
+        /// <summary>The enable input, or null when the node has none.</summary>
+        public Terminal EnableTerminal => GetInputTerminalByName("enable");
+
+        /// <summary>Adds the enable input.</summary>
+        public Terminal CreateEnableTerminal() => CreateTerminal(Direction.Input, DataTypes.PFTypes.Boolean, "enable");
 
         public Terminal InputTerminal => Terminals[0];
 

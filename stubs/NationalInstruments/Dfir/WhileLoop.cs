@@ -1,4 +1,6 @@
 // Stand-in for the host framework's DFIR WhileLoop: a loop that runs until its condition says stop.
+using System.Threading.Tasks;
+
 namespace NationalInstruments.Dfir
 {
     public class WhileLoop : Loop
@@ -14,9 +16,6 @@ namespace NationalInstruments.Dfir
         }
 
         public static WhileLoop Create(Diagram parentDiagram) => new WhileLoop(parentDiagram);
-
-        /// <summary>The stop condition, or null when the loop has none.</summary>
-        public LoopCondition LoopCondition { get; internal set; }
 
         public LoopCondition CreateLoopCondition(LoopConditionType mode)
         {
@@ -35,7 +34,7 @@ namespace NationalInstruments.Dfir
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitWhileLoop(this);
 
-        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitWhileLoopAsync(this);
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitWhileLoopAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {
