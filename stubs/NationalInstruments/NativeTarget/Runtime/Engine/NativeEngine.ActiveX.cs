@@ -51,8 +51,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }
             var entries = found.Select(f => new NativeTypeLibrary
             {
-                LibraryName = NewCoTaskMemString(f.Library.Name),
-                FilePath = NewCoTaskMemString(f.Path),
+                LibraryName = Marshal.StringToCoTaskMemAnsi(f.Library.Name),
+                FilePath = Marshal.StringToCoTaskMemAnsi(f.Path),
                 MajorVersion = f.Library.MajorVersion,
                 MinorVersion = f.Library.MinorVersion,
                 NumberOfClasses = (uint)(f.Library.Interfaces.Count + f.Library.Classes.Count),
@@ -88,9 +88,9 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             var properties = iface.Properties.Select(p => new NativeProperty
             {
                 HelpDescription = NewCoTaskMemStringOrNull(p.Help),
-                DataName = NewCoTaskMemString(p.Name),
-                ShortName = NewCoTaskMemString(p.Name),
-                LongName = NewCoTaskMemString(p.Name),
+                DataName = Marshal.StringToCoTaskMemAnsi(p.Name),
+                ShortName = Marshal.StringToCoTaskMemAnsi(p.Name),
+                LongName = Marshal.StringToCoTaskMemAnsi(p.Name),
                 ReadWritePolicy = (ushort)(p.Access == "read" ? 1 : p.Access == "write" ? 2 : 0),
                 Flags = library.FindEnum(p.Type) != null ? PropertyIsEnum : 0,
                 PropertyTdr = NewAutomationType(library, p.Type),
@@ -102,9 +102,9 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 return new NativeMethod
                 {
                     HelpDescription = NewCoTaskMemStringOrNull(m.Help),
-                    DataName = NewCoTaskMemString(m.Name),
-                    ShortName = NewCoTaskMemString(m.Name),
-                    LongName = NewCoTaskMemString(m.Name),
+                    DataName = Marshal.StringToCoTaskMemAnsi(m.Name),
+                    ShortName = Marshal.StringToCoTaskMemAnsi(m.Name),
+                    LongName = Marshal.StringToCoTaskMemAnsi(m.Name),
                     NumberOfParameters = parameters.Count,
                     Parameters = NewCoTaskMemArray(parameters.Select(p => NewParameter(library, p)).ToList()),
                 };
@@ -122,9 +122,9 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 return new NativeEvent
                 {
                     HelpDescription = NewCoTaskMemStringOrNull(e.Help),
-                    DataName = NewCoTaskMemString(e.Name),
-                    ShortName = NewCoTaskMemString(e.Name),
-                    LongName = NewCoTaskMemString(e.Name),
+                    DataName = Marshal.StringToCoTaskMemAnsi(e.Name),
+                    ShortName = Marshal.StringToCoTaskMemAnsi(e.Name),
+                    LongName = Marshal.StringToCoTaskMemAnsi(e.Name),
                     EventCode = e.EventCode,
                     IsFilterEvent = e.IsFilter ? 1 : 0,
                     NumberOfParameters = parameters.Count,
@@ -245,7 +245,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                     values = _enumValues[key] = NewEnumValues(enumeration);
                 }
             }
-            var names = enumeration.Members.Select(m => NewCoTaskMemString(m.Key)).ToArray();
+            var names = enumeration.Members.Select(m => Marshal.StringToCoTaskMemAnsi(m.Key)).ToArray();
             IntPtr nameArray = Marshal.AllocCoTaskMem(Math.Max(1, names.Length) * IntPtr.Size);
             Marshal.Copy(names, 0, nameArray, names.Length);
             enumInformation = Relayout<NativeEnumInformation, TEnumInformation>(new NativeEnumInformation
@@ -361,9 +361,9 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
 
         private NativeParameter NewParameter(AutomationTypeLibrary library, AutomationTypeLibrary.Parameter parameter) => new NativeParameter
         {
-            DataName = NewCoTaskMemString(parameter.Name),
-            ShortName = NewCoTaskMemString(parameter.Name),
-            LongName = NewCoTaskMemString(parameter.Name),
+            DataName = Marshal.StringToCoTaskMemAnsi(parameter.Name),
+            ShortName = Marshal.StringToCoTaskMemAnsi(parameter.Name),
+            LongName = Marshal.StringToCoTaskMemAnsi(parameter.Name),
             ParameterFlags = (parameter.Direction == "out" ? 0 : ParameterIn) | (parameter.Direction == "in" ? 0 : ParameterOut)
                 | (library.FindEnum(parameter.Type) != null ? ParameterIsEnum : 0),
             Required = parameter.Required ? 1 : 0,
@@ -373,8 +373,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         private static NativeOmidInformation NewOmidInformation(AutomationTypeLibrary library, string className, Guid interfaceGuid, Guid coClassGuid, List<Guid> interfaces) =>
             new NativeOmidInformation
             {
-                ClassNamePointer = NewCoTaskMemString(className),
-                LibraryNamePointer = NewCoTaskMemString(library.Name),
+                ClassNamePointer = Marshal.StringToCoTaskMemAnsi(className),
+                LibraryNamePointer = Marshal.StringToCoTaskMemAnsi(library.Name),
                 TypeLibraryGuid = library.Guid,
                 MajorVersion = library.MajorVersion,
                 MinorVersion = library.MinorVersion,
@@ -384,7 +384,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 InterfaceGuidArrayPointer = NewCoTaskMemArray(interfaces),
             };
 
-        private static IntPtr NewCoTaskMemStringOrNull(string text) => text == null ? IntPtr.Zero : NewCoTaskMemString(text);
+        private static IntPtr NewCoTaskMemStringOrNull(string text) => text == null ? IntPtr.Zero : Marshal.StringToCoTaskMemAnsi(text);
 
         /// <summary>The structures back to back in COM task memory; zero for none.</summary>
         private static IntPtr NewCoTaskMemArray<T>(IList<T> items) where T : struct
