@@ -10,7 +10,7 @@ namespace NationalInstruments.DataTypes
 
         public static bool IsNativeMethodType(this NIType type) => type.IsFunction() && type.GetAttributeValue(LibraryPathAttribute).Value != null;
 
-        public static string GetLibraryPath(NIType type) => type.GetAttributeValue(LibraryPathAttribute).Value as string;
+        public static string GetLibraryPath(this NIType type) => type.GetAttributeValue(LibraryPathAttribute).Value as string;
 
         /// <summary>Whether the library path is given on the diagram rather than in the method type.</summary>
         public static bool GetSpecifyPathOnDiagram(this NIType type) => type.GetAttributeValue("SpecifyPathOnDiagram").Value as bool? ?? false;
