@@ -126,6 +126,74 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
         }
 
         [Fact]
+        public void Serialize_SubVICall_NamesTheCalleeAndItsTerminalsByConnectorPane()
+        {
+            var calleeName = ExtendedQualifiedName.CreateDefinitionName(QualifiedName.Join(Target, new QualifiedName("Callee.gvi")), "lib");
+            var callee = DfirRoot.Create(new SpecAndQName(new BuildSpec(null, "lib", null, null, calleeName), calleeName));
+            DataItem.Create(callee, "a", PFTypes.Int32, 0, DataItemConnectorPaneConfiguration.Control);
+            DataItem.Create(callee, "b", PFTypes.Int32, 1, DataItemConnectorPaneConfiguration.Indicator);
+            var function = PFTypes.Factory.DefineFunction("Callee.gvi");
+            function.DefineParameter(PFTypes.Int32, "a", NIParameterPassingRule.Required, NIParameterPassingRule.NotAllowed);
+            function.DefineParameter(PFTypes.Int32, "b", NIParameterPassingRule.NotAllowed, NIParameterPassingRule.Reference);
+            callee.MethodType = function.CreateType();
+
+            var root = BuildGraph(out var five, out var add, out var loop);
+            var call = MethodCall.Create(root.BlockDiagram, callee);
+            WiringHelpers.WireTogether(add.XPlusYTerminal, call.Terminals[0]);
+            var mapping = new NativeConnectorPaneInfoMapping((name, signature) => System.Threading.Tasks.Task.FromResult<NativeCompileSignature>(null));
+            mapping.UpdateConnectorPaneInfoAsync(calleeName, new ConnectorPaneSettings(7), new uint[] { 1, 2 }, new[] { "a", "b" }, 0).GetAwaiter().GetResult();
+            using (var serializer = new JSONSerializer(Target))
+            {
+                serializer.SerializeAsync(root, mapping, null).GetAwaiter().GetResult();
+                var vi = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(serializer.JsonString.ToString());
+                var subVI = Objects(Objects(vi["D"]).Single()["N"]).Single(n => (string)n["t"] == "subvi");
+
+                Assert.Equal("lib::Callee.gvi", subVI["name"]);
+                Assert.Equal(7, (int)subVI["CF"]);
+                var terminals = Objects(subVI["P"]).ToList();
+                Assert.Equal(call.Terminals.Select(t => t.UniqueId), terminals.Select(t => (int)t["I"]));
+                Assert.Equal(new[] { "a", "b" }, terminals.Select(t => (string)t["N"]));
+                Assert.Equal(new[] { 0, 1 }, terminals.Select(t => (int)t["i"]));
+                // The output passed by reference gets the reference bit on top of its connector pane settings.
+                Assert.Equal(new[] { 1, 2 | 2048 }, terminals.Select(t => (int)t["PT"]));
+            }
+        }
+
+        [Fact]
+        public void Serialize_PairedNodes_AreWrittenOnce_AndCaseRangesInOrder()
+        {
+            var root = BuildGraph(out var five, out var add, out var loop);
+            var diagram = root.BlockDiagram;
+            var forLoop = ForLoop.Create(diagram);
+            var count = LoopMax.Create(forLoop);
+            var shiftRegister = RightShiftRegister.Create(forLoop);
+            var feedback = FeedbackInputNode.Create(forLoop.Diagram, InitStyle.Feedback);
+            feedback.InitBorderNode = FeedbackInitNode.Create(forLoop);
+            var caseStructure = CaseStructure.Create(diagram, 2);
+            caseStructure.Selector.AddRange(new CaseRange(7), 1);
+            caseStructure.Selector.AddRange(new CaseRange(1, 3), 0);
+            WiringHelpers.WireTogether(five.OutputTerminal, count.GetOuterTerminal(0));
+            using (var serializer = new JSONSerializer(Target))
+            {
+                var nodes = Objects(Objects(Serialize(serializer, root)["D"]).Single()["N"]).ToList();
+
+                // One object per shift register holding both ends, and the loop's feedback index shared with its feedback node.
+                var loopJson = nodes.Single(n => (string)n["t"] == "for");
+                Assert.Equal(new[] { "max", "shft" }, Objects(loopJson["B"]).Select(b => (string)b["t"]));
+                var register = Objects(loopJson["B"]).Single(b => (string)b["t"] == "shft");
+                var left = (Dictionary<string, object>)register["l"];
+                Assert.Equal(shiftRegister.AssociatedLeftShiftRegister.Terminals.Select(t => t.UniqueId), TerminalIds(left, "i").Concat(TerminalIds(left, "o")));
+                var feedbackJson = Objects(Objects(loopJson["D"]).Single()["N"]).Single();
+                Assert.Equal("feedback", feedbackJson["t"]);
+                Assert.Equal((int)loopJson["x"], (int)feedbackJson["x"]);
+
+                var caseJson = nodes.Single(n => (string)n["t"] == "case");
+                var selector = Objects(caseJson["B"]).Single(b => (string)b["t"] == "sel");
+                Assert.Equal(new[] { "1..3", "7" }, Objects(selector["r"]).Select(r => r.Keys.Single()));
+            }
+        }
+
+        [Fact]
         public void Serialize_PrimitiveWithAnOverriddenTerminal_WritesItsConcreteModes()
         {
             var root = BuildGraph(out var five, out var add, out var loop);
