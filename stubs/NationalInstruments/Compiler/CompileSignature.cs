@@ -70,6 +70,14 @@ namespace NationalInstruments.Compiler
         /// <summary>The type the signature stands for: unset for functions, the type for type signatures.</summary>
         public virtual NIType SignatureType => NIType.Unset;
 
+        /// <summary>Whether the parameters have the types of <paramref name="methodType"/>'s parameters, in order.</summary>
+        public bool MatchesSignature(NIType methodType)
+        {
+            var parameters = methodType.GetParameters().ToList();
+            return parameters.Count == _parameters.Count
+                && parameters.Zip(_parameters, (p, c) => p.GetDataType().Equals(c.ParameterType)).All(x => x);
+        }
+
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             info.AddValue("FunctionName", FunctionName);

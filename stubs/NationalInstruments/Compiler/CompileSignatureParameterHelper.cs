@@ -10,7 +10,7 @@ namespace NationalInstruments.Compiler
     public static class CompileSignatureParameterHelper
     {
         /// <summary>The parameters of a method (function) type, in order.</summary>
-        public static IEnumerable<CompileSignatureParameter> GetCompileParameters(NIType methodType) =>
+        public static IEnumerable<CompileSignatureParameter> GetCompileParameters(this NIType methodType) =>
             methodType.GetParameters().Select((p, i) => new CompileSignatureParameter(p.GetName(), p.GetName(), p.GetDataType(),
                 p.GetInputParameterPassingRule(), p.GetOutputParameterPassingRule(), i)).ToList();
 

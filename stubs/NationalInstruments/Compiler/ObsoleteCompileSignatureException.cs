@@ -9,5 +9,17 @@ namespace NationalInstruments.Compiler
             : base("A compile signature became obsolete during the compile.")
         {
         }
+
+        /// <summary>The signature of <paramref name="dependency"/> that <paramref name="dependent"/> compiled against changed.</summary>
+        public ObsoleteCompileSignatureException(SpecAndQName dependent, SpecAndQName dependency)
+            : base("The signature of " + dependency + " changed while " + dependent + " compiled against it.")
+        {
+            Dependent = dependent;
+            Dependency = dependency;
+        }
+
+        public SpecAndQName Dependent { get; }
+
+        public SpecAndQName Dependency { get; }
     }
 }

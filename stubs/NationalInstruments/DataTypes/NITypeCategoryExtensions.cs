@@ -1,5 +1,5 @@
 // Stand-in for the host framework's queries on kinds of type the targets check (analog waveforms, extended
-// precision, classes or GObject, generic types).
+// precision, classes or GObject, generic types, refnum or tag).
 using System;
 
 namespace NationalInstruments.DataTypes
@@ -15,5 +15,8 @@ namespace NationalInstruments.DataTypes
 
         /// <summary>A type that still has type parameters to fill (marked "Generic").</summary>
         public static bool IsGeneric(this NIType type) => type.GetAttributeValue("Generic").Value as bool? ?? false;
+
+        /// <summary>Whether a refnum class is a refnum, a tag or a tag refnum.</summary>
+        public static RefnumOrTag GetRefnumOrTag(this NIType type) => (RefnumOrTag)type.GetAttributeValue(RefnumAttributes.RefnumAttributeName).Value;
     }
 }

@@ -64,7 +64,8 @@ namespace NationalInstruments.DataTypes
         /// <summary>The same fixed-point type carrying an overflow status bit.</summary>
         public static NIType SetOverflowIncluded(NIType type) => type.With(d => d.OverflowIncluded = true);
 
-        public static bool IsUserDefinedClass(NIType type) => type.IsClass();
+        /// <summary>A class a user defined: any class but GObject, the root of all classes.</summary>
+        public static bool IsUserDefinedClass(NIType type) => type.IsClass() && type.GetName() != "GObject";
 
         public static NIType MakeQueue(NIType element) => NITypeExtensions.MakeRefnum("Queue", element);
 

@@ -5,5 +5,6 @@ namespace NationalInstruments.DataTypes
     {
         Refnum,
         Tag,
+        TagRefnum,
     }
 }

@@ -32,6 +32,9 @@ namespace NationalInstruments.Dfir
 
         public NIType DataType { get; set; }
 
+        /// <summary>The item's name as compiled code names it.</summary>
+        public string CompiledName => Compiler.CompileHelper.ConvertToValidCompiledName(Name);
+
         public int ConnectorPaneIndex { get; set; }
 
         /// <summary>Whether the item has a place on the connector pane.</summary>

@@ -6,8 +6,11 @@ using NationalInstruments.Compiler.SemanticAnalysis;
 
 namespace NationalInstruments.Dfir.Transforms
 {
-    public abstract class ClassFieldAccessorPropertyNodeDecomposition
+    public abstract class ClassFieldAccessorPropertyNodeDecomposition : IPropertyNodeDecomposition
     {
+        /// <summary>Property nodes on user-defined classes read and write their fields.</summary>
+        public virtual bool CanDecomposeInstanceDataType(DataTypes.NIType instanceDataType) => DataTypes.PFTypes.IsUserDefinedClass(instanceDataType);
+
         /// <summary>
         /// Makes the field accessor on <paramref name="diagram"/> and associates each terminal name of the
         /// property node with the accessor terminal at the same position.

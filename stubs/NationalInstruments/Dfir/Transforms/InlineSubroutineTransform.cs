@@ -1,11 +1,44 @@
-// Stand-in for the host framework's InlineSubroutineTransform: replaces a call by a copy of the called diagram.
+// Stand-in for the host framework's InlineSubroutineTransform: replaces a call by a copy of the called diagram;
+// as a transform, it inlines each call that its inlining rule picks, with the callee's DFIR from the call or the
+// any-MoC compiler.
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using NationalInstruments.Compiler;
 
 namespace NationalInstruments.Dfir.Transforms
 {
-    public static class InlineSubroutineTransform
+    public class InlineSubroutineTransform : IAsyncDfirTransform
     {
+        private readonly IAnyMocCompiler _anyMocCompiler;
+        private readonly IDefineInlining _inlining;
+        private readonly ProgressToken _progressToken;
+
+        public InlineSubroutineTransform(TargetCompiler targetCompiler, IAnyMocCompiler anyMocCompiler, IDefineInlining inlining, ProgressToken progressToken)
+        {
+            _anyMocCompiler = anyMocCompiler;
+            _inlining = inlining;
+            _progressToken = progressToken;
+        }
+
+        public async Task ExecuteAsync(DfirRoot dfirRoot, CompileCancellationToken cancellationToken)
+        {
+            foreach (var call in dfirRoot.GetAllNodes().OfType<MethodCall>().Where(c => !c.IsCalledByReference && _inlining.ShouldInline(c)).ToList())
+            {
+                cancellationToken.ThrowIfCanceled();
+                var callee = call.Callee;
+                if (callee == null && _anyMocCompiler != null)
+                {
+                    var specAndQName = new SpecAndQName(MethodCall.GetTargetBuildSpec(call.TargetName, dfirRoot), call.TargetName);
+                    callee = await _anyMocCompiler.GetTargetDfirAsync(specAndQName, cancellationToken, _progressToken, nameof(InlineSubroutineTransform));
+                }
+                if (callee != null)
+                {
+                    ReplaceNodeWithSubroutine(call, callee, call.ParentDiagram);
+                }
+            }
+        }
+
         /// <summary>
         /// Copies the block diagram of <paramref name="subroutine"/> onto <paramref name="diagram"/>, joins the
         /// copied data accessors to what the call's terminals were wired to (by connector pane index), then

@@ -1,0 +1,13 @@
+// Stand-in for the host framework's Refnum value: a reference number the runtime hands out.
+namespace NationalInstruments.DataValues
+{
+    public class Refnum
+    {
+        public Refnum(long value)
+        {
+            Value = value;
+        }
+
+        public long Value { get; }
+    }
+}
