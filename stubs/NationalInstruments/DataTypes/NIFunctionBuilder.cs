@@ -32,6 +32,29 @@ namespace NationalInstruments.DataTypes
             return parameter;
         }
 
+        /// <summary>Adds a parameter whose type <paramref name="typeBuilder"/> makes, in order.</summary>
+        public NIParameterBuilder DefineParameter(NITypeBuilder typeBuilder, string name, NIParameterPassingRule input, NIParameterPassingRule output)
+        {
+            var parameter = new NIParameterBuilder(typeBuilder, name) { InputParameterPassingRule = input, OutputParameterPassingRule = output };
+            _parameters.Add(parameter);
+            return parameter;
+        }
+
+        /// <summary>Sets the class the function belongs to.</summary>
+        public void SetDeclaringType(NIType declaringType)
+        {
+            _declaringType = declaringType;
+        }
+
+        /// <summary>Sets the builder of the function's return type.</summary>
+        public void SetReturnTypeBuilder(NITypeBuilder returnTypeBuilder)
+        {
+            _returnTypeBuilder = returnTypeBuilder;
+        }
+
+        private NIType _declaringType;
+        private NITypeBuilder _returnTypeBuilder;
+
         public override NIType CreateType()
         {
             var type = WithAttributes(new NIType(new NITypeData
@@ -40,7 +63,15 @@ namespace NationalInstruments.DataTypes
                 Name = Name,
                 Children = _parameters.Select(p => p.CreateType()).ToArray(),
             }));
-            if (DeclaringTypeBuilder != null)
+            if (_returnTypeBuilder != null)
+            {
+                type = type.WithAttribute(NITypeQueryExtensions.ReturnTypeAttributeName, _returnTypeBuilder.CreateType());
+            }
+            if (!_declaringType.IsUnset())
+            {
+                type = type.WithAttribute(NITypeQueryExtensions.DeclaringTypeAttributeName, _declaringType);
+            }
+            else if (DeclaringTypeBuilder != null)
             {
                 type = type.WithAttribute(NITypeQueryExtensions.DeclaringTypeAttributeName, DeclaringTypeBuilder.CreateType());
             }

@@ -9,7 +9,17 @@ namespace NationalInstruments.DataTypes
             Name = name;
         }
 
+        /// <summary>A parameter whose type is made by <paramref name="dataTypeBuilder"/> when the parameter is made.</summary>
+        public NIParameterBuilder(NITypeBuilder dataTypeBuilder, string name)
+        {
+            DataTypeBuilder = dataTypeBuilder;
+            Name = name;
+        }
+
         public NIType DataType { get; set; }
+
+        /// <summary>The builder of the parameter's type, or null when <see cref="DataType"/> is given.</summary>
+        public NITypeBuilder DataTypeBuilder { get; }
 
         public string Name { get; set; }
 
@@ -21,7 +31,7 @@ namespace NationalInstruments.DataTypes
         {
             Kind = NITypeKind.Parameter,
             Name = Name,
-            Inner = DataType,
+            Inner = DataTypeBuilder?.CreateType() ?? DataType,
             InputRule = InputParameterPassingRule,
             OutputRule = OutputParameterPassingRule,
         }));

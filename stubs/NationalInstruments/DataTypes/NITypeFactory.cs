@@ -31,6 +31,14 @@ namespace NationalInstruments.DataTypes
         /// <summary>Starts a function (method signature) of the given name.</summary>
         public NIFunctionBuilder DefineFunction(string name) => new NIFunctionBuilder(name);
 
+        /// <summary>A method of the class <paramref name="declaringType"/>, added to it.</summary>
+        public NIFunctionBuilder DefineFunction(string name, NIClassBuilder declaringType)
+        {
+            var method = new NIFunctionBuilder(name) { DeclaringTypeBuilder = declaringType };
+            declaringType.AddMethod(method);
+            return method;
+        }
+
         /// <summary>An integer of the given sign and size in bits (8, 16, 32 or 64).</summary>
         public NIType MakeInteger(bool signed, short bits)
         {

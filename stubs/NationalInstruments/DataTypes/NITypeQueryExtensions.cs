@@ -48,10 +48,10 @@ namespace NationalInstruments.DataTypes
         public static NIType GetAttributedType(this NIType type) => type.With(d => d.Attributes = new KeyValuePair<string, object>[0]);
 
         /// <summary>A builder adding attributes to the type.</summary>
-        public static NIAttributedBaseBuilder DefineAttributed(this NIType type) => new NIAttributedBaseBuilder(type);
+        public static NIAttributedTypeBuilder DefineAttributed(this NIType type) => new NIAttributedTypeBuilder(type);
 
         /// <summary>A builder of a class made from the type.</summary>
-        public static NIAttributedBaseBuilder DefineClassFromExisting(this NIType type) => new NIAttributedBaseBuilder(type);
+        public static NIAttributedTypeBuilder DefineClassFromExisting(this NIType type) => new NIAttributedTypeBuilder(type);
 
         /// <summary>A builder of a cluster with the fields of the cluster <paramref name="type"/>, which may be renamed before the new type is made.</summary>
         public static NIClusterBuilder DefineClusterFromExisting(this NIType type)

@@ -42,7 +42,7 @@ namespace NationalInstruments.DataTypes
         public const string TypeKeywordProviderAttributeName = "NI.TypeKeywordProvider";
 
         /// <summary>Names the provider of the type's keywords on the type being built.</summary>
-        public static void AddTypeKeywordProviderAttribute(NITypeBuilder builder, string provider) =>
+        public static void AddTypeKeywordProviderAttribute(NIAttributedBaseBuilder builder, string provider) =>
             builder.AddAttribute(TypeKeywordProviderAttributeName, provider, true);
         public static readonly NIType StringArray1D = String.MakeArray(1);
         public static readonly NIType VariantArray1D = Variant.MakeArray(1);

@@ -16,8 +16,12 @@ namespace NationalInstruments.DataTypes
         public const string ExcludeFromEventRegisterNodeAttributeName = "NI.ExcludeFromEventRegisterNode";
 
         /// <summary>Marks the type being built as a refnum (or tag) class.</summary>
-        public static void AddRefnumAttributes(this NITypeBuilder builder, RefnumOrTag refnumOrTag) =>
+        public static void AddRefnumAttributes(this NIAttributedBaseBuilder builder, RefnumOrTag refnumOrTag) =>
             builder.AddAttribute(RefnumAttributeName, refnumOrTag, true);
+
+        /// <summary>Gives an event being built its event code (kept as the int of the same bits).</summary>
+        public static void AddRefnumEventCode(NIAttributedBaseBuilder eventBuilder, uint eventCode) =>
+            eventBuilder.AddAttribute(EventCodeAttributeName, unchecked((int)eventCode), true);
 
         public static bool HasRefnumAttribute(this NIType type) => type.TryGetAttributeValue(RefnumAttributeName) != null;
 

@@ -50,6 +50,11 @@ namespace NationalInstruments.NativeTarget.Runtime
             }
         }
 
+        /// <summary>The .NET type a .NET refnum type refers to (its "assemblyQualifiedName" in the type text), or null.</summary>
+        public string AssemblyQualifiedName =>
+            ((System.Collections.Generic.Dictionary<string, object>)Engine.EngineJson.Parse(_library.NativeInstance.Engine.FindType(TdrPointer).Text))
+                .TryGetValue("assemblyQualifiedName", out object name) ? name as string : null;
+
         /// <summary>True for a data value reference to data held outside the engine.</summary>
         public bool IsDataValueReferenceExternal() => _library.NativeInstance.Engine.FindType(TdrPointer).Name == "ExternalDataValueReference";
 
