@@ -11,6 +11,7 @@ namespace NativeTargetExample
             "usage: mono NativeTargetExample.exe <command> [arguments]\n" +
             "commands:\n" +
             "  help    print this text\n" +
+            ActiveXCommand.Usage + "\n" +
             DataIOCommand.Usage;
 
         public static int Main(string[] args)
@@ -23,6 +24,7 @@ namespace NativeTargetExample
             switch (args[0])
             {
                 case "dataio": return DataIOCommand.Run(args);
+                case "activex": return ActiveXCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
