@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 namespace NationalInstruments.Core
 {
+    [System.ComponentModel.Composition.Export(typeof(IScheduledActivityManager))]
     public class InlineScheduledActivityManager : IScheduledActivityManager
     {
         public Task ForkActivityAsync(string name, Func<Task> activity) => activity();

@@ -128,6 +128,22 @@ namespace NationalInstruments.Dfir.Transforms
                         changed |= Set(outer, tunnel.IsAutoIndexed && !innerType.IsUnset() ? innerType.MakeArray(1) : innerType);
                     }
                     break;
+                case LeftShiftRegister left:
+                    var initial = left.GetOuterTerminal(0).DataType;
+                    var carried = initial.IsUnset() ? left.AssociatedRightShiftRegister?.InnerTerminals.Select(t => t.DataType).FirstOrDefault(t => !t.IsUnset()) ?? NIType.Unset : initial;
+                    left.InnerTerminals.ToList().ForEach(inner => changed |= Set(inner, carried));
+                    break;
+                case RightShiftRegister right:
+                    changed |= Set(right.GetOuterTerminal(0), right.InnerTerminals.Select(t => t.DataType).FirstOrDefault(t => !t.IsUnset()));
+                    break;
+                case LoopIndex _:
+                case LoopMax _:
+                    node.Terminals.ToList().ForEach(t => changed |= Set(t, PFTypes.Int32));
+                    break;
+                case FeedbackInputNode feedback:
+                    var fed = feedback.InputTerminal.DataType.IsUnset() ? feedback.OutputNode.InitTerminal.DataType : feedback.InputTerminal.DataType;
+                    changed |= Set(feedback.OutputNode.OutputTerminal, fed);
+                    break;
                 case DataAccessor accessor:
                     if (accessor.Terminal.Direction == Direction.Output)
                     {

@@ -43,19 +43,161 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             return MgErr.NoError;
         }
 
+        private const int IndicatorConfiguration = (int)Dfir.DataItemConnectorPaneConfiguration.Indicator;
+        private const int ValueCopyPassingRule = (int)DataTypes.NIParameterPassingRule.ValueCopy;
+
+        /// <summary>The first text of a flattened VI the engine compiled.</summary>
+        public const string FlattenedVIMagic = "NCGVI";
+
         /// <summary>
-        /// Compiles a VI: keeps the serialized DFIR as the flattened VI, with a checksum of it.
-        /// <typeparamref name="TInfo"/> is the plug-in's compile information struct.
+        /// Compiles a VI: keeps the serialized DFIR and every value the DFIR refers to (each "v" index of a
+        /// constant or data item, fetched once through <paramref name="marshalValue"/> into data of the type
+        /// its object names under "T") as the flattened VI. Its form (BinaryWriter, UTF-8): the text
+        /// <see cref="FlattenedVIMagic"/>, the serialized DFIR, the declaring class name ("" for none), the
+        /// number of values, then per value its index, its type text and its data flattened by the type
+        /// (int32 length first). The checksum is taken over that form. The connector pane settings are
+        /// computed from <paramref name="info"/> (0x100 async wires, 0x200 not reentrant, 0x400 subroutine), the
+        /// settings of each connector pane index from the VI's data items (0x100 an indicator, 0x8000 passed by
+        /// value copy). <typeparamref name="TInfo"/> is the plug-in's compile information struct.
         /// </summary>
         public MgErr NCGCompile<TInfo>(object serializedDfir, Delegate marshalValue, CodeId codeID, ref TInfo info,
             object classLinkIdentityName, out NativeFlattenedObjectBuffer flattenedVI, out uint cptmSettings, out int checksum,
             uint[] parameterSettings)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(serializedDfir?.ToString() ?? string.Empty);
+            flattenedVI = default(NativeFlattenedObjectBuffer);
             cptmSettings = 0;
+            checksum = 0;
+            string json = serializedDfir?.ToString() ?? string.Empty;
+            Dictionary<string, object> vi;
+            try
+            {
+                vi = EngineJson.Parse(json) as Dictionary<string, object>;
+            }
+            catch (FormatException)
+            {
+                return MgErr.MgArgErr;
+            }
+            if (vi == null)
+            {
+                return MgErr.MgArgErr;
+            }
+            var values = new SortedDictionary<int, string>();
+            CollectValueTypes(vi, values);
+
+            var stream = new MemoryStream();
+            using (var writer = new BinaryWriter(stream, Encoding.UTF8))
+            {
+                writer.Write(FlattenedVIMagic);
+                writer.Write(json);
+                writer.Write(classLinkIdentityName?.ToString() ?? string.Empty);
+                writer.Write(values.Count);
+                foreach (var value in values)
+                {
+                    writer.Write(value.Key);
+                    writer.Write(value.Value);
+                    byte[] data = MarshalOneValue(value.Key, value.Value, marshalValue);
+                    writer.Write(data.Length);
+                    writer.Write(data);
+                }
+            }
+            byte[] bytes = stream.ToArray();
             checksum = Checksum(bytes);
+            cptmSettings = ConnectorPaneSettingsOf(info);
+            FillParameterSettings(vi, parameterSettings);
             flattenedVI = new NativeFlattenedObjectBuffer(NewHandle(bytes));
-            return bytes.Length == 0 ? MgErr.MgArgErr : MgErr.NoError;
+            return MgErr.NoError;
+        }
+
+        /// <summary>Finds each object with a value index "v" and the type text of its value: its own "T", else its output terminal's.</summary>
+        private static void CollectValueTypes(object json, SortedDictionary<int, string> values)
+        {
+            if (json is List<object> list)
+            {
+                list.ForEach(item => CollectValueTypes(item, values));
+                return;
+            }
+            if (!(json is Dictionary<string, object> item))
+            {
+                return;
+            }
+            if (item.TryGetValue("v", out var index) && index is long)
+            {
+                object type = item.TryGetValue("T", out var own) ? own
+                    : (item.TryGetValue("o", out var outputs) && outputs is List<object> terminals && terminals.Count > 0
+                        ? ((Dictionary<string, object>)terminals[0])["T"] : null);
+                values[(int)(long)index] = type as string ?? throw new FormatException("The value " + index + " has no type.");
+            }
+            foreach (var child in item.Values)
+            {
+                CollectValueTypes(child, values);
+            }
+        }
+
+        /// <summary>Asks the plug-in for value <paramref name="id"/> into default data of its type and flattens what it wrote.</summary>
+        private byte[] MarshalOneValue(int id, string typeText, Delegate marshalValue)
+        {
+            TdrPointer tdr = NewType(typeText);
+            EngineType type = FindType(tdr);
+            IntPtr data = DSNewPtr(type.Size);
+            try
+            {
+                NCGInflateDefaultData(tdr, data);
+                marshalValue.DynamicInvoke(id, data, tdr);
+                var stream = new MemoryStream();
+                using (var writer = new BinaryWriter(stream))
+                {
+                    type.Flatten(data, writer);
+                }
+                return stream.ToArray();
+            }
+            finally
+            {
+                type.Release(data, this);
+                DSDisposePointer(data);
+                DisposeType(tdr);
+            }
+        }
+
+        private static uint ConnectorPaneSettingsOf<TInfo>(TInfo info)
+        {
+            bool Flag(string name) => typeof(TInfo).GetField(name)?.GetValue(info) is bool set && set;
+            uint settings = 0;
+            if (Flag("DfirContainsAsyncWires"))
+            {
+                settings |= 0x100;
+            }
+            if (!Flag("IsReentrantVI"))
+            {
+                settings |= 0x200;
+            }
+            if (Flag("IsSubroutine"))
+            {
+                settings |= 0x400;
+            }
+            return settings;
+        }
+
+        /// <summary>The settings of each connector pane index of the VI's data items ("I": "i" index, "c" 1 control / 2 indicator, "p" passing rule).</summary>
+        private static void FillParameterSettings(Dictionary<string, object> vi, uint[] parameterSettings)
+        {
+            if (parameterSettings == null || !vi.TryGetValue("I", out var items) || !(items is List<object> list))
+            {
+                return;
+            }
+            foreach (var item in list.OfType<Dictionary<string, object>>())
+            {
+                int index = item.TryGetValue("i", out var i) ? Convert.ToInt32(i) : -1;
+                if (index < 0 || index >= parameterSettings.Length)
+                {
+                    continue;
+                }
+                uint settings = item.TryGetValue("c", out var c) && Convert.ToInt32(c) == IndicatorConfiguration ? 0x100u : 0u;
+                if (item.TryGetValue("p", out var p) && Convert.ToInt32(p) == ValueCopyPassingRule)
+                {
+                    settings |= 0x8000;
+                }
+                parameterSettings[index] = settings;
+            }
         }
 
         /// <summary>Compiles a class: keeps its private data description as the flattened class.</summary>

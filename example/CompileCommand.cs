@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using NationalInstruments.Compiler;
+using NationalInstruments.Composition;
+using NationalInstruments.Dfir;
+using NationalInstruments.NativeTarget.Compiler;
+
+namespace NativeTargetExample
+{
+    /// <summary>
+    /// compile &lt;file.vi&gt; [--skip Transform;Transform]: compiles a VI file (and the VIs it calls, first) for the
+    /// desktop target through the plug-in as the host joins it, and prints per VI the messages on its root and
+    /// nodes, its compile signature and the serialized DFIR the engine kept.
+    /// </summary>
+    public static class CompileCommand
+    {
+        public const string Usage =
+            "  compile <file.vi> [--skip T1;T2]    compile a VI file (and the VIs it calls) for the desktop target";
+
+        public static int Run(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("usage: compile <file.vi> [--skip Transform;Transform]");
+                return 1;
+            }
+            string skip = null;
+            for (int i = 2; i < args.Length; i++)
+            {
+                if (args[i] == "--skip" && i + 1 < args.Length)
+                {
+                    skip = args[++i];
+                }
+                else
+                {
+                    Console.Error.WriteLine("unknown argument: " + args[i]);
+                    return 1;
+                }
+            }
+            ViFile vi;
+            try
+            {
+                vi = ViFile.Read(args[1]);
+            }
+            catch (Exception e) when (e is FormatException || e is IOException)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
+            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
+            {
+                IList<CompileResult> results;
+                try
+                {
+                    results = Compile(host, vi, skip);
+                }
+                catch (InvalidOperationException e)
+                {
+                    Console.Error.WriteLine(e.Message);
+                    return 1;
+                }
+                foreach (var result in results)
+                {
+                    Console.Write(result.Describe());
+                }
+                return results.All(r => r.Succeeded) ? 0 : 2;
+            }
+        }
+
+        /// <summary>
+        /// Compiles <paramref name="vi"/> on the host's target: its callees first, each under a child build spec of the
+        /// VI's default build spec (which carries SkipTransforms when <paramref name="skipTransforms"/> is given).
+        /// </summary>
+        public static IList<CompileResult> Compile(PluginHost host, ViFile vi, string skipTransforms = null)
+        {
+            var compiler = host.Compiler;
+            var symbols = SymbolTable.Create();
+            if (!string.IsNullOrEmpty(skipTransforms))
+            {
+                symbols.Add(new Symbol("SkipTransforms", skipTransforms, SymbolType.System));
+            }
+            var topSpec = compiler.CreateDefaultBuildSpec(vi.QualifiedName, symbols);
+            var results = new List<CompileResult>();
+            foreach (var file in vi.HierarchyCalleesFirst())
+            {
+                var spec = file == vi ? topSpec : compiler.CreateChildBuildSpec(topSpec, file.QualifiedName);
+                var specAndQName = new SpecAndQName(spec, file.QualifiedName);
+                host.Sources.AddSource(file.QualifiedName, file.BuildDfir);
+                var root = host.Sources.BuildDfir(specAndQName);
+                var result = new CompileResult(file, root);
+                try
+                {
+                    var information = compiler.CompileAsync(specAndQName, root).GetAwaiter().GetResult();
+                    result.Signature = information.CompileSignature;
+                    result.Package = compiler.GetBuiltPackage(information.CompileCacheEntry.BuiltPackageToken);
+                }
+                catch (CompileException e)
+                {
+                    result.Failure = e.Message + (e.InnerException == null ? string.Empty : " " + e.InnerException.Message);
+                }
+                results.Add(result);
+            }
+            return results;
+        }
+    }
+
+    /// <summary>What compiling one VI gave.</summary>
+    public sealed class CompileResult
+    {
+        public CompileResult(ViFile vi, DfirRoot root)
+        {
+            Vi = vi;
+            Root = root;
+        }
+
+        public ViFile Vi { get; }
+
+        /// <summary>The root the compile ran on (transformed by it).</summary>
+        public DfirRoot Root { get; }
+
+        public CompileSignature Signature { get; set; }
+
+        public NationalInstruments.ExecutionFramework.IBuiltPackage Package { get; set; }
+
+        public string Failure { get; set; }
+
+        public bool Succeeded => Failure == null && Package != null && !Root.HasAnyErrors();
+
+        /// <summary>Each message on the root, its nodes and their terminals, with where it sits.</summary>
+        public IEnumerable<string> Messages =>
+            Root.GetAllNodesIncludingSelf().SelectMany(node =>
+                node.GetDfirMessages().Select(m => Where(node) + ": " + m)
+                    .Concat(node.Terminals.SelectMany(t => t.GetDfirMessages().Select(m => Where(node) + "." + (t.Name ?? "terminal") + ": " + m))));
+
+        /// <summary>The serialized DFIR the engine kept in the flattened VI (see NativeEngine.NCGCompile).</summary>
+        public string SerializedDfir
+        {
+            get
+            {
+                var bytes = (Package as NativeVIBuiltPackage)?.BuiltVI?.RawBytes();
+                if (bytes == null)
+                {
+                    return null;
+                }
+                using (var reader = new BinaryReader(new MemoryStream(bytes), Encoding.UTF8))
+                {
+                    return reader.ReadString() == "NCGVI" ? reader.ReadString() : null;
+                }
+            }
+        }
+
+        private static string Where(Node node) => node is DfirRoot root ? root.Name.ToString() : node.GetType().Name + " " + node.UniqueId;
+
+        public string Describe()
+        {
+            var text = new StringBuilder();
+            text.AppendLine("== " + Vi.QualifiedName + " (" + Vi.Path + ")");
+            if (Failure != null)
+            {
+                text.AppendLine("compile failed: " + Failure);
+            }
+            var messages = Messages.ToList();
+            text.AppendLine("messages: " + (messages.Count == 0 ? "none" : string.Empty));
+            messages.ForEach(m => text.AppendLine("  " + m));
+            if (Signature is NativeCompileSignature signature)
+            {
+                var pane = signature.ConnectorPaneSettings;
+                text.AppendLine(string.Format(CultureInfo.InvariantCulture,
+                    "signature: {0} reentrancy {1}, connector pane 0x{2:X} (async {3}, non-function {4}, subroutine {5}), checksum {6}",
+                    signature.FunctionName, signature.Reentrancy, pane.Value, pane.Async, pane.NonFunction, pane.Subroutine, signature.ConnectorPaneChecksum));
+                var settings = signature.GetParameterSettings();
+                foreach (var parameter in signature.Parameters)
+                {
+                    uint flags = parameter.CallIndex >= 0 && parameter.CallIndex < settings.Length ? settings[parameter.CallIndex] : 0;
+                    text.AppendLine(string.Format(CultureInfo.InvariantCulture, "  [{0}] {1} {2}: flags 0x{3:X} ({4}, {5})",
+                        parameter.CallIndex, parameter.UserVisibleName, parameter.ParameterType, flags,
+                        (flags & 0x100) != 0 ? "output" : "input", (flags & 0x8000) != 0 ? "value copy" : "reference"));
+                }
+            }
+            else
+            {
+                text.AppendLine("signature: none");
+            }
+            text.AppendLine("package: " + (Package == null ? "none" : Package.GetType().Name));
+            var dfir = SerializedDfir;
+            if (dfir != null)
+            {
+                text.AppendLine("serialized DFIR:");
+                text.AppendLine(dfir);
+            }
+            return text.ToString();
+        }
+    }
+}

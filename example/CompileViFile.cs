@@ -1,0 +1,652 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using NationalInstruments.Compiler;
+using NationalInstruments.Core;
+using NationalInstruments.DataTypes;
+using NationalInstruments.DataValues;
+using NationalInstruments.Dfir;
+using NationalInstruments.Linking;
+
+namespace NativeTargetExample
+{
+    /// <summary>
+    /// A VI in the start's plain text form (README, "VI files"), read line by line. <see cref="BuildDfir"/>
+    /// builds its DfirRoot with the host framework's DFIR, as the host builds DFIR from a VI's source.
+    /// </summary>
+    public sealed class ViFile
+    {
+        /// <summary>The component the start's VIs belong to.</summary>
+        public const string ComponentName = "Application";
+
+        private readonly List<Line> _lines = new List<Line>();
+        private readonly Dictionary<string, ViFile> _callees = new Dictionary<string, ViFile>();
+
+        private ViFile(string path)
+        {
+            Path = System.IO.Path.GetFullPath(path);
+            Name = System.IO.Path.GetFileNameWithoutExtension(path) + ".gvi";
+        }
+
+        /// <summary>The full path of the file.</summary>
+        public string Path { get; }
+
+        /// <summary>The VI's name ("vi" line, else the file's name with the extension .gvi).</summary>
+        public string Name { get; private set; }
+
+        public Reentrancy Reentrancy { get; private set; }
+
+        public ExtendedQualifiedName QualifiedName => ExtendedQualifiedName.CreateDefinitionName(new QualifiedName(Name), ComponentName);
+
+        /// <summary>The VIs this VI calls, directly.</summary>
+        public IEnumerable<ViFile> Callees => _callees.Values;
+
+        /// <summary>This VI's callees (theirs first) and then the VI itself, each once.</summary>
+        public IEnumerable<ViFile> HierarchyCalleesFirst()
+        {
+            var order = new List<ViFile>();
+            AddCalleesFirst(order, new HashSet<ViFile>());
+            return order;
+        }
+
+        private void AddCalleesFirst(List<ViFile> order, HashSet<ViFile> visiting)
+        {
+            if (order.Contains(this))
+            {
+                return;
+            }
+            if (!visiting.Add(this))
+            {
+                throw new FormatException(Path + ": the VI calls itself through " + string.Join(", ", visiting.Select(v => v.Name)) + ".");
+            }
+            foreach (var callee in Callees)
+            {
+                callee.AddCalleesFirst(order, visiting);
+            }
+            order.Add(this);
+        }
+
+        /// <summary>Reads a VI file and the files of the VIs it calls.</summary>
+        public static ViFile Read(string path) => Read(path, new Dictionary<string, ViFile>(StringComparer.Ordinal));
+
+        private static ViFile Read(string path, Dictionary<string, ViFile> files)
+        {
+            var vi = new ViFile(path);
+            if (files.TryGetValue(vi.Path, out var known))
+            {
+                return known;
+            }
+            files[vi.Path] = vi;
+            int number = 0;
+            foreach (var text in File.ReadAllLines(vi.Path))
+            {
+                number++;
+                var tokens = Tokenize(text, vi.Path, number);
+                if (tokens.Count == 0)
+                {
+                    continue;
+                }
+                var line = new Line(vi.Path, number, tokens);
+                switch (line.Keyword)
+                {
+                    case "vi":
+                        vi.Name = line.Arg(1);
+                        continue;
+                    case "reentrancy":
+                        vi.Reentrancy = line.ParseEnum<Reentrancy>(1);
+                        continue;
+                    case "call":
+                        var calleePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(vi.Path), line.Arg(2));
+                        if (!File.Exists(calleePath))
+                        {
+                            throw line.Error("no VI file " + calleePath);
+                        }
+                        vi._callees[line.Arg(2)] = Read(calleePath, files);
+                        break;
+                }
+                vi._lines.Add(line);
+            }
+            return vi;
+        }
+
+        /// <summary>
+        /// Builds the VI's DfirRoot named <paramref name="specAndQName"/>. A called VI is built as well (under a
+        /// child build spec of the same compiler) for its call node, and becomes a signature dependency of the root.
+        /// </summary>
+        public DfirRoot BuildDfir(SpecAndQName specAndQName)
+        {
+            var root = DfirRoot.Create(specAndQName);
+            root.Reentrancy = Reentrancy;
+            new Builder(this, root).Run();
+            root.MethodType = MethodTypeOf(root);
+            return root;
+        }
+
+        /// <summary>The root's type as a callable method: a parameter per data item on the connector pane, in pane order.</summary>
+        private NIType MethodTypeOf(DfirRoot root)
+        {
+            var function = PFTypes.Factory.DefineFunction(Name);
+            foreach (var item in root.DataItems.Where(i => i.IsOnConnectorPane).OrderBy(i => i.ConnectorPaneIndex))
+            {
+                if (item.IsOutput)
+                {
+                    function.DefineParameter(item.DataType, item.Name, NIParameterPassingRule.NotAllowed, item.ConnectorPaneOutputPassingRule);
+                }
+                else
+                {
+                    function.DefineParameter(item.DataType, item.Name, item.ConnectorPaneInputPassingRule, NIParameterPassingRule.NotAllowed);
+                }
+            }
+            return function.CreateType();
+        }
+
+        #region Lines
+
+        private static List<string> Tokenize(string text, string path, int number)
+        {
+            var tokens = new List<string>();
+            int i = 0;
+            while (i < text.Length)
+            {
+                if (char.IsWhiteSpace(text[i]))
+                {
+                    i++;
+                    continue;
+                }
+                if (text[i] == '#')
+                {
+                    break;
+                }
+                var token = new StringBuilder();
+                bool quoted = false;
+                for (; i < text.Length && (quoted || !char.IsWhiteSpace(text[i])); i++)
+                {
+                    if (text[i] == '"')
+                    {
+                        quoted = !quoted;
+                    }
+                    else if (quoted && text[i] == '\\' && i + 1 < text.Length)
+                    {
+                        token.Append(text[i]);
+                        i++;
+                    }
+                    token.Append(text[i]);
+                }
+                if (quoted)
+                {
+                    throw new FormatException(path + ":" + number + ": a quote is not closed.");
+                }
+                tokens.Add(token.ToString());
+            }
+            return tokens;
+        }
+
+        private sealed class Line
+        {
+            public Line(string path, int number, List<string> tokens)
+            {
+                Path = path;
+                Number = number;
+                Tokens = tokens;
+            }
+
+            public string Path { get; }
+
+            public int Number { get; }
+
+            public List<string> Tokens { get; }
+
+            public string Keyword => Tokens[0];
+
+            public string Arg(int index) => index < Tokens.Count ? Tokens[index] : throw Error("'" + Keyword + "' needs " + index + " argument(s)");
+
+            public string OptionalArg(int index) => index < Tokens.Count ? Tokens[index] : null;
+
+            public T ParseEnum<T>(int index)
+                where T : struct
+            {
+                var text = Arg(index);
+                return Enum.TryParse(text, true, out T value) ? value
+                    : throw Error("'" + text + "' is not one of " + string.Join(", ", Enum.GetNames(typeof(T))));
+            }
+
+            public FormatException Error(string message) => new FormatException(Path + ":" + Number + ": " + message + ".");
+        }
+
+        #endregion
+
+        /// <summary>Replays the lines on a root: keeps the named nodes and the diagram each block is on.</summary>
+        private sealed class Builder
+        {
+            private readonly ViFile _vi;
+            private readonly DfirRoot _root;
+            private readonly Dictionary<string, object> _named = new Dictionary<string, object>(StringComparer.Ordinal);
+            private readonly Stack<Block> _blocks = new Stack<Block>();
+            private Line _line;
+
+            public Builder(ViFile vi, DfirRoot root)
+            {
+                _vi = vi;
+                _root = root;
+            }
+
+            private Diagram Diagram => _blocks.Count == 0 ? _root.BlockDiagram : _blocks.Peek().Diagram;
+
+            public void Run()
+            {
+                foreach (var line in _vi._lines)
+                {
+                    _line = line;
+                    Apply(line);
+                }
+                if (_blocks.Count > 0)
+                {
+                    throw new FormatException(_vi.Path + ": '" + _blocks.Peek().Name + "' has no 'end'.");
+                }
+            }
+
+            private void Apply(Line line)
+            {
+                switch (line.Keyword)
+                {
+                    case "control":
+                    case "indicator":
+                        bool isControl = line.Keyword == "control";
+                        var item = DataItem.Create(_root, line.Arg(1), ParseType(line.Arg(2)), ParseInt(line.OptionalArg(3) ?? "-1"),
+                            isControl ? DataItemConnectorPaneConfiguration.Control : DataItemConnectorPaneConfiguration.Indicator);
+                        Name(line.Arg(1), DataAccessor.Create(Diagram, item, isControl ? Direction.Output : Direction.Input));
+                        break;
+                    case "const":
+                        var type = ParseType(line.Arg(2));
+                        Name(line.Arg(1), Constant.Create(Diagram, ParseValue(line.Arg(3), type), type));
+                        break;
+                    case "prim":
+                        Name(line.Arg(1), CreatePrimitive(line));
+                        break;
+                    case "call":
+                        Name(line.Arg(1), CreateCall(_vi._callees[line.Arg(2)]));
+                        break;
+                    case "feedback":
+                        var feedback = FeedbackInputNode.Create(Diagram, line.OptionalArg(2) == null ? InitStyle.Inherited : InitStyle.Feedback);
+                        if (feedback.InitStyle == InitStyle.Feedback)
+                        {
+                            feedback.InitBorderNode = FeedbackInitNode.Create(Find<Loop>(line.Arg(2)));
+                        }
+                        Name(line.Arg(1), feedback);
+                        break;
+                    case "while":
+                        var whileLoop = WhileLoop.Create(Diagram);
+                        whileLoop.CreateLoopCondition(line.OptionalArg(2) == null ? LoopConditionType.StopIfTrue : line.ParseEnum<LoopConditionType>(2));
+                        Open(line.Arg(1), whileLoop);
+                        break;
+                    case "for":
+                        var forLoop = ForLoop.Create(Diagram);
+                        LoopMax.Create(forLoop);
+                        Open(line.Arg(1), forLoop);
+                        break;
+                    case "timedloop":
+                        Open(line.Arg(1), TimedLoop.Create(Diagram, line.Arg(1) + " alarm", line.OptionalArg(2) ?? "1 kHz Clock", line.OptionalArg(3) ?? "1 kHz"));
+                        break;
+                    case "case":
+                        var values = line.Tokens.Skip(2).ToList();
+                        if (values.Count == 0)
+                        {
+                            throw line.Error("a case structure needs a selector value per case");
+                        }
+                        var caseStructure = CaseStructure.Create(Diagram, values.Count);
+                        for (int i = 0; i < values.Count; i++)
+                        {
+                            caseStructure.Selector.AddRange(new CaseRange(ParseSelectorValue(values[i])), i);
+                        }
+                        Open(line.Arg(1), caseStructure);
+                        break;
+                    case "diagram":
+                        var block = CurrentBlock<CaseStructure>();
+                        int index = ParseInt(line.Arg(1));
+                        if (index < 0 || index >= block.Structure.Diagrams.Count)
+                        {
+                            throw line.Error("the case structure has no diagram " + index);
+                        }
+                        block.Diagram = block.Structure.Diagrams[index];
+                        break;
+                    case "end":
+                        if (_blocks.Count == 0)
+                        {
+                            throw line.Error("'end' without a structure");
+                        }
+                        _blocks.Pop();
+                        break;
+                    case "tunnel":
+                        string direction = line.Arg(2);
+                        if (direction != "in" && direction != "out")
+                        {
+                            throw line.Error("a tunnel is 'in' or 'out'");
+                        }
+                        var tunnel = Tunnel.Create(CurrentBlock<Structure>().Structure, direction == "in" ? Direction.Input : Direction.Output);
+                        foreach (var flag in line.Tokens.Skip(3))
+                        {
+                            switch (flag)
+                            {
+                                case "index": tunnel.IsAutoIndexed = true; break;
+                                case "concat": tunnel.IsConcatenating = true; break;
+                                case "cond": tunnel.IsConditional = true; break;
+                                default: throw line.Error("a tunnel is 'index', 'concat' or 'cond', not '" + flag + "'");
+                            }
+                        }
+                        Name(line.Arg(1), tunnel);
+                        break;
+                    case "sr":
+                        Name(line.Arg(1), RightShiftRegister.Create(CurrentBlock<Loop>().Structure as Loop));
+                        break;
+                    case "wire":
+                        if (line.Tokens.Count < 3)
+                        {
+                            throw line.Error("a wire needs a source and at least one sink");
+                        }
+                        var source = Resolve(line.Arg(1));
+                        foreach (var sink in line.Tokens.Skip(2).Select(Resolve).ToList())
+                        {
+                            WiringHelpers.WireTogether(source, sink);
+                        }
+                        break;
+                    case "vi":
+                    case "reentrancy":
+                        break;
+                    default:
+                        throw line.Error("unknown line '" + line.Keyword + "'");
+                }
+            }
+
+            private void Name(string name, object element)
+            {
+                if (_named.ContainsKey(name))
+                {
+                    throw _line.Error("the name '" + name + "' is taken");
+                }
+                _named[name] = element;
+            }
+
+            private T Find<T>(string name)
+                where T : class =>
+                _named.TryGetValue(name, out var element) && element is T found ? found : throw _line.Error("no " + typeof(T).Name + " named '" + name + "'");
+
+            private void Open(string name, Structure structure)
+            {
+                Name(name, structure);
+                _blocks.Push(new Block(name, structure));
+            }
+
+            private Block CurrentBlock<T>()
+                where T : Structure =>
+                _blocks.Count > 0 && _blocks.Peek().Structure is T ? _blocks.Peek() : throw _line.Error("'" + _line.Keyword + "' belongs inside a " + typeof(T).Name);
+
+            /// <summary>
+            /// A primitive by name: the DFIR class Name, NamePrimitive or NameNode with a Create(Diagram); a timing node
+            /// takes its units and counter size after the name.
+            /// </summary>
+            private Node CreatePrimitive(Line line)
+            {
+                string kind = line.Arg(2);
+                var assembly = typeof(Primitive).Assembly;
+                var type = new[] { kind, kind + "Primitive", kind + "Node" }
+                    .Select(n => assembly.GetType("NationalInstruments.Dfir." + n))
+                    .FirstOrDefault(t => t != null && typeof(Node).IsAssignableFrom(t) && !t.IsAbstract)
+                    ?? throw line.Error("no primitive named '" + kind + "'");
+                if (typeof(TimingNodeBase).IsAssignableFrom(type))
+                {
+                    var timing = type.GetMethod("Create", new[] { typeof(Diagram), typeof(TimingUnit), typeof(TimingCounterSize) });
+                    return (Node)timing.Invoke(null, new object[] { Diagram, line.ParseEnum<TimingUnit>(3), line.ParseEnum<TimingCounterSize>(4) });
+                }
+                var create = type.GetMethod("Create", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(Diagram) }, null)
+                    ?? throw line.Error("the primitive '" + kind + "' is not made from a diagram alone");
+                return (Node)create.Invoke(null, new object[] { Diagram });
+            }
+
+            private MethodCall CreateCall(ViFile callee)
+            {
+                var buildSpec = _root.BuildSpec;
+                var calleeName = callee.QualifiedName;
+                var calleeSpec = buildSpec?.TargetCompiler?.CreateChildBuildSpec(buildSpec, calleeName) ?? buildSpec;
+                var calleeRoot = callee.BuildDfir(new SpecAndQName(calleeSpec, calleeName));
+                var call = MethodCall.Create(Diagram, calleeRoot);
+                _root.AddDependencies(call, null, new[] { new SignatureDependency(new SpecAndQName(calleeSpec, calleeName), calleeRoot.MethodType) });
+                return call;
+            }
+
+            /// <summary>A terminal reference "name" or "name.part", on the diagram the line is on.</summary>
+            private Terminal Resolve(string reference)
+            {
+                int dot = reference.IndexOf('.');
+                string name = dot < 0 ? reference : reference.Substring(0, dot);
+                string part = dot < 0 ? null : reference.Substring(dot + 1);
+                if (!_named.TryGetValue(name, out var element))
+                {
+                    throw _line.Error("no node named '" + name + "'");
+                }
+                switch (element)
+                {
+                    case RightShiftRegister shiftRegister:
+                        return OnDiagram(part == "left" ? (BorderNode)shiftRegister.AssociatedLeftShiftRegister
+                            : part == "right" ? shiftRegister : throw _line.Error("a shift register's ends are '" + name + ".left' and '" + name + ".right'"), reference);
+                    case BorderNode borderNode when part == null:
+                        return OnDiagram(borderNode, reference);
+                    case Loop loop when part == "i":
+                        var index = loop.BorderNodes.OfType<LoopIndex>().FirstOrDefault() ?? LoopIndex.Create(loop);
+                        return OnDiagram(index, reference);
+                    case Loop loop when part == "N":
+                        return OnDiagram(loop.BorderNodes.OfType<LoopMax>().FirstOrDefault() ?? throw _line.Error("only a for loop has a count"), reference);
+                    case WhileLoop loop when part == "stop":
+                        return OnDiagram(loop.LoopCondition, reference);
+                    case CaseStructure caseStructure when part == "selector":
+                        return OnDiagram(caseStructure.Selector, reference);
+                    case FeedbackInputNode feedback:
+                        switch (part)
+                        {
+                            case "in": return feedback.InputTerminal;
+                            case "out": return feedback.OutputNode.OutputTerminal;
+                            case "init": return feedback.InitBorderNode != null ? OnDiagram(feedback.InitBorderNode, reference) : feedback.OutputNode.InitTerminal;
+                            default: throw _line.Error("a feedback node's terminals are '" + name + ".in', '.out' and '.init'");
+                        }
+                    case Node node when !(node is Structure):
+                        if (part == null)
+                        {
+                            return node.Terminals.Count == 1 ? node.Terminals[0] : throw _line.Error("'" + name + "' has several terminals: name one (" + TerminalNames(node) + ")");
+                        }
+                        return node.Terminals.FirstOrDefault(t => string.Equals(t.Name, part, StringComparison.OrdinalIgnoreCase))
+                            ?? (int.TryParse(part, out int position) && position >= 0 && position < node.Terminals.Count ? node.Terminals[position] : null)
+                            ?? throw _line.Error("'" + name + "' has no terminal '" + part + "' (" + TerminalNames(node) + ")");
+                }
+                throw _line.Error("'" + reference + "' is not a terminal");
+            }
+
+            private static string TerminalNames(Node node) => string.Join(", ", node.Terminals.Select((t, i) => t.Name ?? i.ToString(CultureInfo.InvariantCulture)));
+
+            /// <summary>The terminal of a border node on the current diagram: outer on the structure's parent diagram, else inner.</summary>
+            private Terminal OnDiagram(BorderNode borderNode, string reference)
+            {
+                var diagram = Diagram;
+                var terminal = borderNode.ParentStructure.ParentDiagram == diagram
+                    ? borderNode.OuterTerminals.FirstOrDefault()
+                    : borderNode.InnerTerminals.FirstOrDefault(t => t.OwningDiagram == diagram);
+                return terminal ?? throw _line.Error("'" + reference + "' has no terminal on this diagram");
+            }
+
+            #region Types and values
+
+            private int ParseInt(string text) =>
+                int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : throw _line.Error("'" + text + "' is not an integer");
+
+            private static readonly Dictionary<string, NIType> _scalarTypes = new Dictionary<string, NIType>
+            {
+                { "i8", PFTypes.Int8 }, { "i16", PFTypes.Int16 }, { "i32", PFTypes.Int32 }, { "i64", PFTypes.Int64 },
+                { "u8", PFTypes.UInt8 }, { "u16", PFTypes.UInt16 }, { "u32", PFTypes.UInt32 }, { "u64", PFTypes.UInt64 },
+                { "sgl", PFTypes.Single }, { "dbl", PFTypes.Double }, { "csg", PFTypes.ComplexSingle }, { "cdb", PFTypes.ComplexDouble },
+                { "bool", PFTypes.Boolean }, { "string", PFTypes.String }, { "path", PFTypes.Path }, { "timestamp", PFTypes.Timestamp },
+            };
+
+            /// <summary>A type: a scalar name, fxp&lt;s|u,word,integer&gt;, cfxp&lt;...&gt;, array&lt;T[,rank]&gt; or cluster&lt;name:T,...&gt;.</summary>
+            private NIType ParseType(string text)
+            {
+                if (_scalarTypes.TryGetValue(text, out var scalar))
+                {
+                    return scalar;
+                }
+                int open = text.IndexOf('<');
+                if (open < 0 || !text.EndsWith(">", StringComparison.Ordinal))
+                {
+                    throw _line.Error("unknown type '" + text + "'");
+                }
+                string kind = text.Substring(0, open);
+                var args = SplitTopLevel(text.Substring(open + 1, text.Length - open - 2), ',');
+                switch (kind)
+                {
+                    case "fxp":
+                    case "cfxp":
+                        if (args.Count != 3 || (args[0] != "s" && args[0] != "u"))
+                        {
+                            throw _line.Error("a fixed-point type is fxp<s|u,word length,integer word length>");
+                        }
+                        var fixedPoint = PFTypes.Factory.MakeFixedPointSpecifyWordLength(args[0] == "s", (uint)ParseInt(args[1]), ParseInt(args[2]));
+                        return kind == "fxp" ? fixedPoint : fixedPoint.PromoteRealToComplex();
+                    case "array":
+                        return ParseType(args[0]).MakeArray(args.Count > 1 ? ParseInt(args[1]) : 1);
+                    case "cluster":
+                        var cluster = PFTypes.Factory.DefineCluster();
+                        foreach (var field in args)
+                        {
+                            int colon = field.IndexOf(':');
+                            if (colon < 0)
+                            {
+                                throw _line.Error("a cluster field is name:type");
+                            }
+                            cluster.DefineField(ParseType(field.Substring(colon + 1)), field.Substring(0, colon));
+                        }
+                        return cluster.CreateType();
+                    default:
+                        throw _line.Error("unknown type '" + text + "'");
+                }
+            }
+
+            /// <summary>A value of <paramref name="type"/>: a number, true/false, "text", an ISO 8601 time, [elements] or {fields}.</summary>
+            private object ParseValue(string text, NIType type)
+            {
+                if (type.IsArray())
+                {
+                    var elements = Bracketed(text, '[', ']').Select(e => ParseValue(e, type.GetElementType())).ToList();
+                    var array = Array.CreateInstance(elements.Count > 0 ? elements[0].GetType() : typeof(object), elements.Count);
+                    for (int i = 0; i < elements.Count; i++)
+                    {
+                        array.SetValue(elements[i], i);
+                    }
+                    return array;
+                }
+                if (type.IsCluster())
+                {
+                    var fields = type.GetFields().ToList();
+                    var values = Bracketed(text, '{', '}');
+                    if (values.Count != fields.Count)
+                    {
+                        throw _line.Error("the cluster has " + fields.Count + " fields");
+                    }
+                    return new DynamicCluster(fields.Select(f => f.GetName()), values.Select((v, i) => ParseValue(v, fields[i].GetDataType())));
+                }
+                if (type == PFTypes.String || type == PFTypes.Path)
+                {
+                    return text.Length >= 2 && text[0] == '"' && text[text.Length - 1] == '"'
+                        ? text.Substring(1, text.Length - 2).Replace("\\\"", "\"").Replace("\\\\", "\\") : text;
+                }
+                if (type == PFTypes.Timestamp)
+                {
+                    return DateTime.TryParse(text.Trim('"'), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var time)
+                        ? time : throw _line.Error("'" + text + "' is not a time (ISO 8601)");
+                }
+                if (type == PFTypes.Boolean)
+                {
+                    return bool.TryParse(text, out bool flag) ? flag : throw _line.Error("'" + text + "' is not true or false");
+                }
+                if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number))
+                {
+                    throw _line.Error("'" + text + "' is not a number");
+                }
+                return DataServices.ConvertData(number, type);
+            }
+
+            private static object ParseSelectorValue(string text)
+            {
+                if (bool.TryParse(text, out bool flag))
+                {
+                    return flag;
+                }
+                if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number))
+                {
+                    return number;
+                }
+                return text.Trim('"');
+            }
+
+            private List<string> Bracketed(string text, char open, char close)
+            {
+                if (text.Length < 2 || text[0] != open || text[text.Length - 1] != close)
+                {
+                    throw _line.Error("'" + text + "' is not written " + open + "..." + close);
+                }
+                var inner = text.Substring(1, text.Length - 2);
+                return inner.Trim().Length == 0 ? new List<string>() : SplitTopLevel(inner, ',');
+            }
+
+            /// <summary>Splits at <paramref name="separator"/> outside brackets and quotes.</summary>
+            private static List<string> SplitTopLevel(string text, char separator)
+            {
+                var parts = new List<string>();
+                int depth = 0, start = 0;
+                bool quoted = false;
+                for (int i = 0; i < text.Length; i++)
+                {
+                    char c = text[i];
+                    if (c == '"' && (i == 0 || text[i - 1] != '\\'))
+                    {
+                        quoted = !quoted;
+                    }
+                    else if (!quoted && (c == '<' || c == '[' || c == '{'))
+                    {
+                        depth++;
+                    }
+                    else if (!quoted && (c == '>' || c == ']' || c == '}'))
+                    {
+                        depth--;
+                    }
+                    else if (!quoted && depth == 0 && c == separator)
+                    {
+                        parts.Add(text.Substring(start, i - start).Trim());
+                        start = i + 1;
+                    }
+                }
+                parts.Add(text.Substring(start).Trim());
+                return parts;
+            }
+
+            #endregion
+        }
+
+        /// <summary>An open structure block and the diagram its lines go on.</summary>
+        private sealed class Block
+        {
+            public Block(string name, Structure structure)
+            {
+                Name = name;
+                Structure = structure;
+                Diagram = structure.Diagrams[0];
+            }
+
+            public string Name { get; }
+
+            public Structure Structure { get; }
+
+            public Diagram Diagram { get; set; }
+        }
+    }
+}
