@@ -95,6 +95,12 @@ namespace NationalInstruments.Dfir
         /// <summary>Whether the call is inlined into its caller: the callee root asks for it.</summary>
         public bool ShouldInlineIntoCaller => Callee?.InlineIntoCaller ?? false;
 
+        /// <summary>Whether the callee is a VI of the source (compiled from DFIR) rather than a method type.</summary>
+        public bool IsSourceBasedSubroutine => TargetName != null && TargetName.HasNonDefaultValue() && !MethodType.IsNativeMethodType();
+
+        /// <summary>The root attribute that marks calls the target cannot make.</summary>
+        public static readonly AttributeDescriptor UnsupportedTargetAttribute = new AttributeDescriptor("NationalInstruments.Dfir.MethodCall.UnsupportedTarget", true);
+
         public IList<NIType> Overloads => _overloads.AsReadOnly();
 
         public int ResolvedOverload { get; set; }

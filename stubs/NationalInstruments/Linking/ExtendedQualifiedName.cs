@@ -33,11 +33,18 @@ namespace NationalInstruments.Linking
         /// <summary>The name of a definition <paramref name="name"/> in component <paramref name="componentName"/>.</summary>
         public static ExtendedQualifiedName CreateDefinitionName(QualifiedName name, string componentName) => new ExtendedQualifiedName(name, componentName);
 
-        public bool Equals(ExtendedQualifiedName other) => other != null && Name.Equals(other.Name) && ComponentName == other.ComponentName;
+        public bool Equals(ExtendedQualifiedName other) => !(other is null) && Name.Equals(other.Name) && ComponentName == other.ComponentName;
 
         public override bool Equals(object obj) => Equals(obj as ExtendedQualifiedName);
 
+        public static bool operator ==(ExtendedQualifiedName left, ExtendedQualifiedName right) => left is null ? right is null : left.Equals(right);
+
+        public static bool operator !=(ExtendedQualifiedName left, ExtendedQualifiedName right) => !(left == right);
+
         public override int GetHashCode() => Name.GetHashCode() ^ ComponentName.GetHashCode();
+
+        /// <summary>Whether the name is set (not empty).</summary>
+        public bool HasNonDefaultValue() => !Name.IsEmpty;
 
         public override string ToString() => string.IsNullOrEmpty(ComponentName) ? Name.ToString() : ComponentName + "::" + Name;
     }
