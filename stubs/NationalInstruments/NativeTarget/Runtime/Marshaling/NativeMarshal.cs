@@ -67,6 +67,10 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
 
         private void Write(IntPtr data, EngineType type, object value)
         {
+            if (value is DataValues.Number number)
+            {
+                value = number.Value;
+            }
             switch (type.Kind)
             {
                 case "Void": return;
