@@ -44,7 +44,11 @@ namespace NationalInstruments.NativeTarget.Tests.Runtime
             NativeCompilerLibrary.Instance.Compile(dfir, (id, buffer, tdr) => { }, Reentrancy.PooledReentrant, string.Empty,
                 out var flattened, out uint connectorPane, out int checksum, out uint[] parameterSettings);
 
-            Assert.Equal(Encoding.UTF8.GetBytes(dfir.ToString()), flattened.RawBytes());
+            using (var reader = new System.IO.BinaryReader(new System.IO.MemoryStream(flattened.RawBytes()), Encoding.UTF8))
+            {
+                Assert.Equal("NCGVI", reader.ReadString());
+                Assert.Equal(dfir.ToString(), reader.ReadString());
+            }
             Assert.Equal(NativeCompilerLibrary.MaxConnecterPaneTerminals, parameterSettings.Length);
         }
 
