@@ -12,7 +12,8 @@ namespace NativeTargetExample
             "commands:\n" +
             "  help    print this text\n" +
             ActiveXCommand.Usage + "\n" +
-            DataIOCommand.Usage;
+            DataIOCommand.Usage + "\n" +
+            CompileCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -25,6 +26,7 @@ namespace NativeTargetExample
             {
                 case "dataio": return DataIOCommand.Run(args);
                 case "activex": return ActiveXCommand.Run(args);
+                case "compile": return CompileCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
