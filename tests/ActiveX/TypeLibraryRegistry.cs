@@ -16,6 +16,14 @@ namespace NationalInstruments.NativeTarget.Tests.ActiveX
             Folder = Path.Combine(Path.GetTempPath(), "NativeTargetTests-registry-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Folder);
+            // Folders of earlier runs (an hour old) go.
+            foreach (var stale in new DirectoryInfo(Path.GetTempPath()).GetDirectories("NativeTargetTests-registry-*"))
+            {
+                if (stale.CreationTimeUtc < DateTime.UtcNow.AddHours(-1))
+                {
+                    stale.Delete(true);
+                }
+            }
         }
 
         public static string Folder { get; }
