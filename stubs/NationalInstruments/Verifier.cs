@@ -23,6 +23,22 @@ namespace NationalInstruments
             }
         }
 
+        public static void VerifyValueIsNotNull(object value, string name)
+        {
+            if (value == null)
+            {
+                throw new InvalidOperationException(name + " is null.");
+            }
+        }
+
+        public static void VerifyArgumentIsOfType<T>(object argument, string name)
+        {
+            if (!(argument is T))
+            {
+                throw new ArgumentException("The argument is not a " + typeof(T).Name + ".", name);
+            }
+        }
+
         public static void Verify<T>(T value, bool condition, Action<string> onFailure, string message)
         {
             if (!condition)

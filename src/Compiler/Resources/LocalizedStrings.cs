@@ -58,5 +58,23 @@ namespace NationalInstruments.NativeTarget.Compiler.Resources {
                 return ResourceManager.GetString("ParsableNamespaceFeatureName", resourceCulture);
             }
         }
+
+        /// <summary>
+        /// Looks up the localized string for UnableToCopyFileTemplate.
+        /// </summary>
+        internal static string UnableToCopyFileTemplate {
+            get {
+                return ResourceManager.GetString("UnableToCopyFileTemplate", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        /// Looks up the localized string for MissingSourceFileTemplate.
+        /// </summary>
+        internal static string MissingSourceFileTemplate {
+            get {
+                return ResourceManager.GetString("MissingSourceFileTemplate", resourceCulture);
+            }
+        }
     }
 }

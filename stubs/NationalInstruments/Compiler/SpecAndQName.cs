@@ -30,6 +30,9 @@ namespace NationalInstruments.Compiler
         /// <summary>The name the editor shows.</summary>
         public string EditorName => QualifiedName?.ToString() ?? string.Empty;
 
+        /// <summary>The component the item belongs to.</summary>
+        public string ComponentName => QualifiedName?.ComponentName ?? ExtendedQualifiedName.NoComponent;
+
         public bool Equals(SpecAndQName other) =>
             other != null && Equals(QualifiedName, other.QualifiedName) && ReferenceEquals(BuildSpec?.TargetCompiler, other.BuildSpec?.TargetCompiler);
 

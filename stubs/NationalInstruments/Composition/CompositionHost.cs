@@ -6,6 +6,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
+using NationalInstruments.Core;
 
 namespace NationalInstruments.Composition
 {
@@ -35,6 +36,8 @@ namespace NationalInstruments.Composition
 
         public IEnumerable<Lazy<T, IDictionary<string, object>>> GetExports<T>() =>
             _container.GetExports<T, IDictionary<string, object>>();
+
+        public PlatformDispatcher Dispatcher { get; } = new PlatformDispatcher("Host UI");
 
         public void SatisfyImports(object part) => _container.SatisfyImportsOnce(part);
 

@@ -1,6 +1,7 @@
 // Stand-in for the host framework's composition host (NationalInstruments.Composition.ICompositionHost).
 using System;
 using System.Collections.Generic;
+using NationalInstruments.Core;
 
 namespace NationalInstruments.Composition
 {
@@ -18,6 +19,9 @@ namespace NationalInstruments.Composition
 
         /// <summary>Every export of <typeparamref name="T"/> with its metadata.</summary>
         IEnumerable<Lazy<T, IDictionary<string, object>>> GetExports<T>();
+
+        /// <summary>The dispatcher of the host's UI thread.</summary>
+        PlatformDispatcher Dispatcher { get; }
 
         /// <summary>Satisfies the imports of an object created outside the composition.</summary>
         void SatisfyImports(object part);

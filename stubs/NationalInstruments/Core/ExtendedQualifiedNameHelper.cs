@@ -50,6 +50,10 @@ namespace NationalInstruments.Core
             return ExtendedQualifiedName.CreateDefinitionName(QualifiedName.Parse(name), component);
         }
 
+        /// <summary>Reads the runtime name of a root ("component::name") back into its name.</summary>
+        public static ExtendedQualifiedName ParseDfirRootNameFromRuntimeString(string runtimeName) =>
+            ParseSimpleFullyQualifiedNameWithExtraNameInfo(runtimeName);
+
         /// <summary>The name without the extra information (such as a source model id) after it.</summary>
         public static ExtendedQualifiedName StripExtraInfo(this ExtendedQualifiedName name) =>
             ExtendedQualifiedName.CreateDefinitionName(name.Name, name.ComponentName);

@@ -6,5 +6,11 @@ namespace NationalInstruments.ExecutionFramework
     {
         /// <summary>The name it was compiled under.</summary>
         string CompiledName { get; }
+
+        /// <summary>The name of the component it was compiled in.</summary>
+        string CompiledComponentName { get; }
+
+        /// <summary>The target it is deployed to.</summary>
+        IExecutionTarget ExecutionTarget { get; }
     }
 }

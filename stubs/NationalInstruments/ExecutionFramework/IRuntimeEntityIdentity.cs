@@ -8,5 +8,8 @@ namespace NationalInstruments.ExecutionFramework
 
         /// <summary>The name the editor shows for the item.</summary>
         string EditorName { get; }
+
+        /// <summary>The name of the component the item belongs to ("" when none).</summary>
+        string ComponentName { get; }
     }
 }

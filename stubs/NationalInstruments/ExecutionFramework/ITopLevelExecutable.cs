@@ -4,5 +4,13 @@ namespace NationalInstruments.ExecutionFramework
     /// <summary>An executable that can be run on its own (a VI with a panel).</summary>
     public interface ITopLevelExecutable : IExecutable
     {
+        /// <summary>The name the runtime engine knows it by.</summary>
+        string RuntimeName { get; }
+
+        /// <summary>True while it runs as the top of a run (not called by another VI).</summary>
+        bool IsRunInProgressAsTopLevel { get; }
+
+        /// <summary>Its execution state.</summary>
+        ISimpleExecutionState CurrentSimpleExecutionState { get; }
     }
 }

@@ -3,5 +3,7 @@ namespace NationalInstruments.NativeTarget.Runtime
 {
     public interface INativeDataItemStorage
     {
+        /// <summary>True when the item's value is kept in a buffer the panel reads.</summary>
+        bool IsBuffered { get; }
     }
 }

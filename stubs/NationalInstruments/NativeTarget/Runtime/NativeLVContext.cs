@@ -17,6 +17,9 @@ namespace NationalInstruments.NativeTarget.Runtime
         /// <summary>The engine's handle.</summary>
         public IntPtr Value { get; }
 
+        /// <summary>True for the null context.</summary>
+        public bool IsNull() => Value == IntPtr.Zero;
+
         public bool Equals(NativeLVContext other) => Value == other.Value;
 
         public override bool Equals(object obj) => obj is NativeLVContext other && Equals(other);

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.DataTypes;
+using NationalInstruments.ExecutionFramework;
 
 namespace NationalInstruments.NativeTarget.Runtime
 {
@@ -59,5 +60,25 @@ namespace NationalInstruments.NativeTarget.Runtime
             NativeInstance.Engine.NCGDeflateData(type.TdrPointer, data);
             NativeInstance.Engine.NCGInflateDefaultData(type.TdrPointer, data);
         }
+
+        /// <summary>The state of a loaded VI or clone.</summary>
+        public ExecutionState GetExecutionState(VIReference viReference) => (ExecutionState)NativeInstance.Engine.NCGGetExecutionState(viReference);
+
+        /// <summary>Lets running VIs call the shared libraries named.</summary>
+        public void AddWhitelistedDlls(IEnumerable<string> libraryNames)
+        {
+            var names = libraryNames.ToArray();
+            NativeInstance.Engine.NCGAddWhitelistedDlls(names, names.Length);
+        }
+
+        /// <summary>Empties the list of shared libraries running VIs may call.</summary>
+        public void ResetWhitelistedDlls() => NativeInstance.Engine.NCGResetWhitelistedDlls();
+
+        /// <summary>Stops the engine's lifetime callbacks to the runtime for the context.</summary>
+        public void UnregisterLifetimeCallbacks(NativeLVContext context) => NativeInstance.Engine.NCGUnregisterLifetimeCallbacks(context);
+
+        /// <summary>The reference external code uses for the application instance of the context.</summary>
+        public ApplicationReference GetApplicationReferenceFromContext(NativeLVContext context) =>
+            new ApplicationReference(NativeInstance.Engine.NCGGetApplicationReference(context));
     }
 }
