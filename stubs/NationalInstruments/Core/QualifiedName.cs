@@ -32,6 +32,8 @@ namespace NationalInstruments.Core
         /// <summary>The last identifier, or "" when there is none.</summary>
         public string Last => Identifiers.LastOrDefault() ?? string.Empty;
 
+        public string First => Identifiers.FirstOrDefault() ?? string.Empty;
+
         public bool IsEmpty => Identifiers.Count == 0;
 
         /// <summary>The name without its last identifier.</summary>
@@ -39,6 +41,9 @@ namespace NationalInstruments.Core
 
         /// <summary>The name as text that <see cref="Parse"/> reads back.</summary>
         public string ToEncodedString() => ToString();
+
+        /// <summary>The name as the user sees it: its identifiers joined by dots.</summary>
+        public string ToUserVisibleString() => string.Join(".", Identifiers);
 
         public static QualifiedName Join(params QualifiedName[] names) => new QualifiedName(names.SelectMany(n => n.Identifiers));
 

@@ -22,6 +22,9 @@ namespace NationalInstruments.Dfir
 
         public bool ShowErrors { get; }
 
+        /// <summary>Whether the node reports to the trace that an error came out.</summary>
+        public bool TraceErrorOutOccurred { get; set; }
+
         public Terminal ErrorInputTerminal => Terminals[0];
 
         public override bool CausesRuntimeSideEffects => true;

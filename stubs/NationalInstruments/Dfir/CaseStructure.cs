@@ -1,4 +1,6 @@
 // Stand-in for the host framework's DFIR CaseStructure: runs one of its diagrams, chosen by its selector.
+using System.Threading.Tasks;
+
 namespace NationalInstruments.Dfir
 {
     public class CaseStructure : Structure
@@ -18,9 +20,12 @@ namespace NationalInstruments.Dfir
 
         public CaseSelector Selector { get; internal set; }
 
+        /// <summary>Whether string selector values match regardless of case.</summary>
+        public bool IgnoreUpperLowercase { get; set; }
+
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitCaseStructure(this);
 
-        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitCaseStructureAsync(this);
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitCaseStructureAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo)
         {

@@ -9,6 +9,7 @@ namespace NationalInstruments.Dfir
     public class DataItem
     {
         private readonly List<DataAccessor> _accessors = new List<DataAccessor>();
+        private string _connectorPaneName;
 
         private DataItem(DfirRoot root, string name, NIType dataType, int connectorPaneIndex, DataItemConnectorPaneConfiguration configuration)
         {
@@ -38,12 +39,19 @@ namespace NationalInstruments.Dfir
 
         public DataItemConnectorPaneConfiguration ConnectorPaneConfiguration { get; set; }
 
-        /// <summary>The position name of the item on the connector pane.</summary>
-        public string ConnectorPaneName { get; set; }
+        /// <summary>The position name of the item on the connector pane (its own name unless set).</summary>
+        public string ConnectorPaneName
+        {
+            get { return _connectorPaneName ?? Name; }
+            set { _connectorPaneName = value; }
+        }
 
         public NIParameterPassingRule ConnectorPaneInputPassingRule { get; set; } = NIParameterPassingRule.Optional;
 
         public NIParameterPassingRule ConnectorPaneOutputPassingRule { get; set; } = NIParameterPassingRule.Optional;
+
+        /// <summary>What the item is bound to outside the VI.</summary>
+        public System.Collections.Generic.IList<DataItemBindingInfo> BindingInfo { get; } = new System.Collections.Generic.List<DataItemBindingInfo>();
 
         /// <summary>The number of values kept for a buffered item (0 when not buffered).</summary>
         public int BufferSize { get; set; }
@@ -55,6 +63,9 @@ namespace NationalInstruments.Dfir
         public bool AdaptToDiagramType { get; set; }
 
         public bool IsOutput => ConnectorPaneConfiguration == DataItemConnectorPaneConfiguration.Indicator;
+
+        /// <summary>The item's default value, or null for the type's default.</summary>
+        public object DefaultValue { get; set; }
 
         public IEnumerable<DataAccessor> DataAccessors => _accessors.Where(a => a.ParentNode != null && a.DfirRoot == DfirRoot).ToList();
 

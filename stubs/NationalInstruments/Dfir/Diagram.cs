@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.DataTypes;
+using System.Threading.Tasks;
 
 namespace NationalInstruments.Dfir
 {
@@ -98,7 +99,7 @@ namespace NationalInstruments.Dfir
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitDiagram(this);
 
-        public override System.Threading.Tasks.Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDiagramAsync(this);
+        public override Task AcceptVisitorAsync(INodeVisitor visitor) => visitor.VisitDiagramAsync(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new Diagram(newParentNode, this, copyInfo);
     }

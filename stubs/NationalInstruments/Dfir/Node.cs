@@ -60,11 +60,19 @@ namespace NationalInstruments.Dfir
 
         public virtual IList<Terminal> Terminals => _terminals.AsReadOnly();
 
+        /// <summary>The terminals that belong to the node itself.</summary>
+        public IList<Terminal> OwnedTerminals => Terminals;
+
         public IList<Terminal> InputTerminals => Terminals.Where(t => t.Direction == Direction.Input).ToList().AsReadOnly();
 
         public IList<Terminal> OutputTerminals => Terminals.Where(t => t.Direction == Direction.Output).ToList().AsReadOnly();
 
         public SourceModelIdCollection SourceModelIds { get; internal set; }
+
+        public string SourceModelIdentifierString => SourceModelIds.ToString();
+
+        /// <summary>Whether the node has a breakpoint set on it.</summary>
+        public bool HardBreakpoint { get; set; }
 
         public IEnumerable<Node> OrderUpstreamNodes => _orderUpstream;
 

@@ -55,6 +55,8 @@ namespace NationalInstruments.Dfir
         public bool HasInstanceOutTerminal => true;
         public Terminal InstanceInTerminal => Terminals[0];
         public Terminal InstanceOutTerminal => Terminals[1];
+        /// <summary>The index of the first property item terminal.</summary>
+        public int PropertyItemsTerminalOffset => 2;
         public bool HasSubItemTerminal { get; set; }
         public Terminal SubItemTerminal => null;
         public bool HasErrorTerminals { get; set; }

@@ -129,6 +129,13 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             return MgErr.NoError;
         }
 
+        /// <summary>Drops the state and caller of a VI or clone (call under the lock).</summary>
+        private void ForgetExecutionState(VIReference reference)
+        {
+            _executionStates.Remove(reference);
+            _callers.Remove(reference);
+        }
+
         /// <summary>Records that <paramref name="caller"/> called <paramref name="callee"/> from the node <paramref name="callSite"/>.</summary>
         public void SetCaller(VIReference callee, VIReference caller, string callSite)
         {
