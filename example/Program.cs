@@ -11,7 +11,8 @@ namespace NativeTargetExample
             "usage: mono NativeTargetExample.exe <command> [arguments]\n" +
             "commands:\n" +
             "  help    print this text\n" +
-            DataIOCommand.Usage;
+            DataIOCommand.Usage + "\n" +
+            TargetCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -23,6 +24,7 @@ namespace NativeTargetExample
             switch (args[0])
             {
                 case "dataio": return DataIOCommand.Run(args);
+                case "target": return TargetCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);

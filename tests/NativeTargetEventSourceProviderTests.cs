@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
+using NationalInstruments.Restricted.NativeTarget.Compiler;
 using NationalInstruments.Restricted.NativeTarget.EventTracing;
 using Xunit;
 
@@ -11,20 +12,20 @@ namespace NationalInstruments.NativeTarget.Tests
     public class NativeTargetEventSourceProviderTests
     {
         // Mono's EventSource is a stub whose Name is empty: the name listeners enable is read off the attribute.
-        private static bool IsNativeTargetSource(EventSource source) =>
-            source.GetType().GetCustomAttribute<EventSourceAttribute>()?.Name == "NI-NativeTarget";
+        private static string NameOf(EventSource source) => source.GetType().GetCustomAttribute<EventSourceAttribute>()?.Name;
 
         [Fact]
-        public void Provider_ComposesAndHandsOutTheOneNamedSource()
+        public void HostListener_GetsBothPluginSourcesThroughTheirProviders()
         {
             using (var first = new CompositionHost(typeof(NativeTargetEventSourceProvider).Assembly))
             using (var second = new CompositionHost(typeof(NativeTargetEventSourceProvider).Assembly))
             {
-                var source = first.GetExports<IEventSourceProvider>().Select(e => e.Value.EventSource)
-                    .Single(IsNativeTargetSource);
-                var again = second.GetExports<IEventSourceProvider>().Select(e => e.Value.EventSource)
-                    .Single(IsNativeTargetSource);
-                Assert.Same(source, again);
+                var sources = first.GetSharedExportedValue<EventSourceListener>().Sources;
+                Assert.Same(NativeTargetEventSource.Log, sources.Single(s => NameOf(s) == "NI-NativeTarget"));
+                Assert.Same(NativeTargetCompilerEventSource.Log, sources.Single(s => NameOf(s) == "NI-NativeTargetCompiler"));
+
+                // Each composition's listener gets the same process-wide sources.
+                Assert.Equal(sources, second.GetSharedExportedValue<EventSourceListener>().Sources);
             }
         }
     }

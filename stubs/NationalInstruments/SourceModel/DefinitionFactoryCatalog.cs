@@ -17,6 +17,7 @@ namespace NationalInstruments.SourceModel
     {
         private readonly ICompositionHost _host;
         private readonly Dictionary<string, MethodInfo> _factories = new Dictionary<string, MethodInfo>();
+        private readonly Dictionary<MethodInfo, List<string>> _keywordsByFactory = new Dictionary<MethodInfo, List<string>>();
 
         public DefinitionFactoryCatalog(ICompositionHost host, params Assembly[] assemblies)
         {
@@ -29,16 +30,22 @@ namespace NationalInstruments.SourceModel
                 {
                     continue;
                 }
-                _factories[export.Name] = method;
-                foreach (string keyword in method.GetCustomAttribute<StaticBindingKeywordsAttribute>()?.Keywords ?? new string[0])
+                var keywords = new List<string> { export.Name };
+                keywords.AddRange(method.GetCustomAttribute<StaticBindingKeywordsAttribute>()?.Keywords ?? new string[0]);
+                foreach (string keyword in keywords)
                 {
                     _factories[keyword] = method;
                 }
+                _keywordsByFactory[method] = keywords;
             }
         }
 
         /// <summary>The keywords a definition can be created for.</summary>
         public IEnumerable<string> Keywords => _factories.Keys;
+
+        /// <summary>The keywords of the factory that <paramref name="keyword"/> binds to, its own name first; empty when none binds.</summary>
+        public IEnumerable<string> KeywordsOf(string keyword) =>
+            _factories.TryGetValue(keyword, out MethodInfo factory) ? _keywordsByFactory[factory] : Enumerable.Empty<string>();
 
         /// <summary>Creates a new definition for the keyword and satisfies its imports; throws when none binds to it.</summary>
         public Definition CreateDefinition(string keyword)

@@ -28,5 +28,8 @@ namespace NationalInstruments.SourceModel
         {
             _userSettings[setting.XmlElementName.LocalName] = setting;
         }
+
+        /// <summary>The definitions (targets) the project file holds.</summary>
+        public IList<Definition> Definitions { get; } = new List<Definition>();
     }
 }

@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+using System.Xml.Linq;
+using NationalInstruments.Compiler;
+using NationalInstruments.Composition;
+using NationalInstruments.NativeTarget.Compiler;
+using NationalInstruments.SourceModel;
+using NationalInstruments.SourceModel.Envoys;
+using NationalInstruments.SourceModel.Persistence;
+using Xunit;
+
+namespace NationalInstruments.NativeTarget.Tests
+{
+    public class TargetProjectFileTests
+    {
+        private static XDocument ProjectFile(string targetNamespace, string version) => XDocument.Parse(
+            "<Project xmlns='http://www.ni.com/PlatformFramework'>" +
+            $"<NamespaceVersion Name='http://www.ni.com/LabVIEW.NativeBackEndCompiler' Version='{version}'/>" +
+            "<AutomaticErrorHandlingUserSetting AutomaticErrorHandlingEnabled='false'/>" +
+            $"<InProcessNativeDesktopTarget xmlns='{targetNamespace}'/></Project>");
+
+        [Fact]
+        public void ProjectFile_GivesTheComposedTargetWithItsSymbols_AndTheProjectsSetting()
+        {
+            var plugin = typeof(NativeTargetDefinition).Assembly;
+            using (var host = new CompositionHost(plugin))
+            {
+                var project = new Project(host);
+                var reader = new ProjectFileReader(host, plugin);
+                reader.Read(ProjectFile(NativeTargetDefinitionNamespaceSchema.ParsableNamespaceName, "4.5.0b3"), project);
+
+                var target = Assert.IsType<NativeTargetDefinition>(project.Definitions.Single());
+                Assert.Same(host, target.Host);
+                Assert.Equal("4.5.0b3", reader.FileVersions[NativeTargetDefinitionNamespaceSchema.ParsableNamespaceName].ToString());
+                Assert.False(project.IsAutomaticErrorHandlingEnabled());
+
+                string keyword = new DefinitionFactoryCatalog(host, plugin).KeywordsOf(target.XmlElementName.LocalName).First();
+                var envoy = new Envoy(project, keyword);
+                string bitness = Environment.Is64BitProcess ? "64" : "32";
+                Assert.Equal(
+                    new[] { "CPU=" + (bitness == "64" ? "x64" : "x86"), "OS=Win", "TARGET_BITNESS=" + bitness, "TARGET_TYPE=Windows" },
+                    envoy.QueryService<ISymbolTableProvider>().Single().SymbolTableForChildren.Select(s => s.Name + "=" + s.Value));
+
+                // A target element in another namespace, or a file newer than the schema, is refused.
+                Assert.Throws<XmlParserException>(() => reader.Read(ProjectFile("urn:other", "4.5.0b3"), new Project(host)));
+                Assert.Throws<XmlParserException>(() => reader.Read(ProjectFile(NativeTargetDefinitionNamespaceSchema.ParsableNamespaceName, "4.5.1d0"), new Project(host)));
+            }
+        }
+    }
+}
