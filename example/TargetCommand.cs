@@ -63,9 +63,10 @@ namespace NativeTargetExample
         private static int Show(XDocument file, bool? byDefault, IEnumerable<string> messageKeys)
         {
             var plugin = typeof(NativeTargetDefinition).Assembly;
-            using (var host = new CompositionHost(plugin))
+            using (var plugHost = new PluginHost(plugin))
             {
-                var project = new Project(host);
+                CompositionHost host = plugHost.Composition;
+                Project project = plugHost.Project;
                 var reader = new ProjectFileReader(host, plugin);
                 reader.Read(file, project);
                 if (project.Definitions.Count == 0)
@@ -76,7 +77,7 @@ namespace NativeTargetExample
                 var factories = new DefinitionFactoryCatalog(host, plugin);
                 foreach (Definition definition in project.Definitions)
                 {
-                    ShowTarget(definition, project, factories, reader);
+                    ShowTarget(definition, plugHost, factories, reader);
                 }
 
                 if (byDefault.HasValue)
@@ -99,11 +100,11 @@ namespace NativeTargetExample
             return 0;
         }
 
-        private static void ShowTarget(Definition definition, Project project, DefinitionFactoryCatalog factories, ProjectFileReader reader)
+        private static void ShowTarget(Definition definition, PluginHost plugHost, DefinitionFactoryCatalog factories, ProjectFileReader reader)
         {
             XName name = definition.XmlElementName;
             Console.WriteLine($"target: {name.LocalName} in {name.NamespaceName}: {definition.GetType().Name}"
-                + (definition.Host == project.Host ? ", composed" : ", not composed"));
+                + (definition.Host == plugHost.Composition ? ", composed" : ", not composed"));
 
             List<string> keywords = factories.KeywordsOf(name.LocalName).ToList();
             if (keywords.Count == 0)
@@ -121,19 +122,13 @@ namespace NativeTargetExample
                     + (reader.FileVersions.TryGetValue(name.NamespaceName, out SchemaVersion version) ? "file written with " + version : "file states no version"));
             }
 
-            // The target's envoy binds its services by the name of the target's definition factory.
-            var envoy = new Envoy(project, keywords[0]);
-            try
+            // The target's envoy binds its services by the name of the target's definition factory: the host's target
+            // envoy for the desktop target, another envoy of the project for any other.
+            Envoy envoy = keywords[0] == plugHost.TargetEnvoy.Keyword ? plugHost.TargetEnvoy : new Envoy(plugHost.Project, keywords[0]);
+            foreach (ISymbolTableProvider provider in envoy.QueryService<ISymbolTableProvider>())
             {
-                foreach (ISymbolTableProvider provider in envoy.QueryService<ISymbolTableProvider>())
-                {
-                    Console.WriteLine($"  symbols ({provider.Level}): "
-                        + string.Join(", ", provider.SymbolTableForChildren.Select(s => s.Name + "=" + s.Value)));
-                }
-            }
-            finally
-            {
-                envoy.DetachServices();
+                Console.WriteLine($"  symbols ({provider.Level}): "
+                    + string.Join(", ", provider.SymbolTableForChildren.Select(s => s.Name + "=" + s.Value)));
             }
         }
     }

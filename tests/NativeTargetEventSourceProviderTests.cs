@@ -17,15 +17,15 @@ namespace NationalInstruments.NativeTarget.Tests
         [Fact]
         public void HostListener_GetsBothPluginSourcesThroughTheirProviders()
         {
-            using (var first = new CompositionHost(typeof(NativeTargetEventSourceProvider).Assembly))
-            using (var second = new CompositionHost(typeof(NativeTargetEventSourceProvider).Assembly))
+            using (var first = new PluginHost(typeof(NativeTargetEventSourceProvider).Assembly))
+            using (var second = new PluginHost(typeof(NativeTargetEventSourceProvider).Assembly))
             {
-                var sources = first.GetSharedExportedValue<EventSourceListener>().Sources;
+                var sources = first.Composition.GetSharedExportedValue<EventSourceListener>().Sources;
                 Assert.Same(NativeTargetEventSource.Log, sources.Single(s => NameOf(s) == "NI-NativeTarget"));
                 Assert.Same(NativeTargetCompilerEventSource.Log, sources.Single(s => NameOf(s) == "NI-NativeTargetCompiler"));
 
                 // Each composition's listener gets the same process-wide sources.
-                Assert.Equal(sources, second.GetSharedExportedValue<EventSourceListener>().Sources);
+                Assert.Equal(sources, second.Composition.GetSharedExportedValue<EventSourceListener>().Sources);
             }
         }
     }

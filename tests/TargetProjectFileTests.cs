@@ -5,7 +5,6 @@ using NationalInstruments.Compiler;
 using NationalInstruments.Composition;
 using NationalInstruments.NativeTarget.Compiler;
 using NationalInstruments.SourceModel;
-using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.SourceModel.Persistence;
 using Xunit;
 
@@ -23,9 +22,10 @@ namespace NationalInstruments.NativeTarget.Tests
         public void ProjectFile_GivesTheComposedTargetWithItsSymbols_AndTheProjectsSetting()
         {
             var plugin = typeof(NativeTargetDefinition).Assembly;
-            using (var host = new CompositionHost(plugin))
+            using (var plugHost = new PluginHost(plugin))
             {
-                var project = new Project(host);
+                CompositionHost host = plugHost.Composition;
+                Project project = plugHost.Project;
                 var reader = new ProjectFileReader(host, plugin);
                 reader.Read(ProjectFile(NativeTargetDefinitionNamespaceSchema.ParsableNamespaceName, "4.5.0b3"), project);
 
@@ -34,12 +34,12 @@ namespace NationalInstruments.NativeTarget.Tests
                 Assert.Equal("4.5.0b3", reader.FileVersions[NativeTargetDefinitionNamespaceSchema.ParsableNamespaceName].ToString());
                 Assert.False(project.IsAutomaticErrorHandlingEnabled());
 
-                string keyword = new DefinitionFactoryCatalog(host, plugin).KeywordsOf(target.XmlElementName.LocalName).First();
-                var envoy = new Envoy(project, keyword);
+                // The target's definition factory binds the keyword of the host's target envoy.
+                Assert.Equal(plugHost.TargetEnvoy.Keyword, new DefinitionFactoryCatalog(host, plugin).KeywordsOf(target.XmlElementName.LocalName).First());
                 string bitness = Environment.Is64BitProcess ? "64" : "32";
                 Assert.Equal(
                     new[] { "CPU=" + (bitness == "64" ? "x64" : "x86"), "OS=Win", "TARGET_BITNESS=" + bitness, "TARGET_TYPE=Windows" },
-                    envoy.QueryService<ISymbolTableProvider>().Single().SymbolTableForChildren.Select(s => s.Name + "=" + s.Value));
+                    plugHost.TargetEnvoy.QueryService<ISymbolTableProvider>().Single().SymbolTableForChildren.Select(s => s.Name + "=" + s.Value));
 
                 // A target element in another namespace, or a file newer than the schema, is refused.
                 Assert.Throws<XmlParserException>(() => reader.Read(ProjectFile("urn:other", "4.5.0b3"), new Project(host)));
