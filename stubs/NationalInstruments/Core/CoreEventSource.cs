@@ -1,15 +1,25 @@
-// Stand-in for the host framework's own event source (NationalInstruments.Core.CoreEventSource): free-form trace
-// events the plug-in writes while debugging.
+// Stand-in for the host framework's CoreEventSource: the host's own trace events.
 using System.Diagnostics.Tracing;
 
 namespace NationalInstruments.Core
 {
+    /// <summary>The host's trace events; <see cref="CustomTraceEvent"/> writes a tagged message.</summary>
+    [EventSource(Name = "NationalInstruments-Core")]
     public sealed class CoreEventSource : EventSourceBase
     {
         public static CoreEventSource Log { get; } = new CoreEventSource();
 
-        /// <summary>A trace event of the caller's own: an identifier and a message.</summary>
+        private CoreEventSource()
+        {
+        }
+
         [Event(1, Level = EventLevel.Verbose, Message = "{0}: {1}")]
-        public void CustomTraceEvent(string identifier, string message) => WriteEvent(1, identifier, message);
+        public void CustomTraceEvent(string tag, string message)
+        {
+            if (IsEnabled())
+            {
+                WriteEvent(1, tag, message);
+            }
+        }
     }
 }

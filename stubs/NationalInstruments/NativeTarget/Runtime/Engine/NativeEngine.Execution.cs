@@ -160,6 +160,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             {
                 _vis[vi.Reference] = vi;
             }
+            FindLifetimeCallbacks(context)?.AddedToTestSet?.Invoke(vi.Reference, MarshallableIdOf(vi.Reference));
             return vi.Reference;
         }
 
@@ -171,14 +172,20 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 return VIReference.Zero;
             }
             vi.Flattened = ReadHandle(flattenedVI.Value);
+            FindLifetimeCallbacks(vi.Context)?.AddedToTestSet?.Invoke(reference, MarshallableIdOf(reference));
             return reference;
         }
 
         public void NCGCloseVirtualInstrument(VIReference reference)
         {
+            var id = MarshallableIdOf(reference);
             lock (_lock)
             {
                 Forget(reference);
+            }
+            if (id.Name != null)
+            {
+                FindLifetimeCallbacks(id.Context)?.RemovedFromTestSet?.Invoke(id);
             }
         }
 
@@ -189,6 +196,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             _debugInfo.Remove(reference);
             _recordings.Remove(reference);
             _simulationIds.Remove(reference);
+            ForgetExecutionState(reference);
         }
 
         public IntPtr NCGGetErrorMessage(VIReference reference) => NewStringHandle(FindVI(reference)?.ErrorMessage);
@@ -200,12 +208,14 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             {
                 return -1;
             }
+            int number;
             lock (_lock)
             {
-                int number = callee.Clones.Count + 1;
+                number = callee.Clones.Count + 1;
                 callee.Clones[number] = (VIReference)NextHandle();
-                return number;
             }
+            FindLifetimeCallbacks(callee.Context)?.AddedToTestSet?.Invoke(callee.Clones[number], MarshallableIdOf(callee.Clones[number]));
+            return number;
         }
 
         /// <summary>The clones of the VI named <paramref name="runtimeName"/> in a context.</summary>
