@@ -703,7 +703,7 @@ namespace NationalInstruments.NativeTarget
                         viReference = NativeExecutionLibrary.Instance.ReloadVirtualInstrument(oldViRef, viBuffer);
                         if (viReference == 0)
                         {
-                            throw new Compiler.CompileException("Unable to deploy VI: ".NotLocalized() + editorName);
+                            throw new NationalInstruments.Compiler.CompileException("Unable to deploy VI: ".NotLocalized() + editorName);
                         }
                     }
                 }
@@ -717,7 +717,7 @@ namespace NationalInstruments.NativeTarget
                         viReference = NativeExecutionLibrary.Instance.OpenVirtualInstrument(viBuffer, runtimeIdentity, LVContext);
                         if (viReference == 0)
                         {
-                            throw new Compiler.CompileException("Unable to deploy VI: ".NotLocalized() + editorName);
+                            throw new NationalInstruments.Compiler.CompileException("Unable to deploy VI: ".NotLocalized() + editorName);
                         }
                     }
                     else

@@ -2,6 +2,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using NationalInstruments.Core;
+using NationalInstruments.Linking;
 
 namespace NationalInstruments.Dfir
 {
@@ -19,6 +21,12 @@ namespace NationalInstruments.Dfir
             {
                 _ids.AddRange(ids);
             }
+        }
+
+        /// <summary>The collection of the one element <paramref name="id"/>.</summary>
+        public SourceModelIdCollection(ExtendedQualifiedName id)
+        {
+            _ids.Add(id);
         }
 
         public static SourceModelIdCollection Empty => new SourceModelIdCollection();
@@ -41,6 +49,17 @@ namespace NationalInstruments.Dfir
                 Add(id);
             }
         }
+
+        /// <summary>
+        /// The runtime's text of the element names in the collection: "document@id" or
+        /// "document@id#subpart" each (the document as its runtime name), joined by ';'.
+        /// </summary>
+        public string ConvertToFlattenedString() =>
+            string.Join(SourceModelIdCollectionWrapper.IdSeparator.ToString(), _ids.OfType<ExtendedQualifiedName>().Select(Flatten));
+
+        private static string Flatten(ExtendedQualifiedName name) =>
+            name.StripExtraInfo().DfirRootNameToRuntimeString() + SourceModelIdCollectionWrapper.DocumentSeparator + name.ContentId
+            + (string.IsNullOrEmpty(name.SubpartId) ? string.Empty : SourceModelIdCollectionWrapper.SubpartSeparator + name.SubpartId);
 
         public IEnumerator<object> GetEnumerator() => _ids.GetEnumerator();
 
