@@ -95,12 +95,18 @@ namespace NativeTargetExample
                 try
                 {
                     var information = compiler.CompileAsync(specAndQName, root).GetAwaiter().GetResult();
+                    result.State = information.CompileCacheEntry.CompileState;
                     result.Signature = information.CompileSignature;
                     result.Package = compiler.GetBuiltPackage(information.CompileCacheEntry.BuiltPackageToken);
                 }
                 catch (CompileException e)
                 {
-                    result.Failure = e.Message + (e.InnerException == null ? string.Empty : " " + e.InnerException.Message);
+                    var inner = e.InnerException;
+                    while (inner?.InnerException != null)
+                    {
+                        inner = inner.InnerException;
+                    }
+                    result.Failure = e.Message + (inner == null ? string.Empty : " " + inner.GetType().Name + ": " + inner.Message);
                 }
                 results.Add(result);
             }
@@ -128,13 +134,17 @@ namespace NativeTargetExample
 
         public string Failure { get; set; }
 
+        /// <summary>The compile state of the cache entry the compile left.</summary>
+        public CompileState State { get; set; }
+
         public bool Succeeded => Failure == null && Package != null && !Root.HasAnyErrors();
 
-        /// <summary>Each message on the root, its nodes and their terminals, with where it sits.</summary>
+        /// <summary>Each message on the root, its data items, its nodes and their terminals, with where it sits.</summary>
         public IEnumerable<string> Messages =>
+            Root.DataItems.SelectMany(item => item.GetDfirMessages().Select(m => "data item " + item.Name + ": " + m)).Concat(
             Root.GetAllNodesIncludingSelf().SelectMany(node =>
                 node.GetDfirMessages().Select(m => Where(node) + ": " + m)
-                    .Concat(node.Terminals.SelectMany(t => t.GetDfirMessages().Select(m => Where(node) + "." + (t.Name ?? "terminal") + ": " + m))));
+                    .Concat(node.Terminals.SelectMany(t => t.GetDfirMessages().Select(m => Where(node) + "." + (t.Name ?? "terminal") + ": " + m)))));
 
         /// <summary>The serialized DFIR the engine kept in the flattened VI (see NativeEngine.NCGCompile).</summary>
         public string SerializedDfir
@@ -158,7 +168,7 @@ namespace NativeTargetExample
         public string Describe()
         {
             var text = new StringBuilder();
-            text.AppendLine("== " + Vi.QualifiedName + " (" + Vi.Path + ")");
+            text.AppendLine("== " + Vi.QualifiedName + " (" + Vi.Path + "): " + State);
             if (Failure != null)
             {
                 text.AppendLine("compile failed: " + Failure);

@@ -255,10 +255,18 @@ namespace NativeTargetExample
                 {
                     case "control":
                     case "indicator":
-                        bool isControl = line.Keyword == "control";
-                        var item = DataItem.Create(_root, line.Arg(1), ParseType(line.Arg(2)), ParseInt(line.OptionalArg(3) ?? "-1"),
-                            isControl ? DataItemConnectorPaneConfiguration.Control : DataItemConnectorPaneConfiguration.Indicator);
-                        Name(line.Arg(1), DataAccessor.Create(Diagram, item, isControl ? Direction.Output : Direction.Input));
+                    case "inout":
+                        var options = line.Tokens.Skip(3).ToList();
+                        var buffer = options.FirstOrDefault(o => o.StartsWith("buffer=", StringComparison.Ordinal));
+                        var paneIndex = options.FirstOrDefault(o => o != buffer);
+                        var item = DataItem.Create(_root, line.Arg(1), ParseType(line.Arg(2)), ParseInt(paneIndex ?? "-1"),
+                            line.Keyword == "control" ? DataItemConnectorPaneConfiguration.Control
+                            : line.Keyword == "indicator" ? DataItemConnectorPaneConfiguration.Indicator : DataItemConnectorPaneConfiguration.FrontPanelInputOutput);
+                        if (buffer != null)
+                        {
+                            item.BufferSize = ParseInt(buffer.Substring("buffer=".Length));
+                        }
+                        Name(line.Arg(1), DataAccessor.Create(Diagram, item, line.Keyword == "indicator" ? Direction.Input : Direction.Output));
                         break;
                     case "const":
                         var type = ParseType(line.Arg(2));
@@ -484,7 +492,7 @@ namespace NativeTargetExample
             {
                 { "i8", PFTypes.Int8 }, { "i16", PFTypes.Int16 }, { "i32", PFTypes.Int32 }, { "i64", PFTypes.Int64 },
                 { "u8", PFTypes.UInt8 }, { "u16", PFTypes.UInt16 }, { "u32", PFTypes.UInt32 }, { "u64", PFTypes.UInt64 },
-                { "sgl", PFTypes.Single }, { "dbl", PFTypes.Double }, { "csg", PFTypes.ComplexSingle }, { "cdb", PFTypes.ComplexDouble },
+                { "sgl", PFTypes.Single }, { "dbl", PFTypes.Double }, { "ext", PFTypes.Extended }, { "csg", PFTypes.ComplexSingle }, { "cdb", PFTypes.ComplexDouble },
                 { "bool", PFTypes.Boolean }, { "string", PFTypes.String }, { "path", PFTypes.Path }, { "timestamp", PFTypes.Timestamp },
             };
 

@@ -143,6 +143,10 @@ namespace NationalInstruments.Dfir.Transforms
                 case FeedbackInputNode feedback:
                     var fed = feedback.InputTerminal.DataType.IsUnset() ? feedback.OutputNode.InitTerminal.DataType : feedback.InputTerminal.DataType;
                     changed |= Set(feedback.OutputNode.OutputTerminal, fed);
+                    if (feedback.OutputNode.InitTerminal.DataType.IsUnset())
+                    {
+                        changed |= Set(feedback.OutputNode.InitTerminal, fed);
+                    }
                     break;
                 case DataAccessor accessor:
                     if (accessor.Terminal.Direction == Direction.Output)
