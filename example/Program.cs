@@ -11,8 +11,10 @@ namespace NativeTargetExample
             "usage: mono NativeTargetExample.exe <command> [arguments]\n" +
             "commands:\n" +
             "  help    print this text\n" +
+            ActiveXCommand.Usage + "\n" +
             DataIOCommand.Usage + "\n" +
-            CompileCommand.Usage;
+            CompileCommand.Usage + "\n" +
+            TargetCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -24,7 +26,9 @@ namespace NativeTargetExample
             switch (args[0])
             {
                 case "dataio": return DataIOCommand.Run(args);
+                case "activex": return ActiveXCommand.Run(args);
                 case "compile": return CompileCommand.Run(args);
+                case "target": return TargetCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);

@@ -42,6 +42,9 @@ namespace NationalInstruments.Core
         /// <summary>The name as text that <see cref="Parse"/> reads back.</summary>
         public string ToEncodedString() => ToString();
 
+        /// <summary>The name as the user sees it: its identifiers joined by dots.</summary>
+        public string ToUserVisibleString() => string.Join(".", Identifiers);
+
         public static QualifiedName Join(params QualifiedName[] names) => new QualifiedName(names.SelectMany(n => n.Identifiers));
 
         public static QualifiedName Parse(string text) => new QualifiedName(text.Split(Separator));
