@@ -14,7 +14,8 @@ namespace NativeTargetExample
             ActiveXCommand.Usage + "\n" +
             DataIOCommand.Usage + "\n" +
             CompileCommand.Usage + "\n" +
-            TargetCommand.Usage;
+            TargetCommand.Usage + "\n" +
+            TraceCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -29,6 +30,7 @@ namespace NativeTargetExample
                 case "activex": return ActiveXCommand.Run(args);
                 case "compile": return CompileCommand.Run(args);
                 case "target": return TargetCommand.Run(args);
+                case "trace": return TraceCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
