@@ -37,8 +37,56 @@ namespace NationalInstruments.NativeTarget.Runtime
         /// <summary>Quotes and escapes text as a JSON string literal.</summary>
         public static string Quote(string text) => Core.JsonSerializationHelper.EscapeStringLiteral(text, true);
 
-        private static void Write(StringBuilder text, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
+        /// <summary>
+        /// The runtime information of a refnum type, from the refnum helper that takes it; null when
+        /// none does (this serializer has no helpers; the host's composed one imports them).
+        /// </summary>
+        protected virtual RefnumNativeExecutionInformation GetRefnumInformation(NIType type) => null;
+
+        /// <summary>
+        /// Writes a refnum a helper takes as the engine's refnum type: its name (the flavor the
+        /// engine knows it by), "refnumKind", and "refnumInfo" or "executionReference" as the
+        /// helper gives them. A .NET refnum names its type ("assemblyQualifiedName").
+        /// </summary>
+        private bool WriteRefnum(StringBuilder text, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
         {
+            if (type.IsDotNetRefnum())
+            {
+                string assemblyQualifiedName = type.GetName() + ", " + DotNetTypeParseHelperDeprecated.GetAssemblyFullName(type);
+                text.Append("{\"kind\":\"Refnum\",\"name\":\"DotNet\",\"assemblyQualifiedName\":").Append(Quote(assemblyQualifiedName)).Append('}');
+                return true;
+            }
+            var information = type.Kind == NITypeKind.Refnum || type.Kind == NITypeKind.Class ? GetRefnumInformation(type) : null;
+            if (information == null)
+            {
+                return false;
+            }
+            string name = information.Kind == RefnumKind.ActiveX ? "ActiveX" : type.GetName();
+            text.Append("{\"kind\":\"Refnum\",\"name\":").Append(Quote(name))
+                .Append(",\"refnumKind\":").Append(Quote(information.Kind.ToString()));
+            if (information.AdditionalStringToSerialize != null)
+            {
+                text.Append(",\"refnumInfo\":").Append(Quote(information.AdditionalStringToSerialize));
+            }
+            if (information.ExecutionReferenceClassId != null)
+            {
+                text.Append(",\"executionReference\":").Append(Quote(information.ExecutionReferenceClassId.ToString()));
+            }
+            if (type.Kind == NITypeKind.Refnum && !type.Data.Inner.IsUnset())
+            {
+                text.Append(",\"element\":");
+                Write(text, type.Data.Inner, names, typeInfo);
+            }
+            text.Append('}');
+            return true;
+        }
+
+        private void Write(StringBuilder text, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
+        {
+            if (WriteRefnum(text, type, names, typeInfo))
+            {
+                return;
+            }
             var data = type.Data;
             text.Append("{\"kind\":").Append(Quote(data.Kind.ToString()));
             bool named = data.Kind == NITypeKind.Class || data.Kind == NITypeKind.Refnum || data.Kind == NITypeKind.Function
@@ -104,7 +152,7 @@ namespace NationalInstruments.NativeTarget.Runtime
             text.Append('}');
         }
 
-        private static void WriteField(StringBuilder text, string name, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
+        private void WriteField(StringBuilder text, string name, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
         {
             text.Append("{\"name\":").Append(Quote(name ?? string.Empty)).Append(",\"type\":");
             Write(text, type, names, typeInfo);

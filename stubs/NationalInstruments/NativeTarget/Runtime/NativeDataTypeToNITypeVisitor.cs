@@ -7,10 +7,12 @@ namespace NationalInstruments.NativeTarget.Runtime
     public class NativeDataTypeToNITypeVisitor
     {
         private readonly IJsonTypeSerialization _serializer;
+        private readonly NativeJsonTypeSerialization _refnumHelpers;
 
         public NativeDataTypeToNITypeVisitor(NativeJsonTypeSerialization serializer)
         {
             _serializer = serializer ?? JsonTypeSerialization.Default;
+            _refnumHelpers = serializer;
         }
 
         /// <summary>The type built by the last visit.</summary>
@@ -19,7 +21,10 @@ namespace NationalInstruments.NativeTarget.Runtime
         public void Visit(NativeDataType nativeDataType)
         {
             var engine = Engine.NativeEngine.Instance;
-            NIType = _serializer.NITypeFromTypeText(engine.FindType(nativeDataType.TdrPointer).Text);
+            var type = engine.FindType(nativeDataType.TdrPointer);
+            // A refnum is the type the refnum helper that takes it gives, when there is one.
+            NIType refnumType = type.Kind == "Refnum" && _refnumHelpers != null ? _refnumHelpers.GetRefnumNIType(nativeDataType) : NIType.Unset;
+            NIType = refnumType.IsUnset() ? _serializer.NITypeFromTypeText(type.Text) : refnumType;
         }
     }
 }

@@ -148,7 +148,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         {
             omidPointer = IntPtr.Zero;
             var type = (Dictionary<string, object>)EngineJson.Parse(FindType(typePointer).Text);
-            if (!type.TryGetValue("activeX", out object information))
+            if (!type.TryGetValue("refnumKind", out object kind) || (string)kind != "ActiveX" || !type.TryGetValue("refnumInfo", out object information))
             {
                 return false;
             }
@@ -350,7 +350,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 Guid interfaceGuid = coClass != null ? DefaultInterface(library, coClass).Guid : iface.Guid;
                 Guid coClassGuid = coClass?.Guid ?? Guid.Empty;
                 string information = $"\\\"{{{library.Guid}}}\\\":{library.MajorVersion}.{library.MinorVersion}:\\\"{{{coClassGuid}}}\\\":\\\"{{{interfaceGuid}}}\\\"";
-                return NewType("{\"kind\":\"Refnum\",\"name\":\"ActiveX\",\"activeX\":" + JsonTypeSerialization.Quote(information) + "}");
+                return NewType("{\"kind\":\"Refnum\",\"name\":\"ActiveX\",\"refnumKind\":\"ActiveX\",\"refnumInfo\":" + JsonTypeSerialization.Quote(information) + "}");
             }
             if (!Enum.IsDefined(typeof(NativeTypeCode), type))
             {
