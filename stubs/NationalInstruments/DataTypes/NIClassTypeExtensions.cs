@@ -14,6 +14,15 @@ namespace NationalInstruments.DataTypes
         /// <summary>Whether a plug-in defines the type at the top level (marked "TopLevelPluginType").</summary>
         public static bool IsTopLevelPluginType(this NIType type) => type.GetAttributeValue("TopLevelPluginType").Value as bool? ?? false;
 
+        /// <summary>Whether a plug-in defines the type (marked "PluginType", or a top-level plug-in type).</summary>
+        public static bool IsPluginType(this NIType type) => (type.GetAttributeValue("PluginType").Value as bool? ?? false) || type.IsTopLevelPluginType();
+
+        /// <summary>Whether the type's definition encapsulates its data (a class).</summary>
+        public static bool IsEncapsulated(this NIType type) => type.IsClass();
+
+        /// <summary>Whether a user named the type: a typedef or a user-defined class.</summary>
+        public static bool IsUserDefinedNamed(this NIType type) => type.IsTypedef() || type.IsUserDefinedClass();
+
         /// <summary>Whether a member function dispatches on its class: it has a class parameter and is not static.</summary>
         public static bool IsDynamicDispatchMethod(this NIType function) =>
             function.IsFunction() && !function.GetIsStatic() && function.GetParameters().Any(p => p.GetDataType().IsClass());
