@@ -13,7 +13,8 @@ namespace NativeTargetExample
             "  help    print this text\n" +
             ActiveXCommand.Usage + "\n" +
             DataIOCommand.Usage + "\n" +
-            CompileCommand.Usage;
+            CompileCommand.Usage + "\n" +
+            TargetCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -27,6 +28,7 @@ namespace NativeTargetExample
                 case "dataio": return DataIOCommand.Run(args);
                 case "activex": return ActiveXCommand.Run(args);
                 case "compile": return CompileCommand.Run(args);
+                case "target": return TargetCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
