@@ -7,5 +7,8 @@ namespace NationalInstruments.SourceModel
     public abstract class Definition : Element
     {
         public virtual ICompositionHost Host { get; set; }
+
+        /// <summary>The envoy of the file that holds the definition.</summary>
+        public Envoys.Envoy ReferencingEnvoy { get; set; }
     }
 }

@@ -131,6 +131,30 @@ namespace NationalInstruments.SourceModel.Envoys
 
         public bool IsMemberExportedByComponent(Envoy member) => ExportedMembers.Contains(member);
 
+        /// <summary>The definition of the item's file.</summary>
+        public Definition ReferenceDefinition { get; set; }
+
+        public void RemoveChild(Envoy child) => _children.Remove(child);
+
+        /// <summary>Adds a new source file item under this one, its definition made by the factory of the create info's keyword.</summary>
+        public ILockedSourceFile AddNewSourceFileReference(EnvoyCreateInfo createInfo)
+        {
+            var definition = new DefinitionFactoryCatalog(Host, typeof(Envoy).Assembly).CreateDefinition(createInfo.BindingKeyword.Keyword);
+            var envoy = new Envoy(Project, createInfo.BindingKeyword.Keyword, this) { Name = createInfo.Name.Last, ReferenceDefinition = definition };
+            definition.ReferencingEnvoy = envoy;
+            return new LockedSourceFile(envoy);
+        }
+
+        private sealed class LockedSourceFile : ILockedSourceFile
+        {
+            public LockedSourceFile(Envoy envoy)
+            {
+                Envoy = envoy;
+            }
+
+            public Envoy Envoy { get; }
+        }
+
         #endregion
 
         /// <summary>Detaches every service, as when the item leaves the project.</summary>
