@@ -14,6 +14,16 @@ namespace NationalInstruments.Core
             Keyword = keyword;
         }
 
+        /// <summary>Binds to the keyword of the schema <paramref name="namespaceName"/>.</summary>
+        public BindsToKeywordAttribute(string keyword, string namespaceName)
+            : this(keyword)
+        {
+            Namespace = namespaceName;
+        }
+
         public string Keyword { get; }
+
+        /// <summary>The schema the keyword belongs to (null: any).</summary>
+        public string Namespace { get; }
     }
 }

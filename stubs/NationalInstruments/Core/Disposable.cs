@@ -1,12 +1,19 @@
-// Stand-in for the host framework's Disposable: a base class implementing the dispose pattern once.
+// Stand-in for the host framework's Disposable: a base class that disposes its managed resources once.
 using System;
 
 namespace NationalInstruments.Core
 {
     public abstract class Disposable : IDisposable
     {
-        /// <summary>Whether Dispose has run.</summary>
         public bool IsDisposed { get; private set; }
+
+        protected void ThrowIfDisposed()
+        {
+            if (IsDisposed)
+            {
+                throw new ObjectDisposedException(GetType().Name);
+            }
+        }
 
         public void Dispose()
         {
@@ -14,23 +21,14 @@ namespace NationalInstruments.Core
             {
                 return;
             }
-            IsDisposed = true;
             DisposeManagedResources();
+            IsDisposed = true;
             GC.SuppressFinalize(this);
         }
 
-        /// <summary>Releases what the object holds; runs once.</summary>
+        /// <summary>Releases what the object holds; called once, by the first Dispose.</summary>
         protected virtual void DisposeManagedResources()
         {
-        }
-
-        /// <summary>Throws once the object is disposed.</summary>
-        protected void ThrowIfDisposed()
-        {
-            if (IsDisposed)
-            {
-                throw new ObjectDisposedException(GetType().Name);
-            }
         }
     }
 }

@@ -37,6 +37,10 @@ namespace NationalInstruments.Core
 
         public static void ReportErrorInternal(uint tag, string message) => Report(tag, message, null);
 
+        /// <summary>Reports the message <paramref name="format"/> with <paramref name="arguments"/> filled in.</summary>
+        public static void ReportErrorInternal(uint tag, string format, params object[] arguments) =>
+            Report(tag, string.Format(System.Globalization.CultureInfo.InvariantCulture, format, arguments), null);
+
         public static void ReportErrorInternal(uint tag, Exception exception) => Report(tag, null, exception);
 
         public static void ReportErrorInternal(uint tag, Exception exception, string message) => Report(tag, message, exception);

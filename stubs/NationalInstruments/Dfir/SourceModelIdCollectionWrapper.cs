@@ -38,22 +38,4 @@ namespace NationalInstruments.Dfir
             return new SourceModelIdCollectionWrapper(ids);
         }
     }
-
-    /// <summary>One element named in a flattened collection.</summary>
-    public sealed class SourceModelIdEntry
-    {
-        public SourceModelIdEntry(string documentName, ContentId sourceModelId, string subpartId)
-        {
-            DocumentName = documentName;
-            SourceModelId = sourceModelId;
-            SubpartId = subpartId;
-        }
-
-        /// <summary>The runtime name of the element's document.</summary>
-        public string DocumentName { get; }
-
-        public ContentId SourceModelId { get; }
-
-        public string SubpartId { get; }
-    }
 }

@@ -1,5 +1,8 @@
 // Stand-in for the host framework's definition (NationalInstruments.SourceModel.Definition).
+using System;
+using System.Threading;
 using NationalInstruments.Composition;
+using NationalInstruments.Core;
 
 namespace NationalInstruments.SourceModel
 {
@@ -7,5 +10,31 @@ namespace NationalInstruments.SourceModel
     public abstract class Definition : Element
     {
         public virtual ICompositionHost Host { get; set; }
+
+        private readonly ReaderWriterLockSlim _modelLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+        private RootDiagram _rootDiagram;
+
+        /// <summary>The definition's elements by identifier.</summary>
+        public TransactionRecruiter TransactionRecruiter { get; } = new TransactionRecruiter();
+
+        /// <summary>What the definition's elements reach their project item through.</summary>
+        public ElementServices ElementServices { get; set; }
+
+        /// <summary>The top diagram; setting it registers the diagram and what it holds.</summary>
+        public RootDiagram RootDiagram
+        {
+            get { return _rootDiagram; }
+            set
+            {
+                _rootDiagram = value;
+                value?.AttachTo(this);
+            }
+        }
+
+        public IDisposable AcquireModelReadLock()
+        {
+            _modelLock.EnterReadLock();
+            return new DisposeAction(_modelLock.ExitReadLock);
+        }
     }
 }

@@ -19,10 +19,10 @@ using NationalInstruments.Restricted.NativeTarget.EventTracing;
 using NationalInstruments.Restricted.NativeTarget.Runtime;
 using NationalInstruments.SourceModel;
 using NationalInstruments.Verification;
-using Diagram = NationalInstruments.SourceModel.Diagram;
+using Diagram = NationalInstruments.SourceModel.Diagramming.Diagram;
 using Element = NationalInstruments.SourceModel.Element;
-using Node = NationalInstruments.SourceModel.Node;
-using Structure = NationalInstruments.SourceModel.Structure;
+using Node = NationalInstruments.SourceModel.Diagramming.Node;
+using Structure = NationalInstruments.SourceModel.Diagramming.Structure;
 using DfirStructure = NationalInstruments.Dfir.Structure;
 
 

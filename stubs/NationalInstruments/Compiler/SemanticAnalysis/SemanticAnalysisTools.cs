@@ -1,6 +1,7 @@
 // Stand-in for the host framework's SemanticAnalysisTools: helpers used while propagating types.
 using NationalInstruments.Dfir;
 using NationalInstruments.SourceModel;
+using Node = NationalInstruments.Dfir.Node;
 
 namespace NationalInstruments.Compiler.SemanticAnalysis
 {

@@ -40,6 +40,10 @@ namespace NationalInstruments.NativeTarget.Runtime
         /// <summary>The NIType of an engine type description.</summary>
         public NIType GetNITypeFromNativeDataType(NativeDataType type) => _marshal.GetNIType(type);
 
+        /// <summary>Reads the held value with a reader of the caller's; false when the reader gave none.</summary>
+        public bool TryGetManagedValueUsingCustomReader(BufferToRawDataCopier customDataReader, out object value) =>
+            customDataReader(_data, _type, out value);
+
         public void Dispose()
         {
             if (_data != IntPtr.Zero)

@@ -133,6 +133,29 @@ namespace NationalInstruments.SourceModel.Envoys
 
         #endregion
 
+        /// <summary>The envoy's name from the top of the tree down: the names of its parents, then its own.</summary>
+        public Core.QualifiedName MakeAbsoluteQualifiedName()
+        {
+            var names = new List<string>();
+            for (Envoy envoy = this; envoy != null; envoy = envoy.Parent)
+            {
+                if (!string.IsNullOrEmpty(envoy.Name))
+                {
+                    names.Insert(0, envoy.Name);
+                }
+            }
+            return new Core.QualifiedName(names);
+        }
+
+        /// <summary>The name of the element <paramref name="identifier"/> of this envoy's definition.</summary>
+        public Linking.ExtendedQualifiedName CreateContentExtendedQualifiedName(Linking.ContentId identifier) =>
+            CreateSubContentExtendedQualifiedName(identifier, null);
+
+        /// <summary>The name of the part <paramref name="subpartId"/> of the element <paramref name="identifier"/> of this envoy's definition.</summary>
+        public Linking.ExtendedQualifiedName CreateSubContentExtendedQualifiedName(Linking.ContentId identifier, string subpartId) =>
+            Linking.ExtendedQualifiedName.CreateName(MakeAbsoluteQualifiedName(), GetComponentName() ?? Linking.ExtendedQualifiedName.NoComponent,
+                string.Empty, identifier, subpartId);
+
         /// <summary>Detaches every service, as when the item leaves the project.</summary>
         public void DetachServices()
         {

@@ -1,0 +1,17 @@
+// Stand-in for the host framework's RootDiagram: the top diagram of a definition.
+using System.Collections.Generic;
+using System.Linq;
+using NationalInstruments.Linking;
+using NationalInstruments.SourceModel.Diagramming;
+
+namespace NationalInstruments.SourceModel
+{
+    /// <summary>The top diagram of a definition.</summary>
+    public class RootDiagram : Diagram
+    {
+        public RootDiagram(ContentId identifier)
+            : base(identifier)
+        {
+        }
+    }
+}
