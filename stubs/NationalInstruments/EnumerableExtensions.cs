@@ -7,6 +7,19 @@ namespace NationalInstruments
 {
     public static class EnumerableExtensions
     {
+        /// <summary>True when the sequence has more than <paramref name="count"/> items.</summary>
+        public static bool HasMoreThan<T>(this IEnumerable<T> items, int count)
+        {
+            foreach (var item in items)
+            {
+                if (--count < 0)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (var item in items)

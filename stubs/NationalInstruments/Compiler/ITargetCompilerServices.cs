@@ -5,5 +5,8 @@ namespace NationalInstruments.Compiler
     {
         /// <summary>The target's compiler.</summary>
         TargetCompiler Compiler { get; }
+
+        /// <summary>Where the target runs what is deployed to it.</summary>
+        ExecutionFramework.IExecutionTarget ExecutionTarget { get; }
     }
 }

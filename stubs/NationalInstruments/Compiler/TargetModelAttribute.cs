@@ -14,6 +14,12 @@ namespace NationalInstruments.Compiler
             ServiceInterface = serviceInterface;
         }
 
+        /// <summary>Names the target model with priority 0.</summary>
+        public TargetModelAttribute(string targetModelName, Type servicesType, Type serviceInterface)
+            : this(targetModelName, servicesType, 0, serviceInterface)
+        {
+        }
+
         public string TargetModelName { get; }
 
         public Type ServicesType { get; }

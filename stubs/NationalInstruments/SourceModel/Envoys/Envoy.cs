@@ -133,6 +133,31 @@ namespace NationalInstruments.SourceModel.Envoys
 
         #endregion
 
+        private readonly List<IModelObserver> _observers = new List<IModelObserver>();
+
+        /// <summary>The envoy's name; a change is reported to the envoy's observers.</summary>
+        public override string Name
+        {
+            get { return base.Name; }
+            set
+            {
+                if (base.Name == value)
+                {
+                    return;
+                }
+                base.Name = value;
+                foreach (var observer in _observers.ToList())
+                {
+                    observer.ModelPropertyChanged(this, nameof(Name), null);
+                }
+            }
+        }
+
+        /// <summary>Tells <paramref name="observer"/> of changes to this envoy until removed.</summary>
+        public void AddObserver(IModelObserver observer) => _observers.Add(observer);
+
+        public void RemoveObserver(IModelObserver observer) => _observers.Remove(observer);
+
         /// <summary>The envoy's name from the top of the tree down: the names of its parents, then its own.</summary>
         public Core.QualifiedName MakeAbsoluteQualifiedName()
         {
