@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using System.Text;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget.Compiler;
@@ -69,6 +70,39 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
                 Assert.True(secondFunction.IsRunInProgressAsTopLevel);
                 var error = Assert.Throws<DeployFailedException>(() => target.LoadVIBuffer(Buffer("version 3"), identity, true, NoDataItems, null, "panel"));
                 Assert.Contains("Reloaded.vi", error.Message);
+            }
+        }
+
+        [Fact]
+        public void ExecutionError_ReachesTheSourceFunction_WithTheTopLevelFunctionAndTheEngineCode()
+        {
+            using (var fixture = new LocalTargetFixture())
+            {
+                var target = fixture.Target;
+                target.Initialize();
+                var top = IdentityOf("Top.vi");
+                var sub = IdentityOf("Sub.vi");
+                VIReference topReference = target.LoadVIBuffer(Buffer("top"), top, true, NoDataItems, null, "panel");
+                VIReference subReference = target.LoadVIBuffer(Buffer("sub"), sub, true, NoDataItems, null, "panel");
+                var subFunction = target.GetLocalNativeExecutableFunction(fixture.IdOf(sub));
+                NativeErrorReportedEventArgs reported = null;
+                using (var received = new ManualResetEventSlim())
+                {
+                    subFunction.ErrorReported += (sender, e) =>
+                    {
+                        reported = (NativeErrorReportedEventArgs)e;
+                        received.Set();
+                    };
+
+                    var engine = NativeEngine.Instance;
+                    engine.FindLifetimeCallbacks(target.LVContext).ExecutionError(
+                        engine.MarshallableIdOf(topReference), engine.MarshallableIdOf(subReference), "App::Sub.vi@3", MgErr.FileNotFound, "no such file");
+
+                    Assert.True(received.Wait(5000));
+                }
+                Assert.Same(target.GetLocalNativeExecutableFunction(fixture.IdOf(top)), reported.TopLevelExecutable);
+                Assert.Equal(MgErr.FileNotFound, reported.NativeErrorCode);
+                Assert.Equal("no such file", reported.Message);
             }
         }
     }
