@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using NationalInstruments.Core;
 using NationalInstruments.Dfir;
@@ -18,6 +19,9 @@ namespace NationalInstruments.Compiler
         private readonly Dictionary<SpecAndQName, IBuiltPackage> _builtPackages = new Dictionary<SpecAndQName, IBuiltPackage>();
         private readonly Dictionary<SpecAndQName, Task<CompileInformation>> _compiles = new Dictionary<SpecAndQName, Task<CompileInformation>>();
         private long _nextToken;
+
+        /// <summary>The items whose compiles the current flow of calls is inside, with their roots.</summary>
+        private readonly AsyncLocal<Dictionary<SpecAndQName, DfirRoot>> _compiling = new AsyncLocal<Dictionary<SpecAndQName, DfirRoot>>();
 
         /// <summary>Builds the handlers from <paramref name="factories"/> here, before a derived constructor body runs.</summary>
         protected DelegatingTargetCompiler(IAnyMocCompiler mocCompiler, IScheduledActivityManager scheduledActivityManager, IPersistentCache cache,
@@ -96,6 +100,13 @@ namespace NationalInstruments.Compiler
         public Task<CompileInformation> GetCompileInformationAsync(SpecAndQName specAndQName, CompileCancellationToken cancellationToken,
             ProgressToken progressToken, CompileThreadState compileThreadState)
         {
+            // An item asked for while its own compile is under way in this flow (recursion) gets its predicted
+            // signature, since waiting for the compile would never end.
+            var compiling = _compiling.Value;
+            if (compiling != null && compiling.TryGetValue(specAndQName, out var compilingRoot))
+            {
+                return Task.FromResult(new CompileInformation(null, PredictCompileSignature(compilingRoot)));
+            }
             lock (_compiles)
             {
                 if (_compiles.TryGetValue(specAndQName, out var existing))
@@ -177,6 +188,9 @@ namespace NationalInstruments.Compiler
         private async Task<CompileInformation> CompileCoreAsync(SpecAndQName specAndQName, DfirRoot targetDfir, CompileCancellationToken cancellationToken,
             ProgressToken progressToken, CompileThreadState compileThreadState)
         {
+            var compiling = new Dictionary<SpecAndQName, DfirRoot>(_compiling.Value ?? new Dictionary<SpecAndQName, DfirRoot>());
+            compiling[specAndQName] = targetDfir;
+            _compiling.Value = compiling;
             var result = await BackEndCompileAsyncCore(specAndQName, targetDfir, cancellationToken, progressToken, compileThreadState);
             using (Cache.AcquireWriteLock())
             {
