@@ -58,7 +58,7 @@ namespace NativeTargetExample
                 {
                     results = Compile(host, vi, skip);
                 }
-                catch (InvalidOperationException e)
+                catch (Exception e) when (e is InvalidOperationException || e is FormatException)
                 {
                     Console.Error.WriteLine(e.Message);
                     return 1;
