@@ -607,35 +607,7 @@ namespace NativeTargetExample
             }
 
             /// <summary>Splits at <paramref name="separator"/> outside brackets and quotes.</summary>
-            private static List<string> SplitTopLevel(string text, char separator)
-            {
-                var parts = new List<string>();
-                int depth = 0, start = 0;
-                bool quoted = false;
-                for (int i = 0; i < text.Length; i++)
-                {
-                    char c = text[i];
-                    if (c == '"' && (i == 0 || text[i - 1] != '\\'))
-                    {
-                        quoted = !quoted;
-                    }
-                    else if (!quoted && (c == '<' || c == '[' || c == '{'))
-                    {
-                        depth++;
-                    }
-                    else if (!quoted && (c == '>' || c == ']' || c == '}'))
-                    {
-                        depth--;
-                    }
-                    else if (!quoted && depth == 0 && c == separator)
-                    {
-                        parts.Add(text.Substring(start, i - start).Trim());
-                        start = i + 1;
-                    }
-                }
-                parts.Add(text.Substring(start).Trim());
-                return parts;
-            }
+            private static List<string> SplitTopLevel(string text, char separator) => FlattenText.Split(text, separator);
 
             #endregion
         }

@@ -21,7 +21,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
 
         /// <summary>
         /// A new type description from a type written as JSON (a string literal holding type text, or
-        /// the type text itself), named <paramref name="topLevelTypeName"/> unless that is empty.
+        /// the type text itself), named <paramref name="topLevelTypeName"/> unless that is empty or the type is a
+        /// refnum (whose name is its flavor).
         /// Text that is no type gives the null type.
         /// </summary>
         public TdrPointer NCGCreateTypeFromJsonFlatTDR(string typeJson, string topLevelTypeName)
@@ -30,7 +31,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             {
                 var json = EngineJson.Parse(typeJson);
                 var type = (Dictionary<string, object>)(json is string text ? EngineJson.Parse(text) : json);
-                if (!string.IsNullOrEmpty(topLevelTypeName))
+                if (!string.IsNullOrEmpty(topLevelTypeName) && (string)type["kind"] != "Refnum")
                 {
                     type["name"] = topLevelTypeName;
                 }

@@ -15,7 +15,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
     /// type description (see <see cref="EngineType"/>). Managed forms: bool, the integer types,
     /// float, double, string (strings and paths), <see cref="PrecisionDateTime"/> (a DateTime is
     /// taken too), arrays (of the element's managed type), <see cref="ICluster"/> for clusters,
-    /// double for fixed-point, the underlying integer for enums, <see cref="NIVariant"/> for variants.
+    /// double for fixed-point, <see cref="ComplexNumber"/> for complex numbers, the underlying integer for enums, <see cref="NIVariant"/> for variants.
     /// </summary>
     public class NativeMarshal
     {
@@ -88,6 +88,11 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                 case "Enum": Write(data, type.Underlying, value is string name ? Array.IndexOf(type.EnumNames, name) : value); return;
                 case "FixedPoint":
                     Marshal.WriteInt64(data, (long)Math.Round(Convert.ToDouble(value) * Math.Pow(2, type.WordLength - type.IntegerWordLength)));
+                    return;
+                case "ComplexSingle": case "ComplexDouble": case "ComplexExtended": case "ComplexFixedPoint":
+                    var complex = (ComplexNumber)value;
+                    WritePart(data, type, complex.Real);
+                    WritePart(data + type.Size / 2, type, complex.Imaginary);
                     return;
                 case "Timestamp":
                     var time = value is DateTime dateTime ? FromDateTime(dateTime) : (PrecisionDateTime)value;
@@ -198,6 +203,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                 case "Double": case "Extended": var number = new double[1]; Marshal.Copy(data, number, 0, 1); return number[0];
                 case "Enum": return Read(data, type.Underlying);
                 case "FixedPoint": return Marshal.ReadInt64(data) / Math.Pow(2, type.WordLength - type.IntegerWordLength);
+                case "ComplexSingle": case "ComplexDouble": case "ComplexExtended": case "ComplexFixedPoint":
+                    return new ComplexNumber(ReadPart(data, type), ReadPart(data + type.Size / 2, type));
                 case "Timestamp": return new PrecisionDateTime(Marshal.ReadInt64(data), unchecked((ulong)Marshal.ReadInt64(data, 8)));
                 case "String":
                 case "Path":
@@ -240,6 +247,27 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
             }
         }
 
+        /// <summary>Writes one part of a complex number: a single, a double, or a fixed-point number as its scaled integer.</summary>
+        private static void WritePart(IntPtr data, EngineType type, double part)
+        {
+            switch (type.Kind)
+            {
+                case "ComplexSingle": Marshal.Copy(new[] { (float)part }, 0, data, 1); return;
+                case "ComplexFixedPoint": Marshal.WriteInt64(data, (long)Math.Round(part * Math.Pow(2, type.WordLength - type.IntegerWordLength))); return;
+                default: Marshal.Copy(new[] { part }, 0, data, 1); return;
+            }
+        }
+
+        private static double ReadPart(IntPtr data, EngineType type)
+        {
+            switch (type.Kind)
+            {
+                case "ComplexSingle": var single = new float[1]; Marshal.Copy(data, single, 0, 1); return single[0];
+                case "ComplexFixedPoint": return Marshal.ReadInt64(data) / Math.Pow(2, type.WordLength - type.IntegerWordLength);
+                default: var number = new double[1]; Marshal.Copy(data, number, 0, 1); return number[0];
+            }
+        }
+
         private static Type ManagedType(EngineType type)
         {
             switch (type.Kind)
@@ -256,6 +284,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                 case "Single": return typeof(float);
                 case "Double": case "Extended": case "FixedPoint": return typeof(double);
                 case "Enum": return ManagedType(type.Underlying);
+                case "ComplexSingle": case "ComplexDouble": case "ComplexExtended": case "ComplexFixedPoint": return typeof(ComplexNumber);
                 case "Timestamp": return typeof(PrecisionDateTime);
                 case "String": case "Path": return typeof(string);
                 case "Array": return type.Rank == 1 ? ManagedType(type.Element).MakeArrayType() : ManagedType(type.Element).MakeArrayType(type.Rank);
