@@ -131,7 +131,79 @@ namespace NationalInstruments.SourceModel.Envoys
 
         public bool IsMemberExportedByComponent(Envoy member) => ExportedMembers.Contains(member);
 
+        /// <summary>The definition of the item's file.</summary>
+        public Definition ReferenceDefinition { get; set; }
+
+        public void RemoveChild(Envoy child) => _children.Remove(child);
+
+        /// <summary>Adds a new source file item under this one, its definition made by the factory of the create info's keyword.</summary>
+        public ILockedSourceFile AddNewSourceFileReference(EnvoyCreateInfo createInfo)
+        {
+            var definition = new DefinitionFactoryCatalog(Host, typeof(Envoy).Assembly).CreateDefinition(createInfo.BindingKeyword.Keyword);
+            var envoy = new Envoy(Project, createInfo.BindingKeyword.Keyword, this) { Name = createInfo.Name.Last, ReferenceDefinition = definition };
+            definition.ReferencingEnvoy = envoy;
+            return new LockedSourceFile(envoy);
+        }
+
+        private sealed class LockedSourceFile : ILockedSourceFile
+        {
+            public LockedSourceFile(Envoy envoy)
+            {
+                Envoy = envoy;
+            }
+
+            public Envoy Envoy { get; }
+        }
+
         #endregion
+
+        private readonly List<IModelObserver> _observers = new List<IModelObserver>();
+
+        /// <summary>The envoy's name; a change is reported to the envoy's observers.</summary>
+        public override string Name
+        {
+            get { return base.Name; }
+            set
+            {
+                if (base.Name == value)
+                {
+                    return;
+                }
+                base.Name = value;
+                foreach (var observer in _observers.ToList())
+                {
+                    observer.ModelPropertyChanged(this, nameof(Name), null);
+                }
+            }
+        }
+
+        /// <summary>Tells <paramref name="observer"/> of changes to this envoy until removed.</summary>
+        public void AddObserver(IModelObserver observer) => _observers.Add(observer);
+
+        public void RemoveObserver(IModelObserver observer) => _observers.Remove(observer);
+
+        /// <summary>The envoy's name from the top of the tree down: the names of its parents, then its own.</summary>
+        public Core.QualifiedName MakeAbsoluteQualifiedName()
+        {
+            var names = new List<string>();
+            for (Envoy envoy = this; envoy != null; envoy = envoy.Parent)
+            {
+                if (!string.IsNullOrEmpty(envoy.Name))
+                {
+                    names.Insert(0, envoy.Name);
+                }
+            }
+            return new Core.QualifiedName(names);
+        }
+
+        /// <summary>The name of the element <paramref name="identifier"/> of this envoy's definition.</summary>
+        public Linking.ExtendedQualifiedName CreateContentExtendedQualifiedName(Linking.ContentId identifier) =>
+            CreateSubContentExtendedQualifiedName(identifier, null);
+
+        /// <summary>The name of the part <paramref name="subpartId"/> of the element <paramref name="identifier"/> of this envoy's definition.</summary>
+        public Linking.ExtendedQualifiedName CreateSubContentExtendedQualifiedName(Linking.ContentId identifier, string subpartId) =>
+            Linking.ExtendedQualifiedName.CreateName(MakeAbsoluteQualifiedName(), GetComponentName() ?? Linking.ExtendedQualifiedName.NoComponent,
+                string.Empty, identifier, subpartId);
 
         /// <summary>Detaches every service, as when the item leaves the project.</summary>
         public void DetachServices()
