@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using NationalInstruments.Compiler;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
 using NationalInstruments.DataTypes;
-using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget;
 using NationalInstruments.NativeTarget.Runtime;
 
@@ -59,9 +57,8 @@ namespace NativeTargetExample
                 return 1;
             }
             using (var host = new PluginHost(typeof(NITypeFlattener).Assembly))
-            using (var serializers = new TargetSerializers(host))
             {
-                return Flatten(serializers, type, value, flatValue) ? 0 : 2;
+                return Flatten(new TargetSerializers(host), type, value, flatValue) ? 0 : 2;
             }
         }
 
@@ -135,36 +132,16 @@ namespace NativeTargetExample
             }
         }
 
-        /// <summary>
-        /// The target's type serializers as the host gets them: the target compiler's and the execution target's, from
-        /// the target envoy's compiler services. Until those services are in the build, the same classes made as the
-        /// services make them.
-        /// </summary>
-        private sealed class TargetSerializers : IDisposable
+        /// <summary>The target's type serializers as the host gets them, from the target envoy's compiler services.</summary>
+        private sealed class TargetSerializers
         {
-            private readonly List<IDisposable> _owned = new List<IDisposable>();
-
             public TargetSerializers(PluginHost host)
             {
                 JsonSerialization = host.Composition.GetSharedExportedValue<IJsonTypeSerialization>();
-                try
-                {
-                    var services = (TargetServices)host.TargetServices;
-                    Compiler = services.Compiler.TargetTypeSerializer;
-                    var executionTarget = (NativeExecutionTarget)services.ExecutionTarget;
-                    Target = executionTarget.TargetTypeSerializer;
-                    Context = executionTarget.LVContext;
-                }
-                catch (InvalidOperationException)
-                {
-                    var flattener = new NITypeFlattener(JsonSerialization);
-                    var target = new LocalNativeExecutionTarget(new QualifiedName(host.TargetEnvoy.Name), host.Composition, host.Project.Guid.ToString(),
-                        null, JsonSerialization, () => string.Empty, itemName => string.Empty, () => false, itemName => false);
-                    target.Initialize();
-                    _owned.Add(flattener);
-                    _owned.Add(new Disposer(target.Uninitialize));
-                    (Compiler, Target, Context) = (flattener, target.TargetTypeSerializer, target.LVContext);
-                }
+                Compiler = host.Compiler.TargetTypeSerializer;
+                var executionTarget = (NativeExecutionTarget)host.TargetServices.ExecutionTarget;
+                Target = executionTarget.TargetTypeSerializer;
+                Context = executionTarget.LVContext;
             }
 
             public IJsonTypeSerialization JsonSerialization { get; }
@@ -174,17 +151,6 @@ namespace NativeTargetExample
             public ITargetTypeSerializer Target { get; }
 
             public NativeLVContext Context { get; }
-
-            public void Dispose() => _owned.ForEach(o => o.Dispose());
-
-            private sealed class Disposer : IDisposable
-            {
-                private readonly Action _dispose;
-
-                public Disposer(Action dispose) => _dispose = dispose;
-
-                public void Dispose() => _dispose();
-            }
         }
     }
 }

@@ -16,41 +16,33 @@ namespace NationalInstruments.NativeTarget.Tests.Flattening
     {
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-        /// <summary>The target's type serializers: the compiler's (the flattener) and the execution target's.</summary>
+        /// <summary>The target's type serializers as the host gets them: the compiler's (the flattener) and the execution target's.</summary>
         private sealed class Serializers : IDisposable
         {
             private readonly PluginHost _host = new PluginHost(typeof(NITypeFlattener).Assembly);
-            private readonly LocalNativeExecutionTarget _target;
 
             public Serializers()
             {
-                Json = _host.Composition.GetSharedExportedValue<IJsonTypeSerialization>();
-                Compiler = new NITypeFlattener(Json);
-                _target = new LocalNativeExecutionTarget(new QualifiedName("Desktop"), _host.Composition, string.Empty, null, Json,
-                    () => string.Empty, name => string.Empty, () => false, name => false);
-                _target.Initialize();
+                Compiler = (NITypeFlattener)_host.Compiler.TargetTypeSerializer;
+                ExecutionTarget = (NativeExecutionTarget)_host.TargetServices.ExecutionTarget;
             }
-
-            public IJsonTypeSerialization Json { get; }
 
             public NITypeFlattener Compiler { get; }
 
-            public ITargetTypeSerializer Target => _target.TargetTypeSerializer;
+            public NativeExecutionTarget ExecutionTarget { get; }
+
+            public ITargetTypeSerializer Target => ExecutionTarget.TargetTypeSerializer;
 
             /// <summary>Flattens through the compiler's serializer; the value the execution target unflattens, and the type unflattened.</summary>
             public (object Value, NIType Type) RoundTrip(NIType type, object value)
             {
                 string flatType = Compiler.CreateRuntimeTypeString(type, null);
                 object back = Target.UnflattenToManagedData(flatType, Compiler.CreateRuntimeValueString(type, value));
-                return (back, NITypeFlattener.Unflatten(_target.LVContext, Json, Convert.FromBase64String(flatType)));
+                var json = _host.Composition.GetSharedExportedValue<IJsonTypeSerialization>();
+                return (back, NITypeFlattener.Unflatten(ExecutionTarget.LVContext, json, Convert.FromBase64String(flatType)));
             }
 
-            public void Dispose()
-            {
-                Compiler.Dispose();
-                _target.Uninitialize();
-                _host.Dispose();
-            }
+            public void Dispose() => _host.Dispose();
         }
 
         [Fact]
