@@ -15,7 +15,8 @@ namespace NativeTargetExample
             DataIOCommand.Usage + "\n" +
             CompileCommand.Usage + "\n" +
             TargetCommand.Usage + "\n" +
-            TraceCommand.Usage;
+            TraceCommand.Usage + "\n" +
+            ExportsCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -31,6 +32,7 @@ namespace NativeTargetExample
                 case "compile": return CompileCommand.Run(args);
                 case "target": return TargetCommand.Run(args);
                 case "trace": return TraceCommand.Run(args);
+                case "exports": return ExportsCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);

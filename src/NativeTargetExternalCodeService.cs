@@ -29,8 +29,8 @@ namespace NationalInstruments.NativeTarget
             string[] rawSymbols;
             string[] symbols;
             // The two arrays are expected to line up by position, each mangled name next to its
-            // plain name.
-            NativeCompilerLibrary.Instance.ReadSharedLibraryExports(libraryPath, out rawSymbols, out symbols);
+            // plain name. The library gives the plain (undecorated) names first.
+            NativeCompilerLibrary.Instance.ReadSharedLibraryExports(libraryPath, out symbols, out rawSymbols);
             var rawSymbols_list = rawSymbols.ToList();
             var symbols_list = symbols.ToList();
 

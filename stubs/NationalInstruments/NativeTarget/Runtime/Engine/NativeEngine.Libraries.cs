@@ -1,5 +1,6 @@
 // Stand-in for the runtime engine: reading built files (shared library exports, built VIs' connector panes).
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -12,7 +13,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         /// <summary>
         /// Reads the names a Windows shared library (a PE file) exports, in the order of its export
         /// name table: each as decorated in the file, and undecorated ("_f@8", "@f@8" and "?f@@..."
-        /// become "f").
+        /// become "f"). An ELF shared object's defined dynamic functions are read with binutils' nm, in its
+        /// symbol table order: as in the file, and demangled (nm -C).
         /// </summary>
         public MgErr NCGReadWinLibExports(string path, out string[] undecoratedNames, out string[] decoratedNames, out int numberOfExports)
         {
@@ -23,9 +25,17 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             {
                 return MgErr.FileNotFound;
             }
+            byte[] file = File.ReadAllBytes(path);
+            if (file.Length > 4 && file[0] == 0x7F && file[1] == 'E' && file[2] == 'L' && file[3] == 'F')
+            {
+                decoratedNames = ReadElfExportNames(path, false);
+                undecoratedNames = ReadElfExportNames(path, true);
+                numberOfExports = decoratedNames.Length;
+                return undecoratedNames.Length == numberOfExports ? MgErr.NoError : MgErr.InvalidFile;
+            }
             try
             {
-                decoratedNames = ReadPEExportNames(File.ReadAllBytes(path));
+                decoratedNames = ReadPEExportNames(file);
             }
             catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is InvalidDataException)
             {
@@ -34,6 +44,24 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             undecoratedNames = decoratedNames.Select(Undecorate).ToArray();
             numberOfExports = decoratedNames.Length;
             return MgErr.NoError;
+        }
+
+        private static string[] ReadElfExportNames(string path, bool demangle)
+        {
+            var start = new ProcessStartInfo("nm", "-D -p --defined-only " + (demangle ? "-C " : string.Empty) + "\"" + path + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            using (var nm = Process.Start(start))
+            {
+                string output = nm.StandardOutput.ReadToEnd();
+                nm.WaitForExit();
+                // Each line: value, type, name (which may hold spaces when demangled); T and W are functions.
+                return output.Split('\n').Select(line => line.Split(new[] { ' ' }, 3))
+                    .Where(parts => parts.Length == 3 && (parts[1] == "T" || parts[1] == "W"))
+                    .Select(parts => parts[2].TrimEnd('\r')).ToArray();
+            }
         }
 
         private static string[] ReadPEExportNames(byte[] file)
