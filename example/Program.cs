@@ -16,6 +16,7 @@ namespace NativeTargetExample
             CompileCommand.Usage + "\n" +
             TargetCommand.Usage + "\n" +
             TraceCommand.Usage + "\n" +
+            FlattenCommand.Usage + "\n" +
             ExportsCommand.Usage;
 
         public static int Main(string[] args)
@@ -32,6 +33,7 @@ namespace NativeTargetExample
                 case "compile": return CompileCommand.Run(args);
                 case "target": return TargetCommand.Run(args);
                 case "trace": return TraceCommand.Run(args);
+                case "flatten": return FlattenCommand.Run(args);
                 case "exports": return ExportsCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
