@@ -16,7 +16,8 @@ namespace NativeTargetExample
             CompileCommand.Usage + "\n" +
             TargetCommand.Usage + "\n" +
             TraceCommand.Usage + "\n" +
-            FlattenCommand.Usage;
+            FlattenCommand.Usage + "\n" +
+            ExportsCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -33,6 +34,7 @@ namespace NativeTargetExample
                 case "target": return TargetCommand.Run(args);
                 case "trace": return TraceCommand.Run(args);
                 case "flatten": return FlattenCommand.Run(args);
+                case "exports": return ExportsCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
