@@ -126,16 +126,19 @@ namespace NationalInstruments.NativeTarget.Tests.Flattening
         }
 
         [Fact]
-        public void Refnums_ComeBackAsTheirRefnumTypes()
+        public void Refnums_ComeBackAsTheirRefnumTypes_InsideClustersToo()
         {
             using (var serializers = new Serializers())
             {
-                foreach (var type in new[] { PFTypes.MakeQueue(PFTypes.Int32), typeof(System.Text.StringBuilder).ConvertDotNetTypeToNITypeDeprecated() })
+                var dotNet = typeof(System.Text.StringBuilder).ConvertDotNetTypeToNITypeDeprecated();
+                foreach (var type in new[] { PFTypes.MakeQueue(PFTypes.Int32), dotNet })
                 {
                     var (value, backType) = serializers.RoundTrip(type, 5u);
                     Assert.Equal((object)5u, value);
                     Assert.Equal(type, backType);
                 }
+                var holder = PFTypes.Factory.DefineCluster().DefineField(dotNet, "d").CreateType();
+                Assert.Equal(holder, serializers.RoundTrip(holder, new DynamicCluster(new[] { "d" }, new object[] { 5u })).Type);
             }
         }
 

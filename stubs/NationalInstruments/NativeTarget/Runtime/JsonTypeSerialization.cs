@@ -175,8 +175,19 @@ namespace NationalInstruments.NativeTarget.Runtime
             text.Append(']');
         }
 
-        private static NIType Read(Dictionary<string, object> json)
+        /// <summary>
+        /// The NIType of an engine refnum type (its JSON), from the refnum helper that takes it; unset when none
+        /// does (this serializer has no helpers; the host's composed one imports them).
+        /// </summary>
+        protected virtual NIType ReadRefnum(Dictionary<string, object> json) => NIType.Unset;
+
+        private NIType Read(Dictionary<string, object> json)
         {
+            var refnum = (string)json["kind"] == "Refnum" ? ReadRefnum(json) : NIType.Unset;
+            if (!refnum.IsUnset())
+            {
+                return refnum;
+            }
             var data = new NITypeData
             {
                 Kind = (NITypeKind)Enum.Parse(typeof(NITypeKind), (string)json["kind"]),

@@ -23,6 +23,15 @@ namespace NationalInstruments.NativeTarget.Runtime
         protected override RefnumNativeExecutionInformation GetRefnumInformation(NIType type) =>
             RefnumSerializerHelpers.FirstOrDefault(h => h.HandlesRefnumType(type))?.GetNativeExecutionInformation(type);
 
+        /// <summary>Refnums inside other types (cluster fields, array elements, variant data) come back through the helpers too.</summary>
+        protected override NIType ReadRefnum(Dictionary<string, object> json)
+        {
+            using (var type = new NativeDataType(Engine.NativeEngine.Instance.NewType(Engine.EngineJson.Write(json)), NativeRuntimeExecutionLibrary.Instance))
+            {
+                return GetRefnumNIType(type);
+            }
+        }
+
         /// <summary>The NIType the first refnum helper that takes the engine's refnum type gives, or unset.</summary>
         public NIType GetRefnumNIType(NativeDataType nativeDataType) =>
             RefnumTypeHelpers.Select(h => h.GetNIType(nativeDataType, this)).FirstOrDefault(t => !t.IsUnset());
