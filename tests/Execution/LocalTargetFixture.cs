@@ -51,11 +51,11 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
 
         internal sealed class Identity : IRuntimeEntityIdentity
         {
-            public Identity(string runtimeName, string componentName)
+            public Identity(string runtimeName, string componentName, QualifiedName targetName = null)
             {
                 RuntimeName = runtimeName;
                 ComponentName = componentName;
-                EditorName = Core.ExtendedQualifiedNameHelper.RuntimeNameToEditorName(runtimeName, TargetName);
+                EditorName = Core.ExtendedQualifiedNameHelper.RuntimeNameToEditorName(runtimeName, targetName ?? TargetName);
             }
 
             public string RuntimeName { get; }
