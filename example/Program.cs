@@ -17,7 +17,9 @@ namespace NativeTargetExample
             TargetCommand.Usage + "\n" +
             TraceCommand.Usage + "\n" +
             FlattenCommand.Usage + "\n" +
-            ExportsCommand.Usage;
+            ExportsCommand.Usage + "\n" +
+            BuildAppCommand.Usage + "\n" +
+            BuildGllCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -35,6 +37,8 @@ namespace NativeTargetExample
                 case "trace": return TraceCommand.Run(args);
                 case "flatten": return FlattenCommand.Run(args);
                 case "exports": return ExportsCommand.Run(args);
+                case "buildapp": return BuildAppCommand.Run(args);
+                case "buildgll": return BuildGllCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
