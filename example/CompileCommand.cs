@@ -51,7 +51,7 @@ namespace NativeTargetExample
                 Console.Error.WriteLine(e.Message);
                 return 1;
             }
-            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
+            using (var host = CreateHost())
             {
                 IList<CompileResult> results;
                 try
@@ -70,6 +70,10 @@ namespace NativeTargetExample
                 return results.All(r => r.Succeeded) ? 0 : 2;
             }
         }
+
+        /// <summary>The host as the compile joins it: the plug-in and the start's host services (the numeric profiler).</summary>
+        public static PluginHost CreateHost() =>
+            new PluginHost(typeof(NativeCompileSignature).Assembly, hostParts: typeof(CompileNumericProfiler).Assembly);
 
         /// <summary>
         /// Compiles <paramref name="vi"/> on the host's target: its callees first, each under a child build spec of the

@@ -122,26 +122,7 @@ namespace NativeTargetExample
             var root = DfirRoot.Create(specAndQName);
             root.Reentrancy = Reentrancy;
             new Builder(this, root).Run();
-            root.MethodType = MethodTypeOf(root);
             return root;
-        }
-
-        /// <summary>The root's type as a callable method: a parameter per data item on the connector pane, in pane order.</summary>
-        private NIType MethodTypeOf(DfirRoot root)
-        {
-            var function = PFTypes.Factory.DefineFunction(Name);
-            foreach (var item in root.DataItems.Where(i => i.IsOnConnectorPane).OrderBy(i => i.ConnectorPaneIndex))
-            {
-                if (item.IsOutput)
-                {
-                    function.DefineParameter(item.DataType, item.Name, NIParameterPassingRule.NotAllowed, item.ConnectorPaneOutputPassingRule);
-                }
-                else
-                {
-                    function.DefineParameter(item.DataType, item.Name, item.ConnectorPaneInputPassingRule, NIParameterPassingRule.NotAllowed);
-                }
-            }
-            return function.CreateType();
         }
 
         #region Lines

@@ -4,8 +4,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using NationalInstruments.Core;
+using NationalInstruments.DataTypes;
 using NationalInstruments.Dfir;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.Linking;
@@ -17,7 +19,9 @@ namespace NationalInstruments.Compiler
         private readonly Dictionary<BuiltPackageToken, IBuiltPackage> _builtPackagesByToken = new Dictionary<BuiltPackageToken, IBuiltPackage>();
         private readonly Dictionary<SpecAndQName, IBuiltPackage> _builtPackages = new Dictionary<SpecAndQName, IBuiltPackage>();
         private readonly Dictionary<SpecAndQName, Task<CompileInformation>> _compiles = new Dictionary<SpecAndQName, Task<CompileInformation>>();
+        private readonly Dictionary<SpecAndQName, DfirRoot> _templates = new Dictionary<SpecAndQName, DfirRoot>();
         private long _nextToken;
+        private int _nextTemplate;
 
         /// <summary>Builds the handlers from <paramref name="factories"/> here, before a derived constructor body runs.</summary>
         protected DelegatingTargetCompiler(IAnyMocCompiler mocCompiler, IScheduledActivityManager scheduledActivityManager, IPersistentCache cache,
@@ -151,6 +155,32 @@ namespace NationalInstruments.Compiler
                 builtPackageToken, targetDfir.GetSemanticRevisionId());
         }
 
+        /// <summary>
+        /// A fresh root of the template from <paramref name="templateRepository"/>, named as a sub-VI of the caller
+        /// (under a child build spec of the caller's) and recorded as a signature dependency of the caller. A call of it
+        /// is compiled as that sub-VI: the compile of its name takes this root, as the decomposition left it.
+        /// </summary>
+        public override async Task<DfirRoot> GetSimulationTemplateDfirRootAsync(ITemplateRepository templateRepository, QualifiedName templateName,
+            Diagram diagram, CompileCancellationToken cancellationToken)
+        {
+            var template = await templateRepository.GetDfirRootAsync(templateName, diagram, ReadOnlySymbolTable.Empty, cancellationToken);
+            var caller = diagram.DfirRoot;
+            if (template == null || caller.Name == null)
+            {
+                return template;
+            }
+            var name = ExtendedQualifiedName.CreateDefinitionName(
+                new QualifiedName(caller.Name.Name.Identifiers.Concat(new[] { templateName.Last + "#" + Interlocked.Increment(ref _nextTemplate) })),
+                caller.Name.ComponentName);
+            template.SpecAndQName = new SpecAndQName(CreateChildBuildSpec(caller.BuildSpec, name), name);
+            lock (_templates)
+            {
+                _templates[template.SpecAndQName] = template;
+            }
+            caller.AddDependencies(null, null, new[] { new SignatureDependency(template.SpecAndQName, NIType.Unset) });
+            return template;
+        }
+
         /// <summary>Routes the root to the handler whose CanHandleThis accepts its runtime type.</summary>
         protected virtual Task<Tuple<CompileCacheEntry, CompileSignature>> BackEndCompileAsyncCore(SpecAndQName specAndQName, DfirRoot targetDfir,
             CompileCancellationToken cancellationToken, ProgressToken progressToken, CompileThreadState compileThreadState)
@@ -166,7 +196,15 @@ namespace NationalInstruments.Compiler
             ProgressToken progressToken, CompileThreadState compileThreadState)
         {
             await Task.Yield();
-            var dfirRoot = AnyMocCompiler == null ? null : await AnyMocCompiler.GetTargetDfirAsync(specAndQName, cancellationToken, progressToken, "Compile");
+            DfirRoot dfirRoot;
+            lock (_templates)
+            {
+                _templates.TryGetValue(specAndQName, out dfirRoot);
+            }
+            if (dfirRoot == null && AnyMocCompiler != null)
+            {
+                dfirRoot = await AnyMocCompiler.GetTargetDfirAsync(specAndQName, cancellationToken, progressToken, "Compile");
+            }
             if (dfirRoot == null)
             {
                 throw new CompileException("No DFIR for " + specAndQName + ".");

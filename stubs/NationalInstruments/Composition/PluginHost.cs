@@ -17,10 +17,13 @@ namespace NationalInstruments.Composition
         /// <summary>The keyword of the in-process native desktop target.</summary>
         public const string NativeDesktopTargetKeyword = "InProcessNativeDesktopTarget";
 
-        /// <summary>Composes <paramref name="pluginAssembly"/> and opens a project holding a target of <paramref name="targetKeyword"/>.</summary>
-        public PluginHost(Assembly pluginAssembly, string targetKeyword = NativeDesktopTargetKeyword, string targetName = "Desktop")
+        /// <summary>
+        /// Composes <paramref name="pluginAssembly"/> (with the host's own parts in <paramref name="hostParts"/>, such as
+        /// host services that implement the plug-in's interfaces) and opens a project holding a target of <paramref name="targetKeyword"/>.
+        /// </summary>
+        public PluginHost(Assembly pluginAssembly, string targetKeyword = NativeDesktopTargetKeyword, string targetName = "Desktop", params Assembly[] hostParts)
         {
-            Composition = new CompositionHost(pluginAssembly);
+            Composition = new CompositionHost(new[] { pluginAssembly }.Concat(hostParts).ToArray());
             Project = new Project(Composition);
             TargetEnvoy = new Envoy(Project, targetKeyword) { Name = targetName };
         }

@@ -69,8 +69,34 @@ namespace NationalInstruments.Dfir
         /// <summary>The width of the connector pane pattern (from <see cref="MethodType"/>).</summary>
         public int GetConnectorPaneWidth() => MethodType.GetConnectorPaneWidth();
 
-        /// <summary>The type of the root as a callable method (its connector pane).</summary>
-        public NIType MethodType { get; set; }
+        private NIType _methodType;
+
+        /// <summary>
+        /// The type of the root as a callable method (its connector pane): as set, else a function of the root's
+        /// name with a parameter per data item on the connector pane, in pane order (outputs for indicators).
+        /// </summary>
+        public NIType MethodType
+        {
+            get { return _methodType.IsUnset() && _dataItems.Any(i => i.IsOnConnectorPane) ? ConnectorPaneMethodType() : _methodType; }
+            set { _methodType = value; }
+        }
+
+        private NIType ConnectorPaneMethodType()
+        {
+            var function = PFTypes.Factory.DefineFunction(Name?.Name.Last ?? string.Empty);
+            foreach (var item in _dataItems.Where(i => i.IsOnConnectorPane).OrderBy(i => i.ConnectorPaneIndex))
+            {
+                if (item.IsOutput)
+                {
+                    function.DefineParameter(item.DataType, item.Name, NIParameterPassingRule.NotAllowed, item.ConnectorPaneOutputPassingRule);
+                }
+                else
+                {
+                    function.DefineParameter(item.DataType, item.Name, item.ConnectorPaneInputPassingRule, NIParameterPassingRule.NotAllowed);
+                }
+            }
+            return function.CreateType();
+        }
 
         private readonly List<SignatureDependency> _signatureDependencies = new List<SignatureDependency>();
 
