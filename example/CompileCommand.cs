@@ -7,6 +7,7 @@ using System.Text;
 using NationalInstruments.Compiler;
 using NationalInstruments.Composition;
 using NationalInstruments.Dfir;
+using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget.Compiler;
 
 namespace NativeTargetExample
@@ -102,6 +103,7 @@ namespace NativeTargetExample
                     result.State = information.CompileCacheEntry.CompileState;
                     result.Signature = information.CompileSignature;
                     result.Package = compiler.GetBuiltPackage(information.CompileCacheEntry.BuiltPackageToken);
+                    AddTemplateSubVIs(compiler, result.Package, result.TemplateSubVIs);
                 }
                 catch (CompileException e)
                 {
@@ -115,6 +117,24 @@ namespace NativeTargetExample
                 results.Add(result);
             }
             return results;
+        }
+
+        /// <summary>
+        /// The packages of the template sub-VIs <paramref name="package"/> calls (the calls that replaced decomposed
+        /// nodes, named under their caller: see DelegatingTargetCompiler.GetSimulationTemplateDfirRootAsync), and of those
+        /// they call, each once.
+        /// </summary>
+        private static void AddTemplateSubVIs(DelegatingTargetCompiler compiler, IBuiltPackage package, List<IBuiltPackage> subVIs)
+        {
+            foreach (var callee in (package as NativeVIBuiltPackage)?.GetDependencies().OfType<SpecAndQName>() ?? Enumerable.Empty<SpecAndQName>())
+            {
+                var calleePackage = compiler.GetBuiltPackage(callee);
+                if (callee.QualifiedName.Name.Identifiers.Count > 1 && calleePackage != null && !subVIs.Contains(calleePackage))
+                {
+                    subVIs.Add(calleePackage);
+                    AddTemplateSubVIs(compiler, calleePackage, subVIs);
+                }
+            }
         }
     }
 
@@ -134,7 +154,7 @@ namespace NativeTargetExample
 
         public CompileSignature Signature { get; set; }
 
-        public NationalInstruments.ExecutionFramework.IBuiltPackage Package { get; set; }
+        public IBuiltPackage Package { get; set; }
 
         public string Failure { get; set; }
 
@@ -151,11 +171,15 @@ namespace NativeTargetExample
                     .Concat(node.Terminals.SelectMany(t => t.GetDfirMessages().Select(m => Where(node) + "." + (t.Name ?? "terminal") + ": " + m)))));
 
         /// <summary>The serialized DFIR the engine kept in the flattened VI (see NativeEngine.NCGCompile).</summary>
-        public string SerializedDfir
+        public string SerializedDfir => SerializedDfirOf(Package);
+
+        /// <summary>The packages of the template sub-VIs the compiled VI calls (for nodes its decompositions replaced).</summary>
+        public List<IBuiltPackage> TemplateSubVIs { get; } = new List<IBuiltPackage>();
+
+        private static string SerializedDfirOf(IBuiltPackage package)
         {
-            get
             {
-                var bytes = (Package as NativeVIBuiltPackage)?.BuiltVI?.RawBytes();
+                var bytes = (package as NativeVIBuiltPackage)?.BuiltVI?.RawBytes();
                 if (bytes == null)
                 {
                     return null;
@@ -205,6 +229,11 @@ namespace NativeTargetExample
             {
                 text.AppendLine("serialized DFIR:");
                 text.AppendLine(dfir);
+            }
+            foreach (var subVI in TemplateSubVIs)
+            {
+                text.AppendLine("template sub-VI " + subVI.RuntimeEntityIdentity + ", serialized DFIR:");
+                text.AppendLine(SerializedDfirOf(subVI));
             }
             return text.ToString();
         }

@@ -331,6 +331,18 @@ namespace NativeTargetExample
                     case "sr":
                         Name(line.Arg(1), RightShiftRegister.Create(CurrentBlock<Loop>().Structure as Loop));
                         break;
+                    case "override":
+                        var overridden = Resolve(line.Arg(1));
+                        var overrideType = ParseType(line.Arg(2));
+                        if (line.OptionalArg(3) == null)
+                        {
+                            overridden.OverrideUnsafe(overrideType);
+                        }
+                        else
+                        {
+                            overridden.Override(overrideType, line.ParseEnum<OverflowMode>(3), line.ParseEnum<QuantizationMode>(4));
+                        }
+                        break;
                     case "wire":
                         if (line.Tokens.Count < 3)
                         {
@@ -428,6 +440,8 @@ namespace NativeTargetExample
                         return OnDiagram(index, reference);
                     case Loop loop when part == "N":
                         return OnDiagram(loop.BorderNodes.OfType<LoopMax>().FirstOrDefault() ?? throw _line.Error("only a for loop has a count"), reference);
+                    case TimedLoop loop when part != null && part != "i":
+                        return TimedLoopTerminal(loop, part) ?? throw _line.Error("the timed loop has no terminal '" + part + "' on this diagram");
                     case WhileLoop loop when part == "stop":
                         return OnDiagram(loop.LoopCondition, reference);
                     case CaseStructure caseStructure when part == "selector":
@@ -450,6 +464,25 @@ namespace NativeTargetExample
                             ?? throw _line.Error("'" + name + "' has no terminal '" + part + "' (" + TerminalNames(node) + ")");
                 }
                 throw _line.Error("'" + reference + "' is not a terminal");
+            }
+
+            /// <summary>
+            /// A terminal of a timed loop's timing source (left, outside), timing statistics (left, inside) or timing
+            /// error (right, outside) node, by name; the statistics and error nodes are made on first use.
+            /// </summary>
+            private Terminal TimedLoopTerminal(TimedLoop loop, string name)
+            {
+                Terminal Find() => loop.BorderNodes.OfType<TimedLoopBorderNode>().SelectMany(b => b.Terminals)
+                    .FirstOrDefault(t => t.Name == name && (t.OwningDiagram ?? t.ParentNode.ParentDiagram) == Diagram);
+                if (Find() == null && name == TimingErrorTerminals.Error)
+                {
+                    TimingErrorBorderNode.Create(loop);
+                }
+                else if (Find() == null && !loop.BorderNodes.OfType<TimingStatisticsBorderNode>().Any())
+                {
+                    TimingStatisticsBorderNode.Create(loop);
+                }
+                return Find();
             }
 
             private static string TerminalNames(Node node) => string.Join(", ", node.Terminals.Select((t, i) => t.Name ?? i.ToString(CultureInfo.InvariantCulture)));

@@ -4,10 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using NationalInstruments.Core;
-using NationalInstruments.DataTypes;
 using NationalInstruments.Dfir;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.Linking;
@@ -19,9 +17,8 @@ namespace NationalInstruments.Compiler
         private readonly Dictionary<BuiltPackageToken, IBuiltPackage> _builtPackagesByToken = new Dictionary<BuiltPackageToken, IBuiltPackage>();
         private readonly Dictionary<SpecAndQName, IBuiltPackage> _builtPackages = new Dictionary<SpecAndQName, IBuiltPackage>();
         private readonly Dictionary<SpecAndQName, Task<CompileInformation>> _compiles = new Dictionary<SpecAndQName, Task<CompileInformation>>();
-        private readonly Dictionary<SpecAndQName, DfirRoot> _templates = new Dictionary<SpecAndQName, DfirRoot>();
+        private readonly Dictionary<SpecAndQName, DfirRoot> _dfirRoots = new Dictionary<SpecAndQName, DfirRoot>();
         private long _nextToken;
-        private int _nextTemplate;
 
         /// <summary>Builds the handlers from <paramref name="factories"/> here, before a derived constructor body runs.</summary>
         protected DelegatingTargetCompiler(IAnyMocCompiler mocCompiler, IScheduledActivityManager scheduledActivityManager, IPersistentCache cache,
@@ -156,29 +153,15 @@ namespace NationalInstruments.Compiler
         }
 
         /// <summary>
-        /// A fresh root of the template from <paramref name="templateRepository"/>, named as a sub-VI of the caller
-        /// (under a child build spec of the caller's) and recorded as a signature dependency of the caller. A call of it
-        /// is compiled as that sub-VI: the compile of its name takes this root, as the decomposition left it.
+        /// Keeps <paramref name="dfirRoot"/>, a root the host built other than from source (a VI template's), to be
+        /// compiled under its name when a caller asks for its signature.
         /// </summary>
-        public override async Task<DfirRoot> GetSimulationTemplateDfirRootAsync(ITemplateRepository templateRepository, QualifiedName templateName,
-            Diagram diagram, CompileCancellationToken cancellationToken)
+        public void AddDfirRoot(DfirRoot dfirRoot)
         {
-            var template = await templateRepository.GetDfirRootAsync(templateName, diagram, ReadOnlySymbolTable.Empty, cancellationToken);
-            var caller = diagram.DfirRoot;
-            if (template == null || caller.Name == null)
+            lock (_dfirRoots)
             {
-                return template;
+                _dfirRoots[dfirRoot.SpecAndQName] = dfirRoot;
             }
-            var name = ExtendedQualifiedName.CreateDefinitionName(
-                new QualifiedName(caller.Name.Name.Identifiers.Concat(new[] { templateName.Last + "#" + Interlocked.Increment(ref _nextTemplate) })),
-                caller.Name.ComponentName);
-            template.SpecAndQName = new SpecAndQName(CreateChildBuildSpec(caller.BuildSpec, name), name);
-            lock (_templates)
-            {
-                _templates[template.SpecAndQName] = template;
-            }
-            caller.AddDependencies(null, null, new[] { new SignatureDependency(template.SpecAndQName, NIType.Unset) });
-            return template;
         }
 
         /// <summary>Routes the root to the handler whose CanHandleThis accepts its runtime type.</summary>
@@ -197,9 +180,9 @@ namespace NationalInstruments.Compiler
         {
             await Task.Yield();
             DfirRoot dfirRoot;
-            lock (_templates)
+            lock (_dfirRoots)
             {
-                _templates.TryGetValue(specAndQName, out dfirRoot);
+                _dfirRoots.TryGetValue(specAndQName, out dfirRoot);
             }
             if (dfirRoot == null && AnyMocCompiler != null)
             {

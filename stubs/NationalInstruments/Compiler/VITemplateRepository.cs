@@ -6,10 +6,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using NationalInstruments.Core;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Dfir;
+using NationalInstruments.Linking;
 
 namespace NationalInstruments.Compiler
 {
@@ -33,8 +35,29 @@ namespace NationalInstruments.Compiler
             ["FPGA_Template_ToDfxp64(dfxp128).gvi"] = ToDfxp64,
         };
 
-        public Task<DfirRoot> GetDfirRootAsync(QualifiedName templateName, Diagram callerDiagram, IReadOnlySymbolTable symbols, CompileCancellationToken cancellationToken) =>
-            Task.FromResult(Templates.TryGetValue(templateName.Last, out var build) ? build() : null);
+        private int _requests;
+
+        /// <summary>
+        /// A fresh root of the template. For a caller compiled by a <see cref="DelegatingTargetCompiler"/>, the root is
+        /// named as a sub-VI of the caller (under a child build spec of the caller's), handed to that compiler to be
+        /// compiled under that name, and recorded as a signature dependency of the caller, so that a call of it is
+        /// compiled as a sub-VI.
+        /// </summary>
+        public Task<DfirRoot> GetDfirRootAsync(QualifiedName templateName, Diagram callerDiagram, IReadOnlySymbolTable symbols, CompileCancellationToken cancellationToken)
+        {
+            var template = Templates.TryGetValue(templateName.Last, out var build) ? build() : null;
+            var caller = callerDiagram?.DfirRoot;
+            if (template != null && caller?.Name != null && caller.BuildSpec?.TargetCompiler is DelegatingTargetCompiler compiler)
+            {
+                var name = ExtendedQualifiedName.CreateDefinitionName(
+                    new QualifiedName(caller.Name.Name.Identifiers.Concat(new[] { templateName.Last + "#" + Interlocked.Increment(ref _requests) })),
+                    caller.Name.ComponentName);
+                template.SpecAndQName = new SpecAndQName(compiler.CreateChildBuildSpec(caller.BuildSpec, name), name);
+                compiler.AddDfirRoot(template);
+                caller.AddDependencies(null, null, new[] { new SignatureDependency(template.SpecAndQName, NIType.Unset) });
+            }
+            return Task.FromResult(template);
+        }
 
         #region Templates
 
@@ -107,9 +130,9 @@ namespace NationalInstruments.Compiler
 
         /// <summary>
         /// One CORDIC vectoring step: x' = x + y and y' = y - x by add/sub calls (inlined by the decomposition), the
-        /// magnitude x'·(1/gain) (node 127) and the angle y' plus the first phase table entry (constant 242), each
-        /// converted to its output (nodes 136 and 135). The cluster constant 205 carries the internal types and the
-        /// inverse gain.
+        /// magnitude x'·(1/gain) (node 127, one step's gain is √2) and the angle y' plus the first phase table entry
+        /// (constant 242), each converted to its output (nodes 136 and 135). The decomposition sets the internal
+        /// constants' cluster (constant 205), which this one step does not read.
         /// </summary>
         private static DfirRoot ReImToPolar()
         {
@@ -121,12 +144,9 @@ namespace NationalInstruments.Compiler
             var rotatedY = AddSub(root, y, x, true);
 
             var constants = Constant.Create(diagram, null, NIType.Unset);
-            var gain = PropertyNode.Create(diagram, NIType.Unset);
-            Wire(constants.OutputTerminal, gain.InstanceInTerminal);
-            var inverseGain = gain.AddPropertyItem(NIFieldAccessPolicies.Read, NIType.Unset, new PropertyPath("inv gain"));
             var magnitude = MultiplyPrimitive.Create(diagram);
             Wire(rotatedX, magnitude.XTerminal);
-            Wire(inverseGain.Terminal, magnitude.YTerminal);
+            Wire(Constant.Create(diagram, 1 / Math.Sqrt(2), PFTypes.Double).OutputTerminal, magnitude.YTerminal);
 
             var phases = Constant.Create(diagram, null, NIType.Unset);
             var first = ArrayIndexNode.Create(diagram);

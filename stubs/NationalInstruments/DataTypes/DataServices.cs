@@ -13,7 +13,7 @@ namespace NationalInstruments.DataTypes
 
         /// <summary>
         /// The default value of a type: false, a zero of the CLR numeric type, a zero <see cref="Number"/>
-        /// for fixed-point, "" for strings, a <see cref="DynamicCluster"/> of defaults, an empty array.
+        /// for fixed-point, "" for strings, a <see cref="DynamicCluster"/> of defaults, an empty array (of the type's rank).
         /// </summary>
         public static object CreateDefaultValue(NIType type)
         {
@@ -28,7 +28,8 @@ namespace NationalInstruments.DataTypes
                 case NITypeKind.Cluster:
                     return new DynamicCluster(type.GetFields().Select(f => f.GetName()), type.GetFields().Select(f => CreateDefaultValue(f.GetDataType())));
                 case NITypeKind.Array:
-                    return Array.CreateInstance(typeof(object), type.IsFixedSizeArray() ? Math.Max(0, FirstSize(type)) : 0);
+                    return type.IsFixedSizeArray() ? Array.CreateInstance(typeof(object), Math.Max(0, FirstSize(type)))
+                        : Array.CreateInstance(typeof(object), new int[Math.Max(1, type.GetRank())]);
                 case NITypeKind.Enum: return ConvertData(0, type.GetDataType().Data.Inner);
                 default:
                     return type.IsNumeric() ? ConvertData(0, type) : null;

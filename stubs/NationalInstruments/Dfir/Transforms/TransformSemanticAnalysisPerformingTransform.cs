@@ -119,7 +119,9 @@ namespace NationalInstruments.Dfir.Transforms
                     var inners = tunnel.InnerTerminals.ToList();
                     if (tunnel.Direction == Direction.Input)
                     {
-                        var innerType = tunnel.IsAutoIndexed && outer.DataType.IsArray() ? outer.DataType.GetElementType() : outer.DataType;
+                        // Indexing an array of several dimensions gives its rows: arrays of one dimension less.
+                        var innerType = !tunnel.IsAutoIndexed || !outer.DataType.IsArray() ? outer.DataType
+                            : outer.DataType.GetRank() > 1 ? outer.DataType.GetElementType().MakeArray(outer.DataType.GetRank() - 1) : outer.DataType.GetElementType();
                         inners.ForEach(inner => changed |= Set(inner, innerType));
                     }
                     else
@@ -165,6 +167,13 @@ namespace NationalInstruments.Dfir.Transforms
                         var builder = PFTypes.Factory.DefineCluster();
                         build.InputTerminals.ForEach(t => builder.DefineField(t.DataType, t.Name ?? string.Empty));
                         changed |= Set(build.ClusterOutTerminal, builder.CreateType());
+                    }
+                    break;
+                case ArrayIndexNode index:
+                    var indexed = index.InputTerminals[0].DataType;
+                    if (indexed.IsArray())
+                    {
+                        changed |= Set(index.OutputTerminals[0], indexed.GetElementType());
                     }
                     break;
                 case ITypePropagationImplementation own:

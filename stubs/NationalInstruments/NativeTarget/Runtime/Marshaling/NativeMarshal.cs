@@ -89,6 +89,16 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                 case "FixedPoint":
                     Marshal.WriteInt64(data, (long)Math.Round(Convert.ToDouble(value) * Math.Pow(2, type.WordLength - type.IntegerWordLength)));
                     return;
+                case "ComplexSingle":
+                case "ComplexDouble":
+                case "ComplexExtended":
+                case "ComplexFixedPoint":
+                    var complex = value as ComplexNumber ?? new ComplexNumber(0, 0);
+                    int half = type.Size / 2;
+                    var part = PartOf(type);
+                    Write(data, part, complex.Real);
+                    Write(data + half, part, complex.Imaginary);
+                    return;
                 case "Timestamp":
                     var time = value is DateTime dateTime ? FromDateTime(dateTime) : (PrecisionDateTime)value;
                     Marshal.WriteInt64(data, time.WholeSeconds);
@@ -198,6 +208,12 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                 case "Double": case "Extended": var number = new double[1]; Marshal.Copy(data, number, 0, 1); return number[0];
                 case "Enum": return Read(data, type.Underlying);
                 case "FixedPoint": return Marshal.ReadInt64(data) / Math.Pow(2, type.WordLength - type.IntegerWordLength);
+                case "ComplexSingle":
+                case "ComplexDouble":
+                case "ComplexExtended":
+                case "ComplexFixedPoint":
+                    var part = PartOf(type);
+                    return new ComplexNumber(Convert.ToDouble(Read(data, part)), Convert.ToDouble(Read(data + type.Size / 2, part)));
                 case "Timestamp": return new PrecisionDateTime(Marshal.ReadInt64(data), unchecked((ulong)Marshal.ReadInt64(data, 8)));
                 case "String":
                 case "Path":
@@ -239,6 +255,10 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                     throw new NotSupportedException($"Values of kind {type.Kind} are not marshaled.");
             }
         }
+
+        /// <summary>The type of the real and the imaginary part of a complex type.</summary>
+        private static EngineType PartOf(EngineType complex) => EngineType.Parse(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+            "{{\"kind\":\"{0}\",\"wordLength\":{1},\"integerWordLength\":{2}}}", complex.Kind.Substring("Complex".Length), complex.WordLength, complex.IntegerWordLength));
 
         private static Type ManagedType(EngineType type)
         {
