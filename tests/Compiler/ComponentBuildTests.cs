@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using NationalInstruments.Compiler;
@@ -11,6 +12,7 @@ using NationalInstruments.Core;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Dfir;
 using NationalInstruments.Dfir.Component;
+using NationalInstruments.ExecutionFramework;
 using NationalInstruments.Linking;
 using NationalInstruments.MocCommon.Components.Compiler;
 using NationalInstruments.NativeTarget.Compiler;
@@ -106,6 +108,87 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.Equal(new[] { ComponentModelOfComputationUserMessage.MemberFailedToCompile }, member.GetDfirMessages().Select(m => m.Descriptor));
             Assert.Empty(Directory.GetFiles(_folder));
         }
+
+        [Fact]
+        public async Task Gll_BuildsTheExportsExecutableData_AndCopiesTheSharedLibrariesItCalls()
+        {
+            var add = Vi("Add.gvi");
+            var addInfo = await _compiler.CompileAsync(add.SpecAndQName, add);
+            string library = Path.Combine(_folder, "libmath.so");
+            File.WriteAllText(library, "library");
+            var libraryName = ExtendedQualifiedName.CreateDefinitionName(new QualifiedName("libmath.so"), "App");
+            var libraryPackage = new SharedLibraryBuiltPackage(new SpecAndQName(add.BuildSpec, libraryName), _compiler.TargetName, 1, library, true);
+            var gll = Component("Lib", DfirRootRuntimeType.GllType, Member("Add.gvi", false, true));
+            var result = new ComponentBuildResult(
+                new Dictionary<ExtendedQualifiedName, CompileInformation> { { add.Name, addInfo } },
+                new IBuiltPackage[] { libraryPackage, _compiler.GetBuiltPackage(add.SpecAndQName) },
+                Enumerable.Empty<ExtendedQualifiedName>(),
+                new[] { add.Name },
+                new[] { (SpecAndQName)libraryPackage.RuntimeEntityIdentity });
+            string output = Path.Combine(_folder, "out");
+
+            await new PEGllFileBuilder(gll, result, _host).BuildAsync(output, new CompileCancellationToken());
+
+            Assert.Equal("library", File.ReadAllText(Path.Combine(output, "libmath.so")));
+            var resources = ReadResources(Path.Combine(output, "Lib.gll"));
+            var version = resources[ResourceEditor.ResourceType.RT_VERSION][1];
+            Assert.Equal(2u, BitConverter.ToUInt32(version, IndexOf(version, BitConverter.GetBytes(0xFEEF04BDu)) + 36));
+            Assert.False(resources.ContainsKey(ResourceEditor.ResourceType.RTGroupIcon));
+            var leif = new BinaryReader(new MemoryStream(resources[ResourceEditor.ResourceType.RT_RCDATA][1]), Encoding.UTF8);
+            leif.ReadString();
+            leif.ReadString();
+            Assert.Equal(new[] { "App::Add.gvi" }, ReadObjects(leif));
+            Assert.Empty(ReadObjects(leif));
+            Assert.Equal(new[] { "libmath.so" }, ReadNames(leif));
+            Assert.Equal(new[] { "libmath.so" }, ReadNames(leif));
+            Assert.Empty(ReadNames(leif));
+            Assert.Equal(new[] { "App::Add.gvi" }, ReadNames(leif));
+        }
+
+        [Fact]
+        public async Task GllMemberChecks_RejectAnExportedClassAndAnAlwaysInlinedVI()
+        {
+            var roots = new[] { Vi("Add.gvi"), Vi("Inline.gvi"), Class("Shape.gcls") };
+            roots[1].InlineIntoCaller = true;
+            var information = new Dictionary<ExtendedQualifiedName, CompileInformation>();
+            foreach (var root in roots)
+            {
+                information[root.Name] = await _compiler.CompileAsync(root.SpecAndQName, root);
+            }
+            var gll = Component("Lib", DfirRootRuntimeType.GllType, roots.Select(root => Member(root.Name.Name.Last, false, true)).ToArray());
+            var result = new ComponentBuildResult(information, Enumerable.Empty<IBuiltPackage>(), Enumerable.Empty<ExtendedQualifiedName>(), information.Keys, Enumerable.Empty<SpecAndQName>());
+            var handler = new GllCompileHandler(_compiler, new InlineScheduledActivityManager(), _host, new OwningComponentInformationRetriever(null));
+
+            typeof(GllCompileHandler).GetMethod("SemanticallyAnalyzeMemberBuildResults", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(handler, new object[] { gll, result });
+
+            var messages = gll.GetComponentRoot().Members.Select(member => member.GetDfirMessages().Select(m => m.Descriptor).ToArray()).ToArray();
+            Assert.Empty(messages[0]);
+            Assert.Equal(new[] { ComponentModelOfComputationUserMessage.MemberFunctionCannotBeExported }, messages[1]);
+            Assert.Equal(new[] { ComponentModelOfComputationUserMessage.GLLCannotExportClass }, messages[2]);
+        }
+
+        [Fact]
+        public async Task DirectoryCopyFileBuilders_CopyTheFolderWithOrWithoutItsSubfolders()
+        {
+            string source = Path.Combine(_folder, "deps");
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+            File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "b");
+
+            var flat = DirectoryCopyFileBuilderFactory.CreateFileBuildersNonRecursive(source + Path.DirectorySeparatorChar, "flat").ToList();
+            var deep = DirectoryCopyFileBuilderFactory.CreateFileBuildersRecursive(source, "deep").ToList();
+            foreach (var builder in flat.Concat(deep))
+            {
+                await builder.BuildAsync(Path.Combine(_folder, "out"), new CompileCancellationToken());
+            }
+
+            Assert.Equal(new[] { Path.Combine("flat", "a.txt") }, flat.Select(b => b.OutputRelativeFilePath));
+            Assert.Equal(new[] { Path.Combine("deep", "a.txt"), Path.Combine("deep", "sub", "b.txt") }, deep.Select(b => b.OutputRelativeFilePath).OrderBy(p => p));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(_folder, "out", "deep", "sub", "b.txt")));
+        }
+
+        private static List<string> ReadNames(BinaryReader reader) =>
+            Enumerable.Range(0, reader.ReadInt32()).Select(i => reader.ReadString()).ToList();
 
         private static List<string> ReadObjects(BinaryReader reader)
         {
