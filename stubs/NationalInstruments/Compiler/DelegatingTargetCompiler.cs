@@ -18,6 +18,7 @@ namespace NationalInstruments.Compiler
         private readonly Dictionary<BuiltPackageToken, IBuiltPackage> _builtPackagesByToken = new Dictionary<BuiltPackageToken, IBuiltPackage>();
         private readonly Dictionary<SpecAndQName, IBuiltPackage> _builtPackages = new Dictionary<SpecAndQName, IBuiltPackage>();
         private readonly Dictionary<SpecAndQName, Task<CompileInformation>> _compiles = new Dictionary<SpecAndQName, Task<CompileInformation>>();
+        private readonly Dictionary<SpecAndQName, DfirRoot> _dfirRoots = new Dictionary<SpecAndQName, DfirRoot>();
         private long _nextToken;
 
         /// <summary>The items whose compiles the current flow of calls is inside, with their roots.</summary>
@@ -162,6 +163,18 @@ namespace NationalInstruments.Compiler
                 builtPackageToken, targetDfir.GetSemanticRevisionId());
         }
 
+        /// <summary>
+        /// Keeps <paramref name="dfirRoot"/>, a root the host built other than from source (a VI template's), to be
+        /// compiled under its name when a caller asks for its signature.
+        /// </summary>
+        public void AddDfirRoot(DfirRoot dfirRoot)
+        {
+            lock (_dfirRoots)
+            {
+                _dfirRoots[dfirRoot.SpecAndQName] = dfirRoot;
+            }
+        }
+
         /// <summary>Routes the root to the handler whose CanHandleThis accepts its runtime type.</summary>
         protected virtual Task<Tuple<CompileCacheEntry, CompileSignature>> BackEndCompileAsyncCore(SpecAndQName specAndQName, DfirRoot targetDfir,
             CompileCancellationToken cancellationToken, ProgressToken progressToken, CompileThreadState compileThreadState)
@@ -177,7 +190,15 @@ namespace NationalInstruments.Compiler
             ProgressToken progressToken, CompileThreadState compileThreadState)
         {
             await Task.Yield();
-            var dfirRoot = AnyMocCompiler == null ? null : await AnyMocCompiler.GetTargetDfirAsync(specAndQName, cancellationToken, progressToken, "Compile");
+            DfirRoot dfirRoot;
+            lock (_dfirRoots)
+            {
+                _dfirRoots.TryGetValue(specAndQName, out dfirRoot);
+            }
+            if (dfirRoot == null && AnyMocCompiler != null)
+            {
+                dfirRoot = await AnyMocCompiler.GetTargetDfirAsync(specAndQName, cancellationToken, progressToken, "Compile");
+            }
             if (dfirRoot == null)
             {
                 throw new CompileException("No DFIR for " + specAndQName + ".");
