@@ -74,6 +74,11 @@ namespace NationalInstruments.NativeTarget
             private set;
         }
 
+        /// <summary>
+        /// The debug maps of the compiled VI (its nodes' and wires' identifiers and the engine's indexes), read when it is loaded.
+        /// </summary>
+        public IDebugMaps DebugMaps { get; internal set; }
+
         public override bool MatchesUnmodifiedSource
         {
             get

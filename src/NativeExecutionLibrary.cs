@@ -698,6 +698,15 @@ namespace NationalInstruments.NativeTarget
             return signalDebugIndexToSignalInfo;
         }
 
+        /// <summary>
+        /// The debug maps of a compiled VI, from the engine's five debug-map readers.
+        /// </summary>
+        internal NativeDebugMaps GetDebugMaps(Restricted.NativeTarget.Runtime.NativeFlattenedObjectBuffer flattenedVI)
+        {
+            return new NativeDebugMaps(GetNodeAfterDebugIndexToNodeUid(flattenedVI), GetSignalIndexToSignalInfo(flattenedVI),
+                GetNodeUidToBeforeDebugIndex(flattenedVI), GetSourceUidToStringIdentifier(flattenedVI), GetSignalUidToWireInfo(flattenedVI));
+        }
+
         public string GetPendingNode(VIReference viReference)
         {
             NativeHandle result = (NativeHandle)MainNativeThreadDispatcher.InvokeIfNecessary(

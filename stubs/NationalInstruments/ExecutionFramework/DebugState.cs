@@ -9,5 +9,8 @@ namespace NationalInstruments.ExecutionFramework
     {
         NotDebugging = 0,
         CodeGenerationInProgress = 0x1,
+        Paused = 0x2,
+        Highlighting = 0x4,
+        HasBreakpoints = 0x8,
     }
 }

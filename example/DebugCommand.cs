@@ -1,0 +1,291 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using NationalInstruments.Composition;
+using NationalInstruments.ExecutionFramework;
+using NationalInstruments.NativeTarget;
+using NationalInstruments.NativeTarget.Compiler;
+using NationalInstruments.NativeTarget.Runtime;
+using NationalInstruments.Restricted.NativeTarget;
+using NationalInstruments.Restricted.NativeTarget.Runtime;
+
+namespace NativeTargetExample
+{
+    /// <summary>
+    /// debug &lt;file.vi&gt; [options]: compiles and deploys a VI file and its sub-VIs, attaches the target envoy's
+    /// debugger (IDebugTarget) to each, sets what the options ask, runs the VI and prints each stop.
+    /// </summary>
+    public static class DebugCommand
+    {
+        public const string Usage =
+            "  debug <file.vi> [--break <node>] [--probe <wire>] [--skip <node>] [--retain] [--highlight] [--pause]\n" +
+            "        [--do resume|in|over|out|return|clear|pause,...]   debug a run of a VI (nodes, wires: as listed)";
+
+        public static int Run(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("usage: debug <file.vi> [options]");
+                return 1;
+            }
+            var options = new DebugOptions();
+            for (int i = 2; i < args.Length; i++)
+            {
+                string value = i + 1 < args.Length ? args[i + 1] : null;
+                switch (args[i])
+                {
+                    case "--break": options.Breakpoints.Add(value); i++; break;
+                    case "--probe": options.Probes.Add(value); i++; break;
+                    case "--skip": options.Skipped.Add(value); i++; break;
+                    case "--do": options.Actions.AddRange((value ?? string.Empty).Split(',')); i++; break;
+                    case "--retain": options.Retain = true; break;
+                    case "--highlight": options.Highlight = true; break;
+                    case "--pause": options.Pause = true; break;
+                    default:
+                        Console.Error.WriteLine("unknown option: " + args[i]);
+                        return 1;
+                }
+            }
+            ViFile vi;
+            try
+            {
+                vi = ViFile.Read(args[1]);
+            }
+            catch (Exception e) when (e is FormatException || e is IOException)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
+            using (var host = CompileCommand.CreateHost())
+            {
+                return new DebugSession(host, Console.Out).Debug(vi, options) ? 0 : 2;
+            }
+        }
+    }
+
+    /// <summary>What to set on a debugged run and what to do at each stop.</summary>
+    public sealed class DebugOptions
+    {
+        /// <summary>Nodes ("VI name@position") to break at.</summary>
+        public List<string> Breakpoints { get; } = new List<string>();
+
+        /// <summary>Wires ("VI name@wposition") to probe.</summary>
+        public List<string> Probes { get; } = new List<string>();
+
+        /// <summary>Nodes single-stepping passes over.</summary>
+        public List<string> Skipped { get; } = new List<string>();
+
+        /// <summary>One per stop, in order (then resume): resume, in, over, out (forced), return (caller breakpoint), clear (the breakpoint, then resume), pause (resume, pause when possible).</summary>
+        public List<string> Actions { get; } = new List<string>();
+
+        public bool Retain { get; set; }
+
+        public bool Highlight { get; set; }
+
+        public bool Pause { get; set; }
+    }
+
+    /// <summary>A debugged run: deploys the VIs, attaches their debuggers, runs and prints the debug events.</summary>
+    public sealed class DebugSession
+    {
+        private readonly PluginHost _host;
+        private readonly TextWriter _out;
+        private readonly Dictionary<string, LocalNativeDebugVI> _debuggers = new Dictionary<string, LocalNativeDebugVI>();
+        private Queue<string> _actions;
+
+        public DebugSession(PluginHost host, TextWriter output)
+        {
+            _host = host;
+            _out = output;
+        }
+
+        /// <summary>The debuggers by the runtime name of their VI.</summary>
+        public IReadOnlyDictionary<string, LocalNativeDebugVI> Debuggers => _debuggers;
+
+        /// <summary>The lines printed for the debug events, also kept here.</summary>
+        public List<string> Events { get; } = new List<string>();
+
+        private LocalNativeExecutionTarget Target => (LocalNativeExecutionTarget)_host.TargetServices.ExecutionTarget;
+
+        /// <summary>Compiles and deploys <paramref name="vi"/> (callees first) and attaches a debugger to each VI; the top VI's debugger, or null.</summary>
+        public LocalNativeDebugVI Deploy(ViFile vi)
+        {
+            var results = CompileCommand.Compile(_host, vi);
+            foreach (var failed in results.Where(r => !r.Succeeded))
+            {
+                _out.Write(failed.Describe());
+            }
+            if (results.Any(r => !r.Succeeded))
+            {
+                return null;
+            }
+            var debugTarget = _host.TargetEnvoy.QueryService<IDebugTarget>().Single();
+            LocalNativeDebugVI top = null;
+            foreach (var result in results)
+            {
+                ((NationalInstruments.Compiler.TargetServices)_host.TargetServices).DeployTarget.DeployAsync(result.Package).GetAwaiter().GetResult();
+                var identity = result.Package.RuntimeEntityIdentity;
+                var function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(identity.EditorName, Target.LVContext, identity.ComponentName));
+                top = (LocalNativeDebugVI)debugTarget.GetDebuggerForFunction(function);
+                _debuggers[function.RuntimeName] = top;
+                Attach(top, function);
+            }
+            return top;
+        }
+
+        /// <summary>Deploys, sets what <paramref name="options"/> ask, runs and prints each stop; false when something failed.</summary>
+        public bool Debug(ViFile vi, DebugOptions options)
+        {
+            var top = Deploy(vi);
+            if (top == null)
+            {
+                return false;
+            }
+            bool ok = true;
+            foreach (var pair in _debuggers)
+            {
+                var maps = ((LocalNativeExecutableFunction)pair.Value.Executable).DebugMaps;
+                _out.WriteLine(pair.Key + ": nodes " + string.Join(", ", Nodes(maps)) + "; wires " + string.Join(", ", Wires(maps)));
+            }
+            foreach (var node in options.Breakpoints)
+            {
+                ok &= Check(node, BlockDiagramObjectType.Node, out var debugger) && debugger.SetBreakpointAsync(node).GetAwaiter().GetResult() != null;
+            }
+            foreach (var wire in options.Probes)
+            {
+                ok &= Check(wire, BlockDiagramObjectType.Signal, out var debugger) && debugger.AddProbe(wire) != null;
+            }
+            foreach (var node in options.Skipped)
+            {
+                if (ok &= Check(node, BlockDiagramObjectType.Node, out var debugger))
+                {
+                    ((LocalNativeExecutableFunction)debugger.Executable).ClearSingleStepDebugFlag(node);
+                }
+            }
+            foreach (var debugger in _debuggers.Values)
+            {
+                if (options.Retain)
+                {
+                    debugger.EnableRetainWireValues();
+                }
+                debugger.SetExecutionHighlighting(options.Highlight);
+            }
+            if (options.Pause)
+            {
+                top.PauseWhenPossible();
+            }
+            if (!ok)
+            {
+                return false;
+            }
+            _actions = new Queue<string>(options.Actions);
+            var error = RunToEnd((LocalNativeExecutableFunction)top.Executable);
+            Print("run ended: " + error);
+            return error == MgErr.NoError;
+        }
+
+        /// <summary>Runs the VI on a thread of its own (a paused run waits there) and waits for it to end.</summary>
+        public MgErr RunToEnd(LocalNativeExecutableFunction function)
+        {
+            var error = MgErr.NoError;
+            var run = new Thread(() => error = function.Run()) { IsBackground = true };
+            run.Start();
+            run.Join();
+            return error;
+        }
+
+        private bool Check(string identifier, BlockDiagramObjectType kind, out LocalNativeDebugVI debugger)
+        {
+            string viName = identifier.Substring(0, Math.Max(0, identifier.LastIndexOf('@')));
+            if (_debuggers.TryGetValue(viName, out debugger)
+                && ((LocalNativeExecutableFunction)debugger.Executable).DebugMaps.GetBlockDiagramObjectType(identifier) == kind)
+            {
+                return true;
+            }
+            _out.WriteLine(identifier + ": not a " + (kind == BlockDiagramObjectType.Node ? "node" : "wire") + " of a deployed VI");
+            return false;
+        }
+
+        private static IEnumerable<string> Nodes(IDebugMaps maps)
+        {
+            for (int index = 1; maps.GetBreakingIdentifier(new DebugIndex(index), BreakObjectType.Node) is string node; index++)
+            {
+                yield return node.Substring(node.LastIndexOf('@') + 1);
+            }
+        }
+
+        private static IEnumerable<string> Wires(IDebugMaps maps)
+        {
+            for (int index = 0; maps.GetProbeAndHighlightingIdentifier(new SignalIndex(index)) is string wire; index++)
+            {
+                yield return wire.Substring(wire.LastIndexOf('@') + 1);
+            }
+        }
+
+        private void Attach(LocalNativeDebugVI debugger, LocalNativeExecutableFunction function)
+        {
+            debugger.BreakpointHit += (sender, e) =>
+            {
+                Print("BreakpointHit in " + function.RuntimeName + " at " + e.PendingNode + " (" + e.BreakObjectType + ")");
+                Print("  pending node: " + debugger.PendingNodes + ", after: " + (function.PrecedentNode(e.PendingNode) ?? "none") + ", debug state: " + debugger.CurrentDebugState);
+                Print("  call stack: " + string.Join(" > ", debugger.GetCallStack().Select(c =>
+                    c.CallStackFunction.CompiledName + (c.CallSiteEditorIdentifier == null ? string.Empty : " (at " + c.CallSiteEditorIdentifier + ")"))));
+                Act(debugger, function, e.PendingNode);
+            };
+            debugger.ProbeDataAvailable += (sender, e) => Print("ProbeDataAvailable " + e.ProbeId + " = " + Format(e.SignalData));
+            debugger.ExecutionPausedForHighlightExecution += (sender, e) =>
+            {
+                Print("ExecutionPausedForHighlightExecution in " + function.RuntimeName + ": "
+                    + (e.WireIdentifiers.Count == 0 ? "no wires" : string.Join(", ", e.WireIdentifiers.Select(w => w + " = " + Format(e.GetNewWireValue(w))))));
+                e.Bookkeeper.DoneHandlingExecutionHighlighting();
+            };
+        }
+
+        /// <summary>Does the next action asked for at a stop (resume when none is left).</summary>
+        private void Act(LocalNativeDebugVI debugger, LocalNativeExecutableFunction function, string node)
+        {
+            string action = _actions.Count > 0 ? _actions.Dequeue() : "resume";
+            Print("  do: " + action);
+            switch (action)
+            {
+                case "in": debugger.StepInHack(); break;
+                case "over": debugger.StepOverHack(); break;
+                case "out": debugger.ForceStepOut(); break;
+                case "return": debugger.StepOutHack(1); break;
+                case "clear":
+                    debugger.ClearBreakpointAsync(node).ContinueWith(t => debugger.Resume());
+                    break;
+                case "pause":
+                    debugger.Resume();
+                    debugger.PauseWhenPossible();
+                    break;
+                default: debugger.Resume(); break;
+            }
+        }
+
+        private void Print(string line)
+        {
+            lock (Events)
+            {
+                Events.Add(line);
+                _out.WriteLine(line);
+            }
+        }
+
+        private static string Format(object value)
+        {
+            switch (value)
+            {
+                case null: return "none";
+                case string text: return "\"" + text + "\"";
+                case IEnumerable items: return "[" + string.Join(", ", items.Cast<object>().Select(Format)) + "]";
+                case IFormattable number: return number.ToString(null, CultureInfo.InvariantCulture);
+                default: return value.ToString();
+            }
+        }
+    }
+}
