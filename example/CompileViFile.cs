@@ -278,6 +278,10 @@ namespace NativeTargetExample
                     case "call":
                         Name(line.Arg(1), CreateCall(_vi._callees[line.Arg(2)]));
                         break;
+                    case "calllib":
+                        Name(line.Arg(1), MethodCall.Create(Diagram, new NativeMethodTypeBuilder(line.Arg(2), line.Arg(3),
+                            System.Runtime.InteropServices.CallingConvention.Cdecl).CreateNativeMethodType()));
+                        break;
                     case "feedback":
                         var feedback = FeedbackInputNode.Create(Diagram, line.OptionalArg(2) == null ? InitStyle.Inherited : InitStyle.Feedback);
                         if (feedback.InitStyle == InitStyle.Feedback)

@@ -424,7 +424,7 @@ namespace NationalInstruments.NativeTarget
             if (synchronization == Runtime.Synchronization.WaitForCompletion)
             {
                 MainNativeThreadDispatcher.InvokeIfNecessary(
-                    PlatformDispatcher.AsyncOperationAlwaysValid, closeFunc, viReference);
+                    PlatformDispatcher.AsyncOperationAlwaysValid, closeFunc, "CloseVirtualInstrument");
             }
             else
             {

@@ -24,11 +24,11 @@ namespace NationalInstruments.Compiler
 
         public ExtendedQualifiedName QualifiedName { get; }
 
-        /// <summary>The name the runtime engine knows the item by ("component::name").</summary>
-        public string RuntimeName => ExtendedQualifiedNameHelper.DfirRootNameToRuntimeString(QualifiedName);
+        /// <summary>The name the runtime engine knows the item by ("component::name", the name below the build spec's target).</summary>
+        public string RuntimeName => QualifiedName == null ? string.Empty : QualifiedName.EditorNameToRuntimeName(BuildSpec?.TargetName).DfirRootNameToRuntimeString();
 
-        /// <summary>The name the editor shows.</summary>
-        public string EditorName => QualifiedName?.ToString() ?? string.Empty;
+        /// <summary>The name the editor knows the item by: its runtime name under the build spec's target, as the plug-in names executables.</summary>
+        public string EditorName => QualifiedName == null ? string.Empty : ExtendedQualifiedNameHelper.RuntimeNameToEditorName(RuntimeName, BuildSpec?.TargetName);
 
         /// <summary>The component the item belongs to.</summary>
         public string ComponentName => QualifiedName?.ComponentName ?? ExtendedQualifiedName.NoComponent;

@@ -91,6 +91,13 @@ namespace NationalInstruments.NativeTarget.Runtime
             }
         }
 
+        /// <summary>Runs it in the engine as the top of a run and waits for the run; the error it ended with (NoError when none).</summary>
+        public MgErr Run()
+        {
+            ThrowIfDisposed();
+            return NativeRuntimeExecutionLibrary.Instance.NativeInstance.Engine.RunVI(VIReference);
+        }
+
         public override IEnumerable<CallStackEntry> GetClonePath(QualifiedName targetName) =>
             NativeRuntimeExecutionLibrary.Instance.NativeInstance.Engine.GetCallStack(VIReference);
 

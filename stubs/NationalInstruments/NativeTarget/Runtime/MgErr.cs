@@ -13,6 +13,10 @@ namespace NationalInstruments.NativeTarget.Runtime
         InvalidFile = 8,
         Paraphrase = 1000,
 
+        // Run-time errors of a run (the run export).
+        VINotInMemory = 1004,
+        LibraryNotAllowed = 1005,
+
         // Data file errors (the data IO exports).
         DataIONativeFileOpenFailed = 2500,
         DataIONativeFileDeleteNotAllowed = 2501,

@@ -121,10 +121,13 @@ namespace NationalInstruments.SourceModel.Envoys
             var envoy = this;
             while (envoy != null && !envoy.IsComponentDefinition)
             {
-                envoy = envoy.Parent;
+                envoy = envoy.OwningComponent ?? envoy.Parent;
             }
             return envoy;
         }
+
+        /// <summary>The component definition the item is a member of when it sits in the target's scope beside it.</summary>
+        public Envoy OwningComponent { get; set; }
 
         /// <summary>The name of the component that owns the item, or null.</summary>
         public string GetComponentName() => GetOwningComponentDefinitionEnvoy()?.Name;

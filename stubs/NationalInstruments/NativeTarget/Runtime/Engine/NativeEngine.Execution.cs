@@ -12,6 +12,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
     {
         private readonly Dictionary<IntPtr, EngineContext> _contexts = new Dictionary<IntPtr, EngineContext>();
         private readonly Dictionary<VIReference, LoadedVI> _vis = new Dictionary<VIReference, LoadedVI>();
+        private readonly Dictionary<string, int> _callSiteClones = new Dictionary<string, int>();
         private int _extFuncExceptionCatchingMode;
 
         /// <summary>A context of the engine: what is loaded into it and the callbacks registered on it.</summary>
@@ -192,7 +193,12 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         /// <summary>Drops a VI and everything the engine keeps for it (call under the lock).</summary>
         private void Forget(VIReference reference)
         {
+            if (_vis.TryGetValue(reference, out var vi))
+            {
+                vi.Clones.Values.ToList().ForEach(clone => _dataValues.Remove(clone));
+            }
             _vis.Remove(reference);
+            _dataValues.Remove(reference);
             _debugInfo.Remove(reference);
             _recordings.Remove(reference);
             _simulationIds.Remove(reference);
@@ -209,10 +215,17 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 return -1;
             }
             int number;
+            string callSite = callerVIRef + "|" + calleeVIRef + "|" + identifier;
             lock (_lock)
             {
+                // One clone per caller and call site: the same call gets the clone it got before.
+                if (_callSiteClones.TryGetValue(callSite, out number) && callee.Clones.ContainsKey(number))
+                {
+                    return number;
+                }
                 number = callee.Clones.Count + 1;
                 callee.Clones[number] = (VIReference)NextHandle();
+                _callSiteClones[callSite] = number;
             }
             FindLifetimeCallbacks(callee.Context)?.AddedToTestSet?.Invoke(callee.Clones[number], MarshallableIdOf(callee.Clones[number]));
             return number;

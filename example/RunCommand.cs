@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using NationalInstruments.Compiler;
+using NationalInstruments.Composition;
+using NationalInstruments.Dfir;
+using NationalInstruments.ExecutionFramework;
+using NationalInstruments.MocCommon.Execution;
+using NationalInstruments.NativeTarget;
+using NationalInstruments.NativeTarget.Compiler;
+using NationalInstruments.NativeTarget.Runtime;
+using NationalInstruments.NativeTarget.Runtime.Engine;
+using NationalInstruments.Restricted.NativeTarget.Runtime;
+using NationalInstruments.SourceModel.Envoys;
+
+namespace NativeTargetExample
+{
+    /// <summary>
+    /// run &lt;file.vi&gt; [&lt;other.vi&gt;...]: compiles a VI file (J1), deploys it through the target's deployer, runs it
+    /// on the target's execution target and prints what the target reports, then unloads it.
+    /// </summary>
+    public static class RunCommand
+    {
+        public const string Usage =
+            "  run <file.vi> [<other.vi>...]       compile, deploy and run a VI (other VIs: in the project for Open VI Reference)";
+
+        public static int Run(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("usage: run <file.vi> [<other.vi>...]");
+                return 1;
+            }
+            List<ViFile> files;
+            try
+            {
+                files = args.Skip(1).Select(ViFile.Read).ToList();
+            }
+            catch (Exception e) when (e is FormatException || e is IOException)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
+            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
+            {
+                var run = new RunSession(host, files, Console.Out);
+                return run.CompileDeployAndRun() ? 0 : 2;
+            }
+        }
+    }
+
+    /// <summary>One run of a VI on the host's target: the project's items, the compile, the deploy, the run and the unload.</summary>
+    public sealed class RunSession
+    {
+        private readonly PluginHost _host;
+        private readonly IList<ViFile> _files;
+        private readonly TextWriter _out;
+
+        /// <param name="files">The VI to run first, then other VIs of the project (compiled only when something opens them).</param>
+        public RunSession(PluginHost host, IList<ViFile> files, TextWriter output)
+        {
+            _host = host;
+            _files = files;
+            _out = output;
+            AddProjectItems();
+        }
+
+        public TargetServices Services => (TargetServices)_host.TargetServices;
+
+        public LocalNativeExecutionTarget Target => (LocalNativeExecutionTarget)Services.ExecutionTarget;
+
+        /// <summary>The executable of the VI run, once deployed.</summary>
+        public LocalNativeExecutableFunction Function { get; private set; }
+
+        /// <summary>The run-time errors reported.</summary>
+        public IList<NativeErrorReportedEventArgs> Errors { get; } = new List<NativeErrorReportedEventArgs>();
+
+        /// <summary>
+        /// The VIs of the files go into the project as the host keeps them: an item under the target (a member of the
+        /// component <see cref="ViFile.ComponentName"/>) whose execution service compiles and deploys it, and its source.
+        /// </summary>
+        private void AddProjectItems()
+        {
+            var component = new Envoy(_host.Project, "ComponentBaseType_Application", _host.TargetEnvoy) { Name = ViFile.ComponentName, IsComponentDefinition = true };
+            foreach (var file in _files.SelectMany(f => f.HierarchyCalleesFirst()).Distinct())
+            {
+                new Envoy(_host.Project, VIExecutionServiceFactory.Keyword, _host.TargetEnvoy)
+                {
+                    Name = file.Name,
+                    OwningComponent = component,
+                    ModelDefinitionType = VIExecutionServiceFactory.ModelDefinitionType,
+                    FilePath = file.Path,
+                };
+                _host.Sources.AddSource(file.QualifiedName, file.BuildDfir);
+            }
+        }
+
+        /// <summary>Compiles, deploys and runs the first VI, then unloads it; false when a step failed or the run met an error.</summary>
+        public bool CompileDeployAndRun()
+        {
+            var results = CompileCommand.Compile(_host, _files[0]);
+            foreach (var failed in results.Where(r => !r.Succeeded))
+            {
+                _out.Write(failed.Describe());
+            }
+            if (results.Any(r => !r.Succeeded))
+            {
+                return false;
+            }
+            var top = results.Last();
+            var identity = top.Package.RuntimeEntityIdentity;
+            foreach (var file in _files.SelectMany(f => f.HierarchyCalleesFirst()).Distinct())
+            {
+                var item = new SpecAndQName(_host.Compiler.CreateDefaultBuildSpec(file.QualifiedName, SymbolTable.Create()), file.QualifiedName);
+                Target.RegisterExecutableLifetimeManagementHandlers(item.EditorName, item.ComponentName, OnExecutableCreated,
+                    executable => _out.WriteLine("executable invalidated: " + executable.CompiledName));
+                if (file.Reentrancy != Reentrancy.NotReentrant)
+                {
+                    Target.RegisterRequestForAllCloneExecutablesToBeCreated(item.EditorName);
+                }
+            }
+            try
+            {
+                var deployed = Services.DeployTarget.DeployAsync(top.Package).GetAwaiter().GetResult();
+                _out.WriteLine("deployed: " + deployed.GetType().Name + " " + deployed.DeployedPackageIdentity.RuntimeName);
+            }
+            catch (DeployFailedException e)
+            {
+                _out.WriteLine("deploy failed: " + e.Message);
+                return false;
+            }
+            Function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(identity.EditorName, Target.LVContext, identity.ComponentName));
+            var error = RunAndWaitForErrors(Function);
+            _out.WriteLine("run ended: " + error);
+            var values = NativeEngine.Instance.GetDataValues(Function.VIReference);
+            foreach (var item in top.Root.DataItems.Where(i => values.ContainsKey(i.Name)))
+            {
+                _out.WriteLine("  " + item.Name + " = " + Format(item.DataType, values[item.Name]));
+            }
+            Target.UnloadFunction(identity.EditorName, identity.ComponentName);
+            _host.Composition.Dispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
+            _out.WriteLine("unloaded: " + identity.RuntimeName + (Function.IsDisposed ? " (executable disposed)" : string.Empty));
+            return error == MgErr.NoError;
+        }
+
+        /// <summary>Runs the executable; the errors the run reported reach <see cref="Errors"/> (through the host's dispatcher) before this returns.</summary>
+        public MgErr RunAndWaitForErrors(LocalNativeExecutableFunction function)
+        {
+            var error = function.Run();
+            for (int i = 0; error != MgErr.NoError && Errors.Count == 0 && i < 100; i++)
+            {
+                Thread.Sleep(50);
+            }
+            return error;
+        }
+
+        private void OnExecutableCreated(IExecutable executable, bool isClone)
+        {
+            _out.WriteLine((isClone ? "clone" : "executable") + " created: editor name " + executable.CompiledName + ", runtime name " + (executable as NativeExecutable)?.RuntimeName);
+            if (executable is LocalNativeExecutableFunction function)
+            {
+                function.ExecutionStateChangedFromExecutable += (s, change) =>
+                    _out.WriteLine("state of " + function.RuntimeName + ": " + change.OldExecutionState.State + " -> " + change.NewExecutionState.State);
+                function.ErrorReported += (s, reported) =>
+                {
+                    var native = (NativeErrorReportedEventArgs)reported;
+                    _out.WriteLine("run-time error in " + function.RuntimeName + " at " + native.SourceIdentifier + ": " + native.NativeErrorCode + " " + native.Message);
+                    Errors.Add(native);
+                };
+            }
+        }
+
+        private string Format(NationalInstruments.DataTypes.NIType type, NativeEngine.EngineValue value)
+        {
+            var serializer = _host.Compiler.TargetTypeSerializer;
+            try
+            {
+                return FlattenText.FormatValue(serializer.UnflattenToManagedData(serializer.CreateRuntimeTypeString(type, null), Convert.ToBase64String(value.Data)), type);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidOperationException || e is ArgumentException)
+            {
+                return Convert.ToBase64String(value.Data) + " (flat)";
+            }
+        }
+    }
+}
