@@ -90,7 +90,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
                     Marshal.WriteInt64(data, (long)Math.Round(Convert.ToDouble(value) * Math.Pow(2, type.WordLength - type.IntegerWordLength)));
                     return;
                 case "ComplexSingle": case "ComplexDouble": case "ComplexExtended": case "ComplexFixedPoint":
-                    var complex = (ComplexNumber)value;
+                    // A real number (such as a complex fixed-point type's default zero) is the real part.
+                    var complex = value as ComplexNumber ?? new ComplexNumber(Convert.ToDouble(value ?? 0), 0);
                     WritePart(data, type, complex.Real);
                     WritePart(data + type.Size / 2, type, complex.Imaginary);
                     return;
