@@ -19,7 +19,8 @@ namespace NativeTargetExample
             FlattenCommand.Usage + "\n" +
             ExportsCommand.Usage + "\n" +
             BuildAppCommand.Usage + "\n" +
-            BuildGllCommand.Usage;
+            BuildGllCommand.Usage + "\n" +
+            GllInfoCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -39,6 +40,7 @@ namespace NativeTargetExample
                 case "exports": return ExportsCommand.Run(args);
                 case "buildapp": return BuildAppCommand.Run(args);
                 case "buildgll": return BuildGllCommand.Run(args);
+                case "gllinfo": return GllInfoCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
