@@ -20,6 +20,7 @@ namespace NativeTargetExample
             ExportsCommand.Usage + "\n" +
             BuildAppCommand.Usage + "\n" +
             BuildGllCommand.Usage + "\n" +
+            GllInfoCommand.Usage + "\n" +
             RunCommand.Usage;
 
         public static int Main(string[] args)
@@ -40,6 +41,7 @@ namespace NativeTargetExample
                 case "exports": return ExportsCommand.Run(args);
                 case "buildapp": return BuildAppCommand.Run(args);
                 case "buildgll": return BuildGllCommand.Run(args);
+                case "gllinfo": return GllInfoCommand.Run(args);
                 case "run": return RunCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
