@@ -20,6 +20,8 @@ namespace NativeTargetExample
             ExportsCommand.Usage + "\n" +
             BuildAppCommand.Usage + "\n" +
             BuildGllCommand.Usage + "\n" +
+            GllInfoCommand.Usage + "\n" +
+            RunCommand.Usage + "\n" +
             DebugCommand.Usage;
 
         public static int Main(string[] args)
@@ -40,6 +42,8 @@ namespace NativeTargetExample
                 case "exports": return ExportsCommand.Run(args);
                 case "buildapp": return BuildAppCommand.Run(args);
                 case "buildgll": return BuildGllCommand.Run(args);
+                case "gllinfo": return GllInfoCommand.Run(args);
+                case "run": return RunCommand.Run(args);
                 case "debug": return DebugCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
