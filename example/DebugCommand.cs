@@ -111,7 +111,7 @@ namespace NativeTargetExample
 
         private LocalNativeExecutionTarget Target => (LocalNativeExecutionTarget)_host.TargetServices.ExecutionTarget;
 
-        /// <summary>Compiles and deploys <paramref name="vi"/> (callees first) and attaches a debugger to each VI; the top VI's debugger, or null.</summary>
+        /// <summary>Compiles and deploys <paramref name="vi"/> (callees first) and takes the target's debugger of each VI; the top VI's debugger, or null.</summary>
         public LocalNativeDebugVI Deploy(ViFile vi)
         {
             var results = CompileCommand.Compile(_host, vi);
@@ -132,7 +132,6 @@ namespace NativeTargetExample
                 var function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(identity.EditorName, Target.LVContext, identity.ComponentName));
                 top = (LocalNativeDebugVI)debugTarget.GetDebuggerForFunction(function);
                 _debuggers[function.RuntimeName] = top;
-                Attach(top, function);
             }
             return top;
         }
@@ -148,6 +147,7 @@ namespace NativeTargetExample
             bool ok = true;
             foreach (var pair in _debuggers)
             {
+                Attach(pair.Value, (LocalNativeExecutableFunction)pair.Value.Executable);
                 var maps = ((LocalNativeExecutableFunction)pair.Value.Executable).DebugMaps;
                 _out.WriteLine(pair.Key + ": nodes " + string.Join(", ", Nodes(maps)) + "; wires " + string.Join(", ", Wires(maps)));
             }
@@ -188,14 +188,15 @@ namespace NativeTargetExample
             return error == MgErr.NoError;
         }
 
-        /// <summary>Runs the VI on a thread of its own (a paused run waits there) and waits for it to end.</summary>
-        public MgErr RunToEnd(LocalNativeExecutableFunction function)
+        /// <summary>Runs the VI on a thread of its own (a paused run waits there, the engine's main thread stays free for the debugger) and waits for it to end; null when it did not end in time.</summary>
+        public MgErr? RunToEnd(LocalNativeExecutableFunction function, int millisecondsTimeout = Timeout.Infinite)
         {
+            // The debugger's settings reach the engine on its main thread: wait until they are all there.
+            NativeExecutionLibrary.Instance.MainNativeThreadDispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
             var error = MgErr.NoError;
             var run = new Thread(() => error = function.Run()) { IsBackground = true };
             run.Start();
-            run.Join();
-            return error;
+            return run.Join(millisecondsTimeout) ? error : (MgErr?)null;
         }
 
         private bool Check(string identifier, BlockDiagramObjectType kind, out LocalNativeDebugVI debugger)

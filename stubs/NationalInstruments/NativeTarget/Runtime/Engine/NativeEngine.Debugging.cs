@@ -60,14 +60,16 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         /// <summary>The nodes and wires of a compiled VI's top diagram as the debugger names them.</summary>
         internal sealed class DebugView
         {
+            /// <summary>The nodes in the order the run walks them, and their positions in the diagram.</summary>
             public readonly List<string> Nodes = new List<string>();
+            public readonly List<int> Positions = new List<int>();
             public readonly List<string> Wires = new List<string>();
             public readonly List<long> WireSources = new List<long>();
             public readonly List<List<long>> WireSinks = new List<List<long>>();
             /// <summary>The node position of each node terminal.</summary>
             public readonly Dictionary<long, int> TerminalOwners = new Dictionary<long, int>();
-            /// <summary>The input terminals of each node.</summary>
-            public readonly List<List<long>> Inputs = new List<List<long>>();
+            /// <summary>The terminals of each node.</summary>
+            public readonly List<List<long>> Terminals = new List<List<long>>();
         }
 
         /// <summary>The debugging state of a loaded VI or clone, or null when the reference is not loaded.</summary>
@@ -212,7 +214,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             return info?.PendingNode == null ? IntPtr.Zero : EngineString(info, info.PendingNode);
         }
 
-        /// <summary>The node run before the given one in its VI; engine memory the caller does not free (zero for the first or an unknown node).</summary>
+        /// <summary>The node the run walks before the given one in its VI; engine memory the caller does not free (zero for the first or an unknown node).</summary>
         public IntPtr NCGPrecedentNode(VIReference reference, string identifier)
         {
             var info = FindDebugInfo(reference);
@@ -230,7 +232,8 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         {
             var info = FindDebugInfo(reference);
             var vi = FindVIOrCloneOwner(reference, out _);
-            if (info == null || position >= info.View.Nodes.Count)
+            position = info?.View.Positions.IndexOf(position) ?? -1;
+            if (position < 0)
             {
                 return;
             }
@@ -262,7 +265,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             if (info.Highlighting && highlight != null)
             {
                 var inputs = Enumerable.Range(0, info.View.Wires.Count)
-                    .Where(w => info.View.WireSinks[w].Intersect(info.View.Inputs[position]).Any() && signals.ContainsKey(info.View.WireSources[w]))
+                    .Where(w => info.View.WireSinks[w].Intersect(info.View.Terminals[position]).Any() && signals.ContainsKey(info.View.WireSources[w]))
                     .Select(w => SignalData(info, info.View.Wires[w], signals[info.View.WireSources[w]])).ToArray();
                 uint cookie;
                 lock (_debugGate)
@@ -271,7 +274,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 }
                 highlight(MarshallableIdOf(reference), inputs.Length, inputs, cookie);
                 WaitWhile(() => info.OpenHighlightCookies.Contains(cookie));
-                Array.ForEach(inputs, s => FreeSignalData(s, true));
+                Array.ForEach(inputs, s => FreeSignalData(s, FindType(s.DataTdr), true));
             }
         }
 
@@ -306,8 +309,9 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             if (probe != null)
             {
                 var data = SignalData(info, signal, value);
+                var type = FindType(data.DataTdr);
                 probe(MarshallableIdOf(reference), data);
-                FreeSignalData(data, false);
+                FreeSignalData(data, type, false);
             }
         }
 
@@ -360,10 +364,10 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             return new SignalDataInfo(EngineString(info, signal), tdr, data);
         }
 
-        /// <summary>Frees a signal's data (and its type, unless the receiver disposed of it).</summary>
-        private void FreeSignalData(SignalDataInfo signal, bool disposeType)
+        /// <summary>Frees a signal's data of <paramref name="type"/> (and its type reference, unless the receiver disposed of it).</summary>
+        private void FreeSignalData(SignalDataInfo signal, EngineType type, bool disposeType)
         {
-            NCGDeflateData(signal.DataTdr, signal.DataPointer);
+            type.Release(signal.DataPointer, this);
             DSDisposePointer(signal.DataPointer);
             if (disposeType)
             {
@@ -371,33 +375,33 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }
         }
 
-        /// <summary>The top diagram of a flattened VI: its nodes, wires and their terminals, named as the run names them.</summary>
+        /// <summary>The top diagram of a flattened VI: its nodes (in the run's order), wires and their terminals, named as the run names them (under the VI's own name when <paramref name="viName"/> is null).</summary>
         private static DebugView ViewOf(string viName, byte[] flattened)
         {
             var view = new DebugView();
             Dictionary<string, object> dfir;
-            using (var reader = new BinaryReader(new MemoryStream(flattened ?? new byte[0]), Encoding.UTF8))
+            try
             {
-                if (flattened == null || flattened.Length == 0 || reader.ReadString() != FlattenedVIMagic)
+                using (var reader = new BinaryReader(new MemoryStream(flattened ?? new byte[0]), Encoding.UTF8))
                 {
-                    return view;
+                    dfir = reader.ReadString() == FlattenedVIMagic ? EngineJson.Parse(reader.ReadString()) as Dictionary<string, object> : null;
                 }
-                dfir = EngineJson.Parse(reader.ReadString()) as Dictionary<string, object>;
             }
-            IEnumerable<Dictionary<string, object>> Items(Dictionary<string, object> json, string key) =>
-                json != null && json.TryGetValue(key, out var list) && list is List<object> items ? items.OfType<Dictionary<string, object>>() : Enumerable.Empty<Dictionary<string, object>>();
+            catch (Exception e) when (e is EndOfStreamException || e is FormatException)
+            {
+                return view;
+            }
+            viName = viName ?? (dfir != null && dfir.TryGetValue("name", out var name) ? name as string : null);
             string Name(Dictionary<string, object> json, string otherwise) => json.TryGetValue("S", out var s) && !string.IsNullOrEmpty(s as string) ? (string)s : otherwise;
-            var diagram = Items(dfir, "D").FirstOrDefault();
-            foreach (var node in Items(diagram, "N"))
+            var diagram = Objects(dfir, "D").FirstOrDefault();
+            foreach (var node in DataflowOrder(diagram))
             {
-                view.Nodes.Add(Name(node, viName + "@" + view.Nodes.Count));
-                view.Inputs.Add(Items(node, "i").Select(t => (long)t["I"]).ToList());
-                foreach (var terminal in Items(node, "i").Concat(Items(node, "o")))
-                {
-                    view.TerminalOwners[(long)terminal["I"]] = view.Nodes.Count - 1;
-                }
+                view.Positions.Add((int)(long)node["@"]);
+                view.Nodes.Add(Name(node, viName + "@" + node["@"]));
+                view.Terminals.Add(TerminalsOf(node).ToList());
+                view.Terminals.Last().ForEach(terminal => view.TerminalOwners[terminal] = view.Nodes.Count - 1);
             }
-            foreach (var wire in Items(diagram, "W"))
+            foreach (var wire in Objects(diagram, "W"))
             {
                 var terminals = ((List<object>)wire["T"]).Cast<long>().ToList();
                 view.Wires.Add(Name(wire, viName + "@w" + view.Wires.Count));
@@ -408,7 +412,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         }
 
         private DebugView ViewOf(NativeFlattenedObjectBuffer flattenedVI) =>
-            ViewOf(string.Empty, flattenedVI.Value == IntPtr.Zero ? null : ReadHandle(flattenedVI.Value));
+            ViewOf(null, flattenedVI.Value == IntPtr.Zero ? null : ReadHandle(flattenedVI.Value));
 
         /// <summary>Names are the nodes' then the wires' (source uid = position; wires after the nodes).</summary>
         public MgErr NCGGetSourceUidToStringIdentifier(NativeFlattenedObjectBuffer flattenedVI, ref int size, ref IntPtr array)
@@ -438,9 +442,12 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }), ref size, ref array);
         }
 
-        /// <summary>Debug index d is after node d - 1 and before node d (index 0 is after no node).</summary>
-        public MgErr NCGGetNodeAfterDebugIndexToNodeUid(NativeFlattenedObjectBuffer flattenedVI, ref int size, ref IntPtr array) =>
-            DebugMap(new[] { -1 }.Concat(Enumerable.Range(0, ViewOf(flattenedVI).Nodes.Count)), ref size, ref array);
+        /// <summary>Debug index d is after node d - 1 and before node d (index 0 is after no node: a uid past the names).</summary>
+        public MgErr NCGGetNodeAfterDebugIndexToNodeUid(NativeFlattenedObjectBuffer flattenedVI, ref int size, ref IntPtr array)
+        {
+            var view = ViewOf(flattenedVI);
+            return DebugMap(new[] { view.Nodes.Count + view.Wires.Count }.Concat(Enumerable.Range(0, view.Nodes.Count)), ref size, ref array);
+        }
 
         public MgErr NCGGetUidToBeforeDebugIndex(NativeFlattenedObjectBuffer flattenedVI, ref int size, ref IntPtr array) =>
             DebugMap(Enumerable.Range(0, ViewOf(flattenedVI).Nodes.Count).SelectMany(n => new[] { n, n }), ref size, ref array);

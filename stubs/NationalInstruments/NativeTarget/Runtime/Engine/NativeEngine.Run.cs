@@ -131,6 +131,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 {
                     signals[sink] = value;
                 }
+                DebugSignal(reference, terminal, value); // debugging's probes (NativeEngine.Debugging.cs)
             }
             EngineValue Input(Dictionary<string, object> terminal) =>
                 signals.TryGetValue(Number(terminal, "I"), out var value) ? value : null;
@@ -139,6 +140,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             {
                 string nodeId = node.TryGetValue("S", out var s) && !string.IsNullOrEmpty(s as string) ? (string)s : vi.Name + "@" + node["@"];
                 BeforeNode?.Invoke(reference, nodeId);
+                DebugBeforeNode(reference, (int)(long)node["@"], signals); // debugging's stops (NativeEngine.Debugging.cs)
                 var outputs = Objects(node, "o").ToList();
                 var ins = Objects(node, "i").ToList();
                 switch (node["t"] as string)
