@@ -13,7 +13,7 @@ namespace NationalInstruments.NativeTarget.Tests
     public class TargetProjectFileTests
     {
         private static XDocument ProjectFile(string targetNamespace, string version) => XDocument.Parse(
-            "<Project xmlns='http://www.ni.com/PlatformFramework'>" +
+            "<Project xmlns='urn:host-framework:project'>" +
             $"<NamespaceVersion Name='http://www.ni.com/LabVIEW.NativeBackEndCompiler' Version='{version}'/>" +
             "<AutomaticErrorHandlingUserSetting AutomaticErrorHandlingEnabled='false'/>" +
             $"<InProcessNativeDesktopTarget xmlns='{targetNamespace}'/></Project>");

@@ -4,6 +4,6 @@ namespace NationalInstruments.SourceModel.Persistence
     public static class Namespaces
     {
         /// <summary>The namespace of the host framework's own elements (projects, user settings).</summary>
-        public const string PlatformFramework = "http://www.ni.com/PlatformFramework";
+        public const string PlatformFramework = "urn:host-framework:project";
     }
 }

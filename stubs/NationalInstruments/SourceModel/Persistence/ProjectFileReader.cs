@@ -11,7 +11,7 @@ namespace NationalInstruments.SourceModel.Persistence
 {
     /// <summary>
     /// Reads project files of the form
-    /// <c>&lt;Project xmlns="http://www.ni.com/PlatformFramework"&gt;&lt;NamespaceVersion Name="ns" Version="4.5.0f0"/&gt;
+    /// <c>&lt;Project xmlns="urn:host-framework:project"&gt;&lt;NamespaceVersion Name="ns" Version="4.5.0f0"/&gt;
     /// ...settings and definitions...&lt;/Project&gt;</c>.
     /// </summary>
     public sealed class ProjectFileReader
