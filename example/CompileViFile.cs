@@ -496,7 +496,7 @@ namespace NativeTargetExample
                 { "bool", PFTypes.Boolean }, { "string", PFTypes.String }, { "path", PFTypes.Path }, { "timestamp", PFTypes.Timestamp },
             };
 
-            /// <summary>A type: a scalar name, fxp&lt;s|u,word,integer&gt;, cfxp&lt;...&gt;, array&lt;T[,rank]&gt; or cluster&lt;name:T,...&gt;.</summary>
+            /// <summary>A type: a scalar name, fxp&lt;s|u,word,integer&gt;, cfxp&lt;...&gt;, array&lt;T[,rank]&gt;, cluster&lt;name:T,...&gt; or a refnum (<see cref="RefnumTypes"/>).</summary>
             private NIType ParseType(string text)
             {
                 if (_scalarTypes.TryGetValue(text, out var scalar))
@@ -504,6 +504,20 @@ namespace NativeTargetExample
                     return scalar;
                 }
                 int open = text.IndexOf('<');
+                try
+                {
+                    bool generic = open >= 0 && text.EndsWith(">", StringComparison.Ordinal);
+                    var refnum = RefnumTypes.Parse(text, generic ? text.Substring(0, open) : null,
+                        generic ? SplitTopLevel(text.Substring(open + 1, text.Length - open - 2), ',') : new List<string>(), ParseType);
+                    if (!refnum.IsUnset())
+                    {
+                        return refnum;
+                    }
+                }
+                catch (Exception e) when (e is ArgumentException || e is FormatException)
+                {
+                    throw _line.Error(e.Message);
+                }
                 if (open < 0 || !text.EndsWith(">", StringComparison.Ordinal))
                 {
                     throw _line.Error("unknown type '" + text + "'");
