@@ -14,6 +14,7 @@ namespace NativeTargetExample
             ActiveXCommand.Usage + "\n" +
             DataIOCommand.Usage + "\n" +
             CompileCommand.Usage + "\n" +
+            CompileClassCommand.Usage + "\n" +
             TargetCommand.Usage + "\n" +
             TraceCommand.Usage + "\n" +
             FlattenCommand.Usage + "\n" +
@@ -31,6 +32,7 @@ namespace NativeTargetExample
                 case "dataio": return DataIOCommand.Run(args);
                 case "activex": return ActiveXCommand.Run(args);
                 case "compile": return CompileCommand.Run(args);
+                case "compileclass": return CompileClassCommand.Run(args);
                 case "target": return TargetCommand.Run(args);
                 case "trace": return TraceCommand.Run(args);
                 case "flatten": return FlattenCommand.Run(args);

@@ -49,7 +49,12 @@ namespace NationalInstruments.Core
 
         public static QualifiedName Parse(string text) => new QualifiedName(text.Split(Separator));
 
-        public bool Equals(QualifiedName other) => other != null && Identifiers.SequenceEqual(other.Identifiers);
+        public bool Equals(QualifiedName other) => !ReferenceEquals(other, null) && Identifiers.SequenceEqual(other.Identifiers);
+
+        /// <summary>Names are equal when their identifiers are.</summary>
+        public static bool operator ==(QualifiedName left, QualifiedName right) => ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals(right);
+
+        public static bool operator !=(QualifiedName left, QualifiedName right) => !(left == right);
 
         public override bool Equals(object obj) => Equals(obj as QualifiedName);
 

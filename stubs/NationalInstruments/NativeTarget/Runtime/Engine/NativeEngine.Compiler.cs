@@ -200,11 +200,19 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }
         }
 
-        /// <summary>Compiles a class: keeps its private data description as the flattened class.</summary>
+        /// <summary>
+        /// Compiles a class: keeps its private data type text as the flattened class, and, when the plug-in gives a
+        /// <paramref name="marshalValue"/>, the default data it writes (value 0) flattened, in Base64 on a line "default: ...".
+        /// </summary>
         public MgErr NCGCompileClass(object classXml, int classXmlLength, object linkIdentityName, Delegate marshalValue, CodeId codeId,
             out NativeFlattenedObjectBuffer classBuffer, out int classBufferLength)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(classXml?.ToString() ?? string.Empty);
+            string privateData = classXml?.ToString() ?? string.Empty;
+            if (marshalValue != null)
+            {
+                privateData += "\ndefault: " + Convert.ToBase64String(MarshalOneValue(0, privateData, marshalValue));
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(privateData);
             classBuffer = new NativeFlattenedObjectBuffer(NewHandle(bytes));
             classBufferLength = bytes.Length;
             return MgErr.NoError;
