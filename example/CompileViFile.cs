@@ -467,18 +467,14 @@ namespace NativeTargetExample
             }
 
             /// <summary>
-            /// A terminal of a timed loop's timing source (left, outside), timing statistics (left, inside) or timing
-            /// error (right, outside) node, by name; the statistics and error nodes are made on first use.
+            /// A terminal of a timed loop's timing source (left, outside) or timing statistics (left, inside) node, by
+            /// name; the statistics node is made on first use.
             /// </summary>
             private Terminal TimedLoopTerminal(TimedLoop loop, string name)
             {
                 Terminal Find() => loop.BorderNodes.OfType<TimedLoopBorderNode>().SelectMany(b => b.Terminals)
                     .FirstOrDefault(t => t.Name == name && (t.OwningDiagram ?? t.ParentNode.ParentDiagram) == Diagram);
-                if (Find() == null && name == TimingErrorTerminals.Error)
-                {
-                    TimingErrorBorderNode.Create(loop);
-                }
-                else if (Find() == null && !loop.BorderNodes.OfType<TimingStatisticsBorderNode>().Any())
+                if (Find() == null && !loop.BorderNodes.OfType<TimingStatisticsBorderNode>().Any())
                 {
                     TimingStatisticsBorderNode.Create(loop);
                 }
