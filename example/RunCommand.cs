@@ -94,25 +94,6 @@ namespace NativeTargetExample
                     FilePath = file.Path,
                 };
                 _host.Sources.AddSource(file.QualifiedName, file.BuildDfir);
-            }
-        }
-
-        /// <summary>Compiles, deploys and runs the first VI, then unloads it; false when a step failed or the run met an error.</summary>
-        public bool CompileDeployAndRun()
-        {
-            var results = CompileCommand.Compile(_host, _files[0]);
-            foreach (var failed in results.Where(r => !r.Succeeded))
-            {
-                _out.Write(failed.Describe());
-            }
-            if (results.Any(r => !r.Succeeded))
-            {
-                return false;
-            }
-            var top = results.Last();
-            var identity = top.Package.RuntimeEntityIdentity;
-            foreach (var file in _files.SelectMany(f => f.HierarchyCalleesFirst()).Distinct())
-            {
                 var item = new SpecAndQName(_host.Compiler.CreateDefaultBuildSpec(file.QualifiedName, SymbolTable.Create()), file.QualifiedName);
                 Target.RegisterExecutableLifetimeManagementHandlers(item.EditorName, item.ComponentName, OnExecutableCreated,
                     executable => _out.WriteLine("executable invalidated: " + executable.CompiledName));
@@ -121,9 +102,45 @@ namespace NativeTargetExample
                     Target.RegisterRequestForAllCloneExecutablesToBeCreated(item.EditorName);
                 }
             }
+        }
+
+        /// <summary>Compiles, deploys and runs the first VI, prints its data items' values, then unloads it; false when a step failed or the run met an error.</summary>
+        public bool CompileDeployAndRun()
+        {
+            if (!CompileAndDeploy(_files[0]))
+            {
+                return false;
+            }
+            var error = RunAndWaitForErrors(Function);
+            _out.WriteLine("run ended: " + error);
+            var values = NativeEngine.Instance.GetDataValues(Function.VIReference);
+            foreach (var item in Top.Root.DataItems.Where(i => values.ContainsKey(i.Name)))
+            {
+                _out.WriteLine("  " + item.Name + " = " + Format(item.DataType, values[item.Name]));
+            }
+            Unload();
+            return error == MgErr.NoError;
+        }
+
+        /// <summary>What compiling the VI deployed last gave.</summary>
+        public CompileResult Top { get; private set; }
+
+        /// <summary>Compiles <paramref name="file"/> (J1) and deploys it with its callees; <see cref="Function"/> is its executable then.</summary>
+        public bool CompileAndDeploy(ViFile file)
+        {
+            var results = CompileCommand.Compile(_host, file);
+            foreach (var failed in results.Where(r => !r.Succeeded))
+            {
+                _out.Write(failed.Describe());
+            }
+            if (results.Any(r => !r.Succeeded))
+            {
+                return false;
+            }
+            Top = results.Last();
             try
             {
-                var deployed = Services.DeployTarget.DeployAsync(top.Package).GetAwaiter().GetResult();
+                var deployed = Services.DeployTarget.DeployAsync(Top.Package).GetAwaiter().GetResult();
                 _out.WriteLine("deployed: " + deployed.GetType().Name + " " + deployed.DeployedPackageIdentity.RuntimeName);
             }
             catch (DeployFailedException e)
@@ -131,25 +148,26 @@ namespace NativeTargetExample
                 _out.WriteLine("deploy failed: " + e.Message);
                 return false;
             }
+            var identity = Top.Package.RuntimeEntityIdentity;
             Function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(identity.EditorName, Target.LVContext, identity.ComponentName));
-            var error = RunAndWaitForErrors(Function);
-            _out.WriteLine("run ended: " + error);
-            var values = NativeEngine.Instance.GetDataValues(Function.VIReference);
-            foreach (var item in top.Root.DataItems.Where(i => values.ContainsKey(i.Name)))
-            {
-                _out.WriteLine("  " + item.Name + " = " + Format(item.DataType, values[item.Name]));
-            }
+            return true;
+        }
+
+        /// <summary>Unloads the VI deployed last from the target.</summary>
+        public void Unload()
+        {
+            var identity = Top.Package.RuntimeEntityIdentity;
             Target.UnloadFunction(identity.EditorName, identity.ComponentName);
             _host.Composition.Dispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
             _out.WriteLine("unloaded: " + identity.RuntimeName + (Function.IsDisposed ? " (executable disposed)" : string.Empty));
-            return error == MgErr.NoError;
         }
 
         /// <summary>Runs the executable; the errors the run reported reach <see cref="Errors"/> (through the host's dispatcher) before this returns.</summary>
         public MgErr RunAndWaitForErrors(LocalNativeExecutableFunction function)
         {
+            int reported = Errors.Count;
             var error = function.Run();
-            for (int i = 0; error != MgErr.NoError && Errors.Count == 0 && i < 100; i++)
+            for (int i = 0; error != MgErr.NoError && Errors.Count == reported && i < 100; i++)
             {
                 Thread.Sleep(50);
             }

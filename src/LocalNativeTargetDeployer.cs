@@ -334,8 +334,8 @@ namespace NationalInstruments.NativeTarget
       NativeDeployedComponentPackage result = null;
 
       var identity = package.RuntimeEntityIdentity;
-      // The target is looked up by ComponentName, while the deployed check below uses RuntimeName.
-      var runtimeName = identity.ComponentName;
+      // The target's component tokens are keyed by RuntimeName, as the deployed check below is.
+      var runtimeName = identity.RuntimeName;
 
       _executionTarget.Initialize();
       if (!IsPackageDeployed(package, package.RuntimeEntityIdentity.RuntimeName))

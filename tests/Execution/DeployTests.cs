@@ -1,0 +1,64 @@
+using System.Linq;
+using System.Threading.Tasks;
+using NationalInstruments.Compiler;
+using NationalInstruments.Composition;
+using NationalInstruments.Core;
+using NationalInstruments.ExecutionFramework;
+using NationalInstruments.Linking;
+using NationalInstruments.NativeTarget.Compiler;
+using NationalInstruments.NativeTarget.Runtime.Engine;
+using Xunit;
+using static NationalInstruments.NativeTarget.Tests.Execution.LocalTargetFixture;
+
+namespace NationalInstruments.NativeTarget.Tests.Execution
+{
+    /// <summary>J7: classes and interactive components deployed through the target envoy's deployer.</summary>
+    public class DeployTests
+    {
+        private static SpecAndQName Item(string name, string component = "") =>
+            new SpecAndQName(null, ExtendedQualifiedName.CreateDefinitionName(new QualifiedName(name), component));
+
+        [Fact]
+        public async Task Class_IsUnloadedThenLoaded_AndItsDeployFailsOnceTheTargetIsUninitialized()
+        {
+            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
+            {
+                var services = (TargetServices)host.TargetServices;
+                var target = (LocalNativeExecutionTarget)services.ExecutionTarget;
+                var identity = Item("Gauge.lvclass", "Application");
+                IExecutable created = null;
+                target.RegisterExecutableLifetimeManagementHandlers(identity.EditorName, identity.ComponentName, (e, isClone) => created = e, null);
+
+                await services.DeployTarget.DeployAsync(new NativeTypeBuiltPackage(identity, "target", Buffer("class"), 1, new SpecAndQName[0]));
+
+                Assert.True(NativeEngine.Instance.FindContext(target.LVContext).Classes.ContainsKey(identity.RuntimeName));
+                Assert.IsType<LocalNativeExecutableType>(created);
+
+                target.Uninitialize();
+                var error = await Assert.ThrowsAsync<DeployFailedException>(() =>
+                    services.DeployTarget.DeployAsync(new NativeTypeBuiltPackage(Item("Dial.lvclass"), "target", Buffer("class"), 1, new SpecAndQName[0])));
+                Assert.Contains("Dial.lvclass", error.Message);
+            }
+        }
+
+        [Fact]
+        public async Task InteractiveComponents_EachKeepItsOwnToken()
+        {
+            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
+            {
+                var services = (TargetServices)host.TargetServices;
+                var target = (LocalNativeExecutionTarget)services.ExecutionTarget;
+                NativeInteractiveComponentBuiltPackage Component(string name) => new NativeInteractiveComponentBuiltPackage(Item(name + ".gcomp"),
+                    target.TargetName, name, "/components/" + name, new[] { ExtendedQualifiedName.CreateDefinitionName(new QualifiedName(name + ".gvi"), name) },
+                    new ExtendedQualifiedName[0], new ExtendedQualifiedName[0], 1, new SpecAndQName[0]);
+
+                var first = (NativeDeployedComponentPackage)await services.DeployTarget.DeployAsync(Component("Pumps"));
+                var second = (NativeDeployedComponentPackage)await services.DeployTarget.DeployAsync(Component("Valves"));
+
+                var components = NativeEngine.Instance.FindContext(target.LVContext).Components;
+                Assert.Equal(new[] { "Pumps", "Valves" }, components.Values.Select(c => c.Name).OrderBy(n => n));
+                Assert.NotEqual(first.ComponentToken, second.ComponentToken);
+            }
+        }
+    }
+}
