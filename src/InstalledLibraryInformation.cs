@@ -121,9 +121,9 @@ namespace NationalInstruments.NativeTarget
                         languageIdRegistryKey = versionRegistryKey.OpenSubKey(LanguageNeutralId);
                         // English is only tried here when the primary language is not already
                         // English, since that key was tried above.
-                        if (languageIdRegistryKey == null && GetPrimaryLanguageId(defaultLanguageId) != LanguageEnglishId)
+                        if (languageIdRegistryKey == null)
                         {
-                            languageIdRegistryKey = versionRegistryKey.OpenSubKey(LanguageEnglishId);
+                            languageIdRegistryKey = GetPrimaryLanguageId(defaultLanguageId) != LanguageEnglishId ? versionRegistryKey.OpenSubKey(LanguageEnglishId) : null;
 
                             //This is for terrible TypeLibraries on the machine that actually do not have a language Id.
                             //This could be caused by data being present on the registry branch corrupted

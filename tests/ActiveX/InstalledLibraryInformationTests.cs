@@ -60,10 +60,10 @@ namespace NationalInstruments.NativeTarget.Tests.ActiveX
                 Assert.Equal(new[] { "/german-germany.tlb", "/german.tlb", "/neutral.tlb", "/english.tlb", "/french.tlb", "/64.tlb", "/french.tlb" },
                     Listed(library).Select(l => l.FilePath));
 
-                // With English as the system language, English is not tried a second time, so
-                // another language is not taken either.
+                // With English as the system language, English is not tried a second time, but
+                // another language still is.
                 Environment.SetEnvironmentVariable("LC_ALL", "en_US.UTF-8");
-                Assert.Null(Listed(library).Single(l => l.LibraryName == "Languages G Version 1.6").FilePath);
+                Assert.Equal("/french.tlb", Listed(library).Single(l => l.LibraryName == "Languages G Version 1.6").FilePath);
             }
             finally
             {
