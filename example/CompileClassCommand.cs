@@ -82,7 +82,7 @@ namespace NativeTargetExample
                 var spec = item.Item1.Equals(file.QualifiedName) ? topSpec : compiler.CreateChildBuildSpec(topSpec, item.Item1);
                 var specAndQName = new SpecAndQName(spec, item.Item1);
                 var root = host.Sources.BuildDfir(specAndQName);
-                var result = new ClassCompileResult(item.Item2, item.Item3, specAndQName, root);
+                var result = new ClassCompileResult(item.Item2, item.Item3, specAndQName, root) { Handler = compiler.GetHandler(root.RuntimeType)?.GetType().Name };
                 try
                 {
                     var information = compiler.CompileAsync(specAndQName, root).GetAwaiter().GetResult();
@@ -129,6 +129,9 @@ namespace NativeTargetExample
 
         public string Failure { get; set; }
 
+        /// <summary>The compile handler the compiler routed the root to, or null.</summary>
+        public string Handler { get; set; }
+
         public bool Succeeded => Failure == null && Package != null && !Root.HasAnyErrors();
 
         /// <summary>The class data the engine handed back (kept in the class's built package), as text.</summary>
@@ -166,12 +169,13 @@ namespace NativeTargetExample
             var classes = top.AncestorsFirst().ToList();
             if (Member != null)
             {
-                var vi = new CompileResult(Member, Root) { State = State, Signature = Signature, Package = Package, Failure = Failure };
+                var vi = new CompileResult(Member, Root) { Handler = Handler, State = State, Signature = Signature, Package = Package, Failure = Failure };
                 return "member VI " + SpecAndQName.RuntimeName + ":\n" + vi.Describe() +
                     "declaring class the engine kept: " + (DeclaringClass ?? "none") + "\n";
             }
             var text = new StringBuilder();
             text.AppendLine("== " + SpecAndQName.RuntimeName + " (" + Type.Path + "): " + State);
+            text.AppendLine("handler: " + (Handler ?? "none"));
             if (Failure != null)
             {
                 text.AppendLine("compile failed: " + Failure);

@@ -94,9 +94,9 @@ namespace NativeTargetExample
             {
                 var spec = file == vi ? topSpec : compiler.CreateChildBuildSpec(topSpec, file.QualifiedName);
                 var specAndQName = new SpecAndQName(spec, file.QualifiedName);
-                host.Sources.AddSource(file.QualifiedName, file.BuildDfir);
+                CompileRootKinds.AddSource(host, file, specAndQName);
                 var root = host.Sources.BuildDfir(specAndQName);
-                var result = new CompileResult(file, root);
+                var result = new CompileResult(file, root) { Handler = compiler.GetHandler(root.RuntimeType)?.GetType().Name };
                 try
                 {
                     var information = compiler.CompileAsync(specAndQName, root).GetAwaiter().GetResult();
@@ -158,6 +158,9 @@ namespace NativeTargetExample
 
         public string Failure { get; set; }
 
+        /// <summary>The compile handler the compiler routed the root to (by CanHandleThis), or null.</summary>
+        public string Handler { get; set; }
+
         /// <summary>The compile state of the cache entry the compile left.</summary>
         public CompileState State { get; set; }
 
@@ -197,6 +200,7 @@ namespace NativeTargetExample
         {
             var text = new StringBuilder();
             text.AppendLine("== " + Vi.QualifiedName + " (" + Vi.Path + "): " + State);
+            text.AppendLine("handler: " + (Handler ?? "none"));
             if (Failure != null)
             {
                 text.AppendLine("compile failed: " + Failure);
@@ -221,9 +225,9 @@ namespace NativeTargetExample
             }
             else
             {
-                text.AppendLine("signature: none");
+                text.Append(CompileRootKinds.DescribeSignature(Signature));
             }
-            text.AppendLine("package: " + (Package == null ? "none" : Package.GetType().Name));
+            text.Append(CompileRootKinds.DescribePackage(Package));
             var dfir = SerializedDfir;
             if (dfir != null)
             {

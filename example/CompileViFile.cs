@@ -40,6 +40,9 @@ namespace NativeTargetExample
 
         public Reentrancy Reentrancy { get; private set; }
 
+        /// <summary>The kind of root the file gives ("root" line, see CompileRootKinds); a VI by default.</summary>
+        public DfirRootRuntimeType RootKind { get; private set; } = DfirRootRuntimeType.FunctionType;
+
         public ExtendedQualifiedName QualifiedName => ExtendedQualifiedName.CreateDefinitionName(new QualifiedName(Name), ComponentName);
 
         /// <summary>The VIs this VI calls, directly.</summary>
@@ -98,6 +101,9 @@ namespace NativeTargetExample
                         continue;
                     case "reentrancy":
                         vi.Reentrancy = line.ParseEnum<Reentrancy>(1);
+                        continue;
+                    case "root":
+                        vi.RootKind = new DfirRootRuntimeType(line.Arg(1));
                         continue;
                     case "call":
                         var calleePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(vi.Path), line.Arg(2));

@@ -12,8 +12,7 @@ namespace NationalInstruments.NativeTarget.Compiler
     internal class LicenseBuiltPackage : EmptyBuiltPackage
     {
         /// <summary>
-        /// Not written by the serialization constructor, so a deserialized package reports false
-        /// unless the base restores it.
+        /// True once the package is built, and so for a package read back from a serialized cache too.
         /// </summary>
         private bool _hasLicenseCheckRun;
 
@@ -52,6 +51,7 @@ namespace NationalInstruments.NativeTarget.Compiler
         protected LicenseBuiltPackage(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            _hasLicenseCheckRun = true;
         }
 
         #endregion

@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace NationalInstruments.Core
 {
+    [Serializable]
     public sealed class QualifiedName : IEquatable<QualifiedName>
     {
         /// <summary>Separates identifiers in the text form.</summary>

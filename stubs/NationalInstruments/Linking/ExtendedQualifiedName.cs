@@ -4,6 +4,7 @@ using NationalInstruments.Core;
 
 namespace NationalInstruments.Linking
 {
+    [Serializable]
     public sealed class ExtendedQualifiedName : IEquatable<ExtendedQualifiedName>
     {
         /// <summary>The component name of a name that belongs to no component.</summary>
