@@ -21,7 +21,8 @@ namespace NativeTargetExample
             ExportsCommand.Usage + "\n" +
             BuildAppCommand.Usage + "\n" +
             BuildGllCommand.Usage + "\n" +
-            GllInfoCommand.Usage;
+            GllInfoCommand.Usage + "\n" +
+            RunCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -43,6 +44,7 @@ namespace NativeTargetExample
                 case "buildapp": return BuildAppCommand.Run(args);
                 case "buildgll": return BuildGllCommand.Run(args);
                 case "gllinfo": return GllInfoCommand.Run(args);
+                case "run": return RunCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
