@@ -24,19 +24,39 @@ namespace NativeTargetExample
     public static class RunCommand
     {
         public const string Usage =
-            "  run <file.vi> [<other.vi>...]       compile, deploy and run a VI (other VIs: in the project for Open VI Reference)";
+            "  run <file.vi> [--record <log>] [--panel] [<other.vi>...]\n" +
+            "                                      compile, deploy and run a VI (other VIs: in the project for Open VI Reference),\n" +
+            "                                      recording its data items into a log; --panel prints the panel info XML";
 
         public static int Run(string[] args)
         {
-            if (args.Length < 2)
+            var paths = new List<string>();
+            string log = null;
+            bool panel = false;
+            for (int i = 1; i < args.Length; i++)
             {
-                Console.Error.WriteLine("usage: run <file.vi> [<other.vi>...]");
+                if (args[i] == "--record" && i + 1 < args.Length)
+                {
+                    log = Path.GetFullPath(args[++i]);
+                }
+                else if (args[i] == "--panel")
+                {
+                    panel = true;
+                }
+                else
+                {
+                    paths.Add(args[i]);
+                }
+            }
+            if (paths.Count == 0)
+            {
+                Console.Error.WriteLine("usage: run <file.vi> [--record <log>] [--panel] [<other.vi>...]");
                 return 1;
             }
             List<ViFile> files;
             try
             {
-                files = args.Skip(1).Select(ViFile.Read).ToList();
+                files = paths.Select(ViFile.Read).ToList();
             }
             catch (Exception e) when (e is FormatException || e is IOException)
             {
@@ -45,7 +65,7 @@ namespace NativeTargetExample
             }
             using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
             {
-                var run = new RunSession(host, files, Console.Out);
+                var run = new RunSession(host, files, Console.Out) { LogPath = log, PrintPanelInfo = panel };
                 return run.CompileDeployAndRun() ? 0 : 2;
             }
         }
@@ -111,8 +131,18 @@ namespace NativeTargetExample
             {
                 return false;
             }
+            if (LogPath != null)
+            {
+                StartRecording();
+            }
             var error = RunAndWaitForErrors(Function);
             _out.WriteLine("run ended: " + error);
+            if (LogPath != null)
+            {
+                Function.StopPanelRecording();
+                _out.WriteLine("recording complete: " + RecordedLog + (Function.IsRecording ? " (still recording)" : string.Empty));
+                _out.Write(File.ReadAllText(RecordedLog));
+            }
             var values = NativeEngine.Instance.GetDataValues(Function.VIReference);
             foreach (var item in Top.Root.DataItems.Where(i => values.ContainsKey(i.Name)))
             {
@@ -120,6 +150,34 @@ namespace NativeTargetExample
             }
             Unload();
             return error == MgErr.NoError;
+        }
+
+        /// <summary>The log file to record the run's data items into (null: no recording).</summary>
+        public string LogPath { get; set; }
+
+        /// <summary>The log the engine named when the recording completed.</summary>
+        public string RecordedLog { get; private set; }
+
+        /// <summary>Whether the deployed VI's panel info (the front panel copy XML) is printed.</summary>
+        public bool PrintPanelInfo { get; set; }
+
+        /// <summary>The deployed package of the VI deployed last.</summary>
+        public NativeVIDeployedPackage Deployed { get; private set; }
+
+        /// <summary>Starts recording every data item of the VI deployed last (compiled and display names: the item's name) into <see cref="LogPath"/>.</summary>
+        public void StartRecording()
+        {
+            var names = Top.Root.DataItems.Select(i => i.Name).ToArray();
+            Function.StartPanelRecording(_host.Composition, LogPath, new NationalInstruments.Core.PrecisionDateTime(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 0), names, names, (name, length) =>
+                RecordedLog = name == IntPtr.Zero ? null : System.Text.Encoding.UTF8.GetString(ToBytes(name, length)));
+            _out.WriteLine("recording " + string.Join(", ", names) + " into " + LogPath + (Function.IsRecording ? string.Empty : ": not started"));
+        }
+
+        private static byte[] ToBytes(IntPtr pointer, int length)
+        {
+            var bytes = new byte[length];
+            System.Runtime.InteropServices.Marshal.Copy(pointer, bytes, 0, length);
+            return bytes;
         }
 
         /// <summary>What compiling the VI deployed last gave.</summary>
@@ -142,6 +200,12 @@ namespace NativeTargetExample
             {
                 var deployed = Services.DeployTarget.DeployAsync(Top.Package).GetAwaiter().GetResult();
                 _out.WriteLine("deployed: " + deployed.GetType().Name + " " + deployed.DeployedPackageIdentity.RuntimeName);
+                Deployed = deployed as NativeVIDeployedPackage;
+                if (PrintPanelInfo && Deployed?.PanelInfo != null)
+                {
+                    _out.WriteLine("panel info of " + Deployed.PanelInfo.RuntimeIdentity + ":");
+                    _out.WriteLine(Deployed.PanelInfo.FrontPanelXml);
+                }
             }
             catch (DeployFailedException e)
             {

@@ -232,7 +232,10 @@ namespace NationalInstruments.NativeTarget
         AddItemToTarget(builtTopLevelVI, builtTopLevelVI.RuntimeEntityIdentity.RuntimeName);
       }
 
-      var result = new NativeVIDeployedPackage(builtTopLevelVI.RuntimeEntityIdentity, deployedVi, frontPanel);
+      var result = new NativeVIDeployedPackage(builtTopLevelVI.RuntimeEntityIdentity, deployedVi, frontPanel)
+      {
+        PanelInfo = new NativeRuntimePanelInfo(builtTopLevelVI.RuntimeEntityIdentity.RuntimeName, frontPanel, dataItemNameToIndexMaps, builtTopLevelVI.DataItemStorageArray),
+      };
       // The error state is checked only for top-level VIs, whether they were just loaded or
       // reused.
       if (isTopLevel && NativeExecutionLibrary.Instance.GetExecutionState(result.DeployedVI) == ExecutionState.ExecutionError)

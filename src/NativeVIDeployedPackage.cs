@@ -36,5 +36,10 @@ namespace NationalInstruments.NativeTarget
         /// The compiled front panel the VI was loaded with.
         /// </summary>
         public string FrontPanel { get; }
+
+        /// <summary>
+        /// The panel of the loaded VI as the host's runtime panel takes it: the front panel copy XML with the data items.
+        /// </summary>
+        public INativeRuntimePanelInfo PanelInfo { get; set; }
     }
 }

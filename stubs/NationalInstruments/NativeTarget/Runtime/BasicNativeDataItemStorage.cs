@@ -3,6 +3,7 @@ using System;
 
 namespace NationalInstruments.NativeTarget.Runtime
 {
+    [Serializable]
     public class BasicNativeDataItemStorage : INativeDataItemStorage, IEquatable<BasicNativeDataItemStorage>
     {
         public BasicNativeDataItemStorage(Type storageType)

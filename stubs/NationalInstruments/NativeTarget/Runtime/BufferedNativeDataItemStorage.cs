@@ -3,6 +3,7 @@ using System;
 
 namespace NationalInstruments.NativeTarget.Runtime
 {
+    [Serializable]
     public class BufferedNativeDataItemStorage : INativeDataItemStorage, IEquatable<BufferedNativeDataItemStorage>
     {
         public BufferedNativeDataItemStorage(Type storageType, int bufferSize)

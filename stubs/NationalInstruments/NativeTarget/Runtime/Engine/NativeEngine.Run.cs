@@ -145,9 +145,11 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 {
                     case "data" when outputs.Count > 0 && values.TryGetValue((string)node["n"], out var control):
                         Emit(Number(outputs[0], "I"), control);
+                        Record(reference, (string)node["n"], control);
                         break;
                     case "data" when ins.Count > 0 && Input(ins[0]) != null:
                         values[(string)node["n"]] = Input(ins[0]);
+                        Record(reference, (string)node["n"], Input(ins[0]));
                         break;
                     case "constant" when outputs.Count > 0 && compiled.Values.TryGetValue(Number(node, "v"), out var constant):
                         Emit(Number(outputs[0], "I"), constant);
