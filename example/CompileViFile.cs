@@ -40,6 +40,9 @@ namespace NativeTargetExample
 
         public Reentrancy Reentrancy { get; private set; }
 
+        /// <summary>The kind of root the file gives ("root" line, see CompileRootKinds); a VI by default.</summary>
+        public DfirRootRuntimeType RootKind { get; private set; } = DfirRootRuntimeType.FunctionType;
+
         public ExtendedQualifiedName QualifiedName => ExtendedQualifiedName.CreateDefinitionName(new QualifiedName(Name), ComponentName);
 
         /// <summary>The VIs this VI calls, directly.</summary>
@@ -98,6 +101,9 @@ namespace NativeTargetExample
                         continue;
                     case "reentrancy":
                         vi.Reentrancy = line.ParseEnum<Reentrancy>(1);
+                        continue;
+                    case "root":
+                        vi.RootKind = new DfirRootRuntimeType(line.Arg(1));
                         continue;
                     case "call":
                         var calleePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(vi.Path), line.Arg(2));
@@ -471,18 +477,14 @@ namespace NativeTargetExample
             }
 
             /// <summary>
-            /// A terminal of a timed loop's timing source (left, outside), timing statistics (left, inside) or timing
-            /// error (right, outside) node, by name; the statistics and error nodes are made on first use.
+            /// A terminal of a timed loop's timing source (left, outside) or timing statistics (left, inside) node, by
+            /// name; the statistics node is made on first use.
             /// </summary>
             private Terminal TimedLoopTerminal(TimedLoop loop, string name)
             {
                 Terminal Find() => loop.BorderNodes.OfType<TimedLoopBorderNode>().SelectMany(b => b.Terminals)
                     .FirstOrDefault(t => t.Name == name && (t.OwningDiagram ?? t.ParentNode.ParentDiagram) == Diagram);
-                if (Find() == null && name == TimingErrorTerminals.Error)
-                {
-                    TimingErrorBorderNode.Create(loop);
-                }
-                else if (Find() == null && !loop.BorderNodes.OfType<TimingStatisticsBorderNode>().Any())
+                if (Find() == null && !loop.BorderNodes.OfType<TimingStatisticsBorderNode>().Any())
                 {
                     TimingStatisticsBorderNode.Create(loop);
                 }
@@ -514,7 +516,7 @@ namespace NativeTargetExample
                 { "bool", PFTypes.Boolean }, { "string", PFTypes.String }, { "path", PFTypes.Path }, { "timestamp", PFTypes.Timestamp },
             };
 
-            /// <summary>A type: a scalar name, fxp&lt;s|u,word,integer&gt;, cfxp&lt;...&gt;, array&lt;T[,rank]&gt; or cluster&lt;name:T,...&gt;.</summary>
+            /// <summary>A type: a scalar name, fxp&lt;s|u,word,integer&gt;, cfxp&lt;...&gt;, array&lt;T[,rank]&gt;, cluster&lt;name:T,...&gt; or a refnum (<see cref="RefnumTypes"/>).</summary>
             private NIType ParseType(string text)
             {
                 if (_scalarTypes.TryGetValue(text, out var scalar))
@@ -522,6 +524,20 @@ namespace NativeTargetExample
                     return scalar;
                 }
                 int open = text.IndexOf('<');
+                try
+                {
+                    bool generic = open >= 0 && text.EndsWith(">", StringComparison.Ordinal);
+                    var refnum = RefnumTypes.Parse(text, generic ? text.Substring(0, open) : null,
+                        generic ? SplitTopLevel(text.Substring(open + 1, text.Length - open - 2), ',') : new List<string>(), ParseType);
+                    if (!refnum.IsUnset())
+                    {
+                        return refnum;
+                    }
+                }
+                catch (Exception e) when (e is ArgumentException || e is FormatException)
+                {
+                    throw _line.Error(e.Message);
+                }
                 if (open < 0 || !text.EndsWith(">", StringComparison.Ordinal))
                 {
                     throw _line.Error("unknown type '" + text + "'");

@@ -232,7 +232,10 @@ namespace NationalInstruments.NativeTarget
         AddItemToTarget(builtTopLevelVI, builtTopLevelVI.RuntimeEntityIdentity.RuntimeName);
       }
 
-      var result = new NativeVIDeployedPackage(builtTopLevelVI.RuntimeEntityIdentity, deployedVi, frontPanel);
+      var result = new NativeVIDeployedPackage(builtTopLevelVI.RuntimeEntityIdentity, deployedVi, frontPanel)
+      {
+        PanelInfo = new NativeRuntimePanelInfo(builtTopLevelVI.RuntimeEntityIdentity.RuntimeName, frontPanel, dataItemNameToIndexMaps, builtTopLevelVI.DataItemStorageArray),
+      };
       // The error state is checked only for top-level VIs, whether they were just loaded or
       // reused.
       if (isTopLevel && NativeExecutionLibrary.Instance.GetExecutionState(result.DeployedVI) == ExecutionState.ExecutionError)
@@ -334,8 +337,8 @@ namespace NationalInstruments.NativeTarget
       NativeDeployedComponentPackage result = null;
 
       var identity = package.RuntimeEntityIdentity;
-      // The target is looked up by ComponentName, while the deployed check below uses RuntimeName.
-      var runtimeName = identity.ComponentName;
+      // The target's component tokens are keyed by RuntimeName, as the deployed check below is.
+      var runtimeName = identity.RuntimeName;
 
       _executionTarget.Initialize();
       if (!IsPackageDeployed(package, package.RuntimeEntityIdentity.RuntimeName))
