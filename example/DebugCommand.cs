@@ -10,6 +10,7 @@ using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget;
 using NationalInstruments.NativeTarget.Compiler;
 using NationalInstruments.NativeTarget.Runtime;
+using NativeEngine = NationalInstruments.NativeTarget.Runtime.Engine;
 using NationalInstruments.Restricted.NativeTarget;
 using NationalInstruments.Restricted.NativeTarget.Runtime;
 
@@ -95,6 +96,7 @@ namespace NativeTargetExample
         private readonly PluginHost _host;
         private readonly TextWriter _out;
         private readonly Dictionary<string, LocalNativeDebugVI> _debuggers = new Dictionary<string, LocalNativeDebugVI>();
+        private readonly Dictionary<string, List<string>> _nodeKinds = new Dictionary<string, List<string>>();
         private Queue<string> _actions;
 
         public DebugSession(PluginHost host, TextWriter output)
@@ -127,6 +129,7 @@ namespace NativeTargetExample
             LocalNativeDebugVI top = null;
             foreach (var result in results)
             {
+                _nodeKinds[result.Package.RuntimeEntityIdentity.RuntimeName] = NodeKinds(result.SerializedDfir);
                 ((NationalInstruments.Compiler.TargetServices)_host.TargetServices).DeployTarget.DeployAsync(result.Package).GetAwaiter().GetResult();
                 var identity = result.Package.RuntimeEntityIdentity;
                 var function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(identity.EditorName, Target.LVContext, identity.ComponentName));
@@ -149,7 +152,9 @@ namespace NativeTargetExample
             {
                 Attach(pair.Value, (LocalNativeExecutableFunction)pair.Value.Executable);
                 var maps = ((LocalNativeExecutableFunction)pair.Value.Executable).DebugMaps;
-                _out.WriteLine(pair.Key + ": nodes " + string.Join(", ", Nodes(maps)) + "; wires " + string.Join(", ", Wires(maps)));
+                var kinds = _nodeKinds[pair.Key];
+                _out.WriteLine(pair.Key + ": nodes " + string.Join(", ", Nodes(maps).Select(n => int.Parse(n, CultureInfo.InvariantCulture) < kinds.Count ? n + " " + kinds[int.Parse(n, CultureInfo.InvariantCulture)] : n))
+                    + "; wires " + string.Join(", ", Wires(maps)));
             }
             foreach (var node in options.Breakpoints)
             {
@@ -209,6 +214,14 @@ namespace NativeTargetExample
             }
             _out.WriteLine(identifier + ": not a " + (kind == BlockDiagramObjectType.Node ? "node" : "wire") + " of a deployed VI");
             return false;
+        }
+
+        /// <summary>What each node of the serialized top diagram is: its kind and its data item, callee or primitive.</summary>
+        private static List<string> NodeKinds(string serializedDfir)
+        {
+            var diagram = ((List<object>)((Dictionary<string, object>)NativeEngine.EngineJson.Parse(serializedDfir))["D"])[0] as Dictionary<string, object>;
+            return ((List<object>)diagram["N"]).Cast<Dictionary<string, object>>().Select(node =>
+                node["t"] + (node.TryGetValue("n", out var name) || node.TryGetValue("name", out name) || node.TryGetValue("p", out name) ? " " + name : string.Empty)).ToList();
         }
 
         private static IEnumerable<string> Nodes(IDebugMaps maps)
