@@ -221,9 +221,28 @@ namespace NativeTargetExample
         public void Unload()
         {
             var identity = Top.Package.RuntimeEntityIdentity;
-            Target.UnloadFunction(identity.EditorName, identity.ComponentName);
-            _host.Composition.Dispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
+            Unload(identity.EditorName, identity.ComponentName);
             _out.WriteLine("unloaded: " + identity.RuntimeName + (Function.IsDisposed ? " (executable disposed)" : string.Empty));
+        }
+
+        /// <summary>
+        /// Unloads a VI as the host does: from the execution target and from the deployer's records; waits until the engine
+        /// has closed it (the target closes it on another thread).
+        /// </summary>
+        public void Unload(string editorName, string componentName)
+        {
+            var function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(editorName, Target.LVContext, componentName));
+            var reference = function?.VIReference;
+            Target.UnloadFunction(editorName, componentName);
+            if (function != null)
+            {
+                Services.DeployTarget.Unload(function.RuntimeName, editorName);
+            }
+            for (int i = 0; reference.HasValue && NativeEngine.Instance.FindVI(reference.Value) != null && i < 100; i++)
+            {
+                Thread.Sleep(50);
+            }
+            _host.Composition.Dispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
         }
 
         /// <summary>Runs the executable; the errors the run reported reach <see cref="Errors"/> (through the host's dispatcher) before this returns.</summary>

@@ -95,6 +95,27 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
         }
 
         [Fact]
+        public void Unload_ClosesTheVIInTheEngine_AndTheDeployerLoadsItAgainOnTheNextDeploy()
+        {
+            var plain = Write("Plain.vi", "indicator y dbl 0\n");
+            var session = Session(plain);
+            Assert.True(session.CompileAndDeploy(plain));
+            var first = session.Function;
+            var reference = first.VIReference;
+
+            session.Unload();
+
+            Assert.True(first.IsDisposed);
+            Assert.Null(NativeEngine.Instance.FindVI(reference));
+            Assert.Null(session.Target.GetExecutable(@"Application::Desktop\Plain.gvi", "Application"));
+            // The unload reached the deployer, which no longer counts the package as deployed.
+            session.Services.DeployTarget.DeployAsync(session.Top.Package).GetAwaiter().GetResult();
+            var again = (ITopLevelExecutable)session.Target.GetExecutable(@"Application::Desktop\Plain.gvi", "Application");
+            Assert.NotNull(again);
+            Assert.NotSame(first, again);
+        }
+
+        [Fact]
         public void OpenVIReference_CompilesAndDeploysTheNamedVIFromSource_AndAnUnknownNameIsARunError()
         {
             var callee = Write("Callee.vi", "control x i32 0\nindicator y i32 1\nwire x y\n");
@@ -127,7 +148,7 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             Assert.Contains("deploy failed: The library /lib/x86_64-linux-gnu/libm.so.6 is not on the list", _output.ToString());
 
             Assert.True(session.CompileAndDeploy(caller));
-            session.Target.UnloadFunction(@"Application::Desktop\Plain.gvi", "Application");
+            session.Unload(@"Application::Desktop\Plain.gvi", "Application");
             Assert.Equal(MgErr.VINotInMemory, session.RunAndWaitForErrors(session.Function));
             Assert.Equal(MgErr.VINotInMemory, session.Errors.Last().NativeErrorCode);
         }
