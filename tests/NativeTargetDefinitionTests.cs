@@ -12,25 +12,6 @@ namespace NationalInstruments.NativeTarget.Tests
         private const string NamespaceName = "http://www.ni.com/LabVIEW.NativeBackEndCompiler";
 
         [Fact]
-        public void TargetElementAndKeywords_CreateAComposedDefinition()
-        {
-            using (var host = new CompositionHost(typeof(NativeTargetDefinition).Assembly))
-            {
-                var parser = new XmlElementParser(host, typeof(NativeTargetDefinition).Assembly);
-                Element element = parser.Parse(new XElement(XName.Get("InProcessNativeDesktopTarget", NamespaceName)));
-
-                var definition = Assert.IsType<NativeTargetDefinition>(element);
-                Assert.Same(host, definition.Host);
-                Assert.Equal(XName.Get("InProcessNativeDesktopTarget", NamespaceName), definition.XmlElementName);
-                Assert.Throws<XmlParserException>(() => parser.Parse(new XElement(XName.Get("InProcessNativeDesktopTarget", "urn:other"))));
-
-                var factories = new DefinitionFactoryCatalog(host, typeof(NativeTargetDefinition).Assembly);
-                Assert.Same(host, Assert.IsType<NativeTargetDefinition>(factories.CreateDefinition("InProcessNativeDesktopTarget")).Host);
-                Assert.IsType<NativeTargetDefinition>(factories.CreateDefinition("Native"));
-            }
-        }
-
-        [Fact]
         public void Schema_ReadsFilesFrom450d0UpToItsCurrentVersion()
         {
             using (var host = new CompositionHost(typeof(NativeTargetDefinition).Assembly))

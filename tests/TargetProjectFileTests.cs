@@ -34,8 +34,13 @@ namespace NationalInstruments.NativeTarget.Tests
                 Assert.Equal("4.5.0b3", reader.FileVersions[NativeTargetDefinitionNamespaceSchema.ParsableNamespaceName].ToString());
                 Assert.False(project.IsAutomaticErrorHandlingEnabled());
 
-                // The target's definition factory binds the keyword of the host's target envoy.
-                Assert.Equal(plugHost.TargetEnvoy.Keyword, new DefinitionFactoryCatalog(host, plugin).KeywordsOf(target.XmlElementName.LocalName).First());
+                Assert.Equal(XName.Get("InProcessNativeDesktopTarget", NativeTargetDefinitionNamespaceSchema.ParsableNamespaceName), target.XmlElementName);
+
+                // The target's definition factory binds the keyword of the host's target envoy, and the short keyword too.
+                var factories = new DefinitionFactoryCatalog(host, plugin);
+                Assert.Equal(plugHost.TargetEnvoy.Keyword, factories.KeywordsOf(target.XmlElementName.LocalName).First());
+                Assert.Same(host, Assert.IsType<NativeTargetDefinition>(factories.CreateDefinition(plugHost.TargetEnvoy.Keyword)).Host);
+                Assert.IsType<NativeTargetDefinition>(factories.CreateDefinition("Native"));
                 string bitness = Environment.Is64BitProcess ? "64" : "32";
                 Assert.Equal(
                     new[] { "CPU=" + (bitness == "64" ? "x64" : "x86"), "OS=Win", "TARGET_BITNESS=" + bitness, "TARGET_TYPE=Windows" },

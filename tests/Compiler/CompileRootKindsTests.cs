@@ -49,6 +49,7 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.Equal(typeof(EmptyBuiltPackage), result.Package.GetType());
             Assert.Equal(new[] { "Application::Helper.gvi", "Application::Helper.gvi" }, result.Package.GetDependencies().Select(d => ((SpecAndQName)d).RuntimeName));
             Assert.Equal("DynamicApiCompileSignature", result.Signature.GetType().Name);
+            Assert.Equal(result.Signature, _host.Compiler.PredictCompileSignature(result.Root));
             var method = _host.Compiler.GetBuiltPackage(DynamicApiHelper.CreateDynamicMethodSpecAndQNameFromApiSpecAndQName(result.Root.SpecAndQName));
             Assert.IsType<NativeVIBuiltPackage>(method);
         }
@@ -62,14 +63,18 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.Equal("LicenseDefinitionCompileHandler", result.Handler);
             Assert.Equal(CompileState.Succeeded, result.State);
             Assert.Equal("LicenseDefinitionCompileSignature", result.Signature.GetType().Name);
+            Assert.Equal(result.Root.Name, result.Signature.FunctionName);
+            Assert.Equal(result.Signature, _host.Compiler.PredictCompileSignature(result.Root));
             Assert.Equal("LicenseBuiltPackage", result.Package.GetType().Name);
             Assert.True(result.Package.IsPackageValid);
+            Assert.Equal(result.Package.Token, again.CompileCacheEntry.BuiltPackageToken);
             Assert.True(_host.Compiler.GetBuiltPackage(again.CompileCacheEntry.BuiltPackageToken).IsPackageValid);
             var stored = CompileRootKinds.ReadBackFromSerializedCache(result.Package);
             Assert.Equal("LicenseBuiltPackage", stored.GetType().Name);
             Assert.True(stored.IsPackageValid);
         }
 
+        /// <summary>A root that compiles to nothing: an empty package, no code, and a signature that follows its inlining.</summary>
         [Fact]
         public void NonCompilingRoot_GetsAnEmptyPackage_AndNoCode()
         {
@@ -80,6 +85,12 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.Equal(typeof(EmptyBuiltPackage), result.Package.GetType());
             Assert.Equal(ThreadAffinity.NoAffinity, result.Signature.ThreadAffinity);
             Assert.Null(result.SerializedDfir);
+            Assert.Equal(result.Signature, _host.Compiler.PredictCompileSignature(result.Root));
+            Assert.False(result.Signature.ShouldAlwaysInline || result.Signature.MayWantToInline);
+
+            result.Root.InlineIntoCaller = true;
+            var inlined = _host.Compiler.PredictCompileSignature(result.Root);
+            Assert.True(inlined.ShouldAlwaysInline && inlined.MayWantToInline);
         }
 
         [Fact]

@@ -156,6 +156,7 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.Equal(new ConnectorPaneSettings(0x200), plain.ConnectorPaneSettings);
             Assert.True(plain.ConnectorPaneSettings.NonFunction);
             Assert.Equal(new uint[] { 0, 0, 0x100 }, plain.GetParameterSettings().Take(3));
+            Assert.Equal(NativeCompilerLibrary.MaxConnecterPaneTerminals, plain.GetParameterSettings().Length);
             Assert.Equal(new[] { "x", "gain", "y" }, plain.Parameters.Select(p => p.UserVisibleName));
 
             using (var other = new PluginHost(typeof(NativeTargetCompiler).Assembly))

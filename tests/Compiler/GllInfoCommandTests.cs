@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using NationalInstruments.Composition;
 using NationalInstruments.MocCommon.Components.Compiler;
+using NationalInstruments.MocCommon.Components.SourceModel;
 using NationalInstruments.NativeTarget.Compiler;
 using NativeTargetExample;
 using Xunit;
@@ -32,7 +33,10 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
                     var add = (EntryPointCompileSignature)gll.CompileEntryPoint(host, gll.Functions[1]);
 
                     Assert.Equal(new[] { library }, package.RelativePathsForFiles);
+                    // A namespace envoy per namespace, an envoy per exported function under it.
                     Assert.Equal(new[] { "Math", "Main.gvi" }, global.Children.Select(e => e.Name));
+                    Assert.Equal(new[] { "Add.gvi" }, global.Children.First().Children.Select(e => e.Name));
+                    Assert.Equal(GllInterfaceDefinition.ExportedFunctionKeyword, global.Children.First().Children.Single().Keyword);
                     Assert.True(main.IsVoidReturn);
                     Assert.False(add.IsVoidReturn);
                     Assert.Equal(new Version(2, 1), add.EntryPointVersion);

@@ -54,20 +54,6 @@ namespace NationalInstruments.NativeTarget.Tests.DataManagement
             ((IDisposable)reader).Dispose();
         }
 
-        [Fact]
-        public void EngineErrors_BecomeTheExceptionsThePluginMapsThemTo()
-        {
-            Assert.Throws<FileNotFoundException>(() => Provider.NewSession(Path.Combine(_directory, "missing.dat"), FileOpenMode.Open, null));
-
-            string empty = Path.Combine(_directory, "empty.dat");
-            File.WriteAllText(empty, string.Empty);
-            Provider.DeleteData(empty, "run", null);
-
-            string streamed = Path.Combine(_directory, "streamed.dat");
-            File.WriteAllText(streamed, "NTDATA 1 streamed\ngroup run\n");
-            Assert.Throws<NotSupportedException>(() => Provider.DeleteData(streamed, "run", null));
-        }
-
         private string PathOf(string name) => Path.Combine(_directory, name);
 
         /// <summary>Runs <paramref name="step"/> in a session of its own, closed afterwards.</summary>
@@ -192,9 +178,11 @@ namespace NationalInstruments.NativeTarget.Tests.DataManagement
             });
         }
 
+        /// <summary>The engine's errors, for each open mode and for deleting, become the exceptions the plug-in maps them to.</summary>
         [Fact]
-        public void OpenModes_CreateReplaceAndReadOnly_AnswerAsThePluginMapsThem()
+        public void OpenModesAndDeletes_EngineErrors_BecomeTheExceptionsThePluginMapsThemTo()
         {
+            Assert.Throws<FileNotFoundException>(() => Provider.NewSession(PathOf("missing.dat"), FileOpenMode.Open, null));
             string path = PathOf("modes.dat");
             InSession(path, FileOpenMode.OpenOrCreate, (p, s) => p.WriteData(s, "g", "v", PFTypes.Double, 1.0));
             Assert.Equal((int)MgErr.DataIOFileExists, ErrorOf(() => Provider.NewSession(path, FileOpenMode.Create, null)));
@@ -209,6 +197,14 @@ namespace NationalInstruments.NativeTarget.Tests.DataManagement
             string other = PathOf("other.txt");
             File.WriteAllText(other, "not a data file\n");
             Assert.Throws<UnauthorizedAccessException>(() => Provider.NewSession(other, FileOpenMode.Open, null));
+
+            // Deleting from an empty file deletes nothing and is no error; a streamed file refuses deletes.
+            string empty = PathOf("empty.dat");
+            File.WriteAllText(empty, string.Empty);
+            Provider.DeleteData(empty, "run", null);
+            string streamed = PathOf("streamed.dat");
+            File.WriteAllText(streamed, "NTDATA 1 streamed\ngroup run\n");
+            Assert.Throws<NotSupportedException>(() => Provider.DeleteData(streamed, "run", null));
         }
     }
 }

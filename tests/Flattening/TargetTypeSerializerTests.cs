@@ -92,6 +92,7 @@ namespace NationalInstruments.NativeTarget.Tests.Flattening
             }
         }
 
+        /// <summary>Clusters, nested ones too, unflattened by the execution target's serializer and by the compiler's own.</summary>
         [Fact]
         public void Clusters_ComeBackFieldByField_NestedOnesToo()
         {
@@ -109,6 +110,12 @@ namespace NationalInstruments.NativeTarget.Tests.Flattening
                 Assert.Equal((object)true, innerBack[0]);
                 Assert.Equal(new[] { "a", "b" }, innerBack[1]);
                 Assert.Equal(type, backType);
+
+                // The compiler's flattener reads its own flat value back as well.
+                var fromCompiler = (ICluster)serializers.Compiler.UnflattenToManagedData(
+                    serializers.Compiler.CreateRuntimeTypeString(type, null), serializers.Compiler.CreateRuntimeValueString(type, value));
+                Assert.Equal((object)(sbyte)-7, fromCompiler[0]);
+                Assert.Equal(new[] { "a", "b" }, ((ICluster)fromCompiler[1])[1]);
             }
         }
 

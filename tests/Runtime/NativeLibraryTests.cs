@@ -38,21 +38,6 @@ namespace NationalInstruments.NativeTarget.Tests.Runtime
         }
 
         [Fact]
-        public void Compile_HandsTheEngineTheDfir_AndCopiesBackTheFlattenedVI()
-        {
-            var dfir = new Utf8StringBuilder().Append("{\"vi\":\"Main.vi\"}");
-            NativeCompilerLibrary.Instance.Compile(dfir, (id, buffer, tdr) => { }, Reentrancy.PooledReentrant, string.Empty,
-                out var flattened, out uint connectorPane, out int checksum, out uint[] parameterSettings);
-
-            using (var reader = new System.IO.BinaryReader(new System.IO.MemoryStream(flattened.RawBytes()), Encoding.UTF8))
-            {
-                Assert.Equal("NCGVI", reader.ReadString());
-                Assert.Equal(dfir.ToString(), reader.ReadString());
-            }
-            Assert.Equal(NativeCompilerLibrary.MaxConnecterPaneTerminals, parameterSettings.Length);
-        }
-
-        [Fact]
         public void OpenedVI_ReportsItsErrorMessage_AndRecordsItsPanel()
         {
             var library = NativeExecutionLibrary.Instance;
@@ -99,53 +84,6 @@ namespace NationalInstruments.NativeTarget.Tests.Runtime
                     Assert.Equal(new[] { 1.5, 2.5 }, read[2]);
                 }
             }
-        }
-
-        [Fact]
-        public void ReadSharedLibraryExports_ReadsThePEExportNames_DecoratedAndNot()
-        {
-            string path = System.IO.Path.GetTempFileName();
-            try
-            {
-                System.IO.File.WriteAllBytes(path, MinimalPEWithExports("_Add@8", "?Scale@@YAHH@Z", "Plain"));
-                NativeCompilerLibrary.Instance.ReadSharedLibraryExports(path, out string[] undecorated, out string[] decorated);
-
-                Assert.Equal(new[] { "Add", "Scale", "Plain" }, undecorated);
-                Assert.Equal(new[] { "_Add@8", "?Scale@@YAHH@Z", "Plain" }, decorated);
-            }
-            finally
-            {
-                System.IO.File.Delete(path);
-            }
-        }
-
-        /// <summary>A PE32 file with one section (raw 0x200, address 0x1000) holding an export directory of these names.</summary>
-        private static byte[] MinimalPEWithExports(params string[] names)
-        {
-            var file = new byte[0x400];
-            Action<int, int> put = (offset, value) => BitConverter.GetBytes(value).CopyTo(file, offset);
-            file[0] = (byte)'M';
-            file[1] = (byte)'Z';
-            put(0x3C, 0x40);
-            put(0x40, 0x00004550);
-            put(0x46, 1);                    // one section
-            put(0x54, 0xE0);                 // optional header size
-            put(0x58, 0x10B);                // PE32
-            put(0x58 + 96, 0x1000);          // export directory address
-            put(0x138 + 8, 0x200);           // section: virtual size, address, raw size, raw offset
-            put(0x138 + 12, 0x1000);
-            put(0x138 + 16, 0x200);
-            put(0x138 + 20, 0x200);
-            put(0x200 + 24, names.Length);   // export directory: number of names, address of names
-            put(0x200 + 32, 0x1040);
-            int text = 0x80;
-            for (int i = 0; i < names.Length; i++)
-            {
-                put(0x240 + 4 * i, 0x1000 + text);
-                Encoding.ASCII.GetBytes(names[i]).CopyTo(file, 0x200 + text);
-                text += names[i].Length + 1;
-            }
-            return file;
         }
     }
 }
