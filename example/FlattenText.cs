@@ -72,6 +72,8 @@ namespace NativeTargetExample
                 case "notifier": return PFTypes.MakeNotifier(ParseType(inner));
                 case "dvr": return PFTypes.MakeDataValueReference(ParseType(inner));
                 case "edvr": return PFTypes.MakeExternalDataValueReference(ParseType(inner));
+                case "channel": return DfirTypes.MakeAsyncChannelType(ParseType(inner), PFTypes.Boolean);
+                case "activex": return RefnumTypes.Parse(text, kind, args, ParseType);
                 case "dotnet":
                     var type = Type.GetType(inner);
                     return (type ?? throw new FormatException("no .NET type '" + inner + "'")).ConvertDotNetTypeToNITypeDeprecated();

@@ -109,7 +109,7 @@ namespace NationalInstruments.DataTypes
                 }
                 for (int i = 0; i < a.Attributes.Length; i++)
                 {
-                    if (a.Attributes[i].Key != b.Attributes[i].Key || !Equals(a.Attributes[i].Value, b.Attributes[i].Value))
+                    if (a.Attributes[i].Key != b.Attributes[i].Key || !SameValue(a.Attributes[i].Value, b.Attributes[i].Value))
                     {
                         return false;
                     }
@@ -117,6 +117,10 @@ namespace NationalInstruments.DataTypes
             }
             return true;
         }
+
+        /// <summary>Attribute values: arrays (a class's methods, events, interfaces) element by element.</summary>
+        private static bool SameValue(object a, object b) =>
+            Equals(a, b) || (a is NIType[] x && b is NIType[] y && x.SequenceEqual(y));
 
         private static bool Same<T>(T[] a, T[] b) =>
             (a == null && b == null) || (a != null && b != null && a.SequenceEqual(b));
