@@ -24,19 +24,39 @@ namespace NativeTargetExample
     public static class RunCommand
     {
         public const string Usage =
-            "  run <file.vi> [<other.vi>...]       compile, deploy and run a VI (other VIs: in the project for Open VI Reference)";
+            "  run <file.vi> [--record <log>] [--panel] [<other.vi>...]\n" +
+            "                                      compile, deploy and run a VI (other VIs: in the project for Open VI Reference),\n" +
+            "                                      recording its data items into a log; --panel prints the panel info XML";
 
         public static int Run(string[] args)
         {
-            if (args.Length < 2)
+            var paths = new List<string>();
+            string log = null;
+            bool panel = false;
+            for (int i = 1; i < args.Length; i++)
             {
-                Console.Error.WriteLine("usage: run <file.vi> [<other.vi>...]");
+                if (args[i] == "--record" && i + 1 < args.Length)
+                {
+                    log = Path.GetFullPath(args[++i]);
+                }
+                else if (args[i] == "--panel")
+                {
+                    panel = true;
+                }
+                else
+                {
+                    paths.Add(args[i]);
+                }
+            }
+            if (paths.Count == 0)
+            {
+                Console.Error.WriteLine("usage: run <file.vi> [--record <log>] [--panel] [<other.vi>...]");
                 return 1;
             }
             List<ViFile> files;
             try
             {
-                files = args.Skip(1).Select(ViFile.Read).ToList();
+                files = paths.Select(ViFile.Read).ToList();
             }
             catch (Exception e) when (e is FormatException || e is IOException)
             {
@@ -45,7 +65,7 @@ namespace NativeTargetExample
             }
             using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
             {
-                var run = new RunSession(host, files, Console.Out);
+                var run = new RunSession(host, files, Console.Out) { LogPath = log, PrintPanelInfo = panel };
                 return run.CompileDeployAndRun() ? 0 : 2;
             }
         }
@@ -94,25 +114,6 @@ namespace NativeTargetExample
                     FilePath = file.Path,
                 };
                 _host.Sources.AddSource(file.QualifiedName, file.BuildDfir);
-            }
-        }
-
-        /// <summary>Compiles, deploys and runs the first VI, then unloads it; false when a step failed or the run met an error.</summary>
-        public bool CompileDeployAndRun()
-        {
-            var results = CompileCommand.Compile(_host, _files[0]);
-            foreach (var failed in results.Where(r => !r.Succeeded))
-            {
-                _out.Write(failed.Describe());
-            }
-            if (results.Any(r => !r.Succeeded))
-            {
-                return false;
-            }
-            var top = results.Last();
-            var identity = top.Package.RuntimeEntityIdentity;
-            foreach (var file in _files.SelectMany(f => f.HierarchyCalleesFirst()).Distinct())
-            {
                 var item = new SpecAndQName(_host.Compiler.CreateDefaultBuildSpec(file.QualifiedName, SymbolTable.Create()), file.QualifiedName);
                 Target.RegisterExecutableLifetimeManagementHandlers(item.EditorName, item.ComponentName, OnExecutableCreated,
                     executable => _out.WriteLine("executable invalidated: " + executable.CompiledName));
@@ -121,35 +122,116 @@ namespace NativeTargetExample
                     Target.RegisterRequestForAllCloneExecutablesToBeCreated(item.EditorName);
                 }
             }
+        }
+
+        /// <summary>Compiles, deploys and runs the first VI, prints its data items' values, then unloads it; false when a step failed or the run met an error.</summary>
+        public bool CompileDeployAndRun()
+        {
+            if (!CompileAndDeploy(_files[0]))
+            {
+                return false;
+            }
+            if (LogPath != null)
+            {
+                StartRecording();
+            }
+            var error = RunAndWaitForErrors(Function);
+            _out.WriteLine("run ended: " + error);
+            if (LogPath != null)
+            {
+                Function.StopPanelRecording();
+                _out.WriteLine("recording complete: " + RecordedLog + (Function.IsRecording ? " (still recording)" : string.Empty));
+                _out.Write(File.ReadAllText(RecordedLog));
+            }
+            var values = NativeEngine.Instance.GetDataValues(Function.VIReference);
+            foreach (var item in Top.Root.DataItems.Where(i => values.ContainsKey(i.Name)))
+            {
+                _out.WriteLine("  " + item.Name + " = " + Format(item.DataType, values[item.Name]));
+            }
+            Unload();
+            return error == MgErr.NoError;
+        }
+
+        /// <summary>The log file to record the run's data items into (null: no recording).</summary>
+        public string LogPath { get; set; }
+
+        /// <summary>The log the engine named when the recording completed.</summary>
+        public string RecordedLog { get; private set; }
+
+        /// <summary>Whether the deployed VI's panel info (the front panel copy XML) is printed.</summary>
+        public bool PrintPanelInfo { get; set; }
+
+        /// <summary>The deployed package of the VI deployed last.</summary>
+        public NativeVIDeployedPackage Deployed { get; private set; }
+
+        /// <summary>Starts recording every data item of the VI deployed last (compiled and display names: the item's name) into <see cref="LogPath"/>.</summary>
+        public void StartRecording()
+        {
+            var names = Top.Root.DataItems.Select(i => i.Name).ToArray();
+            Function.StartPanelRecording(_host.Composition, LogPath, new NationalInstruments.Core.PrecisionDateTime(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 0), names, names, (name, length) =>
+                RecordedLog = name == IntPtr.Zero ? null : System.Text.Encoding.UTF8.GetString(ToBytes(name, length)));
+            _out.WriteLine("recording " + string.Join(", ", names) + " into " + LogPath + (Function.IsRecording ? string.Empty : ": not started"));
+        }
+
+        private static byte[] ToBytes(IntPtr pointer, int length)
+        {
+            var bytes = new byte[length];
+            System.Runtime.InteropServices.Marshal.Copy(pointer, bytes, 0, length);
+            return bytes;
+        }
+
+        /// <summary>What compiling the VI deployed last gave.</summary>
+        public CompileResult Top { get; private set; }
+
+        /// <summary>Compiles <paramref name="file"/> (J1) and deploys it with its callees; <see cref="Function"/> is its executable then.</summary>
+        public bool CompileAndDeploy(ViFile file)
+        {
+            var results = CompileCommand.Compile(_host, file);
+            foreach (var failed in results.Where(r => !r.Succeeded))
+            {
+                _out.Write(failed.Describe());
+            }
+            if (results.Any(r => !r.Succeeded))
+            {
+                return false;
+            }
+            Top = results.Last();
             try
             {
-                var deployed = Services.DeployTarget.DeployAsync(top.Package).GetAwaiter().GetResult();
+                var deployed = Services.DeployTarget.DeployAsync(Top.Package).GetAwaiter().GetResult();
                 _out.WriteLine("deployed: " + deployed.GetType().Name + " " + deployed.DeployedPackageIdentity.RuntimeName);
+                Deployed = deployed as NativeVIDeployedPackage;
+                if (PrintPanelInfo && Deployed?.PanelInfo != null)
+                {
+                    _out.WriteLine("panel info of " + Deployed.PanelInfo.RuntimeIdentity + ":");
+                    _out.WriteLine(Deployed.PanelInfo.FrontPanelXml);
+                }
             }
             catch (DeployFailedException e)
             {
                 _out.WriteLine("deploy failed: " + e.Message);
                 return false;
             }
+            var identity = Top.Package.RuntimeEntityIdentity;
             Function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(identity.EditorName, Target.LVContext, identity.ComponentName));
-            var error = RunAndWaitForErrors(Function);
-            _out.WriteLine("run ended: " + error);
-            var values = NativeEngine.Instance.GetDataValues(Function.VIReference);
-            foreach (var item in top.Root.DataItems.Where(i => values.ContainsKey(i.Name)))
-            {
-                _out.WriteLine("  " + item.Name + " = " + Format(item.DataType, values[item.Name]));
-            }
+            return true;
+        }
+
+        /// <summary>Unloads the VI deployed last from the target.</summary>
+        public void Unload()
+        {
+            var identity = Top.Package.RuntimeEntityIdentity;
             Target.UnloadFunction(identity.EditorName, identity.ComponentName);
             _host.Composition.Dispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
             _out.WriteLine("unloaded: " + identity.RuntimeName + (Function.IsDisposed ? " (executable disposed)" : string.Empty));
-            return error == MgErr.NoError;
         }
 
         /// <summary>Runs the executable; the errors the run reported reach <see cref="Errors"/> (through the host's dispatcher) before this returns.</summary>
         public MgErr RunAndWaitForErrors(LocalNativeExecutableFunction function)
         {
+            int reported = Errors.Count;
             var error = function.Run();
-            for (int i = 0; error != MgErr.NoError && Errors.Count == 0 && i < 100; i++)
+            for (int i = 0; error != MgErr.NoError && Errors.Count == reported && i < 100; i++)
             {
                 Thread.Sleep(50);
             }
