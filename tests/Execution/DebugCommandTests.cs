@@ -59,14 +59,17 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
         }
 
         [Theory]
-        [InlineData("in,over,out", new[] { Top + "4", Scale + "0", Scale + "1", Top + "5" })]
-        [InlineData("over", new[] { Top + "4", Top + "5" })]
-        [InlineData("in,return", new[] { Top + "4", Scale + "0", Top + "5" })]
-        public void Stepping_StopsAtTheNextNode_InTheSubVI_InThisVI_OrInTheCaller(string actions, string[] expectedStops)
+        [InlineData("in,over,out", null, new[] { Top + "4", Scale + "0", Scale + "1", Top + "5" })]
+        [InlineData("over", null, new[] { Top + "4", Top + "5" })]
+        [InlineData("in,return", null, new[] { Top + "4", Scale + "0", Top + "5" })]
+        [InlineData("in,in", Scale + "0", new[] { Top + "4", Scale + "1", Scale + "3" })]
+        [InlineData("in", Top + "4", new[] { Top + "4", Scale + "0" })]
+        public void Stepping_StopsAtTheNextNode_InTheSubVI_InThisVI_OrInTheCaller_PassingSkippedNodes(string actions, string skipped, string[] expectedStops)
         {
             var options = new DebugOptions();
             options.Breakpoints.Add(Top + "4");
             options.Actions.AddRange(actions.Split(','));
+            options.Skipped.AddRange(new[] { skipped }.Where(s => s != null));
             using (var host = CompileCommand.CreateHost())
             {
                 var session = new DebugSession(host, TextWriter.Null);

@@ -278,6 +278,16 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }
         }
 
+        /// <summary>A run of <paramref name="topLevel"/> ended: a step it was asked for and that reached no node ends with it.</summary>
+        public void EndOfRun(VIReference topLevel)
+        {
+            var vi = FindVIOrCloneOwner(topLevel, out _);
+            lock (_debugGate)
+            {
+                _stepping.Remove(vi.Context.Value);
+            }
+        }
+
         /// <summary>A node put <paramref name="value"/> on the wire from <paramref name="terminal"/>: kept when retaining, reported when probed.</summary>
         public void DebugSignal(VIReference reference, long terminal, EngineValue value)
         {

@@ -51,6 +51,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }
             SetExecutionState(reference, ExecutionState.Running, true);
             MgErr error = Walk(reference, reference, null);
+            EndOfRun(reference); // debugging: a step that reached no node ends with the run (NativeEngine.Debugging.cs)
             SetExecutionState(reference, error == MgErr.NoError ? ExecutionState.Idle : ExecutionState.ExecutionError, false);
             return error;
         }
