@@ -41,6 +41,45 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             }
         }
 
+        private sealed class CountingPackage : SelfDeployingBuiltPackage
+        {
+            public CountingPackage(SpecAndQName identity)
+                : base(identity, "target")
+            {
+            }
+
+            public int Deployed { get; private set; }
+
+            public int Unloaded { get; private set; }
+
+            public override void Deploy(NativeExecutionTarget target) => Deployed++;
+
+            public override void Unload(NativeExecutionTarget target) => Unloaded++;
+        }
+
+        [Fact]
+        public async Task ApplicationComponentAndSelfDeployingPackage_AreDeployedOnce_AndTheSelfDeployingOneUnloadedWithTheItem()
+        {
+            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
+            {
+                var services = (TargetServices)host.TargetServices;
+                var target = (LocalNativeExecutionTarget)services.ExecutionTarget;
+                var application = Item("Summer.gcomp", "Summer");
+                IExecutable created = null;
+                target.RegisterExecutableLifetimeManagementHandlers(application.EditorName, "Summer", (e, isClone) => created = e, null);
+                await services.DeployTarget.DeployAsync(new NativeComponentBuiltPackage(application, target.TargetName, "/apps/summer",
+                    new[] { "Summer.exe", "Summer.ini" }, 1, new SpecAndQName[0]));
+                Assert.Equal(System.IO.Path.Combine("/apps/summer", "Summer.exe"), Assert.IsType<LocalApplicationComponentExecutable>(created).ApplicationPath);
+
+                var package = new CountingPackage(Item("Helper.bin"));
+                await services.DeployTarget.DeployAsync(package);
+                await services.DeployTarget.DeployAsync(package);
+                services.DeployTarget.Unload(package.RuntimeEntityIdentity.RuntimeName, package.RuntimeEntityIdentity.EditorName);
+                Assert.Equal(1, package.Deployed);
+                Assert.Equal(1, package.Unloaded);
+            }
+        }
+
         [Fact]
         public async Task InteractiveComponents_EachKeepItsOwnToken()
         {

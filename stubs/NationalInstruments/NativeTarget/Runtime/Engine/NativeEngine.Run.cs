@@ -62,12 +62,20 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             public readonly Dictionary<long, EngineValue> Values = new Dictionary<long, EngineValue>();
         }
 
+        /// <summary>The compiled VI in a flattened VI as NCGCompile made it; null for other data.</summary>
         private static CompiledVI ReadCompiled(byte[] flattened)
         {
             var compiled = new CompiledVI();
             using (var reader = new BinaryReader(new MemoryStream(flattened), Encoding.UTF8))
             {
-                if (reader.ReadString() != FlattenedVIMagic)
+                try
+                {
+                    if (reader.ReadString() != FlattenedVIMagic)
+                    {
+                        return null;
+                    }
+                }
+                catch (EndOfStreamException)
                 {
                     return null;
                 }
@@ -114,6 +122,10 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         {
             var vi = FindVIOrCloneOwner(reference, out _);
             var compiled = ReadCompiled(vi.Flattened);
+            if (compiled == null)
+            {
+                return RunError(topLevel, reference, vi.Name, MgErr.InvalidFile, "The VI " + vi.Name + " holds no compiled VI.");
+            }
             var values = DataValuesOf(reference, compiled);
             var items = Objects(compiled.Dfir, "I").ToList();
             foreach (var item in items.Where(i => inputs != null && inputs.ContainsKey(Number(i, "i"))))
@@ -229,7 +241,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             }
             var calleeCompiled = ReadCompiled(callee.Flattened);
             VIReference running = callee.Reference;
-            if (Number(calleeCompiled.Dfir, "r", 0) != 0)
+            if (calleeCompiled != null && Number(calleeCompiled.Dfir, "r", 0) != 0)
             {
                 int clone = NCGGetCloneNumberForReferencedVIorClone(caller, callee.Reference, nodeId);
                 running = callee.Clones[clone];
@@ -242,7 +254,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             SetExecutionState(running, error == MgErr.NoError ? ExecutionState.Idle : ExecutionState.ExecutionError, false);
             ClearCaller(running);
             var calleeValues = DataValuesOf(running, calleeCompiled);
-            var byPane = Objects(calleeCompiled.Dfir, "I").Where(i => calleeValues.ContainsKey((string)i["n"])).ToDictionary(i => Number(i, "i"), i => calleeValues[(string)i["n"]]);
+            var byPane = Objects(calleeCompiled?.Dfir, "I").Where(i => calleeValues.ContainsKey((string)i["n"])).ToDictionary(i => Number(i, "i"), i => calleeValues[(string)i["n"]]);
             foreach (var output in parameters.Where(p => Number(p, "d") == 2 && byPane.ContainsKey(Number(p, "i"))))
             {
                 emit(Number(output, "I"), byPane[Number(output, "i")]);
