@@ -48,9 +48,6 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             return ViFile.Read(Path.Combine(_folder, name));
         }
 
-        private static string SerializedDfir(CompileResult result) =>
-            ReadFlattenedVI(((NativeVIBuiltPackage)result.Package).BuiltVI.RawBytes(), out _);
-
         /// <summary>The engine's flattened VI: its DFIR, and the data of each value it fetched.</summary>
         private static string ReadFlattenedVI(byte[] flattened, out List<byte[]> values)
         {
@@ -93,7 +90,7 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             var calleeSignature = (NativeCompileSignature)results[0].Signature;
             var callerEntry = _host.Compiler.Cache.DependenciesCache[results[1].Root.SpecAndQName];
             Assert.Contains(callerEntry.SignatureDependencies, d => d.SpecAndQName.QualifiedName.Equals(main.Callees.Single().QualifiedName) && Equals(d.CompileSignature, calleeSignature));
-            var json = SerializedDfir(results[1]);
+            var json = results[1].SerializedDfir;
             Assert.Contains("\"t\":\"subvi\",\"S\":\"\",\"name\":\"Application::Scale.gvi\"", json);
             Assert.Contains("\"CF\":" + calleeSignature.ConnectorPaneSettings.Value, json);
 
@@ -141,7 +138,7 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
                 var skipped = CompileCommand.Compile(other, vi, "RemoveUnwiredOutputDataAccessors;WireFeedbackNodeInitializer").Single();
                 Assert.Empty(skipped.Root.GetAllNodes().OfType<Constant>());
                 Assert.True(skipped.Succeeded, skipped.Describe());
-                Assert.DoesNotContain("\"t\":\"constant\"", SerializedDfir(skipped));
+                Assert.DoesNotContain("\"t\":\"constant\"", skipped.SerializedDfir);
             }
         }
 

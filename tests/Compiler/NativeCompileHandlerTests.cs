@@ -1,15 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using NationalInstruments.Compiler;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
-using NationalInstruments.DataTypes;
 using NationalInstruments.Dfir;
-using NationalInstruments.Dfir.Component;
-using NationalInstruments.ExecutionFramework;
 using NationalInstruments.Linking;
 using NationalInstruments.MocCommon.Components.Compiler;
 using NationalInstruments.NativeTarget.Compiler;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using NationalInstruments.Composition;
 using NationalInstruments.NativeTarget.Compiler;
 using NationalInstruments.NativeTarget.Tests.ActiveX;
@@ -32,12 +31,7 @@ namespace NationalInstruments.NativeTarget.Tests.Refnums
             {
                 var result = CompileCommand.Compile(host, ViFile.Read(path)).Single();
                 Assert.True(result.Succeeded, result.Describe());
-                string json;
-                using (var reader = new BinaryReader(new MemoryStream(((NativeVIBuiltPackage)result.Package).BuiltVI.RawBytes()), Encoding.UTF8))
-                {
-                    reader.ReadString();
-                    json = reader.ReadString();
-                }
+                string json = result.SerializedDfir;
                 string Quoted(string typeTextPart) => JsonTypeSerialization.Quote(typeTextPart).Trim('"');
                 Assert.Contains(Quoted("{\"kind\":\"Refnum\",\"name\":\"Queue\",\"refnumKind\":\"Queue\",\"element\":{\"kind\":\"Int32\"}}"), json);
                 Assert.Contains(Quoted("\"refnumKind\":\"DataValueReference\",\"refnumInfo\":\"1\""), json);

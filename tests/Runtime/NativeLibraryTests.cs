@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using NationalInstruments.DataTypes;
 using NationalInstruments.DataValues;
-using NationalInstruments.Dfir;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget.Compiler;
 using NationalInstruments.NativeTarget.Runtime;
