@@ -22,7 +22,8 @@ namespace NativeTargetExample
             BuildAppCommand.Usage + "\n" +
             BuildGllCommand.Usage + "\n" +
             GllInfoCommand.Usage + "\n" +
-            RunCommand.Usage;
+            RunCommand.Usage + "\n" +
+            DebugCommand.Usage;
 
         public static int Main(string[] args)
         {
@@ -45,6 +46,7 @@ namespace NativeTargetExample
                 case "buildgll": return BuildGllCommand.Run(args);
                 case "gllinfo": return GllInfoCommand.Run(args);
                 case "run": return RunCommand.Run(args);
+                case "debug": return DebugCommand.Run(args);
             }
             Console.Error.WriteLine("unknown command: " + args[0]);
             Console.WriteLine(Usage);
