@@ -66,7 +66,9 @@ namespace NativeTargetExample
             using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
             {
                 var run = new RunSession(host, files, Console.Out) { LogPath = log, PrintPanelInfo = panel };
-                return run.CompileDeployAndRun() ? 0 : 2;
+                bool ran = run.CompileDeployAndRun();
+                Console.WriteLine("uninitializing the target (the VIs left are unloaded)");
+                return ran ? 0 : 2;
             }
         }
     }
