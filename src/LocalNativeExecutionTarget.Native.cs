@@ -728,14 +728,14 @@ namespace NationalInstruments.NativeTarget
                     }
                 }
 
-                // The action is removed even on the successful path; the throws above skip this
-                // line, which leaves the entry to be overwritten by the next load of the same
-                // name.
                 var loaded = GetLocalNativeExecutableFunction(execId);
                 if (loaded != null)
                 {
                     loaded.DebugMaps = NativeExecutionLibrary.Instance.GetDebugMaps(viBuffer);
                 }
+                // The action is removed even on the successful path; the throws above skip this
+                // line, which leaves the entry to be overwritten by the next load of the same
+                // name.
                 _createNativeExecutable.Remove(editorName);
 
                 return viReference;
