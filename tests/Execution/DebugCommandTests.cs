@@ -43,10 +43,12 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
                 var scale = session.Debuggers["Application::Scale.gvi"];
                 var stops = new List<string>();
                 IReadOnlyList<CallStackEditorElement> callStack = null;
+                CallStackEditorElement caller = null;
                 scale.BreakpointHit += (sender, e) =>
                 {
                     stops.Add(scale.PendingNodes);
                     callStack = scale.GetCallStack();
+                    caller = scale.GetImmediateCaller();
                     scale.Resume();
                 };
                 scale.SetBreakpointAsync(Scale + "3").GetAwaiter().GetResult();
@@ -55,6 +57,7 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
                 Assert.Equal(new[] { "3" }, stops);
                 Assert.Equal(new[] { session.Debuggers["Application::Top.gvi"].Executable, scale.Executable }, callStack.Select(c => c.CallStackFunction));
                 Assert.Equal(new[] { "4", null }, callStack.Select(c => c.CallSiteEditorIdentifier));
+                Assert.Same(session.Debuggers["Application::Top.gvi"].Executable, caller.CallStackFunction);
             }
         }
 

@@ -19,7 +19,7 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             new SpecAndQName(null, ExtendedQualifiedName.CreateDefinitionName(new QualifiedName(name), component));
 
         [Fact]
-        public async Task Class_IsUnloadedThenLoaded_AndItsDeployFailsOnceTheTargetIsUninitialized()
+        public async Task Class_IsLoadedOnce_AndItsDeployFailsOnceTheTargetIsUninitializedAndItsContextClosed()
         {
             using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
             {
@@ -29,12 +29,21 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
                 IExecutable created = null;
                 target.RegisterExecutableLifetimeManagementHandlers(identity.EditorName, identity.ComponentName, (e, isClone) => created = e, null);
 
-                await services.DeployTarget.DeployAsync(new NativeTypeBuiltPackage(identity, "target", Buffer("class"), 1, new SpecAndQName[0]));
+                var package = new NativeTypeBuiltPackage(identity, "target", Buffer("class"), 1, new SpecAndQName[0]);
+                await services.DeployTarget.DeployAsync(package);
 
-                Assert.True(NativeEngine.Instance.FindContext(target.LVContext).Classes.ContainsKey(identity.RuntimeName));
+                var classes = NativeEngine.Instance.FindContext(target.LVContext).Classes;
+                Assert.True(classes.Remove(identity.RuntimeName));
                 Assert.IsType<LocalNativeExecutableType>(created);
+                // The deployer knows the class is on the target and does not load it again.
+                await services.DeployTarget.DeployAsync(package);
+                Assert.False(classes.ContainsKey(identity.RuntimeName));
 
+                // Uninitialize closes the target's context in the engine (queued on the engine's thread).
+                var context = target.LVContext;
                 target.Uninitialize();
+                NativeCompilerLibrary.Instance.Invoke(() => { });
+                Assert.Null(NativeEngine.Instance.FindContext(context));
                 var error = await Assert.ThrowsAsync<DeployFailedException>(() =>
                     services.DeployTarget.DeployAsync(new NativeTypeBuiltPackage(Item("Dial.lvclass"), "target", Buffer("class"), 1, new SpecAndQName[0])));
                 Assert.Contains("Dial.lvclass", error.Message);

@@ -15,7 +15,7 @@ using static NationalInstruments.NativeTarget.Tests.Execution.LocalTargetFixture
 
 namespace NationalInstruments.NativeTarget.Tests.Execution
 {
-    /// <summary>The local deployer: the allowed libraries, classes (loaded once) and files (copied, or the deploy fails).</summary>
+    /// <summary>The local deployer: the allowed libraries and files (copied, or the deploy fails).</summary>
     public class LocalNativeTargetDeployerTests
     {
         [Export(typeof(IWhitelistDllCalls))]
@@ -25,24 +25,13 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
         }
 
         [Fact]
-        public async Task Deploy_HandsTheEngineTheAllowedLibraries_LoadsAClassOnce_AndCopiesFiles()
+        public async Task Deploy_HandsTheEngineTheAllowedLibraries_AndCopiesFiles()
         {
             string directory = Path.Combine(Path.GetTempPath(), "b6b-deploy-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);
             using (var fixture = new LocalTargetFixture())
             using (var deployer = new LocalNativeTargetDeployer(fixture.Host, fixture.Target, identity => null, name => null))
             {
-                var classIdentity = new SpecAndQName(null, ExtendedQualifiedName.CreateDefinitionName(new QualifiedName("My.lvclass"), "App"));
-                var classPackage = new NativeTypeBuiltPackage(classIdentity, "target", Buffer("class"), 1, new SpecAndQName[0]);
-
-                Assert.IsType<NativeTypeDeployedPackage>(await deployer.DeployAsync(classPackage));
-                var classes = NativeEngine.Instance.FindContext(fixture.Target.LVContext).Classes;
-                Assert.Contains("allowed.dll", NativeEngine.Instance.WhitelistedDlls);
-                Assert.True(classes.Remove(classIdentity.RuntimeName));
-                // The deployer knows the class is on the target and does not load it again.
-                await deployer.DeployAsync(classPackage);
-                Assert.False(classes.ContainsKey(classIdentity.RuntimeName));
-
                 string source = Path.Combine(directory, "source.txt");
                 string copy = Path.Combine(directory, "copy.txt");
                 var file = new FileOnDiskBuiltPackage(IdentityOf("data.txt"), "target", source, copy);
@@ -52,6 +41,7 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
                 File.WriteAllText(source, "data");
                 var deployed = Assert.IsType<SingleFileDeployedPackage>(await deployer.DeployAsync(file));
                 Assert.Equal("data", File.ReadAllText(deployed.TargetFilePath));
+                Assert.Contains("allowed.dll", NativeEngine.Instance.WhitelistedDlls);
             }
             Directory.Delete(directory, true);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -49,6 +50,9 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             Assert.Equal(session.LogPath, session.RecordedLog);
             var lines = File.ReadAllLines(session.LogPath);
             Assert.StartsWith("recording of Application::Panel.gvi started ", lines[0]);
+            // The start time the recording is given reaches the engine.
+            var started = DateTime.Parse(lines[0].Substring("recording of Application::Panel.gvi started ".Length), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            Assert.InRange(started, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow);
             Assert.Equal(new[] { "level (level) = 0", "shown (shown) = 0", "note (note) = \"ok\"" }, lines.Skip(1));
         }
 

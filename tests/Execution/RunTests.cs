@@ -78,7 +78,7 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
         }
 
         [Fact]
-        public void Reload_OfAChangedVI_ReplacesItsExecutableUnderTheSameReference()
+        public void Reload_OfAChangedVI_ReplacesItsExecutableUnderTheSameReference_ButNotWhileItRuns()
         {
             var changed = Write("Changed.vi", "indicator r dbl 0\nconst k dbl 1\nwire k r\n");
             var session = Session(changed);
@@ -92,6 +92,12 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             Assert.True(first.IsDisposed);
             Assert.Equal(reference, session.Function.VIReference);
             Assert.Equal(Double(7), Value(session.Function, "r"));
+
+            // The engine's state report reaches the executable; a VI that runs is not reloaded.
+            NativeEngine.Instance.SetExecutionState(reference, ExecutionState.Running, true);
+            Assert.True(session.Function.IsRunInProgressAsTopLevel);
+            Assert.False(session.CompileAndDeploy(Write("Changed.vi", "indicator r dbl 0\nconst k dbl 8\nwire k r\n")));
+            Assert.Contains("Changed.gvi cannot be deployed while it is running", _output.ToString());
         }
 
         [Fact]

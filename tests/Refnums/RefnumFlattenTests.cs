@@ -24,8 +24,9 @@ namespace NationalInstruments.NativeTarget.Tests.Refnums
                 NIType activeX = host.Composition.GetActiveXLibraryManager().CreateNITypeForActiveXClass(library, 1, 0, greeter, iGreeter);
                 var same = new[]
                 {
-                    PFTypes.MakeQueue(PFTypes.Int32), PFTypes.MakeNotifier(PFTypes.String), PFTypes.MakeExternalDataValueReference(PFTypes.Double),
-                    DfirTypes.VIRefnum, typeof(Uri).ConvertDotNetTypeToNITypeDeprecated(),
+                    PFTypes.MakeQueue(PFTypes.Int32), PFTypes.MakeNotifier(PFTypes.String), PFTypes.MakeDataValueReference(PFTypes.Double),
+                    PFTypes.MakeExternalDataValueReference(PFTypes.MakeQueue(PFTypes.Boolean)), DfirTypes.VIRefnum, PFTypes.GenericRefnum,
+                    typeof(Uri).ConvertDotNetTypeToNITypeDeprecated(),
                 };
                 var builder = PFTypes.Factory.DefineCluster();
                 for (int i = 0; i < same.Length; i++)
@@ -41,7 +42,7 @@ namespace NationalInstruments.NativeTarget.Tests.Refnums
                 Assert.Equal(same, back.Take(same.Length));
                 // The ActiveX class comes back with its library, version, class, interface and members (its library name is the one the engine gives).
                 NIType activeXBack = back[same.Length];
-                Assert.Equal((library, 1, 0, greeter, iGreeter), (activeXBack.GetTypeLibraryGuid(), activeXBack.GetTypeLibraryMajorVersion(),
+                Assert.Equal(("Greeter", library, 1, 0, greeter, iGreeter), (activeXBack.GetName(), activeXBack.GetTypeLibraryGuid(), activeXBack.GetTypeLibraryMajorVersion(),
                     activeXBack.GetTypeLibraryMinorVersion(), activeXBack.GetCoClassGuid(), activeXBack.GetInterfaceGuid()));
                 Assert.Equal(activeX.GetFields().Select(f => f.GetName()), activeXBack.GetFields().Select(f => f.GetName()));
                 // The channel helper writes its kind; no helper of the plug-in turns it back, so it is a generic refnum.
