@@ -12,7 +12,8 @@ namespace NationalInstruments.NativeTarget.Compiler
     internal class LicenseBuiltPackage : EmptyBuiltPackage
     {
         /// <summary>
-        /// True once the package is built, and so for a package read back from a serialized cache too.
+        /// Not written by the serialization constructor, so a deserialized package reports false
+        /// unless the base restores it.
         /// </summary>
         private bool _hasLicenseCheckRun;
 
@@ -51,7 +52,6 @@ namespace NationalInstruments.NativeTarget.Compiler
         protected LicenseBuiltPackage(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
-            _hasLicenseCheckRun = true;
         }
 
         #endregion

@@ -55,7 +55,7 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
         }
 
         [Fact]
-        public void LicenceRoot_GetsAValidLicencePackage_AlsoFetchedAgainAndReadBackFromASerializedCache()
+        public void LicenceRoot_GetsAValidLicencePackage_ThatIsNotValidWhenReadBackFromASerializedCache()
         {
             var result = Compile("Licence.vi", "root LicenseDefinitionType\n");
             var again = _host.Compiler.GetCompileInformationAsync(result.Root.SpecAndQName, null, null, null).GetAwaiter().GetResult();
@@ -71,7 +71,7 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.True(_host.Compiler.GetBuiltPackage(again.CompileCacheEntry.BuiltPackageToken).IsPackageValid);
             var stored = CompileRootKinds.ReadBackFromSerializedCache(result.Package);
             Assert.Equal("LicenseBuiltPackage", stored.GetType().Name);
-            Assert.True(stored.IsPackageValid);
+            Assert.False(stored.IsPackageValid);
         }
 
         /// <summary>A root that compiles to nothing: an empty package, no code, and a signature that follows its inlining.</summary>
