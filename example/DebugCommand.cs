@@ -24,7 +24,7 @@ namespace NativeTargetExample
     {
         public const string Usage =
             "  debug <file.vi> [--break <node>] [--probe <wire>] [--skip <node>] [--retain] [--highlight] [--pause]\n" +
-            "        [--do resume|in|over|out|return|clear|pause,...]   debug a run of a VI (nodes, wires: as listed)";
+            "        [--do resume|in|over|out|return|clear|pause|probe=<wire>,...]   debug a run of a VI (nodes, wires: as listed)";
 
         public static int Run(string[] args)
         {
@@ -80,7 +80,7 @@ namespace NativeTargetExample
         /// <summary>Nodes single-stepping passes over.</summary>
         public List<string> Skipped { get; } = new List<string>();
 
-        /// <summary>One per stop, in order (then resume): resume, in, over, out (forced), return (caller breakpoint), clear (the breakpoint, then resume), pause (resume, pause when possible).</summary>
+        /// <summary>One per stop, in order (then resume): resume, in, over, out (forced), return (caller breakpoint), clear (the breakpoint, then resume), pause (resume, pause when possible); probe=&lt;wire&gt; probes the wire, then does the next one at the same stop.</summary>
         public List<string> Actions { get; } = new List<string>();
 
         public bool Retain { get; set; }
@@ -90,7 +90,7 @@ namespace NativeTargetExample
         public bool Pause { get; set; }
     }
 
-    /// <summary>A debugged run: deploys the VIs, attaches their debuggers, runs and prints the debug events.</summary>
+    /// <summary>A debugged run: deploys the VIs, attaches their debuggers (and a clone's as the target makes it), runs and prints the debug events.</summary>
     public sealed class DebugSession
     {
         private readonly PluginHost _host;
@@ -98,6 +98,7 @@ namespace NativeTargetExample
         private readonly Dictionary<string, LocalNativeDebugVI> _debuggers = new Dictionary<string, LocalNativeDebugVI>();
         private readonly Dictionary<string, List<string>> _nodeKinds = new Dictionary<string, List<string>>();
         private Queue<string> _actions;
+        private DebugOptions _options = new DebugOptions();
 
         public DebugSession(PluginHost host, TextWriter output)
         {
@@ -113,7 +114,10 @@ namespace NativeTargetExample
 
         private LocalNativeExecutionTarget Target => (LocalNativeExecutionTarget)_host.TargetServices.ExecutionTarget;
 
-        /// <summary>Compiles and deploys <paramref name="vi"/> (callees first) and takes the target's debugger of each VI; the top VI's debugger, or null.</summary>
+        /// <summary>
+        /// Compiles and deploys <paramref name="vi"/> (callees first) and takes the target's debugger of each VI; the top VI's
+        /// debugger, or null. As the host does, it asks the target for an executable of each clone a VI gets.
+        /// </summary>
         public LocalNativeDebugVI Deploy(ViFile vi)
         {
             var results = CompileCommand.Compile(_host, vi);
@@ -132,6 +136,8 @@ namespace NativeTargetExample
                 _nodeKinds[result.Package.RuntimeEntityIdentity.RuntimeName] = NodeKinds(result.SerializedDfir);
                 ((NationalInstruments.Compiler.TargetServices)_host.TargetServices).DeployTarget.DeployAsync(result.Package).GetAwaiter().GetResult();
                 var identity = result.Package.RuntimeEntityIdentity;
+                Target.RegisterRequestForAllCloneExecutablesToBeCreated(identity.EditorName);
+                Target.RegisterExecutableLifetimeManagementHandlers(identity.EditorName, identity.ComponentName, OnExecutableCreated, null);
                 var function = Target.GetLocalNativeExecutableFunction(new NativeExecutableId(identity.EditorName, Target.LVContext, identity.ComponentName));
                 top = (LocalNativeDebugVI)debugTarget.GetDebuggerForFunction(function);
                 _debuggers[function.RuntimeName] = top;
@@ -147,6 +153,7 @@ namespace NativeTargetExample
             {
                 return false;
             }
+            _options = options;
             bool ok = true;
             foreach (var pair in _debuggers)
             {
@@ -158,26 +165,23 @@ namespace NativeTargetExample
             }
             foreach (var node in options.Breakpoints)
             {
-                ok &= Check(node, BlockDiagramObjectType.Node, out var debugger) && debugger.SetBreakpointAsync(node).GetAwaiter().GetResult() != null;
+                ok &= Check(node, BlockDiagramObjectType.Node, out _);
             }
             foreach (var wire in options.Probes)
             {
-                ok &= Check(wire, BlockDiagramObjectType.Signal, out var debugger) && debugger.AddProbe(wire) != null;
+                ok &= Check(wire, BlockDiagramObjectType.Signal, out _);
             }
             foreach (var node in options.Skipped)
             {
-                if (ok &= Check(node, BlockDiagramObjectType.Node, out var debugger))
-                {
-                    ((LocalNativeExecutableFunction)debugger.Executable).ClearSingleStepDebugFlag(node);
-                }
+                ok &= Check(node, BlockDiagramObjectType.Node, out _);
+            }
+            if (!ok)
+            {
+                return false;
             }
             foreach (var debugger in _debuggers.Values)
             {
-                if (options.Retain)
-                {
-                    debugger.EnableRetainWireValues();
-                }
-                debugger.SetExecutionHighlighting(options.Highlight);
+                ok &= Set(debugger);
             }
             if (options.Pause)
             {
@@ -196,18 +200,62 @@ namespace NativeTargetExample
         /// <summary>Runs the VI on a thread of its own (a paused run waits there, the engine's main thread stays free for the debugger) and waits for it to end; null when it did not end in time.</summary>
         public MgErr? RunToEnd(LocalNativeExecutableFunction function, int millisecondsTimeout = Timeout.Infinite)
         {
-            // The debugger's settings reach the engine on its main thread: wait until they are all there.
-            NativeExecutionLibrary.Instance.MainNativeThreadDispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
+            WaitForEngine();
             var error = MgErr.NoError;
             var run = new Thread(() => error = function.Run()) { IsBackground = true };
             run.Start();
             return run.Join(millisecondsTimeout) ? error : (MgErr?)null;
         }
 
+        /// <summary>The debugger's settings reach the engine on its main thread: waits until they are all there.</summary>
+        private static void WaitForEngine() =>
+            NativeExecutionLibrary.Instance.MainNativeThreadDispatcher.Invoke(NationalInstruments.Core.PlatformDispatcher.AsyncOperationAlwaysValid, () => { });
+
+        /// <summary>
+        /// The host's part when the target made an executable for a clone: before the run reaches the clone, attaches the
+        /// target's debugger of it (as the execution service's AttachDebugger does) and sets on it what the options ask for its VI.
+        /// </summary>
+        private void OnExecutableCreated(IExecutable executable, bool isClone)
+        {
+            if (isClone)
+            {
+                var debugger = (LocalNativeDebugVI)_host.TargetEnvoy.QueryService<IDebugTarget>().Single().GetDebuggerForFunction((ITopLevelExecutable)executable);
+                Attach(debugger, (LocalNativeExecutableFunction)executable);
+                Set(debugger);
+                WaitForEngine();
+            }
+        }
+
+        /// <summary>Sets on a VI's (or clone's) debugger the breakpoints, probes and skipped nodes of its VI, retained values and highlighting; false when one was not set.</summary>
+        private bool Set(LocalNativeDebugVI debugger)
+        {
+            var function = (LocalNativeExecutableFunction)debugger.Executable;
+            bool ok = true;
+            foreach (var node in _options.Breakpoints.Where(n => ViName(n) == function.RuntimeName))
+            {
+                ok &= debugger.SetBreakpointAsync(node).GetAwaiter().GetResult() != null;
+            }
+            foreach (var wire in _options.Probes.Where(w => ViName(w) == function.RuntimeName))
+            {
+                ok &= debugger.AddProbe(wire) != null;
+            }
+            foreach (var node in _options.Skipped.Where(n => ViName(n) == function.RuntimeName))
+            {
+                function.ClearSingleStepDebugFlag(node);
+            }
+            if (_options.Retain)
+            {
+                debugger.EnableRetainWireValues();
+            }
+            debugger.SetExecutionHighlighting(_options.Highlight);
+            return ok;
+        }
+
+        private static string ViName(string identifier) => identifier.Substring(0, Math.Max(0, identifier.LastIndexOf('@')));
+
         private bool Check(string identifier, BlockDiagramObjectType kind, out LocalNativeDebugVI debugger)
         {
-            string viName = identifier.Substring(0, Math.Max(0, identifier.LastIndexOf('@')));
-            if (_debuggers.TryGetValue(viName, out debugger)
+            if (_debuggers.TryGetValue(ViName(identifier), out debugger)
                 && ((LocalNativeExecutableFunction)debugger.Executable).DebugMaps.GetBlockDiagramObjectType(identifier) == kind)
             {
                 return true;
@@ -264,6 +312,17 @@ namespace NativeTargetExample
         {
             string action = _actions.Count > 0 ? _actions.Dequeue() : "resume";
             Print("  do: " + action);
+            if (action.StartsWith("probe=", StringComparison.Ordinal))
+            {
+                // The wire of the VI stopped in is probed in this run of it (this clone), another VI's in that VI.
+                string wire = action.Substring("probe=".Length);
+                if (Check(wire, BlockDiagramObjectType.Signal, out var owner))
+                {
+                    (ViName(wire) == function.RuntimeName ? debugger : owner).AddProbe(wire);
+                }
+                Act(debugger, function, node);
+                return;
+            }
             switch (action)
             {
                 case "in": debugger.StepInHack(); break;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using NationalInstruments.ExecutionFramework;
 using NationalInstruments.NativeTarget.Runtime;
 using NativeTargetExample;
@@ -78,6 +79,23 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
                 var session = new DebugSession(host, TextWriter.Null);
                 Assert.True(session.Debug(TopVI, options));
                 Assert.Equal(expectedStops, Stops(session));
+            }
+        }
+
+        [Fact]
+        public void BreakpointInAReentrantSubVI_StopsOnceInTheCloneOfEachCallSite()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Pass.vi"), "reentrancy PooledReentrant\ncontrol x dbl 0\nindicator y dbl 1\nwire x y\n");
+            File.WriteAllText(Path.Combine(_folder, "Re.vi"), "indicator a dbl 0\nindicator b dbl 1\nconst one dbl 1\nconst two dbl 2\n" +
+                "call p1 Pass.vi\ncall p2 Pass.vi\nwire one p1.x\nwire two p2.x\nwire p1.y a\nwire p2.y b\n");
+            var options = new DebugOptions();
+            options.Breakpoints.Add("Application::Pass.gvi@1");
+            using (var host = CompileCommand.CreateHost())
+            {
+                var session = new DebugSession(host, TextWriter.Null);
+                Assert.True(Task.Run(() => session.Debug(ViFile.Read(Path.Combine(_folder, "Re.vi")), options)).Wait(30000));
+                Assert.Equal(new[] { @"Application::Desktop\Re.gvi (at 4) > Application::Desktop\Pass.gvi", @"Application::Desktop\Re.gvi (at 5) > Application::Desktop\Pass.gvi" },
+                    session.Events.Where(e => e.StartsWith("  call stack: ", StringComparison.Ordinal)).Select(e => e.Substring(14)));
             }
         }
 
