@@ -23,7 +23,7 @@ namespace NativeTargetExample
     public static class TargetCommand
     {
         public const string Usage =
-            "  target <project file> [--default on|off] [<message key>...]\n" +
+            "  target <project file> [--default on|off] [--set on|off] [<message key>...]\n" +
             "          the project's target: definition, schema, symbols, automatic error handling, message texts";
 
         /// <summary>The message category of the plug-in's compiler messages.</summary>
@@ -32,12 +32,25 @@ namespace NativeTargetExample
         public static int Run(string[] args)
         {
             var words = new List<string>();
-            bool? byDefault = null;
+            bool? byDefault = null, setTo = null;
             for (int i = 1; i < args.Length; i++)
             {
-                if (args[i] == "--default" && i + 1 < args.Length && (args[i + 1] == "on" || args[i + 1] == "off"))
+                if (args[i] == "--default" || args[i] == "--set")
                 {
-                    byDefault = args[++i] == "on";
+                    if (i + 1 == args.Length || (args[i + 1] != "on" && args[i + 1] != "off"))
+                    {
+                        Console.Error.WriteLine(args[i] + " takes on or off; usage:\n" + Usage);
+                        return 1;
+                    }
+                    bool on = args[++i] == "on";
+                    if (args[i - 1] == "--set")
+                    {
+                        setTo = on;
+                    }
+                    else
+                    {
+                        byDefault = on;
+                    }
                 }
                 else
                 {
@@ -51,7 +64,7 @@ namespace NativeTargetExample
             }
             try
             {
-                return Show(XDocument.Load(words[0]), byDefault, words.Skip(1));
+                return Show(XDocument.Load(words[0]), byDefault, setTo, words.Skip(1));
             }
             catch (Exception e) when (e is XmlParserException || e is XmlException || e is IOException || e is UnauthorizedAccessException)
             {
@@ -60,7 +73,7 @@ namespace NativeTargetExample
             }
         }
 
-        private static int Show(XDocument file, bool? byDefault, IEnumerable<string> messageKeys)
+        private static int Show(XDocument file, bool? byDefault, bool? setTo, IEnumerable<string> messageKeys)
         {
             var plugin = typeof(NativeTargetDefinition).Assembly;
             using (var plugHost = new PluginHost(plugin))
@@ -83,6 +96,15 @@ namespace NativeTargetExample
                 if (byDefault.HasValue)
                 {
                     AutomaticErrorHandlingExtensions.SetAutomaticErrorHandlingIsEnabledbyDefault(byDefault.Value);
+                }
+                // As the host does when its user changes the project's setting: made on the project when it has none.
+                if (setTo == true)
+                {
+                    project.EnableAutomaticErrorHandling();
+                }
+                else if (setTo == false)
+                {
+                    project.DisableAutomaticErrorHandling();
                 }
                 bool fromProject = project.GetUserSetting(AutomaticErrorHandlingUserSetting.ElementName) != null;
                 Console.WriteLine("automatic error handling: " + (project.IsAutomaticErrorHandlingEnabled() ? "on" : "off")
