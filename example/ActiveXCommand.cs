@@ -72,8 +72,7 @@ namespace NativeTargetExample
                         return 0;
                     case "refnum":
                         var found = FindClass(FindLibrary(manager, args[1]), args[2]);
-                        Guid exposed = args.Count > 3 ? FindClass(found.Library, args[3]).InterfaceGuid : found.InterfaceGuid;
-                        NIType type = found.CreateActiveXType(exposed);
+                        NIType type = found.CreateActiveXType(RefnumTypes.ExposedInterface(found, args.Count > 3 ? args[3] : null));
                         Console.WriteLine($"refnum {type}: ActiveX refnum {type.IsActiveXRefnum()}");
                         Console.WriteLine($"  library {type.GetTypeLibraryName()} {{{type.GetTypeLibraryGuid()}}} {type.GetTypeLibraryMajorVersion()}.{type.GetTypeLibraryMinorVersion()}");
                         Console.WriteLine($"  class {{{type.GetCoClassGuid()}}} interface {{{type.GetInterfaceGuid()}}} first interface {type.GetNameOfFirstInterface()}");

@@ -70,8 +70,21 @@ namespace NativeTargetExample
                 throw new ArgumentException(e.Message + ": " + args[0], e);
             }
             var activeXClass = classes.FirstOrDefault(c => c.Name == args[1]) ?? throw new ArgumentException($"no class {args[1]} in {found.Name}");
-            Guid exposed = args.Count > 2 ? (classes.FirstOrDefault(c => c.Name == args[2]) ?? throw new ArgumentException("no interface " + args[2])).InterfaceGuid : activeXClass.InterfaceGuid;
-            return activeXClass.CreateActiveXType(exposed);
+            return activeXClass.CreateActiveXType(ExposedInterface(activeXClass, args.Count > 2 ? args[2] : null));
+        }
+
+        /// <summary>
+        /// The GUID of the interface <paramref name="name"/> among those the class implements (an interface: itself), or
+        /// its default interface's for none; ArgumentException when the class has no interface of that name.
+        /// </summary>
+        public static Guid ExposedInterface(ActiveXClass activeXClass, string name)
+        {
+            if (name == null)
+            {
+                return activeXClass.InterfaceGuid;
+            }
+            var exposed = activeXClass.IsActiveXInterface ? new[] { activeXClass } : activeXClass.Interfaces;
+            return (exposed.FirstOrDefault(i => i.Name == name) ?? throw new ArgumentException($"{activeXClass.Name} has no interface {name}")).InterfaceGuid;
         }
     }
 }
