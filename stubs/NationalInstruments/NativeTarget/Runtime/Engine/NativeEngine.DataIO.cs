@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using NationalInstruments.NativeTarget.Runtime.Marshaling;
 
 namespace NationalInstruments.NativeTarget.Runtime.Engine
 {
@@ -16,7 +17,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
     /// flush and on close (an empty path is a file in memory only), in this plain text form:
     /// <code>
     /// NTDATA 1 [streamed]          header; a streamed file refuses deletes
-    /// time SECONDS FRACTION        the root time stamp of the last session that gave one
+    /// time SECONDS FRACTION        the root time stamp of the last session that gave one, else of the file's creation
     /// property NAME TYPE VALUE     a property of the object above it (file, group or channel)
     /// group NAME
     /// channel NAME TYPE            TYPE is "-" for a channel that has no values yet
@@ -614,6 +615,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             public DataFile(string path)
             {
                 Path = path;
+                StampNow();
             }
 
             /// <summary>The full path; null for a file in memory only.</summary>
@@ -653,6 +655,15 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 Properties.Clear();
                 IsStreamed = false;
                 IsChanged = true;
+                StampNow();
+            }
+
+            /// <summary>A new or replaced file has the current time until a session gives it one.</summary>
+            private void StampNow()
+            {
+                var now = NativeMarshal.FromDateTime(DateTime.UtcNow);
+                TimeSeconds = now.WholeSeconds;
+                TimeFraction = now.FractionalSeconds;
             }
 
             /// <summary>Writes the file at its path; false when it can't be written. A file in memory only is not written.</summary>

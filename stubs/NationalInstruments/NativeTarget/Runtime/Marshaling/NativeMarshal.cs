@@ -295,7 +295,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
             }
         }
 
-        private static PrecisionDateTime FromDateTime(DateTime dateTime)
+        internal static PrecisionDateTime FromDateTime(DateTime dateTime)
         {
             var ticks = (dateTime.ToUniversalTime() - _epoch).Ticks;
             long seconds = ticks / TimeSpan.TicksPerSecond;
