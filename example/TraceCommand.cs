@@ -26,9 +26,8 @@ namespace NativeTargetExample
                 var listener = host.Composition.GetSharedExportedValue<EventSourceListener>();
                 foreach (EventSource source in listener.Sources)
                 {
-                    // Mono's EventSource leaves Name empty; the name listeners enable is the attribute's.
                     Type type = source.GetType();
-                    Console.WriteLine($"source {type.GetCustomAttribute<EventSourceAttribute>()?.Name ?? type.Name} ({type.Name})");
+                    Console.WriteLine($"source {NameOf(source)} ({type.Name})");
                     var events = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .Select(m => new { Method = m, Event = m.GetCustomAttribute<EventAttribute>() })
                         .Where(e => e.Event != null).OrderBy(e => e.Event.EventId);
@@ -46,10 +45,14 @@ namespace NativeTargetExample
                 Console.WriteLine($"events heard: {listener.Events.Count}");
                 foreach (EventWrittenEventArgs heard in listener.Events)
                 {
-                    Console.WriteLine($"  {heard.EventSource.Name} {heard.EventId}: {string.Join(", ", heard.Payload?.ToArray() ?? new object[0])}");
+                    Console.WriteLine($"  {NameOf(heard.EventSource)} {heard.EventId}: {string.Join(", ", heard.Payload?.ToArray() ?? new object[0])}");
                 }
                 return result;
             }
         }
+
+        // Mono's EventSource names a source by its class; the name listeners enable is the attribute's.
+        private static string NameOf(EventSource source) =>
+            source.GetType().GetCustomAttribute<EventSourceAttribute>()?.Name ?? source.GetType().Name;
     }
 }

@@ -11,7 +11,7 @@ namespace NationalInstruments.NativeTarget.Tests
 {
     public class NativeTargetEventSourceProviderTests
     {
-        // Mono's EventSource is a stub whose Name is empty: the name listeners enable is read off the attribute.
+        // Mono's EventSource names a source by its class: the name listeners enable is read off the attribute.
         private static string NameOf(EventSource source) => source.GetType().GetCustomAttribute<EventSourceAttribute>()?.Name;
 
         [Fact]
