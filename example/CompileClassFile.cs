@@ -105,7 +105,10 @@ namespace NativeTargetExample
                         case "class": file.Name = Arg(1); break;
                         case "parent": file.Parent = Read(System.IO.Path.Combine(folder, Arg(1)), reading); break;
                         case "field": file._fields.Add(Tuple.Create(Arg(1), FlattenText.ParseType(Arg(2)), tokens.Count > 3 ? tokens[3] : null)); break;
-                        case "member": file._members.Add(ViFile.Read(System.IO.Path.Combine(folder, Arg(1)))); break;
+                        case "member":
+                            file._members.Add(ViFile.Read(System.IO.Path.Combine(folder, Arg(1))));
+                            file._members.Last().ClassType = name => file.AncestorsFirst().FirstOrDefault(c => c.Name == name)?.Type;
+                            break;
                         case "typedef":
                             file.TypedefOf = FlattenText.ParseType(Arg(1));
                             typedefDefault = tokens.Count > 2 ? tokens[2] : null;
@@ -154,9 +157,22 @@ namespace NativeTargetExample
                 parent = new SpecAndQName(spec.TargetCompiler.CreateChildBuildSpec(spec, Parent.QualifiedName), Parent.QualifiedName);
                 root.AddDependencies(root, null, new[] { new SignatureDependency(parent, Parent.Type) });
             }
-            var functions = _members.ToDictionary(m => m.Name, m => PFTypes.Factory.DefineFunction(m.Name).CreateType());
+            var functions = _members.ToDictionary(m => m.Name, m => MemberFunction(m, specAndQName.BuildSpec));
             TypeDefinitionHelper.SetTypeDefinition(root, Type, DefaultValue, functions, parent);
             return root;
+        }
+
+        /// <summary>A member VI's function type: its connector pane's parameters; static when no class is among its inputs.</summary>
+        private NIType MemberFunction(ViFile member, BuildSpec spec)
+        {
+            var parameters = member.BuildDfir(new SpecAndQName(spec, MemberName(member))).MethodType.GetParameters();
+            var function = PFTypes.Factory.DefineFunction(member.Name);
+            function.IsStatic = !parameters.Any(p => p.IsInputParameter() && p.GetDataType().IsClass());
+            foreach (var p in parameters)
+            {
+                function.DefineParameter(p.GetDataType(), p.GetName(), p.GetInputParameterPassingRule(), p.GetOutputParameterPassingRule());
+            }
+            return function.CreateType();
         }
 
         /// <summary>Builds member VI <paramref name="member"/>'s root: declared by the class, which it depends on.</summary>

@@ -45,6 +45,9 @@ namespace NativeTargetExample
 
         public ExtendedQualifiedName QualifiedName => ExtendedQualifiedName.CreateDefinitionName(new QualifiedName(Name), ComponentName);
 
+        /// <summary>The class type a type class&lt;name&gt; names (a member VI's class or a parent), else null; null for other VIs.</summary>
+        public Func<string, NIType?> ClassType { get; set; }
+
         /// <summary>The VIs this VI calls, directly.</summary>
         public IEnumerable<ViFile> Callees => _callees.Values;
 
@@ -257,7 +260,7 @@ namespace NativeTargetExample
                         break;
                     case "const":
                         var type = ParseType(line.Arg(2));
-                        Name(line.Arg(1), Constant.Create(Diagram, ParseValue(line.Arg(3), type), type));
+                        Name(line.Arg(1), Constant.Create(Diagram, type.IsClass() ? null : ParseValue(line.Arg(3), type), type));
                         break;
                     case "prim":
                         Name(line.Arg(1), CreatePrimitive(line));
@@ -519,6 +522,10 @@ namespace NativeTargetExample
             /// <summary>A type: a scalar name, fxp&lt;s|u,word,integer&gt;, cfxp&lt;...&gt;, array&lt;T[,rank]&gt;, cluster&lt;name:T,...&gt; or a refnum (<see cref="RefnumTypes"/>).</summary>
             private NIType ParseType(string text)
             {
+                if (text.StartsWith("class<", StringComparison.Ordinal) && text.EndsWith(">", StringComparison.Ordinal))
+                {
+                    return _vi.ClassType?.Invoke(text.Substring(6, text.Length - 7)) ?? throw _line.Error("'" + text + "' is not this member VI's class or one it derives from");
+                }
                 if (_scalarTypes.TryGetValue(text, out var scalar))
                 {
                     return scalar;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using NationalInstruments.Compiler;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
@@ -60,6 +61,21 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.Equal(new[] { "Shape.gcls -> Application::Shape.gcls", "Square.gcls -> Application::Square.gcls" }, square.RuntimeNames(square.Type.AncestorsFirst()));
             Assert.IsType<NativeVIBuiltPackage>(results[2].Package);
             Assert.Equal("Application::Square.gcls", results[2].DeclaringClass);
+        }
+
+        [Fact]
+        public void MemberWithItsClassAsInput_IsADynamicApiMethod_AndOneWithout_IsStatic()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Grow.vi"), "control self class<Square.gcls> 0\nindicator shape class<Shape.gcls> 1\nwire self shape\n");
+
+            var results = CompileClassCommand.Compile(_host, Write("Square.gcls", "parent Shape.gcls\nmember Area.vi\nmember Grow.vi\n"));
+
+            Assert.All(results, r => Assert.True(r.Succeeded, r.Failure));
+            var square = results[1];
+            var methods = Assert.IsType<NativeTypeCompileSignature>(square.Signature).DynamicApiInformation.DynamicApis.Select(a => a.RuntimeName);
+            Assert.Equal(new[] { "Application::Square.gcls\\Grow.gvi\\<DynamicApi>" }, methods);
+            var isStatic = Regex.Matches(square.ClassData, "Name=\"(\\w+\\.gvi)\"[\\s\\S]*?IsStaticMethod\" Type=\"Bool\">(\\w+)").Cast<Match>();
+            Assert.Equal(new[] { "Area.gvi True", "Grow.gvi False" }, isStatic.Select(m => m.Groups[1].Value + " " + m.Groups[2].Value));
         }
 
         [Fact]

@@ -40,9 +40,9 @@ namespace NationalInstruments.DataTypes
         public static NIType GetUnderlyingType(this NIType type) =>
             type.IsTypedef() ? type.With(d => { d.IsTypedef = false; d.Name = null; d.Attributes = new KeyValuePair<string, object>[0]; }) : type;
 
-        /// <summary>The qualified name of the definition of a typedef or class, else null.</summary>
+        /// <summary>The qualified name of the definition of a typedef, class or member function, else null.</summary>
         public static Core.QualifiedName GetTypeDefinitionQualifiedName(this NIType type) =>
-            (type.IsTypedef() || type.IsClass()) && type.GetName() != null ? Core.QualifiedName.Parse(type.GetName()) : null;
+            (type.IsTypedef() || type.IsClass() || type.IsFunction()) && type.GetName() != null ? Core.QualifiedName.Parse(type.GetName()) : null;
 
         /// <summary>The component that defines a typedef or class; "" when the type does not say.</summary>
         public static string GetDefiningComponentName(this NIType type) => type.GetAttributeValue("Component").Value as string ?? string.Empty;

@@ -15,7 +15,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
     /// type description (see <see cref="EngineType"/>). Managed forms: bool, the integer types,
     /// float, double, string (strings and paths), <see cref="PrecisionDateTime"/> (a DateTime is
     /// taken too), arrays (of the element's managed type), <see cref="ICluster"/> for clusters,
-    /// double for fixed-point, <see cref="ComplexNumber"/> for complex numbers, the underlying integer for enums, <see cref="NIVariant"/> for variants.
+    /// double for fixed-point, <see cref="ComplexNumber"/> for complex numbers, the underlying integer for enums, <see cref="NIVariant"/> for variants, null for a class's default object.
     /// </summary>
     public class NativeMarshal
     {
@@ -74,6 +74,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Marshaling
             switch (type.Kind)
             {
                 case "Void": return;
+                case "Class" when value == null: return; // the class's default object, a zero pointer
                 case "Boolean": Marshal.WriteByte(data, Convert.ToBoolean(value) ? (byte)1 : (byte)0); return;
                 case "Int8": Marshal.WriteByte(data, unchecked((byte)Convert.ToSByte(value))); return;
                 case "UInt8": Marshal.WriteByte(data, Convert.ToByte(value)); return;
