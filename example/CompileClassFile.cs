@@ -116,7 +116,7 @@ namespace NativeTargetExample
                         default: throw new FormatException("unknown line '" + tokens[0] + "'");
                     }
                 }
-                catch (FormatException e) when (!e.Message.StartsWith(file.Path, StringComparison.Ordinal))
+                catch (Exception e) when ((e is FormatException || e is IOException) && !e.Message.StartsWith(file.Path, StringComparison.Ordinal))
                 {
                     throw new FormatException(file.Path + ":" + number + ": " + e.Message);
                 }
