@@ -51,7 +51,7 @@ namespace NativeTargetExample
                     value = FlattenText.ParseValue(valueText, type);
                 }
             }
-            catch (Exception e) when (e is FormatException || e is OverflowException)
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException)
             {
                 Console.Error.WriteLine("error: " + e.Message);
                 return 1;
