@@ -30,33 +30,37 @@ namespace NationalInstruments.NativeTarget.Runtime
         public NativeTypeCode NativeTypeCode =>
             (NativeTypeCode)Enum.Parse(typeof(NativeTypeCode), _library.NativeInstance.Engine.FindType(TdrPointer).Kind);
 
-        /// <summary>The flavor of a refnum type (from the refnum's name); GenericRefnum for any other refnum.</summary>
+        /// <summary>
+        /// The flavor of a refnum type, from the runtime information its refnum helper wrote ("refnumKind", and
+        /// "executionReference" for an execution reference); a .NET refnum names its type; GenericRefnum for any other refnum.
+        /// </summary>
         public NativeDataLibrary.RefnumFlavor RefnumFlavor
         {
             get
             {
-                switch (_library.NativeInstance.Engine.FindType(TdrPointer).Name)
+                switch (Value("refnumKind"))
                 {
                     case "Queue": return NativeDataLibrary.RefnumFlavor.EventQueue;
                     case "Notifier": return NativeDataLibrary.RefnumFlavor.Notifier;
-                    case "DataValueReference":
-                    case "ExternalDataValueReference": return NativeDataLibrary.RefnumFlavor.DvrRef;
-                    case "VIRefnum": return NativeDataLibrary.RefnumFlavor.VIRef;
-                    case "UserEvent": return NativeDataLibrary.RefnumFlavor.UserEvent;
+                    case "DataValueReference": return NativeDataLibrary.RefnumFlavor.DvrRef;
+                    case "ExecutionReference" when Value("executionReference") == "VirtualInstrument": return NativeDataLibrary.RefnumFlavor.VIRef;
+                    case "Occurrence": return NativeDataLibrary.RefnumFlavor.UserEvent;
                     case "ActiveX": return NativeDataLibrary.RefnumFlavor.ActiveX;
-                    case "DotNet": return NativeDataLibrary.RefnumFlavor.DotNetRefnum;
-                    default: return NativeDataLibrary.RefnumFlavor.GenericRefnum;
+                    default: return AssemblyQualifiedName != null ? NativeDataLibrary.RefnumFlavor.DotNetRefnum : NativeDataLibrary.RefnumFlavor.GenericRefnum;
                 }
             }
         }
 
         /// <summary>The .NET type a .NET refnum type refers to (its "assemblyQualifiedName" in the type text), or null.</summary>
-        public string AssemblyQualifiedName =>
-            ((System.Collections.Generic.Dictionary<string, object>)Engine.EngineJson.Parse(_library.NativeInstance.Engine.FindType(TdrPointer).Text))
-                .TryGetValue("assemblyQualifiedName", out object name) ? name as string : null;
+        public string AssemblyQualifiedName => Value("assemblyQualifiedName");
 
-        /// <summary>True for a data value reference to data held outside the engine.</summary>
-        public bool IsDataValueReferenceExternal() => _library.NativeInstance.Engine.FindType(TdrPointer).Name == "ExternalDataValueReference";
+        /// <summary>True for a data value reference to data held outside the engine (its "refnumInfo" is "1").</summary>
+        public bool IsDataValueReferenceExternal() => Value("refnumInfo") == "1";
+
+        /// <summary>The string the type text holds under <paramref name="key"/>, or null.</summary>
+        private string Value(string key) =>
+            ((System.Collections.Generic.Dictionary<string, object>)Engine.EngineJson.Parse(_library.NativeInstance.Engine.FindType(TdrPointer).Text))
+                .TryGetValue(key, out object value) ? value as string : null;
 
         /// <summary>The engine type description of <paramref name="type"/>, written by <paramref name="serializer"/>.</summary>
         public static NativeDataType FromNIType(NIType type, IJsonTypeSerialization serializer, NativeDataLibrary library)

@@ -22,7 +22,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         /// <summary>
         /// A new type description from a type written as JSON (a string literal holding type text, or
         /// the type text itself), named <paramref name="topLevelTypeName"/> unless that is empty or the type is a
-        /// refnum (whose name is its flavor).
+        /// refnum (which keeps its own name).
         /// Text that is no type gives the null type.
         /// </summary>
         public TdrPointer NCGCreateTypeFromJsonFlatTDR(string typeJson, string topLevelTypeName)
