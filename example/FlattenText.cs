@@ -27,6 +27,7 @@ namespace NativeTargetExample
             { "csg", PFTypes.ComplexSingle }, { "cdb", PFTypes.ComplexDouble },
             { "bool", PFTypes.Boolean }, { "string", PFTypes.String }, { "path", PFTypes.Path }, { "timestamp", PFTypes.Timestamp },
             { "variant", PFTypes.Variant }, { "refnum", PFTypes.GenericRefnum }, { "virefnum", DfirTypes.VIRefnum },
+            { "occurrence", PFTypes.Occurrence },
         };
 
         /// <summary>Reads a type.</summary>
@@ -123,7 +124,8 @@ namespace NativeTargetExample
                     return split > 0
                         ? new ComplexNumber(Number(text.Substring(0, split)), Number(text.Substring(split, text.Length - split - 1)))
                         : new ComplexNumber(Number(text), 0);
-                case NITypeKind.Refnum: return uint.Parse(text, Invariant);
+                case NITypeKind.Refnum:
+                case NITypeKind.Occurrence: return uint.Parse(text, Invariant);
                 default:
                     if (type.Kind >= NITypeKind.Int8 && type.Kind <= NITypeKind.UInt64)
                     {

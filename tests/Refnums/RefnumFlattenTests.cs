@@ -26,7 +26,7 @@ namespace NationalInstruments.NativeTarget.Tests.Refnums
                 {
                     PFTypes.MakeQueue(PFTypes.Int32), PFTypes.MakeNotifier(PFTypes.String), PFTypes.MakeDataValueReference(PFTypes.Double),
                     PFTypes.MakeExternalDataValueReference(PFTypes.MakeQueue(PFTypes.Boolean)), DfirTypes.VIRefnum, PFTypes.GenericRefnum,
-                    typeof(Uri).ConvertDotNetTypeToNITypeDeprecated(),
+                    PFTypes.Occurrence, typeof(Uri).ConvertDotNetTypeToNITypeDeprecated(),
                 };
                 var builder = PFTypes.Factory.DefineCluster();
                 for (int i = 0; i < same.Length; i++)
@@ -45,6 +45,8 @@ namespace NationalInstruments.NativeTarget.Tests.Refnums
                 Assert.Equal(("Greeter", library, 1, 0, greeter, iGreeter), (activeXBack.GetName(), activeXBack.GetTypeLibraryGuid(), activeXBack.GetTypeLibraryMajorVersion(),
                     activeXBack.GetTypeLibraryMinorVersion(), activeXBack.GetCoClassGuid(), activeXBack.GetInterfaceGuid()));
                 Assert.Equal(activeX.GetFields().Select(f => f.GetName()), activeXBack.GetFields().Select(f => f.GetName()));
+                // An occurrence goes to the engine as the Core helper's refnum kind, not as a kind of its own.
+                Assert.Contains("\"refnumKind\":\"Occurrence\"", Encoding.UTF8.GetString(flatType));
                 // The channel helper writes its kind; no helper of the plug-in turns it back, so it is a generic refnum.
                 Assert.Contains("\"refnumKind\":\"AsynchronousChannel\"", Encoding.UTF8.GetString(flatType));
                 Assert.Equal(PFTypes.GenericRefnum, back[same.Length + 1]);

@@ -56,7 +56,7 @@ namespace NationalInstruments.NativeTarget.Runtime
                 text.Append("{\"kind\":\"Refnum\",\"name\":\"DotNet\",\"assemblyQualifiedName\":").Append(Quote(assemblyQualifiedName)).Append('}');
                 return true;
             }
-            var information = type.Kind == NITypeKind.Refnum || type.Kind == NITypeKind.Class ? GetRefnumInformation(type) : null;
+            var information = GetRefnumInformation(type);
             if (information == null)
             {
                 return false;
