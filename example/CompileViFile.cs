@@ -438,6 +438,10 @@ namespace NativeTargetExample
                 {
                     throw _line.Error("no node named '" + name + "'");
                 }
+                if (element is Node onDiagram && !(element is Structure) && !(element is BorderNode) && onDiagram.ParentDiagram != Diagram)
+                {
+                    throw _line.Error("'" + name + "' is on another diagram: a value crosses a structure's border through a tunnel or terminal");
+                }
                 switch (element)
                 {
                     case RightShiftRegister shiftRegister:
