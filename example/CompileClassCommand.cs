@@ -92,7 +92,7 @@ namespace NativeTargetExample
                 }
                 catch (CompileException e)
                 {
-                    result.Failure = e.Message + (e.InnerException == null ? string.Empty : " " + e.InnerException.GetBaseException().Message);
+                    result.Failure = CompileCommand.Failure(e);
                 }
                 results.Add(result);
             }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using NationalInstruments.Compiler;
 using NationalInstruments.Composition;
 using NationalInstruments.Dfir;
@@ -94,29 +95,47 @@ namespace NativeTargetExample
             {
                 var spec = file == vi ? topSpec : compiler.CreateChildBuildSpec(topSpec, file.QualifiedName);
                 var specAndQName = new SpecAndQName(spec, file.QualifiedName);
-                CompileRootKinds.AddSource(host, file, specAndQName);
+                var method = CompileRootKinds.AddSource(host, file, specAndQName);
                 var root = host.Sources.BuildDfir(specAndQName);
-                var result = new CompileResult(file, root) { Handler = compiler.GetHandler(root.RuntimeType)?.GetType().Name };
-                try
+                var result = Compile(compiler, file, root, () => compiler.CompileAsync(specAndQName, root));
+                if (method != null)
                 {
-                    var information = compiler.CompileAsync(specAndQName, root).GetAwaiter().GetResult();
-                    result.State = information.CompileCacheEntry.CompileState;
-                    result.Signature = information.CompileSignature;
-                    result.Package = compiler.GetBuiltPackage(information.CompileCacheEntry.BuiltPackageToken);
-                    AddTemplateSubVIs(compiler, result.Package, result.TemplateSubVIs);
-                }
-                catch (CompileException e)
-                {
-                    var inner = e.InnerException;
-                    while (inner?.InnerException != null)
-                    {
-                        inner = inner.InnerException;
-                    }
-                    result.Failure = e.Message + (inner == null ? string.Empty : " " + inner.GetType().Name + ": " + inner.Message);
+                    // The dynamic API's handler compiled its method: as that compile came out.
+                    results.Add(Compile(compiler, file, method, () => compiler.GetCompileInformationAsync(method.SpecAndQName, null, null, null)));
                 }
                 results.Add(result);
             }
             return results;
+        }
+
+        /// <summary>The result of <paramref name="compile"/> on <paramref name="root"/>; a state short of compiled is a failure.</summary>
+        private static CompileResult Compile(DelegatingTargetCompiler compiler, ViFile file, DfirRoot root, Func<Task<CompileInformation>> compile)
+        {
+            var result = new CompileResult(file, root) { Handler = compiler.GetHandler(root.RuntimeType)?.GetType().Name };
+            try
+            {
+                var information = compile().GetAwaiter().GetResult();
+                result.State = information.CompileCacheEntry.CompileState;
+                result.Signature = information.CompileSignature;
+                result.Package = compiler.GetBuiltPackage(information.CompileCacheEntry.BuiltPackageToken);
+                AddTemplateSubVIs(compiler, result.Package, result.TemplateSubVIs);
+                if (result.State == CompileState.NeedCompile || result.State == CompileState.CompilerReserved || result.State == CompileState.CompileFailed)
+                {
+                    result.Failure = "the compile ended in state " + result.State;
+                }
+            }
+            catch (CompileException e)
+            {
+                result.Failure = Failure(e);
+            }
+            return result;
+        }
+
+        /// <summary>A compile's exception as printed: its message and the innermost exception's type and message.</summary>
+        public static string Failure(CompileException e)
+        {
+            var inner = e.InnerException?.GetBaseException();
+            return e.Message + (inner == null ? string.Empty : " " + inner.GetType().Name + ": " + inner.Message);
         }
 
         /// <summary>
@@ -199,7 +218,7 @@ namespace NativeTargetExample
         public string Describe()
         {
             var text = new StringBuilder();
-            text.AppendLine("== " + Vi.QualifiedName + " (" + Vi.Path + "): " + State);
+            text.AppendLine("== " + Root.Name + " (" + Vi.Path + "): " + State);
             text.AppendLine("handler: " + (Handler ?? "none"));
             if (Failure != null)
             {

@@ -21,14 +21,14 @@ namespace NativeTargetExample
         /// <summary>
         /// Registers the source of <paramref name="file"/> (compiled as <paramref name="specAndQName"/>): a VI builds its
         /// diagram; a root of another kind is an empty root of that kind. A dynamic API's diagram is its dynamic method,
-        /// and the API depends on the VIs it calls.
+        /// and the API depends on the VIs it calls: the method's root, built here and handed to the compiler, is returned.
         /// </summary>
-        public static void AddSource(PluginHost host, ViFile file, SpecAndQName specAndQName)
+        public static DfirRoot AddSource(PluginHost host, ViFile file, SpecAndQName specAndQName)
         {
             if (file.RootKind == DfirRootRuntimeType.FunctionType)
             {
                 host.Sources.AddSource(file.QualifiedName, file.BuildDfir);
-                return;
+                return null;
             }
             host.Sources.AddSource(file.QualifiedName, spec =>
             {
@@ -39,12 +39,15 @@ namespace NativeTargetExample
             });
             if (file.RootKind == DfirRootRuntimeType.DynamicApiType)
             {
-                host.Sources.AddSource(DynamicApiHelper.CreateDynamicMethodSpecAndQNameFromApiSpecAndQName(specAndQName).QualifiedName, file.BuildDfir);
                 foreach (var callee in file.Callees)
                 {
                     host.Compiler.Cache.DependenciesCache.AddDynamicApiDependency(specAndQName, new SpecAndQName(specAndQName.BuildSpec, callee.QualifiedName));
                 }
+                var method = file.BuildDfir(DynamicApiHelper.CreateDynamicMethodSpecAndQNameFromApiSpecAndQName(specAndQName));
+                host.Compiler.AddDfirRoot(method);
+                return method;
             }
+            return null;
         }
 
         /// <summary>A signature other than a VI's: its kind, name and inlining.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the host framework's DelegatingTargetCompiler: a target compiler that hands each root to the
 // compile handler (made from its factories) whose CanHandleThis accepts the root's runtime type, and keeps
-// the built packages, cache entries and signatures in memory.
+// the built packages, cache entries and signatures in memory; a handler's exception is reported as the compile's failure.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -164,8 +164,8 @@ namespace NationalInstruments.Compiler
         }
 
         /// <summary>
-        /// Keeps <paramref name="dfirRoot"/>, a root the host built other than from source (a VI template's), to be
-        /// compiled under its name when a caller asks for its signature.
+        /// Keeps <paramref name="dfirRoot"/>, a root the host built itself (a VI template's, a dynamic API's method), to be
+        /// compiled under its name when a caller asks for it.
         /// </summary>
         public void AddDfirRoot(DfirRoot dfirRoot)
         {
@@ -212,7 +212,16 @@ namespace NationalInstruments.Compiler
             var compiling = new Dictionary<SpecAndQName, DfirRoot>(_compiling.Value ?? new Dictionary<SpecAndQName, DfirRoot>());
             compiling[specAndQName] = targetDfir;
             _compiling.Value = compiling;
-            var result = await BackEndCompileAsyncCore(specAndQName, targetDfir, cancellationToken, progressToken, compileThreadState);
+            Tuple<CompileCacheEntry, CompileSignature> result;
+            try
+            {
+                result = await BackEndCompileAsyncCore(specAndQName, targetDfir, cancellationToken, progressToken, compileThreadState);
+            }
+            catch (Exception e) when (!(e is CompileException || e is OperationCanceledException || e is ObsoleteCompileSignatureException))
+            {
+                // A handler's exception is the compile's failure; cancellations and obsolete signatures go on to their callers.
+                throw new CompileException("The compile of " + specAndQName + " failed.", e);
+            }
             using (Cache.AcquireWriteLock())
             {
                 Cache.DependenciesCache[specAndQName] = result.Item1;
