@@ -54,6 +54,21 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.IsType<NativeVIBuiltPackage>(method);
         }
 
+        /// <summary>The API's handler compiles its method as a VI: a node the target rejects there fails the method's compile.</summary>
+        [Fact]
+        public void DynamicApiRoot_WhoseMethodHasANodeTheTargetRejects_ShowsTheMethodsFailedCompile()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Api.vi"), "root DynamicApiType\nprim timer LoopTimer MilliSeconds Bits32\n");
+
+            var results = CompileCommand.Compile(_host, ViFile.Read(Path.Combine(_folder, "Api.vi")));
+
+            var method = results.First();
+            Assert.Equal(DynamicApiHelper.CreateDynamicMethodSpecAndQNameFromApiSpecAndQName(results.Last().Root.SpecAndQName), method.Root.SpecAndQName);
+            Assert.Equal(CompileState.CompileFailed, method.State);
+            Assert.Contains(method.Messages, m => m.Contains("TargetRestrictionErrors:UnsupportedNode"));
+            Assert.False(method.Succeeded);
+        }
+
         [Fact]
         public void LicenceRoot_GetsAValidLicencePackage_ThatIsNotValidWhenReadBackFromASerializedCache()
         {
