@@ -358,10 +358,15 @@ namespace NativeTargetExample
                         {
                             throw line.Error("a wire needs a source and at least one sink");
                         }
-                        var source = Resolve(line.Arg(1));
-                        foreach (var sink in line.Tokens.Skip(2).Select(Resolve).ToList())
+                        var ends = line.Tokens.Skip(1).Select(Resolve).ToList();
+                        int across = ends.FindIndex(t => t.OwningDiagram != Diagram);
+                        if (across >= 0)
                         {
-                            WiringHelpers.WireTogether(source, sink);
+                            throw line.Error("'" + line.Tokens[across + 1] + "' is on another diagram: values cross a structure's border through its tunnels and terminals");
+                        }
+                        foreach (var sink in ends.Skip(1))
+                        {
+                            WiringHelpers.WireTogether(ends[0], sink);
                         }
                         break;
                     case "vi":
@@ -437,10 +442,6 @@ namespace NativeTargetExample
                 if (!_named.TryGetValue(name, out var element))
                 {
                     throw _line.Error("no node named '" + name + "'");
-                }
-                if (element is Node onDiagram && !(element is Structure) && !(element is BorderNode) && onDiagram.ParentDiagram != Diagram)
-                {
-                    throw _line.Error("'" + name + "' is on another diagram: a value crosses a structure's border through a tunnel or terminal");
                 }
                 switch (element)
                 {
