@@ -145,18 +145,22 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             var lib = Write("Lib.vi", "calllib c /lib/x86_64-linux-gnu/libm.so.6 cos\n");
             Write("Plain.vi", "indicator y dbl 0\n");
             var caller = Write("Caller.vi", "indicator r dbl 0\ncall s Plain.vi\nwire s.y r\n");
-            var session = Session(lib, caller);
-            Assert.True(session.CompileAndDeploy(lib));
-            Assert.Equal(MgErr.LibraryNotAllowed, session.RunAndWaitForErrors(session.Function));
-            Assert.Same(session.Function, session.Errors.Single().SourceExecutable);
-            // A top-level VI whose run failed is not deployed again: the deployer reports the engine's message.
-            Assert.False(session.CompileAndDeploy(lib));
-            Assert.Contains("deploy failed: The library /lib/x86_64-linux-gnu/libm.so.6 is not on the list", _output.ToString());
+            // The tests' part serves a list of allowed libraries (LocalNativeTargetDeployerTests.TestWhitelist); with none, any may be called.
+            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly, hostParts: typeof(RunTests).Assembly))
+            {
+                var session = new RunSession(host, new[] { lib, caller }, _output);
+                Assert.True(session.CompileAndDeploy(lib));
+                Assert.Equal(MgErr.LibraryNotAllowed, session.RunAndWaitForErrors(session.Function));
+                Assert.Same(session.Function, session.Errors.Single().SourceExecutable);
+                // A top-level VI whose run failed is not deployed again: the deployer reports the engine's message.
+                Assert.False(session.CompileAndDeploy(lib));
+                Assert.Contains("deploy failed: The library /lib/x86_64-linux-gnu/libm.so.6 is not on the list", _output.ToString());
 
-            Assert.True(session.CompileAndDeploy(caller));
-            session.Unload(@"Application::Desktop\Plain.gvi", "Application");
-            Assert.Equal(MgErr.VINotInMemory, session.RunAndWaitForErrors(session.Function));
-            Assert.Equal(MgErr.VINotInMemory, session.Errors.Last().NativeErrorCode);
+                Assert.True(session.CompileAndDeploy(caller));
+                session.Unload(@"Application::Desktop\Plain.gvi", "Application");
+                Assert.Equal(MgErr.VINotInMemory, session.RunAndWaitForErrors(session.Function));
+                Assert.Equal(MgErr.VINotInMemory, session.Errors.Last().NativeErrorCode);
+            }
         }
     }
 }

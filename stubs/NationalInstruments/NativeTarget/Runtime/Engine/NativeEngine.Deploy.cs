@@ -14,7 +14,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         private readonly Dictionary<IntPtr, LifetimeCallbacks> _lifetimeCallbacks = new Dictionary<IntPtr, LifetimeCallbacks>();
         private readonly Dictionary<VIReference, ExecutionState> _executionStates = new Dictionary<VIReference, ExecutionState>();
         private readonly Dictionary<VIReference, KeyValuePair<VIReference, string>> _callers = new Dictionary<VIReference, KeyValuePair<VIReference, string>>();
-        private readonly HashSet<string> _whitelistedDlls = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private HashSet<string> _whitelistedDlls;
 
         /// <summary>The callbacks by which the engine tells the runtime's side about the VIs of a context.</summary>
         public sealed class LifetimeCallbacks
@@ -186,7 +186,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         {
             lock (_lock)
             {
-                _whitelistedDlls.UnionWith(libraryNames.Take(count));
+                (_whitelistedDlls = _whitelistedDlls ?? new HashSet<string>(StringComparer.OrdinalIgnoreCase)).UnionWith(libraryNames.Take(count));
             }
         }
 
@@ -194,18 +194,18 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
         {
             lock (_lock)
             {
-                _whitelistedDlls.Clear();
+                _whitelistedDlls = null;
             }
         }
 
-        /// <summary>The shared libraries running VIs may call.</summary>
+        /// <summary>The shared libraries running VIs may call; null while no list was given, when they may call any.</summary>
         public IReadOnlyCollection<string> WhitelistedDlls
         {
             get
             {
                 lock (_lock)
                 {
-                    return _whitelistedDlls.ToList();
+                    return _whitelistedDlls?.ToList();
                 }
             }
         }

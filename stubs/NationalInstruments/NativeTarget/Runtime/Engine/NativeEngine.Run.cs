@@ -1,8 +1,8 @@
 // Stand-in for the runtime engine: running a loaded VI. The run walks the compiled VI's top diagram one node at a
 // time, in the order the plug-in serialized them, and passes each constant's and control's value along the wires it
 // feeds; no primitive is computed. Sub-VI calls run the loaded callee (a reentrant one as the clone of that call
-// site), a call into a library not on the allowed list or of a VI not loaded stops the run with an execution error,
-// and an Open VI Reference node asks the plug-in to deploy the named VI from source.
+// site), a call into a library not on the allowed list (once one was given) or of a VI not loaded stops the run with
+// an execution error, and an Open VI Reference node asks the plug-in to deploy the named VI from source.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -171,7 +171,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                         break;
                     case "callLib":
                         string library = node.TryGetValue("l", out var l) ? l as string : null;
-                        if (library != null && !WhitelistedDlls.Contains(Path.GetFileName(library), StringComparer.OrdinalIgnoreCase))
+                        if (library != null && WhitelistedDlls?.Contains(Path.GetFileName(library), StringComparer.OrdinalIgnoreCase) == false)
                         {
                             return RunError(topLevel, reference, nodeId, MgErr.LibraryNotAllowed, "The library " + library + " is not on the list of libraries VIs may call.");
                         }
