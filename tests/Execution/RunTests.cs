@@ -140,6 +140,16 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
         }
 
         [Fact]
+        public void Run_OfACallerOfASubVIWithAnItemOffItsConnectorPane_CompilesAndPassesTheValues()
+        {
+            Write("Mid.vi", "control x dbl 0\nindicator y dbl 1\nindicator t string\nconst note string \"mid\"\nwire x y\nwire note t\n");
+            var top = Write("Outer.vi", "indicator r dbl 0\nconst k dbl 4.5\ncall m Mid.vi\nwire k m.x\nwire m.y r\n");
+
+            Assert.True(Session(top).CompileDeployAndRun());
+            Assert.Contains("r = 4.5", _output.ToString());
+        }
+
+        [Fact]
         public void RunErrors_ALibraryNotAllowedAndAVINotLoaded_ReachTheSourceExecutable_AndFailTheNextDeploy()
         {
             var lib = Write("Lib.vi", "calllib c /lib/x86_64-linux-gnu/libm.so.6 cos\n");

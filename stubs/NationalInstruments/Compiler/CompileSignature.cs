@@ -70,12 +70,16 @@ namespace NationalInstruments.Compiler
         /// <summary>The type the signature stands for: unset for functions, the type for type signatures.</summary>
         public virtual NIType SignatureType => NIType.Unset;
 
-        /// <summary>Whether the parameters have the types of <paramref name="methodType"/>'s parameters, in order.</summary>
+        /// <summary>
+        /// Whether the parameters on the connector pane (call index 0 or more), by call index, have the types of
+        /// <paramref name="methodType"/>'s parameters, in order: a caller sees only the pane.
+        /// </summary>
         public bool MatchesSignature(NIType methodType)
         {
             var parameters = methodType.GetParameters().ToList();
-            return parameters.Count == _parameters.Count
-                && parameters.Zip(_parameters, (p, c) => p.GetDataType().Equals(c.ParameterType)).All(x => x);
+            var onPane = _parameters.Where(c => c.CallIndex >= 0).OrderBy(c => c.CallIndex).ToList();
+            return parameters.Count == onPane.Count
+                && parameters.Zip(onPane, (p, c) => p.GetDataType().Equals(c.ParameterType)).All(x => x);
         }
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
