@@ -139,7 +139,7 @@ namespace NativeTargetExample
             }
             var error = RunAndWaitForErrors(Function);
             _out.WriteLine("run ended: " + error);
-            if (LogPath != null)
+            if (Function.IsRecording)
             {
                 Function.StopPanelRecording();
                 _out.WriteLine("recording complete: " + RecordedLog + (Function.IsRecording ? " (still recording)" : string.Empty));
@@ -172,7 +172,7 @@ namespace NativeTargetExample
             var names = Top.Root.DataItems.Select(i => i.Name).ToArray();
             Function.StartPanelRecording(_host.Composition, LogPath, new NationalInstruments.Core.PrecisionDateTime(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 0), names, names, (name, length) =>
                 RecordedLog = name == IntPtr.Zero ? null : System.Text.Encoding.UTF8.GetString(ToBytes(name, length)));
-            _out.WriteLine("recording " + string.Join(", ", names) + " into " + LogPath + (Function.IsRecording ? string.Empty : ": not started"));
+            _out.WriteLine("recording " + string.Join(", ", names) + " into " + LogPath + (Function.IsRecording ? string.Empty : ": not started, nothing is logged"));
         }
 
         private static byte[] ToBytes(IntPtr pointer, int length)

@@ -45,8 +45,15 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 var timestamp = new byte[16];
                 Marshal.Copy(timeStamp, timestamp, 0, timestamp.Length);
                 var seconds = BitConverter.ToInt64(timestamp, 0) + BitConverter.ToUInt64(timestamp, 8) / Math.Pow(2, 64);
-                File.WriteAllText(logPath, "recording of " + _vis[viRef].Name + " started " +
-                    new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds).ToString("o", CultureInfo.InvariantCulture) + Environment.NewLine);
+                try
+                {
+                    File.WriteAllText(logPath, "recording of " + _vis[viRef].Name + " started " +
+                        new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds).ToString("o", CultureInfo.InvariantCulture) + Environment.NewLine);
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    return e is DirectoryNotFoundException ? MgErr.FileNotFound : MgErr.InvalidFile;
+                }
                 _recordings[viRef] = new PanelRecording
                 {
                     LogPath = logPath,
