@@ -259,17 +259,21 @@ namespace NativeTargetExample
             return error;
         }
 
+        /// <summary>Prints the executable created and, from then on, its state changes and run-time errors; a clone by its number.</summary>
         private void OnExecutableCreated(IExecutable executable, bool isClone)
         {
-            _out.WriteLine((isClone ? "clone" : "executable") + " created: editor name " + executable.CompiledName + ", runtime name " + (executable as NativeExecutable)?.RuntimeName);
-            if (executable is LocalNativeExecutableFunction function)
+            var function = executable as LocalNativeExecutableFunction;
+            string clone = isClone ? "clone " + function?.NativeExecutableId.CloneNumber : null;
+            _out.WriteLine((clone ?? "executable") + " created: editor name " + executable.CompiledName + ", runtime name " + (executable as NativeExecutable)?.RuntimeName);
+            if (function != null)
             {
+                string name = function.RuntimeName + (clone == null ? string.Empty : " (" + clone + ")");
                 function.ExecutionStateChangedFromExecutable += (s, change) =>
-                    _out.WriteLine("state of " + function.RuntimeName + ": " + change.OldExecutionState.State + " -> " + change.NewExecutionState.State);
+                    _out.WriteLine("state of " + name + ": " + change.OldExecutionState.State + " -> " + change.NewExecutionState.State);
                 function.ErrorReported += (s, reported) =>
                 {
                     var native = (NativeErrorReportedEventArgs)reported;
-                    _out.WriteLine("run-time error in " + function.RuntimeName + " at " + native.SourceIdentifier + ": " + native.NativeErrorCode + " " + native.Message);
+                    _out.WriteLine("run-time error in " + name + " at " + native.SourceIdentifier + ": " + native.NativeErrorCode + " " + native.Message);
                     Errors.Add(native);
                 };
             }

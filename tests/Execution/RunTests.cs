@@ -53,8 +53,8 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             string output = _output.ToString();
             Assert.Contains(@"executable created: editor name Application::Desktop\Top.gvi, runtime name Application::Top.gvi", output);
             Assert.Contains("state of Application::Top.gvi: Idle -> Running", output);
-            Assert.Contains(@"clone created: editor name Application::Desktop\Pass.gvi", output);
-            Assert.Contains("state of Application::Pass.gvi: Running -> Idle", output);
+            Assert.Contains(@"clone 1 created: editor name Application::Desktop\Pass.gvi", output);
+            Assert.Contains("state of Application::Pass.gvi (clone 1): Running -> Idle", output);
             Assert.Contains("r = 2.5", output);
             Assert.Contains(@"executable invalidated: Application::Desktop\Top.gvi" + Environment.NewLine + "unloaded: Application::Top.gvi (executable disposed)", output);
         }
