@@ -19,13 +19,15 @@ namespace NativeTargetExample
 {
     /// <summary>
     /// run &lt;file.vi&gt; [&lt;other.vi&gt;...]: compiles a VI file (J1), deploys it through the target's deployer, runs it
-    /// on the target's execution target and prints what the target reports, then unloads it.
+    /// on the target's execution target and prints what the target reports, then unloads it; run &lt;file.gcls&gt;
+    /// &lt;member.vi&gt; does so for a member VI of a class (J3), deployed with its classes.
     /// </summary>
     public static class RunCommand
     {
         public const string Usage =
-            "  run <file.vi> [--record <log>] [--panel] [<other.vi>...]\n" +
-            "                                      compile, deploy and run a VI (other VIs: in the project for Open VI Reference),\n" +
+            "  run <file.vi|file.gcls member.vi> [--record <log>] [--panel] [<other.vi>...]\n" +
+            "                                      compile, deploy and run a VI or a class's member VI with its classes\n" +
+            "                                      (other VIs: in the project for Open VI Reference),\n" +
             "                                      recording its data items into a log; --panel prints the panel info XML";
 
         public static int Run(string[] args)
@@ -50,13 +52,21 @@ namespace NativeTargetExample
             }
             if (paths.Count == 0)
             {
-                Console.Error.WriteLine("usage: run <file.vi> [--record <log>] [--panel] [<other.vi>...]");
+                Console.Error.WriteLine("usage: run <file.vi|file.gcls member.vi> [--record <log>] [--panel] [<other.vi>...]");
                 return 1;
             }
             List<ViFile> files;
+            ClassFile type = null;
             try
             {
-                files = paths.Select(ViFile.Read).ToList();
+                type = paths[0].EndsWith(".gcls", StringComparison.OrdinalIgnoreCase) ? ClassFile.Read(paths[0]) : null;
+                files = paths.Skip(type == null ? 0 : 2).Select(ViFile.Read).ToList();
+                if (type != null)
+                {
+                    string name = paths.Count > 1 ? Path.GetFileName(paths[1]) : null;
+                    files.Insert(0, type.Members.FirstOrDefault(m => Path.GetFileName(m.Path) == name) ?? throw new FormatException(
+                        type.Path + ": name a member VI of the class to run: " + string.Join(", ", type.Members.Select(m => Path.GetFileName(m.Path)))));
+                }
             }
             catch (Exception e) when (e is FormatException || e is IOException)
             {
@@ -65,7 +75,7 @@ namespace NativeTargetExample
             }
             using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly))
             {
-                var run = new RunSession(host, files, Console.Out) { LogPath = log, PrintPanelInfo = panel };
+                var run = new RunSession(host, files, Console.Out) { LogPath = log, PrintPanelInfo = panel, Class = type };
                 bool ran = run.CompileDeployAndRun();
                 Console.WriteLine("uninitializing the target (the VIs left are unloaded)");
                 return ran ? 0 : 2;
@@ -117,19 +127,25 @@ namespace NativeTargetExample
                 };
                 _host.Sources.AddSource(file.QualifiedName, file.BuildDfir);
                 var item = new SpecAndQName(_host.Compiler.CreateDefaultBuildSpec(file.QualifiedName, SymbolTable.Create()), file.QualifiedName);
-                Target.RegisterExecutableLifetimeManagementHandlers(item.EditorName, item.ComponentName, OnExecutableCreated,
-                    executable => _out.WriteLine("executable invalidated: " + executable.CompiledName));
-                if (file.Reentrancy != Reentrancy.NotReentrant)
-                {
-                    Target.RegisterRequestForAllCloneExecutablesToBeCreated(item.EditorName);
-                }
+                RegisterHandlers(item, file.Reentrancy);
+            }
+        }
+
+        /// <summary>Prints what the target reports of the executables of <paramref name="item"/> (and of its clones, when reentrant).</summary>
+        private void RegisterHandlers(IRuntimeEntityIdentity item, Reentrancy reentrancy)
+        {
+            Target.RegisterExecutableLifetimeManagementHandlers(item.EditorName, item.ComponentName, OnExecutableCreated,
+                executable => _out.WriteLine("executable invalidated: " + executable.CompiledName));
+            if (reentrancy != Reentrancy.NotReentrant)
+            {
+                Target.RegisterRequestForAllCloneExecutablesToBeCreated(item.EditorName);
             }
         }
 
         /// <summary>Compiles, deploys and runs the first VI, prints its data items' values, then unloads it; false when a step failed or the run met an error.</summary>
         public bool CompileDeployAndRun()
         {
-            if (!CompileAndDeploy(_files[0]))
+            if (!(Class == null ? CompileAndDeploy(_files[0]) : CompileMemberAndDeploy(Class, _files[0])))
             {
                 return false;
             }
@@ -153,6 +169,9 @@ namespace NativeTargetExample
             Unload();
             return error == MgErr.NoError;
         }
+
+        /// <summary>The class file whose member VI the first file is (null: the first file is a VI of its own).</summary>
+        public ClassFile Class { get; set; }
 
         /// <summary>The log file to record the run's data items into (null: no recording).</summary>
         public string LogPath { get; set; }
@@ -198,6 +217,42 @@ namespace NativeTargetExample
                 return false;
             }
             Top = results.Last();
+            return Deploy();
+        }
+
+        /// <summary>
+        /// Compiles <paramref name="type"/> as compileclass does (J3) and deploys its member VI <paramref name="member"/>
+        /// with the classes its compile depends on (the parents first), printing each class the engine then holds.
+        /// </summary>
+        public bool CompileMemberAndDeploy(ClassFile type, ViFile member)
+        {
+            var results = CompileClassCommand.Compile(_host, type);
+            foreach (var failed in results.Where(r => !r.Succeeded))
+            {
+                _out.Write(failed.Describe(type));
+            }
+            if (results.Any(r => !r.Succeeded))
+            {
+                return false;
+            }
+            var compiled = results.Single(r => r.Type == type && r.Member == member);
+            Top = new CompileResult(member, compiled.Root) { Package = compiled.Package };
+            RegisterHandlers(compiled.SpecAndQName, member.Reentrancy);
+            if (!Deploy())
+            {
+                return false;
+            }
+            var classes = NativeEngine.Instance.FindContext(Target.LVContext).Classes;
+            foreach (var deployed in results.Where(r => r.Member == null && classes.ContainsKey(r.SpecAndQName.RuntimeName)))
+            {
+                _out.WriteLine("class deployed: " + deployed.SpecAndQName.RuntimeName);
+            }
+            return true;
+        }
+
+        /// <summary>Deploys the VI compiled last (<see cref="Top"/>) with its dependencies; <see cref="Function"/> is its executable then.</summary>
+        private bool Deploy()
+        {
             try
             {
                 var deployed = Services.DeployTarget.DeployAsync(Top.Package).GetAwaiter().GetResult();

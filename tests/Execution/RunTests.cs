@@ -150,6 +150,20 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
         }
 
         [Fact]
+        public void Run_OfAClassMember_DeploysItsClassAndTheParent_ThenRunsIt()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Base.gcls"), "field n i32 1\n");
+            File.WriteAllText(Path.Combine(_folder, "Child.gcls"), "parent Base.gcls\nmember Pass.vi\n");
+            var type = ClassFile.Read(Path.Combine(_folder, "Child.gcls"));
+
+            Assert.True(new RunSession(_host, type.Members.ToList(), _output) { Class = type }.CompileDeployAndRun());
+            string output = _output.ToString();
+            Assert.Contains("deployed: NativeVIDeployedPackage Application::Child.gcls\\Pass.gvi" + Environment.NewLine +
+                "class deployed: Application::Base.gcls" + Environment.NewLine + "class deployed: Application::Child.gcls", output);
+            Assert.Contains("run ended: noErr", output);
+        }
+
+        [Fact]
         public void RunErrors_ALibraryNotAllowedAndAVINotLoaded_ReachTheSourceExecutable_AndFailTheNextDeploy()
         {
             var lib = Write("Lib.vi", "calllib c /lib/x86_64-linux-gnu/libm.so.6 cos\n");
