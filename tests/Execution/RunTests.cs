@@ -53,8 +53,8 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
             string output = _output.ToString();
             Assert.Contains(@"executable created: editor name Application::Desktop\Top.gvi, runtime name Application::Top.gvi", output);
             Assert.Contains("state of Application::Top.gvi: Idle -> Running", output);
-            Assert.Contains(@"clone created: editor name Application::Desktop\Pass.gvi", output);
-            Assert.Contains("state of Application::Pass.gvi: Running -> Idle", output);
+            Assert.Contains(@"clone 1 created: editor name Application::Desktop\Pass.gvi", output);
+            Assert.Contains("state of Application::Pass.gvi (clone 1): Running -> Idle", output);
             Assert.Contains("r = 2.5", output);
             Assert.Contains(@"executable invalidated: Application::Desktop\Top.gvi" + Environment.NewLine + "unloaded: Application::Top.gvi (executable disposed)", output);
         }
@@ -140,23 +140,51 @@ namespace NationalInstruments.NativeTarget.Tests.Execution
         }
 
         [Fact]
+        public void Run_OfACallerOfASubVIWithAnItemOffItsConnectorPane_CompilesAndPassesTheValues()
+        {
+            Write("Mid.vi", "control x dbl 0\nindicator y dbl 1\nindicator t string\nconst note string \"mid\"\nwire x y\nwire note t\n");
+            var top = Write("Outer.vi", "indicator r dbl 0\nconst k dbl 4.5\ncall m Mid.vi\nwire k m.x\nwire m.y r\n");
+
+            Assert.True(Session(top).CompileDeployAndRun());
+            Assert.Contains("r = 4.5", _output.ToString());
+        }
+
+        [Fact]
+        public void Run_OfAClassMember_DeploysItsClassAndTheParent_ThenRunsIt()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Base.gcls"), "field n i32 1\n");
+            File.WriteAllText(Path.Combine(_folder, "Child.gcls"), "parent Base.gcls\nmember Pass.vi\n");
+            var type = ClassFile.Read(Path.Combine(_folder, "Child.gcls"));
+
+            Assert.True(new RunSession(_host, type.Members.ToList(), _output) { Class = type }.CompileDeployAndRun());
+            string output = _output.ToString();
+            Assert.Contains("deployed: NativeVIDeployedPackage Application::Child.gcls\\Pass.gvi" + Environment.NewLine +
+                "class deployed: Application::Base.gcls" + Environment.NewLine + "class deployed: Application::Child.gcls", output);
+            Assert.Contains("run ended: noErr", output);
+        }
+
+        [Fact]
         public void RunErrors_ALibraryNotAllowedAndAVINotLoaded_ReachTheSourceExecutable_AndFailTheNextDeploy()
         {
             var lib = Write("Lib.vi", "calllib c /lib/x86_64-linux-gnu/libm.so.6 cos\n");
             Write("Plain.vi", "indicator y dbl 0\n");
             var caller = Write("Caller.vi", "indicator r dbl 0\ncall s Plain.vi\nwire s.y r\n");
-            var session = Session(lib, caller);
-            Assert.True(session.CompileAndDeploy(lib));
-            Assert.Equal(MgErr.LibraryNotAllowed, session.RunAndWaitForErrors(session.Function));
-            Assert.Same(session.Function, session.Errors.Single().SourceExecutable);
-            // A top-level VI whose run failed is not deployed again: the deployer reports the engine's message.
-            Assert.False(session.CompileAndDeploy(lib));
-            Assert.Contains("deploy failed: The library /lib/x86_64-linux-gnu/libm.so.6 is not on the list", _output.ToString());
+            // The tests' part serves a list of allowed libraries (LocalNativeTargetDeployerTests.TestWhitelist); with none, any may be called.
+            using (var host = new PluginHost(typeof(NativeCompileSignature).Assembly, hostParts: typeof(RunTests).Assembly))
+            {
+                var session = new RunSession(host, new[] { lib, caller }, _output);
+                Assert.True(session.CompileAndDeploy(lib));
+                Assert.Equal(MgErr.LibraryNotAllowed, session.RunAndWaitForErrors(session.Function));
+                Assert.Same(session.Function, session.Errors.Single().SourceExecutable);
+                // A top-level VI whose run failed is not deployed again: the deployer reports the engine's message.
+                Assert.False(session.CompileAndDeploy(lib));
+                Assert.Contains("deploy failed: The library /lib/x86_64-linux-gnu/libm.so.6 is not on the list", _output.ToString());
 
-            Assert.True(session.CompileAndDeploy(caller));
-            session.Unload(@"Application::Desktop\Plain.gvi", "Application");
-            Assert.Equal(MgErr.VINotInMemory, session.RunAndWaitForErrors(session.Function));
-            Assert.Equal(MgErr.VINotInMemory, session.Errors.Last().NativeErrorCode);
+                Assert.True(session.CompileAndDeploy(caller));
+                session.Unload(@"Application::Desktop\Plain.gvi", "Application");
+                Assert.Equal(MgErr.VINotInMemory, session.RunAndWaitForErrors(session.Function));
+                Assert.Equal(MgErr.VINotInMemory, session.Errors.Last().NativeErrorCode);
+            }
         }
     }
 }
