@@ -32,6 +32,20 @@ namespace NativeTargetExample
                 Console.WriteLine(Usage);
                 return args.Length == 0 ? 1 : 0;
             }
+            try
+            {
+                return Run(args);
+            }
+            catch (FormatException e)
+            {
+                // A bad line of a VI file is found when its diagram is built, inside a compile.
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
+        }
+
+        private static int Run(string[] args)
+        {
             switch (args[0])
             {
                 case "dataio": return DataIOCommand.Run(args);
