@@ -18,8 +18,8 @@ namespace NationalInstruments.NativeTarget
             : base(viReference)
         {
             Owner = owner;
-            _dataItemNameToIndexMap = dataItemNameToIndexMap ?? new Dictionary<string, int>();
-            _dataItemStorageArray = dataItemStorageArray ?? new INativeDataItemStorage[0];
+            _dataItemNameToIndexMap = dataItemNameToIndexMap;
+            _dataItemStorageArray = dataItemStorageArray;
         }
 
         /// <summary>
@@ -38,26 +38,6 @@ namespace NationalInstruments.NativeTarget
         /// The function that runs with this data (null for a clone's data until the clone is made).
         /// </summary>
         public LocalNativeExecutableFunction Owner { get; }
-
-        /// <summary>
-        /// The index of each data item by its compiled name.
-        /// </summary>
-        public IReadOnlyDictionary<string, int> DataItemNameToIndexMap => _dataItemNameToIndexMap;
-
-        /// <summary>
-        /// The storage of each data item, by index.
-        /// </summary>
-        public IReadOnlyList<INativeDataItemStorage> DataItemStorageArray => _dataItemStorageArray;
-
-        /// <summary>
-        /// The storage of the data item with the compiled name, or null when there is none.
-        /// </summary>
-        public INativeDataItemStorage GetDataItemStorage(string compiledName)
-        {
-            return _dataItemNameToIndexMap.TryGetValue(compiledName, out int index) && index >= 0 && index < _dataItemStorageArray.Length
-                ? _dataItemStorageArray[index]
-                : null;
-        }
 
         /// <summary>
         /// The data of a clone: the same data items, each clone with its own copy of the item list.

@@ -24,7 +24,7 @@ namespace NationalInstruments.NativeTarget
         public LocalSignalsDataInfo(SignalDataInfo[] signalDataInfoArray, NativeMarshal marshaler)
         {
             _marshaler = marshaler;
-            foreach (var signal in signalDataInfoArray ?? new SignalDataInfo[0])
+            foreach (var signal in signalDataInfoArray)
             {
                 _signals[signal.MarshalSignalId()] = signal;
             }

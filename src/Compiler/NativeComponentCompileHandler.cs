@@ -70,10 +70,6 @@ namespace NationalInstruments.NativeTarget.Compiler
             Log.Assert(3120511943u, CanHandleThis(targetDfir.RuntimeType), "Should not have been called for this build spec");
             DfirMessageHelper.MarkErrorCategoryChanged(targetDfir, MemberErrorCategory);
             var component = targetDfir.GetComponentRoot();
-            if (component == null)
-            {
-                throw new CompileException("The root " + specAndQName + " does not describe a component.");
-            }
 
             // Members are compiled one after another, each with a child build spec of the component's spec.
             var compileInformation = new Dictionary<ExtendedQualifiedName, CompileInformation>();
@@ -178,10 +174,6 @@ namespace NationalInstruments.NativeTarget.Compiler
             {
                 await Compiler.GetCompileInformationAsync(specAndQName, cancellationToken, progressToken, compileThreadState);
                 builtPackage = Compiler.GetBuiltPackage(specAndQName);
-            }
-            if (builtPackage == null)
-            {
-                throw new CompileException("No package was built for " + specAndQName + ".");
             }
             foreach (var dependency in builtPackage.GetDependencies().OfType<SpecAndQName>())
             {

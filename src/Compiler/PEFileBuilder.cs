@@ -70,7 +70,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             var component = TargetDfir.GetComponentRoot();
             var versionResource = new FileVersionInformationFlattener(component.FileVersionInformation, _fileType, LanguageCodes.CurrentUiCultureLanguageIdentifier).FlattenVsVersionInfo();
 
-            // No application template is copied in: the file starts empty and holds the resources.
+            // The file is created empty; the resource editor then writes the resources into it.
             using (LongPathFile.Open(outputPath, FileMode.Create, FileAccess.Write))
             {
             }

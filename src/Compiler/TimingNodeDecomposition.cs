@@ -99,7 +99,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             }
 
             // Every primitive gets the same display name; only primitiveId tells them apart.
-            return LegacyPrimitive.Create(node.ParentDiagram, "Tick Count (ms)", primitiveId, isFunctional: false, isAsynchronous: pollingNode, terminalCount: node.Terminals.Count);
+            return LegacyPrimitive.Create(node.ParentDiagram, "Tick Count (ms)", primitiveId, ioParam: false, fpgaCompatible: fpgaCompatible, accessScope: pollingNode ? LiveUI.LiveAccessScope.Pollable : LiveUI.LiveAccessScope.Programmatic);
         }
     }
 }

@@ -1,4 +1,5 @@
 using NationalInstruments.Dfir;
+using NationalInstruments.LiveUI;
 using NationalInstruments.NativeTarget.Compiler.Dfir;
 
 namespace NationalInstruments.NativeTarget.Compiler.Dfir
@@ -56,6 +57,50 @@ namespace NationalInstruments.NativeTarget.Compiler.Dfir
         {
             return new LegacyPrimitive(diagram, name, resourceId, isFunctional, isAsynchronous, terminalCount);
         }
+
+        /// <summary>
+        /// Creates a new LegacyPrimitive described by how it is reached, and keeps that description. It relies on
+        /// runtime state (it is not functional); a polled primitive waits on its input, so it is asynchronous and has an
+        /// input terminal before its output terminal, while any other has its output terminal only.
+        /// </summary>
+        /// <param name="diagram">parent diagram for this LegacyPrimitive</param>
+        /// <param name="name">name of the LegacyPrimitive</param>
+        /// <param name="resourceId">resource ID used to identify the LegacyPrimitive. Used by native code translation.</param>
+        /// <param name="ioParam">Indicates if the primitive does I/O</param>
+        /// <param name="fpgaCompatible">Indicates if the primitive can run on FPGA</param>
+        /// <param name="accessScope">Whether the primitive is polled or reached programmatically</param>
+        /// <returns>new LegacyPrimitive instance</returns>
+        public static LegacyPrimitive Create(
+            Diagram diagram,
+            string name,
+            int resourceId,
+            bool ioParam,
+            bool fpgaCompatible,
+            LiveAccessScope accessScope)
+        {
+            bool polled = accessScope == LiveAccessScope.Pollable;
+            return new LegacyPrimitive(diagram, name, resourceId, false, polled, polled ? 2 : 1)
+            {
+                IoParam = ioParam,
+                FpgaCompatible = fpgaCompatible,
+                AccessScope = accessScope,
+            };
+        }
+
+        /// <summary>
+        /// Gets whether this LegacyPrimitive does I/O, as it was created.
+        /// </summary>
+        public bool IoParam { get; private set; }
+
+        /// <summary>
+        /// Gets whether this LegacyPrimitive can run on FPGA, as it was created.
+        /// </summary>
+        public bool FpgaCompatible { get; private set; }
+
+        /// <summary>
+        /// Gets how this LegacyPrimitive is reached, as it was created.
+        /// </summary>
+        public LiveAccessScope AccessScope { get; private set; }
 
         /// <summary>
         /// Create a copy of this node as a child of the given new parent.

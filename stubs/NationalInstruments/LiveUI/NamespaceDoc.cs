@@ -1,8 +1,0 @@
-// Stand-in for the host framework's NationalInstruments.LiveUI namespace, which src/ imports but takes no type from.
-namespace NationalInstruments.LiveUI
-{
-    /// <summary>Holds the namespace's documentation; the namespace exists for src/'s using directives.</summary>
-    internal static class NamespaceDoc
-    {
-    }
-}
