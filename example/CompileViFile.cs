@@ -516,117 +516,34 @@ namespace NativeTargetExample
             private int ParseInt(string text) =>
                 int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : throw _line.Error("'" + text + "' is not an integer");
 
-            private static readonly Dictionary<string, NIType> _scalarTypes = new Dictionary<string, NIType>
-            {
-                { "i8", PFTypes.Int8 }, { "i16", PFTypes.Int16 }, { "i32", PFTypes.Int32 }, { "i64", PFTypes.Int64 },
-                { "u8", PFTypes.UInt8 }, { "u16", PFTypes.UInt16 }, { "u32", PFTypes.UInt32 }, { "u64", PFTypes.UInt64 },
-                { "sgl", PFTypes.Single }, { "dbl", PFTypes.Double }, { "ext", PFTypes.Extended }, { "csg", PFTypes.ComplexSingle }, { "cdb", PFTypes.ComplexDouble },
-                { "bool", PFTypes.Boolean }, { "string", PFTypes.String }, { "path", PFTypes.Path }, { "timestamp", PFTypes.Timestamp },
-            };
-
-            /// <summary>A type: a scalar name, fxp&lt;s|u,word,integer&gt;, cfxp&lt;...&gt;, array&lt;T[,rank]&gt;, cluster&lt;name:T,...&gt; or a refnum (<see cref="RefnumTypes"/>).</summary>
+            /// <summary>A type as FlattenText reads it (see README, "VI files"), or class&lt;name&gt;: the member VI's class or one it derives from.</summary>
             private NIType ParseType(string text)
             {
                 if (text.StartsWith("class<", StringComparison.Ordinal) && text.EndsWith(">", StringComparison.Ordinal))
                 {
                     return _vi.ClassType?.Invoke(text.Substring(6, text.Length - 7)) ?? throw _line.Error("'" + text + "' is not this member VI's class or one it derives from");
                 }
-                if (_scalarTypes.TryGetValue(text, out var scalar))
-                {
-                    return scalar;
-                }
-                int open = text.IndexOf('<');
                 try
                 {
-                    bool generic = open >= 0 && text.EndsWith(">", StringComparison.Ordinal);
-                    var refnum = RefnumTypes.Parse(text, generic ? text.Substring(0, open) : null,
-                        generic ? SplitTopLevel(text.Substring(open + 1, text.Length - open - 2), ',') : new List<string>(), ParseType);
-                    if (!refnum.IsUnset())
-                    {
-                        return refnum;
-                    }
+                    return FlattenText.ParseType(text);
                 }
-                catch (Exception e) when (e is ArgumentException || e is FormatException)
+                catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException)
                 {
                     throw _line.Error(e.Message);
                 }
-                if (open < 0 || !text.EndsWith(">", StringComparison.Ordinal))
-                {
-                    throw _line.Error("unknown type '" + text + "'");
-                }
-                string kind = text.Substring(0, open);
-                var args = SplitTopLevel(text.Substring(open + 1, text.Length - open - 2), ',');
-                switch (kind)
-                {
-                    case "fxp":
-                    case "cfxp":
-                        if (args.Count != 3 || (args[0] != "s" && args[0] != "u"))
-                        {
-                            throw _line.Error("a fixed-point type is fxp<s|u,word length,integer word length>");
-                        }
-                        var fixedPoint = PFTypes.Factory.MakeFixedPointSpecifyWordLength(args[0] == "s", (uint)ParseInt(args[1]), ParseInt(args[2]));
-                        return kind == "fxp" ? fixedPoint : fixedPoint.PromoteRealToComplex();
-                    case "array":
-                        return ParseType(args[0]).MakeArray(args.Count > 1 ? ParseInt(args[1]) : 1);
-                    case "cluster":
-                        var cluster = PFTypes.Factory.DefineCluster();
-                        foreach (var field in args)
-                        {
-                            int colon = field.IndexOf(':');
-                            if (colon < 0)
-                            {
-                                throw _line.Error("a cluster field is name:type");
-                            }
-                            cluster.DefineField(ParseType(field.Substring(colon + 1)), field.Substring(0, colon));
-                        }
-                        return cluster.CreateType();
-                    default:
-                        throw _line.Error("unknown type '" + text + "'");
-                }
             }
 
-            /// <summary>A value of <paramref name="type"/>: a number, true/false, "text", an ISO 8601 time, [elements] or {fields}.</summary>
+            /// <summary>A value of <paramref name="type"/> as FlattenText reads it, a scalar in the type's own managed form.</summary>
             private object ParseValue(string text, NIType type)
             {
-                if (type.IsArray())
+                try
                 {
-                    var elements = Bracketed(text, '[', ']').Select(e => ParseValue(e, type.GetElementType())).ToList();
-                    var array = Array.CreateInstance(elements.Count > 0 ? elements[0].GetType() : typeof(object), elements.Count);
-                    for (int i = 0; i < elements.Count; i++)
-                    {
-                        array.SetValue(elements[i], i);
-                    }
-                    return array;
+                    return DataServices.ConvertData(FlattenText.ParseValue(text, type), type);
                 }
-                if (type.IsCluster())
+                catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException || e is InvalidCastException)
                 {
-                    var fields = type.GetFields().ToList();
-                    var values = Bracketed(text, '{', '}');
-                    if (values.Count != fields.Count)
-                    {
-                        throw _line.Error("the cluster has " + fields.Count + " fields");
-                    }
-                    return new DynamicCluster(fields.Select(f => f.GetName()), values.Select((v, i) => ParseValue(v, fields[i].GetDataType())));
+                    throw _line.Error(e.Message);
                 }
-                if (type == PFTypes.String || type == PFTypes.Path)
-                {
-                    return text.Length >= 2 && text[0] == '"' && text[text.Length - 1] == '"'
-                        ? text.Substring(1, text.Length - 2).Replace("\\\"", "\"").Replace("\\\\", "\\") : text;
-                }
-                if (type == PFTypes.Timestamp)
-                {
-                    return DateTime.TryParse(text.Trim('"'), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var time)
-                        ? time : throw _line.Error("'" + text + "' is not a time (ISO 8601)");
-                }
-                if (type == PFTypes.Boolean)
-                {
-                    return bool.TryParse(text, out bool flag) ? flag : throw _line.Error("'" + text + "' is not true or false");
-                }
-                if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number))
-                {
-                    throw _line.Error("'" + text + "' is not a number");
-                }
-                return DataServices.ConvertData(number, type);
             }
 
             private static object ParseSelectorValue(string text)
@@ -641,19 +558,6 @@ namespace NativeTargetExample
                 }
                 return text.Trim('"');
             }
-
-            private List<string> Bracketed(string text, char open, char close)
-            {
-                if (text.Length < 2 || text[0] != open || text[text.Length - 1] != close)
-                {
-                    throw _line.Error("'" + text + "' is not written " + open + "..." + close);
-                }
-                var inner = text.Substring(1, text.Length - 2);
-                return inner.Trim().Length == 0 ? new List<string>() : SplitTopLevel(inner, ',');
-            }
-
-            /// <summary>Splits at <paramref name="separator"/> outside brackets and quotes.</summary>
-            private static List<string> SplitTopLevel(string text, char separator) => FlattenText.Split(text, separator);
 
             #endregion
         }

@@ -26,8 +26,7 @@ namespace NativeTargetExample
             { "sgl", PFTypes.Single }, { "dbl", PFTypes.Double }, { "ext", PFTypes.Extended },
             { "csg", PFTypes.ComplexSingle }, { "cdb", PFTypes.ComplexDouble },
             { "bool", PFTypes.Boolean }, { "string", PFTypes.String }, { "path", PFTypes.Path }, { "timestamp", PFTypes.Timestamp },
-            { "variant", PFTypes.Variant }, { "refnum", PFTypes.GenericRefnum }, { "virefnum", DfirTypes.VIRefnum },
-            { "occurrence", PFTypes.Occurrence },
+            { "variant", PFTypes.Variant },
         };
 
         /// <summary>Reads a type.</summary>
@@ -39,12 +38,14 @@ namespace NativeTargetExample
                 return scalar;
             }
             int open = text.IndexOf('<');
-            if (open < 0 || !text.EndsWith(">", StringComparison.Ordinal))
+            bool generic = open >= 0 && text.EndsWith(">", StringComparison.Ordinal);
+            string kind = generic ? text.Substring(0, open) : null;
+            var args = generic ? Split(text.Substring(open + 1, text.Length - open - 2), ',') : new List<string>();
+            var refnum = RefnumTypes.Parse(text, kind, args, ParseType);
+            if (!refnum.IsUnset())
             {
-                throw new FormatException("unknown type '" + text + "'");
+                return refnum;
             }
-            string kind = text.Substring(0, open), inner = text.Substring(open + 1, text.Length - open - 2);
-            var args = Split(inner, ',');
             switch (kind)
             {
                 case "fxp":
@@ -69,15 +70,6 @@ namespace NativeTargetExample
                     }
                     return cluster.CreateType();
                 case "enum": return ParseType(args[0]).MakeEnumeration(args.Skip(1).ToArray());
-                case "queue": return PFTypes.MakeQueue(ParseType(inner));
-                case "notifier": return PFTypes.MakeNotifier(ParseType(inner));
-                case "dvr": return PFTypes.MakeDataValueReference(ParseType(inner));
-                case "edvr": return PFTypes.MakeExternalDataValueReference(ParseType(inner));
-                case "channel": return DfirTypes.MakeAsyncChannelType(ParseType(inner), PFTypes.Boolean);
-                case "activex": return RefnumTypes.Parse(text, kind, args, ParseType);
-                case "dotnet":
-                    var type = Type.GetType(inner);
-                    return (type ?? throw new FormatException("no .NET type '" + inner + "'")).ConvertDotNetTypeToNITypeDeprecated();
                 default: throw new FormatException("unknown type '" + text + "'");
             }
         }

@@ -32,7 +32,8 @@ namespace NativeTargetExample
                 case "edvr": return PFTypes.MakeExternalDataValueReference(parseType(args[0]));
                 case "channel": return DfirTypes.MakeAsyncChannelType(parseType(args[0]), PFTypes.Boolean);
                 case "dotnet":
-                    var type = Type.GetType(args[0]) ?? throw new ArgumentException("no .NET type " + args[0]);
+                    string name = string.Join(",", args);
+                    var type = Type.GetType(name) ?? throw new ArgumentException("no .NET type " + name);
                     return type.ConvertDotNetTypeToNITypeDeprecated();
                 case "activex":
                     return ActiveXClassType(args);

@@ -41,7 +41,7 @@ namespace NationalInstruments.DataTypes
         /// <summary>
         /// Throws <see cref="ArgumentException"/> when <paramref name="value"/> is not a value of
         /// <paramref name="type"/>: null only for types without a default value, a bool for Booleans, a
-        /// string for strings and paths, a number for numerics, a cluster for clusters, an array for arrays.
+        /// string for strings and paths, a number (a complex number for complex types) for numerics, a cluster for clusters, an array for arrays.
         /// </summary>
         public static void VerifyValueForNIType(object value, NIType type)
         {
@@ -56,7 +56,7 @@ namespace NationalInstruments.DataTypes
                 case NITypeKind.Array: fits = value is Array; break;
                 case NITypeKind.Timestamp: fits = value is DateTime || value is Core.PrecisionDateTime; break;
                 default:
-                    fits = dataType.IsNumeric() ? value is Number || (value is IConvertible && !(value is string) && !(value is bool)) : value != null || CreateDefaultValue(type) == null;
+                    fits = dataType.IsNumeric() ? value is Number || value is ComplexNumber || (value is IConvertible && !(value is string) && !(value is bool)) : value != null || CreateDefaultValue(type) == null;
                     break;
             }
             if (!fits)
