@@ -3,11 +3,6 @@ namespace NationalInstruments.Compiler
 {
     public class CodeDependency
     {
-        public CodeDependency(SpecAndQName specAndQName)
-        {
-            SpecAndQName = specAndQName;
-        }
-
         public SpecAndQName SpecAndQName { get; }
     }
 }

@@ -34,8 +34,5 @@ namespace NationalInstruments.Compiler
         public BuiltPackageToken BuiltPackageToken { get; }
 
         public SemanticRevisionId SemanticRevisionId { get; }
-
-        /// <summary>Whether the compile failed (no package was built).</summary>
-        public bool IsError => CompileState == CompileState.CompileFailed;
     }
 }

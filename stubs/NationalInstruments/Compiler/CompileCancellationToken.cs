@@ -5,8 +5,6 @@ namespace NationalInstruments.Compiler
     {
         public bool IsCancellationRequested { get; private set; }
 
-        public void Cancel() => IsCancellationRequested = true;
-
         /// <summary>Throws <see cref="CompileCanceledException"/> once cancellation was requested.</summary>
         public void ThrowIfCanceled()
         {

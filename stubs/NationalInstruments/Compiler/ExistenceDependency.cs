@@ -3,11 +3,5 @@ namespace NationalInstruments.Compiler
 {
     public class ExistenceDependency
     {
-        public ExistenceDependency(SpecAndQName specAndQName)
-        {
-            SpecAndQName = specAndQName;
-        }
-
-        public SpecAndQName SpecAndQName { get; }
     }
 }

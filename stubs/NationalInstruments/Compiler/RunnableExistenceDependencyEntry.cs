@@ -11,8 +11,6 @@ namespace NationalInstruments.Compiler
 
         public RunnableExistenceDependency Dependency { get; }
 
-        public SpecAndQName SpecAndQName => Dependency.SpecAndQName;
-
         public DependencyStatus Status { get; }
     }
 }

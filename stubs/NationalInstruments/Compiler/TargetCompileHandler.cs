@@ -22,9 +22,6 @@ namespace NationalInstruments.Compiler
 
         public IScheduledActivityManager ScheduledActivityManager { get; }
 
-        /// <summary>The code id of the compiler this handler compiles for.</summary>
-        public CodeId CodeId => Compiler.TargetCodeId;
-
         /// <summary>Whether this handler compiles roots of <paramref name="runtimeType"/>.</summary>
         public abstract bool CanHandleThis(DfirRootRuntimeType runtimeType);
 

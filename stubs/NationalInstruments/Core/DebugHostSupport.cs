@@ -12,18 +12,6 @@ namespace NationalInstruments.Core
         /// <summary>Raised for each message logged.</summary>
         public static event EventHandler<IDebugMessage> MessageLogged;
 
-        /// <summary>The messages logged so far.</summary>
-        public static IReadOnlyList<IDebugMessage> Messages
-        {
-            get
-            {
-                lock (_messages)
-                {
-                    return _messages.ToArray();
-                }
-            }
-        }
-
         public static void LogMessage(IDebugMessage message)
         {
             lock (_messages)

@@ -3,13 +3,5 @@ namespace NationalInstruments.Core
 {
     public interface IDebugMessage
     {
-        string Source { get; }
-
-        DebugMessageSeverity Severity { get; }
-
-        string Message { get; }
-
-        /// <summary>True when the editor should show where the message comes from.</summary>
-        bool HighlightSource { get; }
     }
 }

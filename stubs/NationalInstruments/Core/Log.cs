@@ -9,18 +9,6 @@ namespace NationalInstruments.Core
     {
         private static readonly List<string> _reports = new List<string>();
 
-        /// <summary>Everything reported so far, oldest first.</summary>
-        public static IReadOnlyList<string> Reports
-        {
-            get
-            {
-                lock (_reports)
-                {
-                    return _reports.ToArray();
-                }
-            }
-        }
-
         public static void Assert(uint tag, bool condition, string message)
         {
             if (!condition)

@@ -74,8 +74,6 @@ namespace NationalInstruments.Core
             return result;
         }
 
-        public void BeginInvoke(Func<bool> validity, Action action) => BeginInvoke(validity, action, null);
-
         public void BeginInvoke(Func<bool> validity, Action action, string description)
         {
             _queue.Add(() =>

@@ -36,8 +36,6 @@ namespace NationalInstruments.Core
 
         public void Register() => IsRegistered = true;
 
-        public long GetCounterValue(int index) => Interlocked.Read(ref _values[index]);
-
         public void SetCounterValue(int index, long value) => Interlocked.Exchange(ref _values[index], value);
 
         public long IncrementCounter(int index) => Interlocked.Increment(ref _values[index]);

@@ -14,10 +14,6 @@ namespace NationalInstruments.DataTypes
         /// <summary>The width of the connector pane pattern (0 when not set).</summary>
         public static int GetConnectorPaneWidth(this NIType methodType) => methodType.GetAttributeValue(ConnectorPaneWidthAttributeName).Value as int? ?? 0;
 
-        /// <summary>The method type with a connector pane pattern of the given size.</summary>
-        public static NIType WithConnectorPaneSize(this NIType methodType, int height, int width) =>
-            methodType.WithAttribute(ConnectorPaneHeightAttributeName, height).WithAttribute(ConnectorPaneWidthAttributeName, width);
-
         /// <summary>The thrall map of the method type, or null.</summary>
         public static ThrallMap GetThrallMapAttribute(this NIType methodType) => methodType.GetAttributeValue(ThrallMapAttributeName).Value as ThrallMap;
     }

@@ -44,9 +44,6 @@ namespace NationalInstruments.DataTypes
         public override int GetHashCode() => _data == null ? 0 : _data.Hash();
 
         public override string ToString() => _data == null ? "Unset" : _data.Describe();
-
-        /// <summary>Renders the type as text (the stand-in's flattened form is its description).</summary>
-        public string Flatten() => ToString();
     }
 
     /// <summary>The contents of an <see cref="NIType"/>; never changed after it is made.</summary>

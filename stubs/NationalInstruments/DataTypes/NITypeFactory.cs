@@ -5,19 +5,14 @@ namespace NationalInstruments.DataTypes
     public class NITypeFactory
     {
         public NIType Boolean => PFTypes.Boolean;
-        public NIType Int8 => PFTypes.Int8;
-        public NIType Int16 => PFTypes.Int16;
         public NIType Int32 => PFTypes.Int32;
         public NIType Int64 => PFTypes.Int64;
         public NIType UInt8 => PFTypes.UInt8;
-        public NIType UInt16 => PFTypes.UInt16;
         public NIType UInt32 => PFTypes.UInt32;
         public NIType UInt64 => PFTypes.UInt64;
-        public NIType Single => PFTypes.Single;
         public NIType Double => PFTypes.Double;
         public NIType String => PFTypes.String;
         public NIType Error => PFTypes.Error;
-        public NIType Void => PFTypes.Void;
 
         /// <summary>Starts a cluster; add fields with DefineField, then CreateType.</summary>
         public NIClusterBuilder DefineCluster() => new NIClusterBuilder();

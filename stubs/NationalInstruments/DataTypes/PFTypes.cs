@@ -21,7 +21,6 @@ namespace NationalInstruments.DataTypes
         public static readonly NIType UInt32 = Make(NITypeKind.UInt32);
         public static readonly NIType UInt64 = Make(NITypeKind.UInt64);
         public static readonly NIType IntPtr = Make(NITypeKind.IntPtr, true);
-        public static readonly NIType UIntPtr = Make(NITypeKind.UIntPtr);
         public static readonly NIType Single = Make(NITypeKind.Single, true);
         public static readonly NIType Double = Make(NITypeKind.Double, true);
         public static readonly NIType Extended = Make(NITypeKind.Extended, true);

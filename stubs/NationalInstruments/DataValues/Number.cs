@@ -22,10 +22,6 @@ namespace NationalInstruments.DataValues
 
         public static Number operator -(Number n) => new Number(-n.Value);
 
-        public static implicit operator Number(double value) => new Number(value);
-
-        public static implicit operator Number(int value) => new Number(value);
-
         public bool Equals(Number other) => Value.Equals(other.Value);
 
         public override bool Equals(object obj) => obj is Number other && Equals(other);

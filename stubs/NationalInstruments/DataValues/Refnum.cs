@@ -3,11 +3,5 @@ namespace NationalInstruments.DataValues
 {
     public class Refnum
     {
-        public Refnum(long value)
-        {
-            Value = value;
-        }
-
-        public long Value { get; }
     }
 }

@@ -3,12 +3,5 @@ namespace NationalInstruments.DataValues
 {
     public class TagRefnum : Refnum
     {
-        public TagRefnum(long value, string tag)
-            : base(value)
-        {
-            Tag = tag;
-        }
-
-        public string Tag { get; }
     }
 }

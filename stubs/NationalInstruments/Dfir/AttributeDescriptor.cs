@@ -12,7 +12,5 @@ namespace NationalInstruments.Dfir
         public string Name { get; }
 
         public bool IsSparse { get; }
-
-        public static implicit operator AttributeDescriptor(string name) => new AttributeDescriptor(name, true);
     }
 }

@@ -30,12 +30,6 @@ namespace NationalInstruments.Dfir
 
         public IEnumerable<Terminal> InnerTerminals => OwnTerminals.Where(t => t.IsInnerTerminal);
 
-        public int OuterTerminalsCount => OuterTerminals.Count();
-
-        /// <summary>The number of inner terminals on each diagram (on the first).</summary>
-        public int InnerTerminalsPerDiagramCount =>
-            ParentStructure.Diagrams.Count == 0 ? 0 : InnerTerminals.Count(t => t.OwningDiagram == ParentStructure.Diagrams[0]);
-
         public Terminal GetOuterTerminal(int index) => OuterTerminals.ElementAt(index);
 
         public Terminal GetInnerTerminal(int diagramIndex, int index) =>

@@ -7,8 +7,5 @@ namespace NationalInstruments.Dfir
 
         public static void MarkAsPartOfDecomposedBorderNode(Node node) =>
             node.SetAttribute(node.DfirRoot.GetOrCreateNamedSparseAttributeToken<bool>(_descriptor), true);
-
-        public static bool IsPartOfDecomposedBorderNode(Node node) =>
-            node.DfirRoot.HasNamedBaseAttributeToken(_descriptor) && node.GetAttribute(node.DfirRoot.GetNamedSparseAttributeToken<bool>(_descriptor));
     }
 }

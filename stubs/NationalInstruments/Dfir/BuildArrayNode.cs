@@ -4,16 +4,6 @@ namespace NationalInstruments.Dfir
 {
     public class BuildArrayNode : Node
     {
-        private BuildArrayNode(Diagram parentDiagram, int count)
-            : base(parentDiagram)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                CreateTerminal(Direction.Input, "element " + i);
-            }
-            CreateTerminal(Direction.Output, "appended array");
-        }
-
         private BuildArrayNode(Diagram newParentDiagram, BuildArrayNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
@@ -27,9 +17,6 @@ namespace NationalInstruments.Dfir
             True,
             Mixed,
         }
-
-        /// <summary>Makes the node with <paramref name="count"/> input terminals.</summary>
-        public static BuildArrayNode Create(Diagram parentDiagram, int count) => new BuildArrayNode(parentDiagram, count);
 
         public ConcatenateInputsModeResult ConcatenateInputsMode { get; set; }
 

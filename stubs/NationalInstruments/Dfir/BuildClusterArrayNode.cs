@@ -3,23 +3,10 @@ namespace NationalInstruments.Dfir
 {
     public class BuildClusterArrayNode : Node
     {
-        private BuildClusterArrayNode(Diagram parentDiagram, int count)
-            : base(parentDiagram)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                CreateTerminal(Direction.Input, "component " + i);
-            }
-            CreateTerminal(Direction.Output, "array");
-        }
-
         private BuildClusterArrayNode(Diagram newParentDiagram, BuildClusterArrayNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
         }
-
-        /// <summary>Makes the node with <paramref name="count"/> component terminals.</summary>
-        public static BuildClusterArrayNode Create(Diagram parentDiagram, int count) => new BuildClusterArrayNode(parentDiagram, count);
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitBuildClusterArrayNode(this);
 

@@ -1,26 +1,11 @@
 // Stand-in for the host framework's CallByReferenceNode: calls the VI a reference input names. Its
 // first terminals are fixed (reference and error in and out); the rest pass the parameters.
 using System.Threading.Tasks;
-using NationalInstruments.DataTypes;
 
 namespace NationalInstruments.Dfir
 {
     public class CallByReferenceNode : MethodCall
     {
-        private CallByReferenceNode(Diagram parentDiagram, NIType methodType)
-            : base(parentDiagram)
-        {
-            SetOverloads(new[] { methodType });
-            CreateTerminal(Direction.Input, methodType, "reference");
-            CreateTerminal(Direction.Input, PFTypes.Error, "error in");
-            CreateTerminal(Direction.Output, methodType, "reference out");
-            CreateTerminal(Direction.Output, PFTypes.Error, "error out");
-            foreach (var parameter in methodType.GetParameters())
-            {
-                CreateTerminal(parameter.IsInputParameter() ? Direction.Input : Direction.Output, parameter.GetDataType(), parameter.GetName());
-            }
-        }
-
         private CallByReferenceNode(Diagram newParentDiagram, CallByReferenceNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
@@ -28,8 +13,6 @@ namespace NationalInstruments.Dfir
             CallByReferenceLoadType = nodeToCopy.CallByReferenceLoadType;
             WaitOnAsynchronousTimeoutInMilliseconds = nodeToCopy.WaitOnAsynchronousTimeoutInMilliseconds;
         }
-
-        public static CallByReferenceNode Create(Diagram parentDiagram, NIType methodType) => new CallByReferenceNode(parentDiagram, methodType);
 
         public override bool IsCalledByReference => true;
 

@@ -3,23 +3,10 @@ namespace NationalInstruments.Dfir
 {
     public class ConcatenateNode : Node
     {
-        private ConcatenateNode(Diagram parentDiagram, int count)
-            : base(parentDiagram)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                CreateTerminal(Direction.Input, "string " + i);
-            }
-            CreateTerminal(Direction.Output, "concatenated string");
-        }
-
         private ConcatenateNode(Diagram newParentDiagram, ConcatenateNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
         }
-
-        /// <summary>Makes the node with <paramref name="count"/> string terminals.</summary>
-        public static ConcatenateNode Create(Diagram parentDiagram, int count) => new ConcatenateNode(parentDiagram, count);
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitConcatenateNode(this);
 

@@ -4,11 +4,6 @@ namespace NationalInstruments.Dfir
 {
     public class DataItemBindingInfo
     {
-        public DataItemBindingInfo(IDataItemBindingModerator moderator)
-        {
-            Moderator = moderator;
-        }
-
         public IDataItemBindingModerator Moderator { get; }
     }
 }

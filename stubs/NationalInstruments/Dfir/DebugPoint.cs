@@ -18,9 +18,6 @@ namespace NationalInstruments.Dfir
         /// <summary>Whether the debug point stands for its whole diagram (a breakpoint on the diagram).</summary>
         public bool IsForDiagram { get; set; }
 
-        /// <summary>Adds an attachment terminal.</summary>
-        public Terminal AddConnection() => CreateTerminal(Direction.Input);
-
         /// <summary>Drops the attachment terminal <paramref name="terminal"/>.</summary>
         public void RemoveConnection(Terminal terminal)
         {

@@ -15,10 +15,6 @@ namespace NationalInstruments.Dfir
 
         public static DecrementPrimitive Create(Diagram parentDiagram) => new DecrementPrimitive(parentDiagram);
 
-        public Terminal XTerminal => Named("X");
-
-        public Terminal XMinus1Terminal => Named("XMinus1");
-
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new DecrementPrimitive((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -33,8 +33,6 @@ namespace NationalInstruments.Dfir
             return root;
         }
 
-        public DfirRoot DfirRootProperty => this;
-
         public Diagram BlockDiagram { get; }
 
         public IEnumerable<Diagram> Diagrams => new[] { BlockDiagram };
@@ -147,10 +145,6 @@ namespace NationalInstruments.Dfir
 
         public bool IsMarkedWillRecompileOnProjectLoad() => WillRecompileOnProjectLoad;
 
-        public void AddCodeDependency(CodeDependency dependency) => _codeDependencies.Add(dependency);
-
-        public void AddExistenceDependency(ExistenceDependency dependency) => _existenceDependencies.Add(dependency);
-
         #endregion
 
         /// <summary>The name a call from this root gives the item <paramref name="identifiers"/> of component <paramref name="componentName"/>.</summary>
@@ -160,8 +154,6 @@ namespace NationalInstruments.Dfir
         internal int NextUniqueId() => ++_nextUniqueId;
 
         internal void AddDataItem(DataItem item) => _dataItems.Add(item);
-
-        internal void RemoveDataItem(DataItem item) => _dataItems.Remove(item);
 
         #region Attribute tokens
 

@@ -26,12 +26,6 @@ namespace NationalInstruments.Dfir
         /// <summary>The nodes on this diagram, wires included (not the nodes inside its structures).</summary>
         public IList<Node> Nodes => _nodes.AsReadOnly();
 
-        /// <summary>The position of this diagram among its structure's diagrams (0 for a block diagram).</summary>
-        public int DiagramIndex => ParentStructure?.Diagrams.IndexOf(this) ?? 0;
-
-        /// <summary>The structure that owns this diagram, or null for a block diagram.</summary>
-        public Structure ParentStructure => ParentNode as Structure;
-
         internal override void AdoptChild(Node child)
         {
             if (!_nodes.Contains(child))

@@ -5,18 +5,11 @@ namespace NationalInstruments.Dfir
 {
     public class DisableStructure : Structure
     {
-        private DisableStructure(Diagram parentDiagram, int frameCount)
-            : base(parentDiagram, frameCount)
-        {
-        }
-
         private DisableStructure(Diagram newParentDiagram, DisableStructure nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
             ActiveFrameIndex = nodeToCopy.ActiveFrameIndex;
         }
-
-        public static DisableStructure Create(Diagram parentDiagram, int frameCount) => new DisableStructure(parentDiagram, frameCount);
 
         /// <summary>The index of the frame that runs.</summary>
         public int ActiveFrameIndex { get; set; }

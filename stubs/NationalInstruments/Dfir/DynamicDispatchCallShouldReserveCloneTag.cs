@@ -8,8 +8,5 @@ namespace NationalInstruments.Dfir
 
         public static bool GetShouldReserveClonePerDynamicCallsite(MethodCall methodCall) =>
             methodCall.DfirRoot.HasNamedBaseAttributeToken(_tokenName) && methodCall.DfirRoot.GetNamedSparseAttributeToken<bool>(_tokenName).GetAttribute(methodCall);
-
-        public static void SetShouldReserveClonePerDynamicCallsite(MethodCall methodCall, bool value) =>
-            methodCall.DfirRoot.GetOrCreateNamedSparseAttributeToken<bool>(_tokenName).SetAttribute(methodCall, value);
     }
 }

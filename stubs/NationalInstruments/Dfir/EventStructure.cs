@@ -10,18 +10,11 @@ namespace NationalInstruments.Dfir
     {
         private readonly List<EventSpec> _eventSpecs = new List<EventSpec>();
 
-        private EventStructure(Diagram parentDiagram, int caseCount)
-            : base(parentDiagram, caseCount)
-        {
-        }
-
         private EventStructure(Diagram newParentDiagram, EventStructure nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
             _eventSpecs.AddRange(nodeToCopy._eventSpecs);
         }
-
-        public static EventStructure Create(Diagram parentDiagram, int caseCount) => new EventStructure(parentDiagram, caseCount);
 
         public IList<EventSpec> EventSpecs => _eventSpecs;
 

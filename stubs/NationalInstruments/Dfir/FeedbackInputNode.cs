@@ -37,9 +37,6 @@ namespace NationalInstruments.Dfir
         /// <summary>The enable input, or null when the node has none.</summary>
         public Terminal EnableTerminal => GetInputTerminalByName("enable");
 
-        /// <summary>Adds the enable input.</summary>
-        public Terminal CreateEnableTerminal() => CreateTerminal(Direction.Input, DataTypes.PFTypes.Boolean, "enable");
-
         public Terminal InputTerminal => Terminals[0];
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitFeedbackInputNode(this);

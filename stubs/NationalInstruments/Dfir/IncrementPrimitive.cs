@@ -15,10 +15,6 @@ namespace NationalInstruments.Dfir
 
         public static IncrementPrimitive Create(Diagram parentDiagram) => new IncrementPrimitive(parentDiagram);
 
-        public Terminal XTerminal => Named("X");
-
-        public Terminal XPlus1Terminal => Named("XPlus1");
-
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new IncrementPrimitive((Diagram)newParentNode, this, copyInfo);
     }
 }

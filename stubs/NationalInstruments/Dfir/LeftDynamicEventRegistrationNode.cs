@@ -6,22 +6,11 @@ namespace NationalInstruments.Dfir
 {
     public class LeftDynamicEventRegistrationNode : BorderNode
     {
-        private LeftDynamicEventRegistrationNode(Structure parentStructure, NIType dynamicEventType)
-            : base(parentStructure)
-        {
-            Direction = Direction.Input;
-            DynamicEventType = dynamicEventType;
-            CreateStandardTerminals(Direction.Input, 1, 1, dynamicEventType);
-        }
-
         private LeftDynamicEventRegistrationNode(Structure newParentStructure, LeftDynamicEventRegistrationNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentStructure, nodeToCopy, copyInfo)
         {
             DynamicEventType = nodeToCopy.DynamicEventType;
         }
-
-        public static LeftDynamicEventRegistrationNode Create(Structure parentStructure, NIType dynamicEventType) =>
-            new LeftDynamicEventRegistrationNode(parentStructure, dynamicEventType);
 
         /// <summary>The type of the event registration: a cluster of the registered events.</summary>
         public NIType DynamicEventType { get; }

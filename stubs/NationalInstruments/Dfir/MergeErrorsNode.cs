@@ -5,23 +5,10 @@ namespace NationalInstruments.Dfir
 {
     public class MergeErrorsNode : Node
     {
-        private MergeErrorsNode(Diagram parentDiagram, int count)
-            : base(parentDiagram)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                CreateTerminal(Direction.Input, "error in " + i);
-            }
-            CreateTerminal(Direction.Output, "error out");
-        }
-
         private MergeErrorsNode(Diagram newParentDiagram, MergeErrorsNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
         }
-
-        /// <summary>Makes the node with <paramref name="count"/> error inputs.</summary>
-        public static MergeErrorsNode Create(Diagram parentDiagram, int count) => new MergeErrorsNode(parentDiagram, count);
 
         /// <summary>The error inputs, in order.</summary>
         public IEnumerable<Terminal> ErrorInChunks => InputTerminals;

@@ -143,15 +143,6 @@ namespace NationalInstruments.Dfir
 
         public Terminal InstanceOutTerminal => GetOutputTerminalByName("reference out");
 
-        /// <summary>Adds the reference and error terminals an invoke node has before its parameters.</summary>
-        public void AddInstanceAndErrorTerminals(NIType instanceType)
-        {
-            CreateTerminal(Direction.Input, instanceType, "reference in");
-            CreateTerminal(Direction.Input, PFTypes.Error, "error in");
-            CreateTerminal(Direction.Output, instanceType, "reference out");
-            CreateTerminal(Direction.Output, PFTypes.Error, "error out");
-        }
-
         /// <summary>Whether <paramref name="methodType"/> is a method of a .NET class.</summary>
         public static bool IsDotNetMethodTypeHack(NIType methodType) => methodType.GetAttributeValue("DotNetMethod").Value is bool isDotNet && isDotNet;
 

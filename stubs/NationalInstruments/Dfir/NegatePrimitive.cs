@@ -15,10 +15,6 @@ namespace NationalInstruments.Dfir
 
         public static NegatePrimitive Create(Diagram parentDiagram) => new NegatePrimitive(parentDiagram);
 
-        public Terminal XTerminal => Named("X");
-
-        public Terminal MinusXTerminal => Named("MinusX");
-
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new NegatePrimitive((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -33,14 +33,6 @@ namespace NationalInstruments.Dfir
 
         public IEnumerable<RegisterEventCallbackChunkInfo> RegisterEventCallbackChunkInfoList => _chunks;
 
-        /// <summary>Adds a chunk: an event source refnum input of <paramref name="refnumType"/> and its event.</summary>
-        public Terminal AddChunk(NIType refnumType, NIType selectedEvent, bool lockPanelUntilHandlerFinish)
-        {
-            var terminal = CreateTerminal(Direction.Input, refnumType, "event source " + _chunks.Count);
-            _chunks.Add(new RegisterEventCallbackChunkInfo(terminal, selectedEvent, lockPanelUntilHandlerFinish));
-            return terminal;
-        }
-
         /// <summary>The type of the event source refnum of chunk <paramref name="chunkIndex"/>.</summary>
         public NIType GetEventSourceRefTerminalDataType(int chunkIndex) => _chunks[chunkIndex].EventSourceTerminal.DataType;
 

@@ -33,14 +33,6 @@ namespace NationalInstruments.Dfir
 
         public IEnumerable<RegisterForEventsEventSource> EventSources => _eventSources;
 
-        /// <summary>Adds an event source input, registering for its event <paramref name="selectedEventName"/>.</summary>
-        public Terminal AddEventSource(DataTypes.NIType dataType, string selectedEventName)
-        {
-            var terminal = CreateTerminal(Direction.Input, dataType, "event source " + _eventSources.Count);
-            _eventSources.Add(new RegisterForEventsEventSource(terminal, selectedEventName));
-            return terminal;
-        }
-
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitRegisterForEvents(this);
 
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new RegisterForEvents((Diagram)newParentNode, this, copyInfo);

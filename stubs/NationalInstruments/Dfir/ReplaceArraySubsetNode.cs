@@ -6,32 +6,12 @@ namespace NationalInstruments.Dfir
 {
     public class ReplaceArraySubsetNode : Node
     {
-        private ReplaceArraySubsetNode(Diagram parentDiagram, int numberOfChunks, int numberOfDimensions)
-            : base(parentDiagram)
-        {
-            NumberOfChunks = numberOfChunks;
-            NumberOfDimensions = numberOfDimensions;
-            CreateTerminal(Direction.Input, "array");
-            for (int i = 0; i < numberOfChunks; i++)
-            {
-                for (int j = 0; j < numberOfDimensions; j++)
-                {
-                    CreateTerminal(Direction.Input, "index " + i + "," + j);
-                }
-                CreateTerminal(Direction.Input, "new element/subarray " + i);
-            }
-            CreateTerminal(Direction.Output, "output array");
-        }
-
         private ReplaceArraySubsetNode(Diagram newParentDiagram, ReplaceArraySubsetNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentDiagram, nodeToCopy, copyInfo)
         {
             NumberOfChunks = nodeToCopy.NumberOfChunks;
             NumberOfDimensions = nodeToCopy.NumberOfDimensions;
         }
-
-        public static ReplaceArraySubsetNode Create(Diagram parentDiagram, int numberOfChunks, int numberOfDimensions) =>
-            new ReplaceArraySubsetNode(parentDiagram, numberOfChunks, numberOfDimensions);
 
         public int NumberOfChunks { get; }
 

@@ -1,23 +1,12 @@
 // Stand-in for the host framework's RightDynamicEventRegistrationNode: the right end of an event structure's dynamic registration (inner input, outer output).
-using NationalInstruments.DataTypes;
-
 namespace NationalInstruments.Dfir
 {
     public class RightDynamicEventRegistrationNode : BorderNode
     {
-        private RightDynamicEventRegistrationNode(Structure parentStructure)
-            : base(parentStructure)
-        {
-            Direction = Direction.Output;
-            CreateStandardTerminals(Direction.Output, 1, 1, NIType.Unset);
-        }
-
         private RightDynamicEventRegistrationNode(Structure newParentStructure, RightDynamicEventRegistrationNode nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentStructure, nodeToCopy, copyInfo)
         {
         }
-
-        public static RightDynamicEventRegistrationNode Create(Structure parentStructure) => new RightDynamicEventRegistrationNode(parentStructure);
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitRightDynamicEventRegistration(this);
 

@@ -31,8 +31,6 @@ namespace NationalInstruments.Dfir
 
         public static SourceModelIdCollection Empty => new SourceModelIdCollection();
 
-        public int Count => _ids.Count;
-
         public void Add(object id)
         {
             if (!_ids.Contains(id))

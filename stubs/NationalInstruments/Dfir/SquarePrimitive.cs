@@ -15,10 +15,6 @@ namespace NationalInstruments.Dfir
 
         public static SquarePrimitive Create(Diagram parentDiagram) => new SquarePrimitive(parentDiagram);
 
-        public Terminal XTerminal => Named("X");
-
-        public Terminal XSquaredTerminal => Named("XSquared");
-
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new SquarePrimitive((Diagram)newParentNode, this, copyInfo);
     }
 }

@@ -15,10 +15,6 @@ namespace NationalInstruments.Dfir
 
         public static SquareRootPrimitive Create(Diagram parentDiagram) => new SquareRootPrimitive(parentDiagram);
 
-        public Terminal XTerminal => Named("X");
-
-        public Terminal SqrtXTerminal => Named("SqrtX");
-
         protected override Node CopyNodeInto(Node newParentNode, NodeCopyInfo copyInfo) => new SquareRootPrimitive((Diagram)newParentNode, this, copyInfo);
     }
 }

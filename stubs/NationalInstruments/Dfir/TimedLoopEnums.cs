@@ -4,6 +4,5 @@ namespace NationalInstruments.Dfir
     public static class TimedLoopEnums
     {
         public const string TimingSource1kHzName = "1 kHz Clock";
-        public const string TimingSource1MHzName = "1 MHz Clock";
     }
 }

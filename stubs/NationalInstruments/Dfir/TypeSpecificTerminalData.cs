@@ -3,11 +3,6 @@ namespace NationalInstruments.Dfir
 {
     public class TypeSpecificTerminalData
     {
-        public TypeSpecificTerminalData(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; }
     }
 }

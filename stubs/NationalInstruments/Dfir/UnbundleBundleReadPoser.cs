@@ -1,23 +1,12 @@
 // Stand-in for the host framework's UnbundleBundleReadPoser: the border node of an in-place element structure unbundling cluster fields.
-using NationalInstruments.DataTypes;
-
 namespace NationalInstruments.Dfir
 {
     public class UnbundleBundleReadPoser : BorderNode, IReadPoser
     {
-        private UnbundleBundleReadPoser(Structure parentStructure)
-            : base(parentStructure)
-        {
-            Direction = Direction.Input;
-            CreateStandardTerminals(Direction.Input, 1, 1, NIType.Unset);
-        }
-
         private UnbundleBundleReadPoser(Structure newParentStructure, UnbundleBundleReadPoser nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentStructure, nodeToCopy, copyInfo)
         {
         }
-
-        public static UnbundleBundleReadPoser Create(Structure parentStructure) => new UnbundleBundleReadPoser(parentStructure);
 
         public override void AcceptVisitor(INodeVisitor visitor) => visitor.VisitUnbundleBundleReadPoser(this);
 

@@ -11,15 +11,6 @@ namespace NationalInstruments.Dfir
     {
         private readonly List<PropertyItemTerminalWrapper> _items = new List<PropertyItemTerminalWrapper>();
 
-        private UnbundleBundleWritePoser(Structure parentStructure, UnbundleBundleReadPoser readPoser, NIType clusterType)
-            : base(parentStructure)
-        {
-            Direction = Direction.Output;
-            CreateStandardTerminals(Direction.Output, 1, 1, clusterType);
-            ReadPoser = readPoser;
-            InstanceDataType = clusterType;
-        }
-
         private UnbundleBundleWritePoser(Structure newParentStructure, UnbundleBundleWritePoser nodeToCopy, NodeCopyInfo copyInfo)
             : base(newParentStructure, nodeToCopy, copyInfo)
         {
@@ -31,21 +22,8 @@ namespace NationalInstruments.Dfir
             }
         }
 
-        /// <summary>Makes the read poser and this write poser on <paramref name="parentStructure"/> for a cluster of <paramref name="clusterType"/>.</summary>
-        public static UnbundleBundleWritePoser Create(Structure parentStructure, NIType clusterType) =>
-            new UnbundleBundleWritePoser(parentStructure, UnbundleBundleReadPoser.Create(parentStructure), clusterType);
-
         /// <summary>The read poser paired with this one.</summary>
         public UnbundleBundleReadPoser ReadPoser { get; }
-
-        /// <summary>Adds the field at <paramref name="path"/>, with its inner input terminal.</summary>
-        public PropertyItemTerminalWrapper AddPropertyItem(NIType dataType, PropertyPath path)
-        {
-            var terminal = AddInnerTerminal(ParentStructure.Diagram, Direction.Input, dataType, path.ToString());
-            var item = new PropertyItemTerminalWrapper(this, new PropertyItem(path), terminal, NIFieldAccessPolicies.Write);
-            _items.Add(item);
-            return item;
-        }
 
         public NIType InstanceDataType { get; set; }
         public NIType CallingScopeDeclaringType => DfirRoot.GetDeclaringType();

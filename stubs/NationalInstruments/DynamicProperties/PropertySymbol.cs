@@ -10,14 +10,12 @@ namespace NationalInstruments.DynamicProperties
     public sealed class PropertySymbol
     {
         private static readonly List<PropertySymbol> _symbols = new List<PropertySymbol>();
-        private readonly Func<object, object> _getter;
         private readonly Action<object, object> _setter;
 
         private PropertySymbol(Type ownerType, string name, Func<object, object> getter, Action<object, object> setter, PropertySerializer serializer, object defaultValue)
         {
             OwnerType = ownerType;
             Name = name;
-            _getter = getter;
             _setter = setter;
             Serializer = serializer;
             DefaultValue = defaultValue;
@@ -30,8 +28,6 @@ namespace NationalInstruments.DynamicProperties
         public PropertySerializer Serializer { get; }
 
         public object DefaultValue { get; }
-
-        public object GetValue(object owner) => _getter(owner);
 
         public void SetValue(object owner, object value) => _setter(owner, value);
 

@@ -22,10 +22,6 @@ namespace NationalInstruments.ExecutionFramework
 
         public override int GetHashCode() => Value.GetHashCode();
 
-        public static bool operator ==(BuiltPackageToken left, BuiltPackageToken right) => left.Equals(right);
-
-        public static bool operator !=(BuiltPackageToken left, BuiltPackageToken right) => !left.Equals(right);
-
         public override string ToString() => Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 }

@@ -9,14 +9,6 @@ namespace NationalInstruments.ExecutionFramework
     {
         private readonly byte[] _contents;
 
-        public FileInCacheBuiltPackage(IRuntimeEntityIdentity identity, string targetIdentity, byte[] contents, string targetFilePath)
-        {
-            RuntimeEntityIdentity = identity;
-            TargetIdentity = targetIdentity;
-            _contents = contents;
-            TargetFilePath = targetFilePath;
-        }
-
         public IRuntimeEntityIdentity RuntimeEntityIdentity { get; }
 
         public BuiltPackageToken Token { get; set; }

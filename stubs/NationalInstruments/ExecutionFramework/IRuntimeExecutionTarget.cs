@@ -1,11 +1,8 @@
 // Stand-in for the host framework's execution framework: the runtime's side of an execution target.
-using NationalInstruments.Composition;
-
 namespace NationalInstruments.ExecutionFramework
 {
     /// <summary>The runtime's side of an execution target, which holds what is deployed there.</summary>
     public interface IRuntimeExecutionTarget
     {
-        ICompositionHost Host { get; }
     }
 }

@@ -6,11 +6,5 @@ namespace NationalInstruments.ExecutionFramework
     {
         /// <summary>The name the runtime engine knows it by.</summary>
         string RuntimeName { get; }
-
-        /// <summary>True while it runs as the top of a run (not called by another VI).</summary>
-        bool IsRunInProgressAsTopLevel { get; }
-
-        /// <summary>Its execution state.</summary>
-        ISimpleExecutionState CurrentSimpleExecutionState { get; }
     }
 }

@@ -12,11 +12,5 @@ namespace NationalInstruments.ExecutionFramework
         /// <summary>The provider of the root's compiled front panel, or null when it has none.</summary>
         public static IRuntimeFrontPanelProvider GetRuntimeFrontPanelProvider(DfirRoot dfirRoot) =>
             _providers.TryGetValue(dfirRoot, out var provider) ? provider : null;
-
-        public static void SetRuntimeFrontPanelProvider(DfirRoot dfirRoot, IRuntimeFrontPanelProvider provider)
-        {
-            _providers.Remove(dfirRoot);
-            _providers.Add(dfirRoot, provider);
-        }
     }
 }

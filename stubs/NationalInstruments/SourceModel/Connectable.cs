@@ -2,16 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NationalInstruments.Linking;
 
 namespace NationalInstruments.SourceModel
 {
     /// <summary>A model element that wires connect to.</summary>
     public abstract class Connectable : Content
     {
-        protected Connectable(ContentId identifier)
-            : base(identifier)
-        {
-        }
     }
 }

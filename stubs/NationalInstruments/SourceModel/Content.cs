@@ -1,8 +1,6 @@
 // Stand-in for the host framework's Content: a model element with an identifier inside its definition
 // (a node, a diagram, a structure, ...).
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using NationalInstruments.Linking;
 
 namespace NationalInstruments.SourceModel
@@ -13,11 +11,6 @@ namespace NationalInstruments.SourceModel
     /// </summary>
     public abstract class Content : Element
     {
-        protected Content(ContentId identifier)
-        {
-            Identifier = identifier;
-        }
-
         public ContentId Identifier { get; }
 
         /// <summary>The element that holds this one (a diagram, a structure, or the definition for a root diagram).</summary>
@@ -29,19 +22,9 @@ namespace NationalInstruments.SourceModel
         /// <summary>The services of the element: those of its definition.</summary>
         public ElementServices ElementServices => Definition?.ElementServices;
 
-        /// <summary>The elements this one holds.</summary>
-        public virtual IEnumerable<Content> ContainedContent => Enumerable.Empty<Content>();
-
         /// <summary>The element's name as the runtime identifies it: its definition's envoy and its identifier.</summary>
         public ExtendedQualifiedName CreateExtendedQualifiedName() => ElementServices.ReferencingEnvoy.CreateContentExtendedQualifiedName(Identifier);
 
         public IDisposable AcquireModelReadLock() => Definition.AcquireModelReadLock();
-
-        /// <summary>Makes <paramref name="owner"/> the owner and registers the element and what it holds with the definition.</summary>
-        internal void AttachTo(Element owner)
-        {
-            Owner = owner;
-            Definition?.TransactionRecruiter.Register(this);
-        }
     }
 }

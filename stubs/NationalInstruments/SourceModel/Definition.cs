@@ -15,24 +15,12 @@ namespace NationalInstruments.SourceModel
         public Envoys.Envoy ReferencingEnvoy { get; set; }
 
         private readonly ReaderWriterLockSlim _modelLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
-        private RootDiagram _rootDiagram;
 
         /// <summary>The definition's elements by identifier.</summary>
         public TransactionRecruiter TransactionRecruiter { get; } = new TransactionRecruiter();
 
         /// <summary>What the definition's elements reach their project item through.</summary>
         public ElementServices ElementServices { get; set; }
-
-        /// <summary>The top diagram; setting it registers the diagram and what it holds.</summary>
-        public RootDiagram RootDiagram
-        {
-            get { return _rootDiagram; }
-            set
-            {
-                _rootDiagram = value;
-                value?.AttachTo(this);
-            }
-        }
 
         public IDisposable AcquireModelReadLock()
         {

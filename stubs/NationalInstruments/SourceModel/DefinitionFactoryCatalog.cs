@@ -40,9 +40,6 @@ namespace NationalInstruments.SourceModel
             }
         }
 
-        /// <summary>The keywords a definition can be created for.</summary>
-        public IEnumerable<string> Keywords => _factories.Keys;
-
         /// <summary>The keywords of the factory that <paramref name="keyword"/> binds to, its own name first; empty when none binds.</summary>
         public IEnumerable<string> KeywordsOf(string keyword) =>
             _factories.TryGetValue(keyword, out MethodInfo factory) ? _keywordsByFactory[factory] : Enumerable.Empty<string>();

@@ -5,11 +5,6 @@ namespace NationalInstruments.SourceModel
 {
     public sealed class ElementServices
     {
-        public ElementServices(Envoy referencingEnvoy)
-        {
-            ReferencingEnvoy = referencingEnvoy;
-        }
-
         /// <summary>The envoy of the project item whose definition holds the element.</summary>
         public Envoy ReferencingEnvoy { get; }
     }

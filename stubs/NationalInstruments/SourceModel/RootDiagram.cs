@@ -1,7 +1,6 @@
 // Stand-in for the host framework's RootDiagram: the top diagram of a definition.
 using System.Collections.Generic;
 using System.Linq;
-using NationalInstruments.Linking;
 using NationalInstruments.SourceModel.Diagramming;
 
 namespace NationalInstruments.SourceModel
@@ -9,9 +8,5 @@ namespace NationalInstruments.SourceModel
     /// <summary>The top diagram of a definition.</summary>
     public class RootDiagram : Diagram
     {
-        public RootDiagram(ContentId identifier)
-            : base(identifier)
-        {
-        }
     }
 }

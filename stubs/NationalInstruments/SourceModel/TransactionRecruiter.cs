@@ -8,15 +8,5 @@ namespace NationalInstruments.SourceModel
     {
         /// <summary>The definition's elements by identifier.</summary>
         public IDictionary<ContentId, Content> IdentifierDictionary { get; } = new Dictionary<ContentId, Content>();
-
-        /// <summary>Registers <paramref name="content"/> and what it holds.</summary>
-        internal void Register(Content content)
-        {
-            IdentifierDictionary[content.Identifier] = content;
-            foreach (var contained in content.ContainedContent)
-            {
-                Register(contained);
-            }
-        }
     }
 }

@@ -26,8 +26,6 @@ namespace NationalInstruments.ComponentEditor.Compiler
 
         public string FilePath { get; }
 
-        public IReadOnlyList<Resource> Resources => _resources;
-
         /// <summary>Sets the resource of this type, id and language (replacing one set before).</summary>
         public void UpdateResource(ResourceType type, IntPtr id, ushort language, byte[] data)
         {

@@ -11,7 +11,5 @@ namespace NationalInstruments.Dfir.Transforms
         private readonly List<IPropertyNodeDecomposition> _decomposers = new List<IPropertyNodeDecomposition>();
 
         public IEnumerable<IPropertyNodeDecomposition> Decomposers => _decomposers;
-
-        public void Add(IPropertyNodeDecomposition decomposition) => _decomposers.Add(decomposition);
     }
 }

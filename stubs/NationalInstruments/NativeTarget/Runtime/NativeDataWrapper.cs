@@ -4,11 +4,5 @@ namespace NationalInstruments.NativeTarget.Runtime
 {
     public class NativeDataWrapper
     {
-        public NativeDataWrapper(byte[] flattenedData)
-        {
-            FlattenedData = flattenedData;
-        }
-
-        public byte[] FlattenedData { get; }
     }
 }

@@ -19,10 +19,6 @@ namespace NationalInstruments.NativeTarget.Runtime
 
         public override int GetHashCode() => Value;
 
-        public static bool operator ==(SignalIndex left, SignalIndex right) => left.Equals(right);
-
-        public static bool operator !=(SignalIndex left, SignalIndex right) => !left.Equals(right);
-
         public override string ToString() => Value.ToString();
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the host framework's source model Structure (in a namespace of its own so it does not clash with the DFIR Structure; see README): a node that holds diagrams.
 using System.Collections.Generic;
 using System.Linq;
-using NationalInstruments.Linking;
 
 namespace NationalInstruments.SourceModel.Diagramming
 {
@@ -10,21 +9,7 @@ namespace NationalInstruments.SourceModel.Diagramming
     {
         private readonly List<NestedDiagram> _nestedDiagrams = new List<NestedDiagram>();
 
-        public Structure(ContentId identifier)
-            : base(identifier)
-        {
-        }
-
         public IEnumerable<NestedDiagram> NestedDiagrams => _nestedDiagrams;
-
-        public override IEnumerable<Content> ContainedContent => _nestedDiagrams;
-
-        public T AddNestedDiagram<T>(T diagram) where T : NestedDiagram
-        {
-            _nestedDiagrams.Add(diagram);
-            diagram.AttachTo(this);
-            return diagram;
-        }
 
         public bool IsLastNestedDiagram(NestedDiagram diagram) => diagram != null && _nestedDiagrams.LastOrDefault() == diagram;
     }

@@ -6,16 +6,12 @@ namespace NationalInstruments.SourceModel.Persistence
     /// <summary>Turns a property value into its XML text and back.</summary>
     public sealed class PropertySerializer
     {
-        private readonly Func<object, string> _serialize;
         private readonly Func<string, object> _deserialize;
 
         public PropertySerializer(Func<object, string> serialize, Func<string, object> deserialize)
         {
-            _serialize = serialize;
             _deserialize = deserialize;
         }
-
-        public string Serialize(object value) => _serialize(value);
 
         public object Deserialize(string text) => _deserialize(text);
     }

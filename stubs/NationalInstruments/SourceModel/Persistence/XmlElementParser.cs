@@ -28,9 +28,6 @@ namespace NationalInstruments.SourceModel.Persistence
             }
         }
 
-        /// <summary>True when a factory creates elements of this XML name.</summary>
-        public bool CanParse(XName name) => _factories.ContainsKey(name);
-
         /// <summary>
         /// Creates the element for <paramref name="xml"/> and satisfies its imports. Throws
         /// <see cref="XmlParserException"/> when no factory knows the name or the XML is malformed.

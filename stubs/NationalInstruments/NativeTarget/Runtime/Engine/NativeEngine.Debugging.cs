@@ -44,8 +44,6 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             public string RunToNode { get; internal set; }
             /// <summary>The step asked for last: "in", "over", "out" or null.</summary>
             public string PendingStep { get; internal set; }
-            /// <summary>The debug state flags the engine reports.</summary>
-            public int State { get; internal set; }
             /// <summary>Highlight cookies handed out and not yet finished.</summary>
             public HashSet<uint> OpenHighlightCookies { get; } = new HashSet<uint>();
             /// <summary>The node the run waits at while paused, else null.</summary>
