@@ -66,7 +66,7 @@ namespace NationalInstruments.NativeTarget
         /// </summary>
         public ActiveXClass FindActiveXInterface(Guid interfaceIdentifierToExpose)
         {
-            return Interfaces.FirstOrDefault(x => x.InterfaceGuid == interfaceIdentifierToExpose);
+            return Interfaces.FirstOrDefault(x => x != null && x.InterfaceGuid == interfaceIdentifierToExpose);
         }
 
         private NIType CreateNIType(Guid interfaceIdentifier)
