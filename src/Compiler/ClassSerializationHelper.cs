@@ -64,7 +64,7 @@ namespace NationalInstruments.NativeTarget.Compiler
 
             // The private data name comes from the text before the first '.' in the user-defined
             // name; for "Foo.lvclass" it is "Foo.ctl".
-            string privateDataName = type.GetUserDefinedName().Split('.')[0] + ".ctl";
+            string privateDataName = System.Security.SecurityElement.Escape(type.GetUserDefinedName().Split('.')[0] + ".ctl");
             builder.Append(string.Format(CultureInfo.CurrentCulture, "<Item Name=\"{0}\" Type=\"Class Private Data\" URL=\"{0}\">", privateDataName));
             WriteProperty(builder, "NI.LibItem.Scope", "Int", "2");
             builder.Append(string.Format(CultureInfo.CurrentCulture, "</Item>"));
@@ -84,7 +84,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             {
                 // The parent is written by its runtime name, so typeInfo must be able to resolve
                 // the base class.
-                WriteProperty(builder, "NI.LVClass.ParentClassNameNCG", "Str", typeInfo.GetRuntimeName(baseType));
+                WriteProperty(builder, "NI.LVClass.ParentClassNameNCG", "Str", System.Security.SecurityElement.Escape(typeInfo.GetRuntimeName(baseType)));
             }
             builder.Append("</LVClass>");
         }
@@ -101,7 +101,7 @@ namespace NationalInstruments.NativeTarget.Compiler
                 <Property Name=""NI.ClassItem.State"" Type=""Int"">34078720</Property>
             </Item>
 ",
-            function.GetUserDefinedName(),
+            System.Security.SecurityElement.Escape(function.GetUserDefinedName()),
             function.GetIsStatic(),
             "1"));
         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using NationalInstruments.Compiler;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
@@ -42,6 +43,18 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             var mapping = new ClassRuntimeNameMapping();
             ((ISignatureWithClassRuntimeNameMapping)signature).SignatureClassRuntimeNameMapping.CopyMappingsTo(mapping);
             return mapping;
+        }
+
+        [Fact]
+        public void NamesWithMarkupCharacters_AreEscapedInTheClassXml()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Get&Set.vi"), "indicator y dbl 0\n");
+            Write("R&D.gcls", "field x dbl 1.5\nmember Get&Set.vi\n");
+            var results = CompileClassCommand.Compile(_host, Write("Kid.gcls", "parent R&D.gcls\n"));
+
+            var items = XDocument.Parse(results[0].ClassData).Descendants("Item").Select(i => (string)i.Attribute("Name"));
+            Assert.Equal(new[] { "R&D.ctl", "Get&Set.gvi" }, items);
+            Assert.Equal("Application::R&D.gcls", XDocument.Parse(results[1].ClassData).Descendants("Property").Last().Value);
         }
 
         [Fact]
