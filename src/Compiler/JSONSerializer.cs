@@ -3531,7 +3531,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             VIOutput.Append(ObjectStart);
             AppendNodeTypeAndSourceId(methodCall, JTInvokeNode);
             VIOutput.Append(",");
-            AppendPair("name", methodCall.Overloads.First().GetUserDefinedName().Quote());
+            AppendPair("name", methodCall.Overloads[methodCall.ResolvedOverload].GetUserDefinedName().Quote());
             VIOutput.Append(",");
             AppendPair(JNInvokeNodeRefnumType, TypeSerializer.BasicTypeFromNIType(methodCall.InstanceInTerminal.DataType, TypeInfo));
             VIOutput.Append(",");
@@ -3559,7 +3559,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             VIOutput.Append(ObjectEnd);
             VIOutput.Append(",");
 
-            NIType resolvedOverload = methodCall.Overloads.First();
+            NIType resolvedOverload = methodCall.Overloads[methodCall.ResolvedOverload];
             var returnInfo = resolvedOverload.GetReturnType();
             var parameters = resolvedOverload.GetParameters();
 
@@ -4064,10 +4064,10 @@ namespace NationalInstruments.NativeTarget.Compiler
             }
 
             AppendTerminals(staticVIReferenceNode.Terminals.Where(t => t.IsInput), staticVIReferenceNode.Terminals.Where(t => t.IsOutput), true);
-            VIOutput.Append(",");
 
             if (staticVIReferenceNode.StrictlyTypedVIReference)
             {
+                VIOutput.Append(",");
                 await this.SerializeConnectorPaneSettingsAsync(staticVIReferenceNode);
             }
 
