@@ -649,10 +649,17 @@ namespace NationalInstruments.NativeTarget.Compiler
             var completionSource = new TaskCompletionSource<bool>();
             Action realAction = () =>
             {
-                action();
-                // SetResult runs only if the action returns normally. If the action throws, the
-                // task is never completed.
-                completionSource.SetResult(true);
+                try
+                {
+                    action();
+                    // SetResult runs only if the action returns normally. If the action throws, the
+                    // task is faulted with that exception.
+                    completionSource.SetResult(true);
+                }
+                catch (Exception e) when (ExceptionHelper.ShouldExceptionBeCaught(e))
+                {
+                    completionSource.SetException(e);
+                }
             };
 
             if (MainNativeThreadDispatcher.CheckAccess())
