@@ -63,8 +63,8 @@ namespace NationalInstruments.NativeTarget.Compiler
         {
             _identity = identity;
             BuiltVI = builtVI;
-            FrontPanel = frontPanel.CompiledPanel;
-            FrontPanelType = frontPanel.CompiledPanelType;
+            FrontPanel = frontPanel != null ? frontPanel.CompiledPanel : null;
+            FrontPanelType = frontPanel != null ? frontPanel.CompiledPanelType : default(FrontPanelType);
             DataItemNameToIndexMaps = mapFromDataItemNameToIndex;
             DataItemStorageArray = dataItemStorageArray;
             CompilerVersion = compilerVersion;
