@@ -30,6 +30,13 @@ namespace NationalInstruments.NativeTarget.Tests.Dfir
             var intSink = TestGraph.Indicator(diagram, PFTypes.Int16);
             WiringHelpers.WireTogether(reinterpret.DataOutTerminal, intSink);
 
+            var intToInt = ReinterpretNumber.Create(diagram);
+            intToInt.DataInTerminal.DataType = PFTypes.Int32;
+            intToInt.DataOutTerminal.DataType = PFTypes.UInt16;
+            WiringHelpers.WireTogether(TestGraph.Control(diagram, PFTypes.Int32), intToInt.DataInTerminal);
+            var uintSink = TestGraph.Indicator(diagram, PFTypes.UInt16);
+            WiringHelpers.WireTogether(intToInt.DataOutTerminal, uintSink);
+
             TestGraph.Run(new NativePrimitiveDecomposition(), root);
 
             Assert.Null(toFxp.ParentNode);
@@ -49,6 +56,10 @@ namespace NationalInstruments.NativeTarget.Tests.Dfir
             Assert.Equal(PFTypes.Int32, first.Terminals[1].DataType);
             Assert.Equal(PFTypes.Factory.MakeFixedPoint(true, 16, 0), middle.Terminals[2].DataType);
             Assert.IsType<DataAccessor>(first.Terminals[0].GetImmediateSourceTerminal().ParentNode);
+
+            var toInteger = (LegacyPrimitive)uintSink.GetImmediateSourceTerminal().ParentNode;
+            var castTo = (LegacyPrimitive)toInteger.Terminals[0].GetImmediateSourceTerminal().ParentNode;
+            Assert.Equal(castTo.Terminals[1].DataType, castTo.Terminals[1].GetImmediateSourceTerminal().DataType);
         }
 
         [Fact]

@@ -313,9 +313,9 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
                 outTerminal2.Direction = Direction.Output;
                 outTerminal2.DataType = outputType;
 
-                // The cast needs a type input to be wired. Any value of the output type will do,
-                // so the default value is used here.
-                Constant typeConstant = Constant.Create(node.ParentDiagram, outputType.CreateDefaultValue(), outputType);
+                // The cast needs a type input to be wired. Any value of the intermediate fixed-point
+                // type will do, so the default value is used here.
+                Constant typeConstant = Constant.Create(node.ParentDiagram, fxpType.CreateDefaultValue(), fxpType);
                 WiringHelpers.WireTogether(typeConstant.OutputTerminal, typeTerminal);
                 newNodes.Add(typeConstant);
 
