@@ -60,6 +60,11 @@ namespace NationalInstruments.NativeTarget.Tests.Compiler
             Assert.Equal(PFTypes.Double, result.Root.GetAllNodes().OfType<SinePrimitive>().Single().XTerminal.DataType);
             Assert.Contains(SubVINames(result), n => n.Contains("node_template_ComplexToPolar.gvi#") && n.Contains("\\node_template_ReImToPolar.gvi#"));
 
+            var truncated = Compile("control a fxp<s,16,4> 0\nindicator x fxp<s,16,4> 1\nprim p PolarToReOrIm\nwire a p.R p.Theta\n" +
+                "override p.X fxp<s,16,4> Saturate Truncate\nwire p.X x\n");
+            var multiplies = truncated.Root.GetAllNodes().OfType<MethodCall>().Single().Callee.GetAllNodes().OfType<CompoundArithmeticNode>();
+            Assert.All(multiplies, m => Assert.Equal(QuantizationMode.Truncate, m.ResultTerminal.GetQuantizationMode()));
+
             var unsigned = Compile("control a fxp<s,16,4> 0\nindicator s fxp<u,16,2> 1\nprim sin Sine\nwire a sin.X\noverride sin.SinOfX fxp<u,16,2>\nwire sin.SinOfX s\n");
             Assert.Equal(CompileState.CompileFailed, unsigned.State);
             Assert.Contains(unsigned.Messages, m => m.StartsWith("SinePrimitive") && m.Contains("invalid type signature"));

@@ -52,9 +52,8 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms {
             var overflowMode = IsOverflow(magType, outType) ? prim.XTerminal.GetOverflowMode() : OverflowMode.Wrap;
             foreach (var mult in multNodes)
             {
-                // Rounding inside the multiplies is always half away from zero, whatever the
-                // output requests.
-                mult.ResultTerminal.Override(outType, overflowMode, QuantizationMode.AwayFromZero);
+                // Rounding inside the multiplies follows the rounding mode the output requests.
+                mult.ResultTerminal.Override(outType, overflowMode, prim.XTerminal.GetQuantizationMode());
             }
 
             return implementation;
