@@ -271,11 +271,13 @@ namespace NationalInstruments.NativeTarget
     {
       var nativeMarshal = new NativeMarshal(NativeExecutionLibrary.Instance, _typeSerializer, _defaultContextWrapper.LVContext);
 
-      var nativeDataType = NativeExecutionLibrary.Instance.CreateNativeDataTypeFromNIType(type, _typeSerializer);
-      var valuePtr = nativeMarshal.WriteIntoNativeHandle(nativeDataType, value);
-
-      var flattenedData = NativeExecutionLibraryRestricted.FlattenTdrData(nativeDataType, valuePtr);
-      return Convert.ToBase64String(flattenedData);
+      using (var nativeDataType = NativeExecutionLibrary.Instance.CreateNativeDataTypeFromNIType(type, _typeSerializer))
+      {
+        var valuePtr = nativeMarshal.WriteIntoNativeHandle(nativeDataType, value);
+        var flattenedData = NativeExecutionLibraryRestricted.FlattenTdrData(nativeDataType, valuePtr);
+        NativeExecutionLibrary.Instance.FreeTdrDataBuffer(nativeDataType, valuePtr);
+        return Convert.ToBase64String(flattenedData);
+      }
     }
 
     /// <inheritdoc/>
