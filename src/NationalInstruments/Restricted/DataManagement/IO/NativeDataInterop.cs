@@ -137,7 +137,7 @@ namespace NationalInstruments.Restricted.DataManagement.IO
                 dataBuffer = InflateDataBuffer(dataPath);
                 // When the value is written, the marshaler fills the inflated default buffer.
                 // Otherwise the buffer is reset to the native default for the type.
-                if (value != null || value.IsValueForNIType(dataType))
+                if (value != null && value.IsValueForNIType(dataType))
                 {
                     _marshaler.Write(dataBuffer.Data, dataBuffer.NativeType, value);
                 }
