@@ -208,12 +208,12 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
                     wireTerminal.ConnectTo(newOutputTerminal);
                     constant.RemoveFromGraph();
                     // remove any debug point
-                    foreach (var ttt in wireTerminal.ParentNode.Terminals.Select(t => t.ConnectedTerminal).ToList())
+                    foreach (var connectedTerminal in wireTerminal.ParentNode.Terminals.Select(t => t.ConnectedTerminal).ToList())
                     {
-                        if (ttt?.ParentNode is DebugPoint xDbg)
+                        if (connectedTerminal?.ParentNode is DebugPoint debugPoint)
                         {
-                            WiringHelpers.UnwireJustTheBranch(ttt);
-                            xDbg.RemoveConnection(ttt);
+                            WiringHelpers.UnwireJustTheBranch(connectedTerminal);
+                            debugPoint.RemoveConnection(connectedTerminal);
                         }
                     }
                 }
