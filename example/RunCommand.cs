@@ -18,9 +18,9 @@ using NationalInstruments.SourceModel.Envoys;
 namespace NativeTargetExample
 {
     /// <summary>
-    /// run &lt;file.vi&gt; [&lt;other.vi&gt;...]: compiles a VI file (J1), deploys it through the target's deployer, runs it
+    /// run &lt;file.vi&gt; [&lt;other.vi&gt;...]: compiles a VI file, deploys it through the target's deployer, runs it
     /// on the target's execution target and prints what the target reports, then unloads it; run &lt;file.gcls&gt;
-    /// &lt;member.vi&gt; does so for a member VI of a class (J3), deployed with its classes.
+    /// &lt;member.vi&gt; does so for a member VI of a class, deployed with its classes.
     /// </summary>
     public static class RunCommand
     {
@@ -204,7 +204,7 @@ namespace NativeTargetExample
         /// <summary>What compiling the VI deployed last gave.</summary>
         public CompileResult Top { get; private set; }
 
-        /// <summary>Compiles <paramref name="file"/> (J1) and deploys it with its callees; <see cref="Function"/> is its executable then.</summary>
+        /// <summary>Compiles <paramref name="file"/> and deploys it with its callees; <see cref="Function"/> is its executable then.</summary>
         public bool CompileAndDeploy(ViFile file)
         {
             var results = CompileCommand.Compile(_host, file);
@@ -221,7 +221,7 @@ namespace NativeTargetExample
         }
 
         /// <summary>
-        /// Compiles <paramref name="type"/> as compileclass does (J3) and deploys its member VI <paramref name="member"/>
+        /// Compiles <paramref name="type"/> as compileclass does and deploys its member VI <paramref name="member"/>
         /// with the classes its compile depends on (the parents first), printing each class the engine then holds.
         /// </summary>
         public bool CompileMemberAndDeploy(ClassFile type, ViFile member)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests
 {
-    /// <summary>J5: the target's external code service reads the functions a shared library exports.</summary>
+    /// <summary>The target's external code service reads the functions a shared library exports.</summary>
     public class NativeTargetExternalCodeServiceTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.ActiveX
 {
-    /// <summary>J11 from the start: the activex command, from a registered library to a class's refnum type and back.</summary>
+    /// <summary>The activex command, from a registered library to a class's refnum type and back.</summary>
     [Collection("Type library registry")]
     public class ActiveXCommandTests
     {

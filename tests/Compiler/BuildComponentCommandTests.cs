@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
-    /// <summary>J4/J5 from the start: building an application or a GLL from a build specification file.</summary>
+    /// <summary>Building an application or a GLL from a build specification file.</summary>
     public class BuildComponentCommandTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
-    /// <summary>J3: compiling classes and typedefs given in the start's class files through the plug-in as the host composes it.</summary>
+    /// <summary>Compiling classes and typedefs given in the start's class files through the plug-in as the host composes it.</summary>
     public class CompileClassTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "j3-" + Guid.NewGuid().ToString("N"));

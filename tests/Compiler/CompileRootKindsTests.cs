@@ -14,7 +14,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
-    /// <summary>J6: roots of other kinds than VIs, named by the "root" line of the start's VI files, through the compile command.</summary>
+    /// <summary>Roots of other kinds than VIs, named by the "root" line of the start's VI files, through the compile command.</summary>
     public class CompileRootKindsTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "j6-" + Guid.NewGuid().ToString("N"));

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
-    /// <summary>J1: compiling VIs given in the start's VI files through the plug-in as the host composes it.</summary>
+    /// <summary>Compiling VIs given in the start's VI files through the plug-in as the host composes it.</summary>
     public class CompileVITests : IDisposable
     {
         private const string Scale =

@@ -23,7 +23,7 @@ using Xunit;
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
     /// <summary>
-    /// J4/J5 behind the licence checks: the parts the application and GLL handlers run once licensed, called
+    /// Building applications and GLLs behind the licence checks: the parts the application and GLL handlers run once licensed, called
     /// directly (the handlers themselves refuse here, see BuildComponentCommandTests).
     /// </summary>
     public sealed class ComponentBuildTests : IDisposable

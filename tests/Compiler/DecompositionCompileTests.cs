@@ -11,7 +11,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
-    /// <summary>J2: the decompositions of the compile's transform list, on VIs compiled through the example host.</summary>
+    /// <summary>The decompositions of the compile's transform list, on VIs compiled through the example host.</summary>
     public class DecompositionCompileTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "j2-" + Guid.NewGuid().ToString("N"));

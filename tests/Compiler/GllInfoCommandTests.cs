@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
-    /// <summary>J5 from the start: using a built GLL through its interface file.</summary>
+    /// <summary>Using a built GLL through its interface file.</summary>
     public class GllInfoCommandTests
     {
         [Fact]

@@ -15,7 +15,7 @@ using Xunit;
 namespace NationalInstruments.NativeTarget.Tests.Compiler
 {
     /// <summary>
-    /// J5: the native target's compiler, as the target envoy's compiler services make it, compiles a built component's
+    /// The native target's compiler, as the target envoy's compiler services make it, compiles a built component's
     /// roots (the component on disk and an entry point of it). The other kinds of root are compiled through the start in
     /// CompileVITests, CompileClassTests, CompileRootKindsTests and BuildComponentCommandTests.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Execution
 {
-    /// <summary>J8 from the start: a debugged run of a VI that calls a sub-VI, through the example host's composition.</summary>
+    /// <summary>A debugged run of a VI that calls a sub-VI, through the example host's composition.</summary>
     public class DebugCommandTests : IDisposable
     {
         private const string Top = "Application::Top.gvi@", Scale = "Application::Scale.gvi@";

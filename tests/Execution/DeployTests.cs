@@ -12,7 +12,7 @@ using static NationalInstruments.NativeTarget.Tests.Execution.LocalTargetFixture
 
 namespace NationalInstruments.NativeTarget.Tests.Execution
 {
-    /// <summary>J7: classes and interactive components deployed through the target envoy's deployer.</summary>
+    /// <summary>Classes and interactive components deployed through the target envoy's deployer.</summary>
     public class DeployTests
     {
         private static SpecAndQName Item(string name, string component = "") =>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Execution
 {
-    /// <summary>J9: a run's front panel recorded into a log, and the panel info of a deployed VI.</summary>
+    /// <summary>A run's front panel recorded into a log, and the panel info of a deployed VI.</summary>
     public class RecordingTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "j9-" + Guid.NewGuid().ToString("N"));

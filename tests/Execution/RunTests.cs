@@ -11,7 +11,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Execution
 {
-    /// <summary>J7: VIs from the start's files compiled, deployed through the target's deployer and run on its execution target.</summary>
+    /// <summary>VIs from the start's files compiled, deployed through the target's deployer and run on its execution target.</summary>
     public class RunTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "j7-" + Guid.NewGuid().ToString("N"));

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Refnums
 {
-    /// <summary>J12: a VI of the start with refnum controls, compiled through the host's composition; its DFIR carries each helper's runtime information.</summary>
+    /// <summary>A VI of the start with refnum controls, compiled through the host's composition; its DFIR carries each helper's runtime information.</summary>
     [Collection("Type library registry")]
     public class RefnumCompileTests
     {

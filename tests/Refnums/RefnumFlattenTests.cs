@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NationalInstruments.NativeTarget.Tests.Refnums
 {
-    /// <summary>J12: each refnum kind flattened for the runtime by the target compiler's type serializer (as the host composes it) and unflattened.</summary>
+    /// <summary>Each refnum kind flattened for the runtime by the target compiler's type serializer (as the host composes it) and unflattened.</summary>
     [Collection("Type library registry")]
     public class RefnumFlattenTests
     {
