@@ -171,9 +171,9 @@ namespace NationalInstruments.NativeTarget.Compiler.Dfir
         {
             // An unknown field name throws KeyNotFoundException rather than returning a default
             // type.
-            var fileInfo = _fieldMap[fieldName];
+            var fieldInfo = _fieldMap[fieldName];
 
-            return fileInfo.TypeFunc(PFTypes.Factory);
+            return fieldInfo.TypeFunc(PFTypes.Factory);
         }
 
         /// <summary>

@@ -21,13 +21,13 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
 
         public override DfirRoot UpdateImplementation(CosinePrimitive prim, DfirRoot implementation)
         {
-            var actuator = implementation.BlockDiagram.Nodes.OfType<SineAndCosinePrimitive>().ToList();
+            var sineAndCosineNodes = implementation.BlockDiagram.Nodes.OfType<SineAndCosinePrimitive>().ToList();
             // Exactly one SineAndCosine node must exist in the template.
-            VITemplateErrorSupport.VerifyInImplementation(actuator.Count == 1, "Template is invalid.");
-            actuator.First().CosOfXTerminal.Override(prim.CosOfXTerminal);
+            VITemplateErrorSupport.VerifyInImplementation(sineAndCosineNodes.Count == 1, "Template is invalid.");
+            sineAndCosineNodes.First().CosOfXTerminal.Override(prim.CosOfXTerminal);
             // Both outputs take the cosine output's type, so the unused sine output matches the
             // configuration of the cosine output.
-            actuator.First().SinOfXTerminal.Override(prim.CosOfXTerminal);
+            sineAndCosineNodes.First().SinOfXTerminal.Override(prim.CosOfXTerminal);
 
             return implementation;
         }

@@ -51,10 +51,9 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
 
             var methodInfo = methodBuilder.CreateNativeMethodType();
 
-            // The first parameter type is the VI reference input. The name returnType stands as
-            // written.
-            var returnType = methodInfo.GetParameters().First();
-            Core.Log.Assert(3326034244, returnType != NIType.Unset, "Parameter type should not be unset");
+            // The first parameter type is the VI reference input.
+            var viReferenceParameterType = methodInfo.GetParameters().First();
+            Core.Log.Assert(3326034244, viReferenceParameterType != NIType.Unset, "Parameter type should not be unset");
 
             // The call is created with error terminals, and the method info sets error checking to
             // None.
@@ -64,7 +63,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
 
             // The input terminal is found by the parameter type, so the call must have a terminal
             // of that type.
-            var methodInputTerminal = nativeMethodCallWithErrorTerminals.GetTerminalInfo(returnType).First;
+            var methodInputTerminal = nativeMethodCallWithErrorTerminals.GetTerminalInfo(viReferenceParameterType).First;
 
             // Wiring the constant into the call makes the native function receive this VI's own
             // reference when the reserve procedure runs.

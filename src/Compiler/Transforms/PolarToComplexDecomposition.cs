@@ -35,13 +35,13 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
             var polarToReImNodes = implementation.BlockDiagram.Nodes.OfType<PolarToReOrImPrimitive>().ToList();
             VITemplateErrorSupport.VerifyInImplementation(polarToReImNodes.Count == 1, "Implementation is invalid.");
 
-            var type = prim.RTimesEToTheITimesThetaTerminal;
+            var resultTerminal = prim.RTimesEToTheITimesThetaTerminal;
             // Both real and imaginary outputs take the complex result's component type along with
             // its overflow and rounding modes.
-            var reImType = PFTypes.DemoteComplexToReal(type.DataType);
+            var reImType = PFTypes.DemoteComplexToReal(resultTerminal.DataType);
             foreach (var outTerm in polarToReImNodes.First().OutputTerminals)
             {
-                outTerm.Override(reImType, type.GetOverflowMode(), type.GetQuantizationMode());
+                outTerm.Override(reImType, resultTerminal.GetOverflowMode(), resultTerminal.GetQuantizationMode());
             }
 
             return implementation;

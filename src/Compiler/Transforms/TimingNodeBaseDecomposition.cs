@@ -81,12 +81,12 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
             // These selector values are 0 for wait, 1 for wait-until-next-multiple and 2 for tick
             // count. The same constants are reused as unit selectors: 0 for ticks, 1 for
             // microseconds and 2 for milliseconds.
-            var constantTrueBoolean = Constant.Create(
+            var constantZero = Constant.Create(
                 implementation.BlockDiagram,
                 0,
                 PFTypes.Int32);
 
-            var constantOneBoolean = Constant.Create(
+            var constantOne = Constant.Create(
                 implementation.BlockDiagram,
                 1,
                 PFTypes.Int32);
@@ -121,7 +121,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
                 {
                     association.UpdateConnections(
                          caseSelectorTerminal,
-                         constantTrueBoolean.OutputTerminal);
+                         constantZero.OutputTerminal);
 
                     multipleToWaitAccessor.RemoveFromGraphWithUnwire();
                 }
@@ -129,7 +129,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
                 {
                     association.UpdateConnections(
                         caseSelectorTerminal,
-                        constantOneBoolean.OutputTerminal);
+                        constantOne.OutputTerminal);
 
                     timeToWaitAccessor.RemoveFromGraphWithUnwire();
                 }
@@ -138,8 +138,8 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
             UpdateTimingUnits(
                 prim,
                 newTickTerminal,
-                constantTrueBoolean,
-                constantOneBoolean,
+                constantZero,
+                constantOne,
                 constantTwo);
 
             return implementation;
