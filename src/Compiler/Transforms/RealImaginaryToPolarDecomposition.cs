@@ -312,7 +312,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
                     short internalPhaseRight = RealImaginaryToPolarDecompositionTables.GetInternalPhaseRight(InputType.GetSizeOfTypeInBits(), Iterations);
 
                     // L = 3, R is computed
-                    return PFTypes.Factory.MakeFixedPoint(true, 3, internalPhaseRight);
+                    return PFTypes.Factory.MakeFixedPoint(true, RealImaginaryToPolarDecompositionTables.InternalPhaseIntegerBits, internalPhaseRight);
                 }
             }
 
