@@ -85,7 +85,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Dfir
             // Fields not listed here (status times, wakeup reason, error, secondary source type,
             // durations, scan engine mode) keep their CLR defaults of 0, false or null. BuildValue
             // still emits them.
-            var data = new NativeTimedLoopPrivateData()
+            return new NativeTimedLoopPrivateData()
             {
                 SourceName = sourceName,
                 StructureName = structureName,
@@ -99,8 +99,6 @@ namespace NationalInstruments.NativeTarget.Compiler.Dfir
                 SourceType = sourceType,
                 AssignedProcessor = assignedProcessor
             };
-
-            return data;
         }
 
         /// <summary>

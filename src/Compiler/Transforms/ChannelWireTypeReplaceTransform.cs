@@ -302,8 +302,7 @@ namespace NationalInstruments.NativeTarget.Compiler.Transforms
             var extendedQualifiedName = callerDfirRoot.MakeQualifiedNameForMethodCall(identifiers, elementTypeName);
 
             BuildSpec buildSpec = MethodCall.GetTargetBuildSpec(extendedQualifiedName, callerDfirRoot);
-            var specAndQName = new SpecAndQName(buildSpec, extendedQualifiedName);
-            return specAndQName;
+            return new SpecAndQName(buildSpec, extendedQualifiedName);
         }
 
         private static NIType FixOverloadTypeToReplaceEmbeddedChannelTypes(ExtendedQualifiedName targetName, NIType overloadType)
