@@ -13,7 +13,6 @@ using NationalInstruments.Restricted.NativeTarget.Runtime;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.Verification;
-using ss=NationalInstruments.Restricted.NativeTarget.Runtime;
 
 namespace NationalInstruments.NativeTarget
 {
@@ -224,7 +223,7 @@ namespace NationalInstruments.NativeTarget
         /// Both cache levels are guarded by the _signalIdCache lock, since probe callbacks may
         /// arrive on different threads.
         /// </summary>
-        private string GetSignalId(ss.NativeExecutableId executableId, ss.SignalDataInfo signalDataInfo)
+        private string GetSignalId(NativeExecutableId executableId, SignalDataInfo signalDataInfo)
         {
             lock (_signalIdCache)
             {

@@ -389,8 +389,8 @@ namespace NationalInstruments.NativeTarget
         {
             // The lookup or creation of the source executable starts here on the native thread,
             // and its task is only awaited inside the UI-thread work below.
-            var sourceId2 = sourceMarshallableExecutableId.ToManagedEditorId(TargetName);
-            var nativeExecutableTask = GetOrCreateNativeExecutableAsync(sourceId2);
+            var sourceExecutableId = sourceMarshallableExecutableId.ToManagedEditorId(TargetName);
+            var nativeExecutableTask = GetOrCreateNativeExecutableAsync(sourceExecutableId);
 
             UIDispatcher.BeginInvoke(NativeExecutionTargetValid, async () =>
             {
@@ -750,15 +750,15 @@ namespace NationalInstruments.NativeTarget
         /// <returns>A dataspace corresponding to the refnum for the new user data type.</returns>
         public LocalNativeExecutableType LoadClass(NativeFlattenedObjectBuffer flattenedClass, IRuntimeEntityIdentity runtimeEntityIdentity)
         {
-            string componentName = runtimeEntityIdentity.RuntimeName;
+            string runtimeName = runtimeEntityIdentity.RuntimeName;
             string editorName = runtimeEntityIdentity.EditorName;
-            string rtComponentName = runtimeEntityIdentity.ComponentName;
+            string componentName = runtimeEntityIdentity.ComponentName;
             // The class is loaded natively under its runtime name, while the managed type map is
             // keyed by editor name.
-            NativeExecutionLibrary.Instance.LoadClass(flattenedClass, componentName, LVContext);
-            LocalNativeExecutableType localType = new LocalNativeExecutableType(this, UIDispatcher, editorName, componentName, LVContext);
+            NativeExecutionLibrary.Instance.LoadClass(flattenedClass, runtimeName, LVContext);
+            LocalNativeExecutableType localType = new LocalNativeExecutableType(this, UIDispatcher, editorName, runtimeName, LVContext);
             LocalNativeExecutableType oldType;
-            NativeExecutableId identity = new NativeExecutableId(editorName, LVContext, rtComponentName);
+            NativeExecutableId identity = new NativeExecutableId(editorName, LVContext, componentName);
             lock (_executionTypeMap)
             {
                 // Any older type with the same editor name is reported invalid and then replaced;

@@ -183,10 +183,10 @@ namespace NationalInstruments.NativeTarget
           _executionTarget.Initialize();
           return DeploySinglePackage(fileInCache);
         }
-        if (package is SelfDeployingBuiltPackage selfDeplNoParams)
+        if (package is SelfDeployingBuiltPackage selfDeploying)
         {
           _executionTarget.Initialize();
-          return DeploySinglePackage(selfDeplNoParams);
+          return DeploySinglePackage(selfDeploying);
         }
       }
 

@@ -121,7 +121,7 @@ namespace NationalInstruments.NativeTarget
             }
         }
 
-        internal ActiveXTypeInformation GetActiveXTypeInformation(ActiveXOmidInfo omidInfoInfo)
+        internal ActiveXTypeInformation GetActiveXTypeInformation(ActiveXOmidInfo omidInfo)
         {
             try
             {
@@ -135,11 +135,11 @@ namespace NationalInstruments.NativeTarget
                         System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(typeof(ActiveXTypeInfoStruct)));
                     _loadActiveXTypeClassInfo(
                         axClassInfoPointer,
-                        omidInfoInfo.TypeLibraryGuid,
-                        omidInfoInfo.MajorVersion,
-                        omidInfoInfo.MinorVersion,
-                        omidInfoInfo.InterfaceGuid,
-                        omidInfoInfo.CoClassGuid).ThrowIfError("NCGLoadAutomationTypeInfo");
+                        omidInfo.TypeLibraryGuid,
+                        omidInfo.MajorVersion,
+                        omidInfo.MinorVersion,
+                        omidInfo.InterfaceGuid,
+                        omidInfo.CoClassGuid).ThrowIfError("NCGLoadAutomationTypeInfo");
                     return new ActiveXTypeInformation(axClassInfoPointer);
                 }
             }
@@ -164,13 +164,13 @@ namespace NationalInstruments.NativeTarget
             {
                 lock(_libraryLock)
                 {
-                    MarshaledActiveXOmidInformation activeXTypeInformation = new MarshaledActiveXOmidInformation();
-                    MgErr err = _getActiveXClassInfo(omidPointer, ref activeXTypeInformation);
+                    MarshaledActiveXOmidInformation marshaledOmidInfo = new MarshaledActiveXOmidInformation();
+                    MgErr err = _getActiveXClassInfo(omidPointer, ref marshaledOmidInfo);
                     err.ThrowIfError("NCGGetActiveXClassInfo");
 
                     // The marshaled struct's string and array pointers are released by this
                     // helper, so the struct must not be read again afterwards.
-                    return GetOmidInfoFromMarshaledStructAndFreeAllocations(activeXTypeInformation);
+                    return GetOmidInfoFromMarshaledStructAndFreeAllocations(marshaledOmidInfo);
                 }
             }
             catch (Exception ex) when (ExceptionHelper.ShouldExceptionBeCaught(ex))
@@ -184,12 +184,12 @@ namespace NationalInstruments.NativeTarget
         {
             try
             {
-                MarshaledActiveXOmidInformation activeXTypeInformation = new MarshaledActiveXOmidInformation();
-                MgErr err = _getInterfaceInfo(typeLibraryGuid, majorVersion, minorVersion, interfaceGuid, ref activeXTypeInformation);
+                MarshaledActiveXOmidInformation marshaledOmidInfo = new MarshaledActiveXOmidInformation();
+                MgErr err = _getInterfaceInfo(typeLibraryGuid, majorVersion, minorVersion, interfaceGuid, ref marshaledOmidInfo);
 
                 err.ThrowIfError("NCGGetInterfaceInfo");
 
-                return GetOmidInfoFromMarshaledStructAndFreeAllocations(activeXTypeInformation);
+                return GetOmidInfoFromMarshaledStructAndFreeAllocations(marshaledOmidInfo);
             }
             catch (Exception ex) when (ExceptionHelper.ShouldExceptionBeCaught(ex))
             {

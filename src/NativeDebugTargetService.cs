@@ -104,12 +104,12 @@ namespace NationalInstruments.NativeTarget
                 return existingDebugger;
             }
 
-            IDebuggableFunction createDebuggerAndAddToMap =
+            IDebuggableFunction newDebugger =
                 CreateDebuggerAndAddToMap(executableFunction);
             // Registration comes after the debugger is added to the map, so an invalidation fired
             // by registration finds an entry to remove.
             RegisterLifetimeHandlers(executableFunction);
-            return createDebuggerAndAddToMap;
+            return newDebugger;
         }
 
         private void RegisterLifetimeHandlers(ITopLevelExecutable executableFunction)

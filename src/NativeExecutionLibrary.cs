@@ -754,16 +754,16 @@ namespace NationalInstruments.NativeTarget
 
         internal string GetErrorMessage(VIReference viReference)
         {
-            NativeHandle structSize = (NativeHandle)MainNativeThreadDispatcher.InvokeIfNecessary(PlatformDispatcher.AsyncOperationAlwaysValid, _getErrorMessage, viReference);
+            NativeHandle errorMessageHandle = (NativeHandle)MainNativeThreadDispatcher.InvokeIfNecessary(PlatformDispatcher.AsyncOperationAlwaysValid, _getErrorMessage, viReference);
             // The returned handle points to a pointer to a block that starts with a 4-byte length
             // followed by the text bytes, which is why the string starts at handle + 4. For
             // example, a block whose first int is 5 yields a 5-byte string read from the next
             // bytes.
-            NativeHandle handle = Marshal.ReadIntPtr(structSize);
+            NativeHandle handle = Marshal.ReadIntPtr(errorMessageHandle);
             string errorMessage = Utf8Marshaler.NativeToString(handle + 4, Marshal.ReadInt32(handle));
             // The outer handle comes from the native memory manager and is released with its
             // dispose routine after the text has been copied into a managed string.
-            DSDisposeHandle(structSize);
+            DSDisposeHandle(errorMessageHandle);
             return errorMessage;
         }
 

@@ -408,9 +408,9 @@ namespace NationalInstruments.Restricted.NativeTarget
          return GetFirstElementOrNull(result);
       }
 
-      private DebugIndex? GetNodeAfterDebugIndexFromNodeUid(Uid Uid)
+      private DebugIndex? GetNodeAfterDebugIndexFromNodeUid(Uid nodeUid)
       {
-         var result = _nodeAfterDebugIndexToNodeUid.Where(pair => pair.Value == Uid).Select(pair => pair.Key);
+         var result = _nodeAfterDebugIndexToNodeUid.Where(pair => pair.Value == nodeUid).Select(pair => pair.Key);
          return GetFirstElementOrNull(result);
       }
 

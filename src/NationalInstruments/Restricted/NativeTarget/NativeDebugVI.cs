@@ -641,9 +641,9 @@ namespace NationalInstruments.Restricted.NativeTarget
                         // Assumes every non-diagram pending node has a Content owner; otherwise
                         // this cast throws.
                         Content content = (Content)modelNode.Owner;
-                        ExtendedQualifiedName id2 = content.ElementServices.ReferencingEnvoy.CreateContentExtendedQualifiedName(content.Identifier);
-                        SourceModelIdCollection id2Collection = new SourceModelIdCollection(id2);
-                        locationToBreakOn = DoGetPrecedentNode(id2Collection.ConvertToFlattenedString());
+                        ExtendedQualifiedName ownerId = content.ElementServices.ReferencingEnvoy.CreateContentExtendedQualifiedName(content.Identifier);
+                        SourceModelIdCollection ownerIdCollection = new SourceModelIdCollection(ownerId);
+                        locationToBreakOn = DoGetPrecedentNode(ownerIdCollection.ConvertToFlattenedString());
                     }
                 }
             }
@@ -935,14 +935,13 @@ namespace NationalInstruments.Restricted.NativeTarget
             {
                 lock (_currentDetailedExecutionStateChangedEventSubscriberList)
                 {
-                    // Despite its name, this is true when at least one subscriber already exists.
-                    bool alreadyHadMultipleSubscribers = _currentDetailedExecutionStateChangedEventSubscriberList.HasAnySubscribers;
+                    bool alreadyHadSubscribers = _currentDetailedExecutionStateChangedEventSubscriberList.HasAnySubscribers;
                     _currentDetailedExecutionStateChangedEventSubscriberList.AddSubscriber(value);
 
                     // The first subscriber either gets the current state at once or, when updates
                     // are not yet enabled, the cached state is cleared so later subscribers wait
                     // for the first real update.
-                    if (!alreadyHadMultipleSubscribers)
+                    if (!alreadyHadSubscribers)
                     {
                         if (NativeExecutableFunction.AreExecutionStateUpdatesEnabled())
                         {

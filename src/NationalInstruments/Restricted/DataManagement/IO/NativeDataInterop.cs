@@ -133,8 +133,8 @@ namespace NationalInstruments.Restricted.DataManagement.IO
             {
                 // Only non-encapsulated type definitions are stripped before the native type is
                 // built. An unset type is passed through unchanged.
-                var dataPath = dataType.IsUnset() ? dataType : dataType.RemoveAllNonEncapsulatedTypeDefinitions();
-                dataBuffer = InflateDataBuffer(dataPath);
+                var bufferType = dataType.IsUnset() ? dataType : dataType.RemoveAllNonEncapsulatedTypeDefinitions();
+                dataBuffer = InflateDataBuffer(bufferType);
                 // When the value is written, the marshaler fills the inflated default buffer.
                 // Otherwise the buffer is reset to the native default for the type.
                 if (value != null && value.IsValueForNIType(dataType))
@@ -410,7 +410,7 @@ namespace NationalInstruments.Restricted.DataManagement.IO
                 {
                     var allPropNames = _marshaler.Read(propNamesDataBuffer.Data, propNamesDataBuffer.NativeType) as string[];
                     var values = _marshaler.Read(propValuesDataBuffer.Data, propValuesDataBuffer.NativeType) as NIVariant[];
-                    var values2 = new List<Object>();
+                    var foundValues = new List<Object>();
                     var foundNames = new List<string>();
 
                     // If the names array could not be read, both outputs stay null even though the
@@ -424,13 +424,13 @@ namespace NationalInstruments.Restricted.DataManagement.IO
                             // them, with values paired to names by index.
                             if (propNames == null || propNames.FirstOrDefault(s => allPropNames[i] == s) != null)
                             {
-                                values2.Add(values[i].Data);
+                                foundValues.Add(values[i].Data);
                                 foundNames.Add(allPropNames[i]);
                             }
                         }
 
                         foundPropNames = foundNames.ToArray();
-                        propValues = values2.ToArray();
+                        propValues = foundValues.ToArray();
                     }
                 }
             }
