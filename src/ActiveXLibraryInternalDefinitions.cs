@@ -46,7 +46,7 @@ namespace NationalInstruments.NativeTarget
             {
                 // Marshals every element again on each read, so each access returns a new list
                 // rather than cached data.
-                List<ActiveXOmidInfo> classInfo = new List<ActiveXOmidInfo>((int)_activeXLibraryInfo.NumberOfClasses);
+                List<ActiveXOmidInfo> classInfo = new List<ActiveXOmidInfo>(_activeXLibraryInfo.NumberOfClasses);
                 for (int i = 0; i < _activeXLibraryInfo.NumberOfClasses; i++)
                 {
                     // Element i is read from the native array by index through

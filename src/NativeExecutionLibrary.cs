@@ -610,7 +610,7 @@ namespace NationalInstruments.NativeTarget
                         // side writes.
                         var signalOriginUid = new Restricted.NativeTarget.Uid(outPointers[index]);
                         var signalUid = new Restricted.NativeTarget.Uid(outPointers[index + 1]);
-                        var splitWireCount = (int)outPointers[index + 2];
+                        var splitWireCount = outPointers[index + 2];
                         List<Restricted.NativeTarget.Uid> inSignalUids = new List<Restricted.NativeTarget.Uid>();
 
                         for (int i = 0; i < splitWireCount; ++i)
