@@ -315,7 +315,6 @@ namespace NationalInstruments.Restricted.DataManagement.IO
                 //Marshal as null pointer that will get overwritten.
                 //Do this to make sure the marshaler function pointers get called with ptr = IntPtr.Zero
                 //rather than an allocated GCHandle. 
-                // See CAR 1157837
                 Marshal.WriteIntPtr(contentsPtrToPtrToSingleStringPtr, IntPtr.Zero);
                 eCode = _listContents(refNum, groupName, dataName, flags, contentsPtrToPtrToSingleStringPtr);
                 if(eCode == MgErr.NoError)
