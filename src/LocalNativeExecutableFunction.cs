@@ -102,8 +102,7 @@ namespace NationalInstruments.NativeTarget
         {
             // The clone shares the native code but gets its own cloned dataspace tied to
             // cloneReference. Disposing a clone never closes the instrument, as DisposeCore shows.
-            LocalNativeExecutableFunction result = new LocalNativeExecutableFunction(this, id, cloneReference);
-            return result;
+            return new LocalNativeExecutableFunction(this, id, cloneReference);
         }
 
         protected internal VIReference GetVIReference()

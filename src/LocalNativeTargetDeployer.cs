@@ -258,8 +258,7 @@ namespace NationalInstruments.NativeTarget
         _executionTarget.LoadClass(ManagedFlattenedObjectBufferHelper.AllocateRuntimeNativeFlattenedObjectBuffer(builtType.BuiltType), builtType.RuntimeEntityIdentity);
         AddItemToTarget(builtType, builtType.RuntimeEntityIdentity.RuntimeName);
       }
-      var result = new NativeTypeDeployedPackage(builtType.RuntimeEntityIdentity);
-      return result;
+      return new NativeTypeDeployedPackage(builtType.RuntimeEntityIdentity);
     }
 
     private IDeployedPackage DeploySinglePackage(FileOnDiskBuiltPackage builtFile)
@@ -368,8 +367,7 @@ namespace NationalInstruments.NativeTarget
     private string ConvertToEncodedRuntimeName(ExtendedQualifiedName editorName, QualifiedName targetName)
     {
       var runtimeName = ExtendedQualifiedNameHelper.EditorNameToRuntimeName(editorName, targetName);
-      var encodedRuntimeName = ExtendedQualifiedNameHelper.DfirRootNameToRuntimeString(runtimeName);
-      return encodedRuntimeName;
+      return ExtendedQualifiedNameHelper.DfirRootNameToRuntimeString(runtimeName);
     }
 
     private bool IsPackageDeployed(FileInCacheBuiltPackage package)

@@ -185,13 +185,11 @@ namespace NationalInstruments.NativeTarget
 
       var jsonType = JSONSerializer.SerializeNIType(type, serializer.TypeSerializer);
       var topLevelName = GetTopLevelName(type, overrideTopLevelTypeName);
-      var flattenedBytes = NITypeFlattenerInterop.FlattenJsonEncodedTypeAsTypedVariant(
+      return NITypeFlattenerInterop.FlattenJsonEncodedTypeAsTypedVariant(
         context,
         jsonType,
         topLevelName,
         majorApplicationVersion);
-
-      return flattenedBytes;
     }
 
     /// <summary>
