@@ -49,7 +49,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
         /// across the class.
         /// </summary>
         [Event(
-            1,
+            (int)TraceEvent.SetCurrentDebugState,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" DebugState Flag Set to \"{1}\"",
             Keywords = Keywords.Debug)]
@@ -57,7 +57,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             // The argument order here must match the parameter order of this method, or payload
             // fields are reported under the wrong names.
             WriteEvent(
-                1,
+                (int)TraceEvent.SetCurrentDebugState,
                 compiledName,
                 debugState);
         }
@@ -69,13 +69,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            2,
+            (int)TraceEvent.PauseWhenPossible,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\": PauseWhenPossible.",
             Keywords = Keywords.Debug)]
         private void PauseWhenPossible(string compiledName) {
             WriteEvent(
-                2,
+                (int)TraceEvent.PauseWhenPossible,
                 compiledName);
         }
 
@@ -86,13 +86,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            3,
+            (int)TraceEvent.Resume,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\": Resume.",
             Keywords = Keywords.Debug)]
         private void Resume(string compiledName) {
             WriteEvent(
-                3,
+                (int)TraceEvent.Resume,
                 compiledName);
         }
 
@@ -107,13 +107,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            4,
+            (int)TraceEvent.StepInHack,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\": Step In.",
             Keywords = Keywords.Debug)]
         private void StepInHack(string compiledName) {
             WriteEvent(
-                4,
+                (int)TraceEvent.StepInHack,
                 compiledName);
         }
 
@@ -124,13 +124,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            5,
+            (int)TraceEvent.StepOverHack,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\": Step over.",
             Keywords = Keywords.Debug)]
         private void StepOverHack(string compiledName) {
             WriteEvent(
-                5,
+                (int)TraceEvent.StepOverHack,
                 compiledName);
         }
 
@@ -145,13 +145,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            6,
+            (int)TraceEvent.AddProbe,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" adding probe on: {1}.",
             Keywords = Keywords.Debug)]
         private void AddProbe(string compiledName, string node) {
             WriteEvent(
-                6,
+                (int)TraceEvent.AddProbe,
                 compiledName,
                 node);
         }
@@ -163,13 +163,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            7,
+            (int)TraceEvent.RemoveProbe,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" removing probe on: {1}.",
             Keywords = Keywords.Debug)]
         private void RemoveProbe(string compiledName, string node) {
             WriteEvent(
-                7,
+                (int)TraceEvent.RemoveProbe,
                 compiledName,
                 node);
         }      
@@ -181,13 +181,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            8,
+            (int)TraceEvent.ClearBreakpoint,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" clearing breakpoint: {1}.",
             Keywords = Keywords.Debug)]
         private void ClearBreakpoint(string compiledName, string node) {
             WriteEvent(
-                8,
+                (int)TraceEvent.ClearBreakpoint,
                 compiledName,
                 node);
         }
@@ -199,13 +199,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            9,
+            (int)TraceEvent.SetExecutionHighlighting,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" setting ExecutionHighlighting: {1}.",
             Keywords = Keywords.Debug)]
         private void SetExecutionHighlighting(string compiledName, bool enabled) {
             WriteEvent(
-                9,
+                (int)TraceEvent.SetExecutionHighlighting,
                 compiledName,
                 enabled);
         }
@@ -220,13 +220,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            10,
+            (int)TraceEvent.OnShowNode,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" showing \"{1}\".",
             Keywords = Keywords.Debug)]
         private void OnShowNode(string compiledName, string pendingNode) {
             WriteEvent(
-                10,
+                (int)TraceEvent.OnShowNode,
                 compiledName,
                 pendingNode);
         }
@@ -238,13 +238,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            11,
+            (int)TraceEvent.OnStartHighlighting,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" initiating highlighting the block diagram.",
             Keywords = Keywords.Debug)]
         private void OnStartHighlighting(string compiledName) {
             WriteEvent(
-                11,
+                (int)TraceEvent.OnStartHighlighting,
                 compiledName);
         }
         
@@ -255,13 +255,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            12,
+            (int)TraceEvent.OnProbeDataAvailable,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\"  received new probe data for \"{1}\".",
             Keywords = Keywords.Debug)]
         private void OnProbeDataAvailable(string compiledName, string signalId) {
             WriteEvent(
-                12,
+                (int)TraceEvent.OnProbeDataAvailable,
                 compiledName,
                 signalId);
         }        
@@ -276,13 +276,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            13,
+            (int)TraceEvent.GetDebuggerForFunction,
             Level = EventLevel.Informational,
             Message = "Trying to get Debugger for \"{0}\".",
             Keywords = Keywords.Debug)]
         private void GetDebuggerForFunction(string compiledName) {
             WriteEvent(
-                13,
+                (int)TraceEvent.GetDebuggerForFunction,
                 compiledName);
         }
 
@@ -299,7 +299,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            14,
+            (int)TraceEvent.NativeDebugVICreated,
             Level = EventLevel.Informational,
             Message = "{0} for {1}:\"{2}\" created.",
             Keywords = Keywords.ObjectLifetime)]
@@ -308,7 +308,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string executableName,
             string compiledName) {
             WriteEvent(
-                14,
+                (int)TraceEvent.NativeDebugVICreated,
                 debugVIName,
                 executableName,
                 compiledName);
@@ -325,7 +325,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            15,
+            (int)TraceEvent.NcgOpenVirtualInstrument,
             Level = EventLevel.Informational,
             Message = "NCG opening VI:\"{0}\", NativeLVContext value:\"{1}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -333,7 +333,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string viName,
             string contextValue) {
             WriteEvent(
-                15,
+                (int)TraceEvent.NcgOpenVirtualInstrument,
                 viName,
                 contextValue);
         }
@@ -345,7 +345,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            16,
+            (int)TraceEvent.NcgLoadClass,
             Level = EventLevel.Informational,
             Message = "NCG loading class:\"{0}\", NativeLVContext value:\"{1}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -353,7 +353,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string className,
             string contextValue) {
             WriteEvent(
-                16,
+                (int)TraceEvent.NcgLoadClass,
                 className,
                 contextValue);
         }
@@ -365,7 +365,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            17,
+            (int)TraceEvent.NcgUnloadClass,
             Level = EventLevel.Informational,
             Message = "NCG unloading class:\"{0}\", NativeLVContext value:\"{1}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -373,7 +373,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string className,
             string contextValue) {
             WriteEvent(
-                17,
+                (int)TraceEvent.NcgUnloadClass,
                 className,
                 contextValue);
         }
@@ -387,7 +387,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            18,
+            (int)TraceEvent.NcgLoadInteractiveComponent,
             Level = EventLevel.Informational,
             Message = "NCG loading an interactive component:\"{0}\", token:\"{1}\", NativeLVContext value:\"{2}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -396,7 +396,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string componentToken,
             string contextValue) {
             WriteEvent(
-                18,
+                (int)TraceEvent.NcgLoadInteractiveComponent,
                 componentName,
                 componentToken,
                 contextValue);
@@ -409,7 +409,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            19,
+            (int)TraceEvent.NcgUnloadInteractiveComponent,
             Level = EventLevel.Informational,
             Message = "NCG unloading an interactive component:\"{0}\", NativeLVContext value:\"{1}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -417,7 +417,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string componentToken,
             string contextValue) {
             WriteEvent(
-                19,
+                (int)TraceEvent.NcgUnloadInteractiveComponent,
                 componentToken,
                 contextValue);
         }
@@ -429,7 +429,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            20,
+            (int)TraceEvent.NcgReloadInteractiveComponent,
             Level = EventLevel.Informational,
             Message = "NCG reloading an interactive component:\"{0}\", token:\"{1}\". New componentToken:\"{2}\", NativeLVContext value:\"{3}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -439,7 +439,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string newComponentToken,
             string contextValue) {
             WriteEvent(
-                20,
+                (int)TraceEvent.NcgReloadInteractiveComponent,
                 componentName,
                 componentToken,
                 newComponentToken,
@@ -457,7 +457,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
         /// stays projectGuid, contextValue.
         /// </summary>
         [Event(
-            21,
+            (int)TraceEvent.NcgAllocateLVContext,
             Level = EventLevel.Informational,
             Message = "NCG allocating LV Context:\"{1}\", projectGuid:\"{0}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -465,7 +465,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string projectGuid,
             string contextValue) {
             WriteEvent(
-                21,
+                (int)TraceEvent.NcgAllocateLVContext,
                 projectGuid,
                 contextValue);
         }
@@ -477,13 +477,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            22,
+            (int)TraceEvent.NcgDisposeLVContext,
             Level = EventLevel.Informational,
             Message = "NCG disposing LV Context:\"{0}\".",
             Keywords = Keywords.NcgRuntime)]
         private void NcgDisposeLVContext(string contextValue) {
             WriteEvent(
-                22,
+                (int)TraceEvent.NcgDisposeLVContext,
                 contextValue);
         }
 
@@ -494,7 +494,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            23,
+            (int)TraceEvent.NcgReloadVirtualInstrument,
             Level = EventLevel.Informational,
             Message = "NCG Reloading VI:\"{0}\". New VI reference:\"{1}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -502,7 +502,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             string viReference,
             string newVIReference) {
             WriteEvent(
-                23,
+                (int)TraceEvent.NcgReloadVirtualInstrument,
                 viReference,
                 newVIReference);
         }
@@ -514,7 +514,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            24,
+            (int)TraceEvent.NcgCloseVirtualInstrument,
             Level = EventLevel.Informational,
             Message = "NCG closing VI:\"{0}\" with synchronization:\"{1}\".",
             Keywords = Keywords.NcgRuntime)]
@@ -522,7 +522,7 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
         string viReference,
         string synchronization) {
             WriteEvent(
-                24,
+                (int)TraceEvent.NcgCloseVirtualInstrument,
                 viReference,
                 synchronization);
         }
@@ -534,14 +534,14 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            25,
+            (int)TraceEvent.NcgResumeVirtualInstrument,
             Level = EventLevel.Informational,
             Message = "NCG resuming VI:\"{0}\".",
             Keywords = Keywords.NcgRuntime)]
         private void NcgResumeVirtualInstrument(
         string viReference) {
             WriteEvent(
-                25,
+                (int)TraceEvent.NcgResumeVirtualInstrument,
                 viReference);
         }
 
@@ -556,13 +556,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            26,
+            (int)TraceEvent.SetBreakpoint,
             Level = EventLevel.Informational,
             Message = "Debugger for \"{0}\" setting breakpoint on: {1}.",
             Keywords = Keywords.Debug)]
         private void SetBreakpoint(string compiledName, string node) {
             WriteEvent(
-                26,
+                (int)TraceEvent.SetBreakpoint,
                 compiledName,
                 node);
         }
@@ -574,13 +574,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            27,
+            (int)TraceEvent.OnAddedToTestSet,
             Level = EventLevel.Informational,
             Message = "VI:\"{0}\" has been added to test set.",
             Keywords = Keywords.NcgRuntime)]
         private void OnAddedToTestSet(string nativeExecutableName) {
             WriteEvent(
-                27,
+                (int)TraceEvent.OnAddedToTestSet,
                 nativeExecutableName);
         }
 
@@ -591,13 +591,13 @@ namespace NationalInstruments.Restricted.NativeTarget.EventTracing {
             }
         }
         [Event(
-            28,
+            (int)TraceEvent.OnRemovedFromTestSet,
             Level = EventLevel.Informational,
             Message = "VI:\"{0}\" has been removed from test set.",
             Keywords = Keywords.NcgRuntime)]
         private void OnRemovedFromTestSet(string nativeExecutableName) {
             WriteEvent(
-                28,
+                (int)TraceEvent.OnRemovedFromTestSet,
                 nativeExecutableName);
         }
 
