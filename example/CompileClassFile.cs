@@ -18,7 +18,7 @@ namespace NativeTargetExample
     /// </summary>
     public sealed class ClassFile
     {
-        private static readonly NIType _gobject = PFTypes.Factory.DefineClass("GObject").CreateType();
+        private static readonly NIType _gobject = PFTypes.Factory.DefineClass(NITypeQueryExtensions.GObjectClassName).CreateType();
         private readonly List<Tuple<string, NIType, string>> _fields = new List<Tuple<string, NIType, string>>();
         private readonly List<ViFile> _members = new List<ViFile>();
         private NIType _type;

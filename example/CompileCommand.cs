@@ -208,7 +208,7 @@ namespace NativeTargetExample
                 }
                 using (var reader = new BinaryReader(new MemoryStream(bytes), Encoding.UTF8))
                 {
-                    return reader.ReadString() == "NCGVI" ? reader.ReadString() : null;
+                    return reader.ReadString() == NationalInstruments.NativeTarget.Runtime.Engine.NativeEngine.FlattenedVIMagic ? reader.ReadString() : null;
                 }
             }
         }

@@ -291,7 +291,7 @@ namespace NativeTargetExample
                         Open(line.Arg(1), forLoop);
                         break;
                     case "timedloop":
-                        Open(line.Arg(1), TimedLoop.Create(Diagram, line.Arg(1) + " alarm", line.OptionalArg(2) ?? "1 kHz Clock", line.OptionalArg(3) ?? "1 kHz"));
+                        Open(line.Arg(1), TimedLoop.Create(Diagram, line.Arg(1) + " alarm", line.OptionalArg(2) ?? TimedLoopEnums.TimingSource1kHzName, line.OptionalArg(3) ?? "1 kHz"));
                         break;
                     case "case":
                         var values = line.Tokens.Skip(2).ToList();

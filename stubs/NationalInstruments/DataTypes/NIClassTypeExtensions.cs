@@ -9,7 +9,7 @@ namespace NationalInstruments.DataTypes
         public static bool IsUserDefinedClass(this NIType type) => PFTypes.IsUserDefinedClass(type);
 
         /// <summary>Whether the type is the root of all classes (which the stand-in writes as an unset base type).</summary>
-        public static bool IsGObject(this NIType type) => type.IsUnset() || (type.IsClass() && type.GetName() == "GObject");
+        public static bool IsGObject(this NIType type) => type.IsUnset() || (type.IsClass() && type.GetName() == NITypeQueryExtensions.GObjectClassName);
 
         /// <summary>Whether a plug-in defines the type at the top level (marked "TopLevelPluginType").</summary>
         public static bool IsTopLevelPluginType(this NIType type) => type.GetAttributeValue("TopLevelPluginType").Value as bool? ?? false;

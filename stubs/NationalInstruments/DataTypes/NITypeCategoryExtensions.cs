@@ -11,7 +11,7 @@ namespace NationalInstruments.DataTypes
         /// <summary>A waveform of analog values: a waveform typedef that is not digital.</summary>
         public static bool IsAnalogWaveform(this NIType type) => type.IsWaveform() && !type.IsDigitalWaveform();
 
-        public static bool IsUserDefinedClassOrGObject(this NIType type) => type.IsUserDefinedClass() || (type.IsClass() && type.GetName() == "GObject");
+        public static bool IsUserDefinedClassOrGObject(this NIType type) => type.IsUserDefinedClass() || (type.IsClass() && type.GetName() == NITypeQueryExtensions.GObjectClassName);
 
         /// <summary>A type that still has type parameters to fill (marked "Generic").</summary>
         public static bool IsGeneric(this NIType type) => type.GetAttributeValue("Generic").Value as bool? ?? false;

@@ -64,7 +64,7 @@ namespace NationalInstruments.DataTypes
         public static NIType SetOverflowIncluded(NIType type) => type.With(d => d.OverflowIncluded = true);
 
         /// <summary>A class a user defined: any class but GObject, the root of all classes.</summary>
-        public static bool IsUserDefinedClass(NIType type) => type.IsClass() && type.GetName() != "GObject" && !type.HasRefnumAttribute();
+        public static bool IsUserDefinedClass(NIType type) => type.IsClass() && type.GetName() != NITypeQueryExtensions.GObjectClassName && !type.HasRefnumAttribute();
 
         public static NIType MakeQueue(NIType element) => NITypeExtensions.MakeRefnum("Queue", element);
 

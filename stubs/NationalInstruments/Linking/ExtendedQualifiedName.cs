@@ -65,6 +65,6 @@ namespace NationalInstruments.Linking
         /// <summary>Whether the name is set (not empty).</summary>
         public bool HasNonDefaultValue() => !Name.IsEmpty;
 
-        public override string ToString() => string.IsNullOrEmpty(ComponentName) ? Name.ToString() : ComponentName + "::" + Name;
+        public override string ToString() => string.IsNullOrEmpty(ComponentName) ? Name.ToString() : ComponentName + ExtendedQualifiedNameHelper.ComponentSeparator + Name;
     }
 }

@@ -7,13 +7,11 @@ namespace NationalInstruments.SourceModel.Envoys
         public static ITargetScopeService GetTargetScopeService(this Envoy envoy)
         {
             var target = envoy;
-            while (target.Parent != null && target.Parent.Keyword != TargetAnyKeyword)
+            while (target.Parent != null && target.Parent.Keyword != Compiler.TargetServices.AnyTargetKeyword)
             {
                 target = target.Parent;
             }
             return new TargetScopeService(target);
         }
-
-        private const string TargetAnyKeyword = "AnyTarget";
     }
 }

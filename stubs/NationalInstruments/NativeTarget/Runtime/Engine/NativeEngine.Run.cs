@@ -250,7 +250,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 running = callee.Clones[clone];
             }
             var parameters = Objects(node, "P").ToList();
-            var inputs = parameters.Where(p => Number(p, "d") == 1 && input(p) != null).ToDictionary(p => Number(p, "i"), p => input(p));
+            var inputs = parameters.Where(p => Number(p, "d") == (int)Dfir.Direction.Input && input(p) != null).ToDictionary(p => Number(p, "i"), p => input(p));
             SetCaller(running, caller, nodeId);
             SetExecutionState(running, ExecutionState.Running, false);
             MgErr error = Walk(running, topLevel, inputs);
@@ -258,7 +258,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             ClearCaller(running);
             var calleeValues = DataValuesOf(running, calleeCompiled);
             var byPane = Objects(calleeCompiled?.Dfir, "I").Where(i => calleeValues.ContainsKey((string)i["n"])).ToDictionary(i => Number(i, "i"), i => calleeValues[(string)i["n"]]);
-            foreach (var output in parameters.Where(p => Number(p, "d") == 2 && byPane.ContainsKey(Number(p, "i"))))
+            foreach (var output in parameters.Where(p => Number(p, "d") == (int)Dfir.Direction.Output && byPane.ContainsKey(Number(p, "i"))))
             {
                 emit(Number(output, "I"), byPane[Number(output, "i")]);
             }
