@@ -70,8 +70,7 @@ namespace NativeTargetExample
             {
                 foreach (var member in type.Members)
                 {
-                    var declaring = type;
-                    host.Sources.AddSource(type.MemberName(member), spec => declaring.BuildMemberDfir(member, spec));
+                    host.Sources.AddSource(type.MemberName(member), spec => type.BuildMemberDfir(member, spec));
                     member.HierarchyCalleesFirst().Where(callee => callee != member).ToList().ForEach(callee => host.Sources.AddSource(callee.QualifiedName, callee.BuildDfir));
                     items.Add(Tuple.Create(type.MemberName(member), type, member));
                 }

@@ -121,7 +121,7 @@ namespace NativeTargetExample
                 default:
                     if (type.Kind >= NITypeKind.Int8 && type.Kind <= NITypeKind.UInt64)
                     {
-                        return decimal.TryParse(text, NumberStyles.Integer, Invariant, out decimal integer) ? (object)integer : throw new FormatException("'" + text + "' is not an integer");
+                        return decimal.TryParse(text, NumberStyles.Integer, Invariant, out decimal integer) ? integer : throw new FormatException("'" + text + "' is not an integer");
                     }
                     return Number(text);
             }

@@ -69,8 +69,7 @@ namespace NationalInstruments.DataTypes
 
         public NITypeData Clone()
         {
-            var copy = (NITypeData)MemberwiseClone();
-            return copy;
+            return (NITypeData)MemberwiseClone();
         }
 
         public static bool AreEqual(NITypeData a, NITypeData b, bool withAttributes)

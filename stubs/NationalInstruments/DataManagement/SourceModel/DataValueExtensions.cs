@@ -30,7 +30,7 @@ namespace NationalInstruments.DataManagement.SourceModel
         /// <summary>The type of a managed value; throws for a value of no known type.</summary>
         public static NIType GetNIType(this object value)
         {
-            var type = value == null ? (NIType?)null : TypeOf(value.GetType());
+            var type = value == null ? null : TypeOf(value.GetType());
             return type ?? throw new ArgumentException($"No type is known for a value of {value?.GetType().ToString() ?? "null"}.", nameof(value));
         }
 

@@ -17,8 +17,7 @@ namespace NationalInstruments.Dfir.Transforms
         /// </summary>
         public virtual Task<DecompositionTransformResult> DecomposeAsync(PropertyNode propertyNode, Diagram diagram, DecompositionTerminalAssociator terminalAssociator, ISemanticAnalysisTargetInfo targetInfo)
         {
-            var accessor = CreateFieldAccessorFromPropertyNode(propertyNode, diagram);
-            var accessorNode = (Node)accessor;
+            var accessorNode = (Node)CreateFieldAccessorFromPropertyNode(propertyNode, diagram);
             var count = System.Math.Min(propertyNode.Terminals.Count, accessorNode.Terminals.Count);
             for (int i = 0; i < count; i++)
             {

@@ -48,7 +48,7 @@ namespace NationalInstruments.NativeTarget.Runtime
         /// engine knows it by), "refnumKind", and "refnumInfo" or "executionReference" as the
         /// helper gives them. A .NET refnum names its type ("assemblyQualifiedName").
         /// </summary>
-        private bool WriteRefnum(StringBuilder text, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
+        private bool WriteRefnum(StringBuilder text, NIType type, bool includeTypedefNames, IJsonSourceBasedTypeInfo typeInfo)
         {
             if (type.IsDotNetRefnum())
             {
@@ -75,41 +75,41 @@ namespace NationalInstruments.NativeTarget.Runtime
             if (type.Kind == NITypeKind.Refnum && !type.Data.Inner.IsUnset())
             {
                 text.Append(",\"element\":");
-                Write(text, type.Data.Inner, names, typeInfo);
+                Write(text, type.Data.Inner, includeTypedefNames, typeInfo);
             }
             text.Append('}');
             return true;
         }
 
-        private void Write(StringBuilder text, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
+        private void Write(StringBuilder text, NIType type, bool includeTypedefNames, IJsonSourceBasedTypeInfo typeInfo)
         {
-            if (WriteRefnum(text, type, names, typeInfo))
+            if (WriteRefnum(text, type, includeTypedefNames, typeInfo))
             {
                 return;
             }
             var data = type.Data;
             text.Append("{\"kind\":").Append(Quote(data.Kind.ToString()));
             bool named = data.Kind == NITypeKind.Class || data.Kind == NITypeKind.Refnum || data.Kind == NITypeKind.Function
-                || data.Kind == NITypeKind.Parameter || (data.IsTypedef && names);
+                || data.Kind == NITypeKind.Parameter || (data.IsTypedef && includeTypedefNames);
             if (named && data.Name != null)
             {
                 text.Append(",\"name\":").Append(Quote(data.Name));
             }
-            if (data.IsTypedef && names)
+            if (data.IsTypedef && includeTypedefNames)
             {
                 text.Append(",\"typedef\":true");
             }
             switch (data.Kind)
             {
                 case NITypeKind.Cluster:
-                    WriteList(text, "fields", data.Children, (t, field) => WriteField(t, field.Data.Name, field.Data.Inner, names, typeInfo));
+                    WriteList(text, "fields", data.Children, (t, field) => WriteField(t, field.Data.Name, field.Data.Inner, includeTypedefNames, typeInfo));
                     break;
                 case NITypeKind.Class:
                     if (typeInfo != null)
                     {
                         text.Append(",\"runtimeName\":").Append(Quote(typeInfo.GetRuntimeName(type)));
                     }
-                    WriteList(text, "fields", data.Children, (t, field) => WriteField(t, field.Data.Name, field.Data.Inner, names, typeInfo?.GetChildTypeInfo(type)));
+                    WriteList(text, "fields", data.Children, (t, field) => WriteField(t, field.Data.Name, field.Data.Inner, includeTypedefNames, typeInfo?.GetChildTypeInfo(type)));
                     break;
                 case NITypeKind.Array:
                     text.Append(",\"rank\":").Append(data.Rank);
@@ -118,19 +118,19 @@ namespace NationalInstruments.NativeTarget.Runtime
                         text.Append(",\"sizes\":[").Append(string.Join(",", data.FixedSizes)).Append(']');
                     }
                     text.Append(",\"element\":");
-                    Write(text, data.Inner, names, typeInfo);
+                    Write(text, data.Inner, includeTypedefNames, typeInfo);
                     break;
                 case NITypeKind.Refnum:
                     if (!data.Inner.IsUnset())
                     {
                         text.Append(",\"element\":");
-                        Write(text, data.Inner, names, typeInfo);
+                        Write(text, data.Inner, includeTypedefNames, typeInfo);
                     }
                     break;
                 case NITypeKind.Enum:
                     WriteList(text, "names", data.EnumNames ?? new string[0], (t, name) => t.Append(Quote(name)));
                     text.Append(",\"underlying\":");
-                    Write(text, data.Inner.IsUnset() ? PFTypes.UInt16 : data.Inner, names, typeInfo);
+                    Write(text, data.Inner.IsUnset() ? PFTypes.UInt16 : data.Inner, includeTypedefNames, typeInfo);
                     break;
                 case NITypeKind.FixedPoint:
                 case NITypeKind.ComplexFixedPoint:
@@ -142,7 +142,7 @@ namespace NationalInstruments.NativeTarget.Runtime
                 case NITypeKind.Function:
                     WriteList(text, "parameters", data.Children, (t, parameter) =>
                     {
-                        WriteField(t, parameter.Data.Name, parameter.Data.Inner, names, typeInfo);
+                        WriteField(t, parameter.Data.Name, parameter.Data.Inner, includeTypedefNames, typeInfo);
                         t.Length--;
                         t.Append(",\"input\":").Append(Quote(parameter.Data.InputRule.ToString()))
                             .Append(",\"output\":").Append(Quote(parameter.Data.OutputRule.ToString())).Append('}');
@@ -152,10 +152,10 @@ namespace NationalInstruments.NativeTarget.Runtime
             text.Append('}');
         }
 
-        private void WriteField(StringBuilder text, string name, NIType type, bool names, IJsonSourceBasedTypeInfo typeInfo)
+        private void WriteField(StringBuilder text, string name, NIType type, bool includeTypedefNames, IJsonSourceBasedTypeInfo typeInfo)
         {
             text.Append("{\"name\":").Append(Quote(name ?? string.Empty)).Append(",\"type\":");
-            Write(text, type, names, typeInfo);
+            Write(text, type, includeTypedefNames, typeInfo);
             text.Append('}');
         }
 

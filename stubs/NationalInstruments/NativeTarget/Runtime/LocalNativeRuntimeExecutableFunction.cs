@@ -111,7 +111,7 @@ namespace NationalInstruments.NativeTarget.Runtime
             {
                 var executable = i == entries.Count - 1
                     ? this
-                    : (ITopLevelExecutable)target?.TryGetOrCreateNativeExecutableSynchronous(CallStackEntryToNativeExecutableId(entries[i]));
+                    : target?.TryGetOrCreateNativeExecutableSynchronous(CallStackEntryToNativeExecutableId(entries[i]));
                 result.Add(new CallStackRuntimeElement(executable, i + 1 < entries.Count ? entries[i + 1].CallerIdentifier : null));
             }
             return result;
