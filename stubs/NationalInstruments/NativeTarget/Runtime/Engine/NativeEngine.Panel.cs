@@ -42,9 +42,9 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 {
                     return MgErr.MgArgErr;
                 }
-                var timestamp = new byte[16];
-                Marshal.Copy(timeStamp, timestamp, 0, timestamp.Length);
-                var seconds = BitConverter.ToInt64(timestamp, 0) + BitConverter.ToUInt64(timestamp, 8) / Math.Pow(2, 64);
+                var timestampBytes = new byte[16];
+                Marshal.Copy(timeStamp, timestampBytes, 0, timestampBytes.Length);
+                var seconds = BitConverter.ToInt64(timestampBytes, 0) + BitConverter.ToUInt64(timestampBytes, 8) / Math.Pow(2, 64);
                 try
                 {
                     File.WriteAllText(logPath, "recording of " + _vis[viRef].Name + " started " +
@@ -57,7 +57,7 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
                 _recordings[viRef] = new PanelRecording
                 {
                     LogPath = logPath,
-                    Timestamp = timestamp,
+                    Timestamp = timestampBytes,
                     CompiledControlNames = compiledControlNames,
                     ControlNames = controlNames,
                     RecordComplete = recordComplete,
