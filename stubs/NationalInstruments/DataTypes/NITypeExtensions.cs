@@ -179,7 +179,7 @@ namespace NationalInstruments.DataTypes
 
         public static IEnumerable<string> GetEnumerationNames(this NIType type) => type.Data.EnumNames ?? Enumerable.Empty<string>();
 
-        /// <summary>A named field type (an element of a cluster).</summary>
+        /// <summary>The element type of an array or a refnum.</summary>
         public static NIType GetElementType(this NIType type) => type.IsArray() || type.IsRefnum() ? type.Data.Inner : NIType.Unset;
 
         /// <summary>The element type of an array (the stand-in keeps no separate ephemeral form).</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the host framework's DFIR Frame: a structure with one diagram, optionally holding the code
-using System.Threading.Tasks;
 // of a VI procedure other than its run (reserve, unreserve, abort).
+using System.Threading.Tasks;
 namespace NationalInstruments.Dfir
 {
     public class Frame : Structure
