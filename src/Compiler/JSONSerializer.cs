@@ -1313,7 +1313,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             // it is a "#" line, which is not valid JSON, and no comma is written.
             if (Strict)
             {
-                AppendPair("c", comment.Quote());
+                AppendPair(JNComment, comment.Quote());
                 if (appendCommaIfNeeded)
                 {
                     VIOutput.Append(",");
@@ -1717,17 +1717,17 @@ namespace NationalInstruments.NativeTarget.Compiler
             string jsonInput = JNInputTerminalId;
             string jsonOutput = JNOutputTerminalId;
             int id = -1;
-            int debugId = -1;
+            int secondTerminalId = -1;
             string jsonInputSource = JNInputTerminalSourceId;
             string jsonOutputSource = JNOutputTerminalSourceId;
             string sourceId = JsonSerializationHelper.Quote(string.Empty);
-            string debugSourceId = JsonSerializationHelper.Quote(string.Empty);
+            string secondTerminalSourceId = JsonSerializationHelper.Quote(string.Empty);
 
             TerminalInfo parameterInfo = methodCall.GetTerminalInfo(parameter);
-            NIType previousType;
+            NIType firstTerminalType;
             if (parameterInfo.First != null)
             {
-                previousType = parameterInfo.First.DataType;
+                firstTerminalType = parameterInfo.First.DataType;
                 id = parameterInfo.First.UniqueId;
                 sourceId = JsonSerializationHelper.MakeStringLiteral(parameterInfo.First.SourceModelIdentifierString);
                 // When the first terminal is not an input, the key names swap. For example, an
@@ -1743,14 +1743,14 @@ namespace NationalInstruments.NativeTarget.Compiler
 
                 if (parameterInfo.Second != null)
                 {
-                    debugId = parameterInfo.Second.UniqueId;
-                    debugSourceId = JsonSerializationHelper.MakeStringLiteral(parameterInfo.Second.SourceModelIdentifierString);
+                    secondTerminalId = parameterInfo.Second.UniqueId;
+                    secondTerminalSourceId = JsonSerializationHelper.MakeStringLiteral(parameterInfo.Second.SourceModelIdentifierString);
                 }
             }
             else
             {
                 // A parameter with no terminal at all writes T as void.
-                previousType = PFTypes.Void;
+                firstTerminalType = PFTypes.Void;
             }
 
             AppendPair(JNParameterType, TypeSerializer.BasicTypeFromIParameterInfo(parameter, TypeInfo)).Append(",");
@@ -1764,11 +1764,11 @@ namespace NationalInstruments.NativeTarget.Compiler
             NativeMethodParameterType.IsMinimumSizeType(baseParameterDataType, out minimumSize);
             AppendPair(JNCallLibMinimumSize, minimumSize.Quote()).Append(",");
 
-            AppendPair(JNTerminalType, TypeSerializer.BasicTypeFromNIType(previousType, TypeInfo)).Append(",");
+            AppendPair(JNTerminalType, TypeSerializer.BasicTypeFromNIType(firstTerminalType, TypeInfo)).Append(",");
             AppendPair(jsonInput, id).Append(",");
             AppendPair(jsonInputSource, sourceId).Append(",");
-            AppendPair(jsonOutput, debugId).Append(",");
-            AppendPair(jsonOutputSource, debugSourceId);
+            AppendPair(jsonOutput, secondTerminalId).Append(",");
+            AppendPair(jsonOutputSource, secondTerminalSourceId);
 
             VIOutput.Append(ObjectEnd);
         }
@@ -1783,7 +1783,7 @@ namespace NationalInstruments.NativeTarget.Compiler
 
             // need to specify that only a simple index is supported
             AppendNodeTypeAndSourceId(arrayIndexNode, JTArrayIndex).Append(",");
-            VIOutput.Append("a".Quote()).Append(":");
+            VIOutput.Append(JNAttributes.Quote()).Append(":");
             VIOutput.Append(ObjectStart);
             AppendPair(JNMatrixDiagonal, "false");
             VIOutput.Append(",");
@@ -1809,7 +1809,7 @@ namespace NationalInstruments.NativeTarget.Compiler
 
             // need to specify that only a simple index is supported
             AppendNodeTypeAndSourceId(arraySubsetNode, JTArraySubset).Append(",");
-            VIOutput.Append("a".Quote()).Append(":");
+            VIOutput.Append(JNAttributes.Quote()).Append(":");
             VIOutput.Append(ObjectStart);
             AppendPair(JNMatrix, "false");
             VIOutput.Append(ObjectEnd); // inner object end
@@ -1849,7 +1849,7 @@ namespace NationalInstruments.NativeTarget.Compiler
 
             // need to specify the build mode as default is supported only
             AppendNodeTypeAndSourceId(buildArrayNode, JTBuildArray).Append(",");
-            VIOutput.Append("a".Quote()).Append(":");
+            VIOutput.Append(JNAttributes.Quote()).Append(":");
             VIOutput.Append(ObjectStart);
             AppendPair(JNRow, "false");
             VIOutput.Append(",");
@@ -3296,7 +3296,7 @@ namespace NationalInstruments.NativeTarget.Compiler
         private static IEnumerable<Terminal> ReorderTerminalsInPositionOrder(MethodCall methodCall)
         {
             var previousIndex = 0;
-            var ordered = false;
+            var needsSort = false;
             NIType[] parameters = null;
 
             var methodType = methodCall.MethodType;
@@ -3316,9 +3316,7 @@ namespace NationalInstruments.NativeTarget.Compiler
                         var callInt = ParameterCallIndex.GetCallIndex(callIndex, parameters[i]);
                         if (callInt < previousIndex)
                         {
-                            // "ordered" here means a sort is needed, not that the terminals are
-                            // already in order.
-                            ordered = true;
+                            needsSort = true;
                             break;
                         }
 
@@ -3327,7 +3325,7 @@ namespace NationalInstruments.NativeTarget.Compiler
                 }
             }
 
-            if (!ordered)
+            if (!needsSort)
             {
                 return methodCall.Terminals;
             }
@@ -3531,7 +3529,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             VIOutput.Append(ObjectStart);
             AppendNodeTypeAndSourceId(methodCall, JTInvokeNode);
             VIOutput.Append(",");
-            AppendPair("name", methodCall.Overloads[methodCall.ResolvedOverload].GetUserDefinedName().Quote());
+            AppendPair(JNMethodCallName, methodCall.Overloads[methodCall.ResolvedOverload].GetUserDefinedName().Quote());
             VIOutput.Append(",");
             AppendPair(JNInvokeNodeRefnumType, TypeSerializer.BasicTypeFromNIType(methodCall.InstanceInTerminal.DataType, TypeInfo));
             VIOutput.Append(",");
@@ -3601,7 +3599,7 @@ namespace NationalInstruments.NativeTarget.Compiler
 
             // Calls with more than 512 terminals are refused before any key after t and S is
             // written.
-            if (methodCall.Terminals.Count > 512)
+            if (methodCall.Terminals.Count > NativeCompilerLibrary.MaxConnecterPaneTerminals)
             {
                 throw new NotSupportedException("Sub-VI call can't have more than 512 terminals in NCG.");
             }
@@ -3614,7 +3612,7 @@ namespace NationalInstruments.NativeTarget.Compiler
                     .DfirRootNameToRuntimeString()
                 : resolvedOverload.GetName();
 
-            AppendPair("name", QuoteAndEscape(runtimeString)).Append(",");
+            AppendPair(JNMethodCallName, QuoteAndEscape(runtimeString)).Append(",");
             AppendPair(JNMethodCallShouldPreallocate, methodCall.GetShouldPreallocate()).Append(",");
             // The ddreserveclone key appears only when it is true; a missing key means false.
             if (DynamicDispatchCallShouldReserveCloneTag.GetShouldReserveClonePerDynamicCallsite(methodCall))
@@ -3781,18 +3779,18 @@ namespace NationalInstruments.NativeTarget.Compiler
                 {
                     var parameterInfo = methodCall.GetParameterInfo(terminal);
 
-                    // currentHack is the passing rule for the terminal's side: the output rule for
+                    // passingRule is the passing rule for the terminal's side: the output rule for
                     // outputs and the input rule for inputs. It drives both the settings lookup
                     // and the extra PTab bits.
-                    var currentHack = terminal.IsOutput ? parameterInfo.GetOutputParameterPassingRule() : parameterInfo.GetInputParameterPassingRule();
+                    var passingRule = terminal.IsOutput ? parameterInfo.GetOutputParameterPassingRule() : parameterInfo.GetInputParameterPassingRule();
                     var cptmSettings = await CptmMapping
-                        .GetParameterSettingsAsync(methodCall.TargetName, resolvedOverload, connectorPaneIndex, terminal.IsOutput, currentHack);
+                        .GetParameterSettingsAsync(methodCall.TargetName, resolvedOverload, connectorPaneIndex, terminal.IsOutput, passingRule);
 
                     // The passing-rule bits are ORed onto the connector pane settings rather than
                     // replacing them. For example, settings 1 with a Reference rule give 1 | 2048
                     // = 2049.
                     var ptab = cptmSettings;
-                    ptab |= this.GetPTab(currentHack);
+                    ptab |= this.GetPTab(passingRule);
 
                     AppendPair(JNPTab, ptab);
                 }
@@ -3882,7 +3880,6 @@ namespace NationalInstruments.NativeTarget.Compiler
                 resolvedOverload.GetParameters().Count().ToString(CultureInfo.InvariantCulture));
 
             VIOutput.Append(",");
-            var terminalListOrdered = ReorderTerminalsInPositionOrder(callByReferenceNode);
             // VIRs are implemented as nodes so we first need to serialize the nodes that will act as inputs/outputs
             // for the target VI.  
             VIOutput.Append(JNMethodCallTerminals.Quote()).Append(":");
@@ -3960,7 +3957,7 @@ namespace NationalInstruments.NativeTarget.Compiler
         /// A parameter is optional when either of its passing rules is AddressArray. A return type
         /// that is not a parameter is never optional.
         /// </summary>
-        private bool IsParameterIsOptional(NIType parameterType, bool isReturnType)
+        private bool IsParameterOptional(NIType parameterType, bool isReturnType)
         {
             if (isReturnType && !parameterType.IsParameter())
             {
@@ -3989,7 +3986,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             AppendPair(JNParameterFlag, (uint)ParamPassingRuleToParamFlag(parameterType, isReturnType));
             VIOutput.Append(",");
 
-            AppendPair(JNIsOptionalParam, IsParameterIsOptional(parameterType, isReturnType));
+            AppendPair(JNIsOptionalParam, IsParameterOptional(parameterType, isReturnType));
 
             // Void types write no prmTrmInf. Otherwise the array holds zero, one or two entries,
             // depending on which terminals exist.
@@ -4397,7 +4394,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             }
 
             VIOutput.Append(",");
-            AppendPair("name", resolvedOverload.GetName().Quote()).Append(",");
+            AppendPair(JNMethodCallName, resolvedOverload.GetName().Quote()).Append(",");
 
             // Method call was serialized to multiple smaller nodes, one call node per value terminal,
             // which will be later merged in the editor. exec, cleanup, and error terminals are compatible one to many,
