@@ -27,10 +27,10 @@ namespace NationalInstruments.NativeTarget.Compiler
             Verifier.VerifyArgumentIsNotNull(iniSections, "iniSettings");
 
             // Collects only section names; the names are compared as given, without decamelizing.
-            var decamelizedSections = iniSections.Select(iniSection => iniSection.Name);
+            var sectionNames = iniSections.Select(iniSection => iniSection.Name);
             // Duplicate section names are rejected because sections are written one after another
             // and a repeated section could override earlier settings.
-            if (iniSections.Count() != decamelizedSections.Distinct().Count())
+            if (iniSections.Count() != sectionNames.Distinct().Count())
             {
                 // In order to support duplicate sections we would have to go through all previously written settings to see if any of the new settings will overwrite an old one
                 // If we need this functionality in the future, simple do a pass at the end of the initial constructor to merge any multiple sections.

@@ -53,9 +53,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             }
 
             // Halves the stored value back to the visible height, for example 64 becomes 32.
-            int dimension = dimensionInBuffer / 2;
-
-            return dimension;
+            return dimensionInBuffer / 2;
         }
 
         public sealed override int Width { get; protected set; }

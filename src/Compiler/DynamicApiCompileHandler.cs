@@ -97,13 +97,13 @@ namespace  NationalInstruments.NativeTarget.Compiler
             await Compiler.GetCompileInformationAsync(DynamicApiHelper.CreateDynamicMethodSpecAndQNameFromApiSpecAndQName(targetDfir.SpecAndQName), cancellationToken, progressToken, compileThreadState);
             // No code is emitted here. The package only records runtime dependencies, and these
             // include the ones added above.
-            var packageToken = new EmptyBuiltPackage(
+            var builtPackage = new EmptyBuiltPackage(
                 targetDfir.SpecAndQName,
                 Compiler.TargetName.ToString(),
                 GetRuntimeDependencies(targetDfir)
             );
             // The package's token also goes into the cache entry returned below.
-            Compiler.AddToBuiltPackagesCache(packageToken);
+            Compiler.AddToBuiltPackagesCache(builtPackage);
 
             // Runnable dependencies are marked Preresolved, and signature dependencies are empty.
             // The signature holds only the name, so it matches the predicted one.
@@ -115,7 +115,7 @@ namespace  NationalInstruments.NativeTarget.Compiler
                     targetDfir.RunnableExistenceDependencies.Select(dep =>
                         new RunnableExistenceDependencyEntry(dep, DependencyStatus.Preresolved)),
                     Enumerable.Empty<ExistenceDependency>(),
-                    packageToken.Token,
+                    builtPackage.Token,
                     targetDfir.GetSemanticRevisionId()),
                 new DynamicApiCompileSignature(targetDfir.Name));
         }

@@ -145,7 +145,7 @@ namespace NationalInstruments.NativeTarget.Compiler
                 valueLength = type == FlattenType.Binary ? length : length / 2;
             }
 
-            byte[] valueLenghtBytes = BitConverter.GetBytes((ushort)valueLength);
+            byte[] valueLengthBytes = BitConverter.GetBytes((ushort)valueLength);
             byte[] flattenTypeBytes = new byte[2];
             if (type == FlattenType.Text)
             {
@@ -155,7 +155,7 @@ namespace NationalInstruments.NativeTarget.Compiler
 
             List<byte> value = new List<byte>();
             value.AddRange(lengthBytes);
-            value.AddRange(valueLenghtBytes);
+            value.AddRange(valueLengthBytes);
             value.AddRange(flattenTypeBytes);
             value.AddRange(keyNameBytes);
             value.AddRange(_nullTerminatorBytes);

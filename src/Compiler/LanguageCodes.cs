@@ -7,11 +7,11 @@ namespace NationalInstruments.NativeTarget.Compiler
         private const ushort LANG_NEUTRAL = 0;
         private const ushort SUBLANG_NEUTRAL = 0;
 
-        private static ushort MAKELANGID(ushort primaryLanuage, ushort subLanguage)
+        private static ushort MAKELANGID(ushort primaryLanguage, ushort subLanguage)
         {
             // The sublanguage goes in the high bits above bit 10 and the primary language in the
             // low 10 bits; for example primary 9 with sublanguage 1 gives 1033.
-            return (ushort)((subLanguage << 10) | primaryLanuage);
+            return (ushort)((subLanguage << 10) | primaryLanguage);
         }
 
         internal static ushort NeutralLanguageIdentifier

@@ -308,13 +308,11 @@ namespace NationalInstruments.NativeTarget.Compiler
         {
             // The struct is given the internal arrays themselves, not copies, so it must not
             // change them.
-            NativeConnectorPaneInfo native = new NativeConnectorPaneInfo(
+            return new NativeConnectorPaneInfo(
                 this.ConnectorPaneSettings, 
                 _parameterSettings, 
                 _nativeParameterNames, 
                 _connectorPaneChecksum);
-
-            return native;
         }
 
         /// <summary>

@@ -247,9 +247,8 @@ namespace NationalInstruments.NativeTarget.Compiler
             // cancelled.
             using (var activeCompiles = _counters.CountLifetime(_activeNativeCompileCounter)) {
                 LogBackEndCompileActivity(specAndQName, activeCompiles, targetDfir);
-                var result = await base.BackEndCompileAsyncCore(specAndQName, targetDfir, cancellationToken,
+                return await base.BackEndCompileAsyncCore(specAndQName, targetDfir, cancellationToken,
                     progressToken, compileThreadState);
-                return result;
             }
         }
 

@@ -195,7 +195,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             CheckTerminalTypes(node, targetInfo);
 
             // LoopTimerNode is rejected even though it passes the assembly test above.
-            if (node is TimingNodeBase && ((node as TimingNodeBase) is LoopTimerNode))
+            if (node is LoopTimerNode)
             {
                 node.SetDfirMessage(TargetRestrictionSpecificUserMessages.UnsupportedNode);
             }

@@ -186,7 +186,7 @@ namespace NationalInstruments.NativeTarget.Compiler
         {
             // Dependencies are combined order-invariantly while Equals compares them in order.
             // Equal packages still get equal hashes, and reordered ones may collide.
-            var hashCode = (int)_identity.GetHashCode();
+            var hashCode = _identity.GetHashCode();
             if (_dependencies != null)
             {
                 foreach (var dependency in _dependencies)

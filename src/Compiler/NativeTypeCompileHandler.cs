@@ -232,8 +232,7 @@ namespace NationalInstruments.NativeTarget.Compiler
 
             // The member's spec is a child of the class build spec, so it builds under the same
             // target compiler.
-            var classMemberSpecAndQName = new SpecAndQName(classBuildSpec.TargetCompiler.CreateChildBuildSpec(classBuildSpec, dynamicApiName), dynamicApiName);
-            return classMemberSpecAndQName;
+            return new SpecAndQName(classBuildSpec.TargetCompiler.CreateChildBuildSpec(classBuildSpec, dynamicApiName), dynamicApiName);
         }
 
         private static ExtendedQualifiedName CreateClassMemberName(DfirRoot classDfir, NIType member)

@@ -843,12 +843,12 @@ namespace NationalInstruments.NativeTarget.Compiler
 
         private static IEnumerable<DataItem> GetDataItemsInJSONOrder(DfirRoot vi)
         {
-            List<DataItem> controls, indicators;
-            vi.DataItems.SortDataItemsInConnectorPaneOrder(out controls, out indicators);
+            List<DataItem> connectorPaneDataItems, otherDataItems;
+            vi.DataItems.SortDataItemsInConnectorPaneOrder(out connectorPaneDataItems, out otherDataItems);
 
             // The order of the data items in the file does not matter, but why not do it right?
-            controls.AddRange(indicators);
-            return controls;
+            connectorPaneDataItems.AddRange(otherDataItems);
+            return connectorPaneDataItems;
         }
 
         private static INativeDataItemStorage GetStorageForDataItem(DataItem dataItem)

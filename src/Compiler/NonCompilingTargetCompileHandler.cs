@@ -72,17 +72,17 @@ namespace NationalInstruments.NativeTarget.Compiler
             Log.Assert(2267737782u, CanHandleThis(targetDfir.RuntimeType), "Should not have been called for this build spec");
 
             // The package lists no dependencies, because nothing is built for this target.
-            IBuiltPackage packageToken = new EmptyBuiltPackage(specAndQName, this.Compiler.TargetName.ToString(), Enumerable.Empty<SpecAndQName>());
+            IBuiltPackage builtPackage = new EmptyBuiltPackage(specAndQName, this.Compiler.TargetName.ToString(), Enumerable.Empty<SpecAndQName>());
             // The package is cached before the cache entry is created, so the token passed below
             // already refers to a cached package.
-            this.Compiler.AddToBuiltPackagesCache(packageToken);
+            this.Compiler.AddToBuiltPackagesCache(builtPackage);
             // No callee signatures are passed, since a root that produces no code has nothing to
             // call.
             var compileCacheEntry = await this.Compiler.CreateStandardCompileCacheEntryFromDfirRootAsync(
                 CompileState.BackEndCompiled,
                 targetDfir,
                 new Dictionary<NationalInstruments.Linking.ExtendedQualifiedName, CompileSignature>(),
-                packageToken.Token,
+                builtPackage.Token,
                 cancellationToken,
                 progressToken,
                 compileThreadState,
