@@ -37,8 +37,9 @@ namespace NationalInstruments.NativeTarget
             _interfaceGuidMethodsListDictionary = new ConcurrentDictionary<Guid, Lazy<IEnumerable<NIType>>>();
             // The lambda reads _listOfInterfaceGuids only when the Lazy is evaluated, after the
             // constructor has assigned it, so the assignment order here is harmless. The Select is
-            // deferred, so each enumeration calls FindInterface again.
-            _interfaceList = new Lazy<IEnumerable<ActiveXClass>>(() => _listOfInterfaceGuids.Select(interfaceGuid => Library.FindInterface(interfaceGuid)));
+            // deferred, so each enumeration calls FindInterface again. A listed GUID that is not one of
+            // the library's interfaces is left out.
+            _interfaceList = new Lazy<IEnumerable<ActiveXClass>>(() => _listOfInterfaceGuids.Select(interfaceGuid => Library.FindInterface(interfaceGuid)).Where(x => x != null));
             _listOfInterfaceGuids = listOfInterfaceGuids;
         }
 
@@ -66,7 +67,7 @@ namespace NationalInstruments.NativeTarget
         /// </summary>
         public ActiveXClass FindActiveXInterface(Guid interfaceIdentifierToExpose)
         {
-            return Interfaces.FirstOrDefault(x => x != null && x.InterfaceGuid == interfaceIdentifierToExpose);
+            return Interfaces.FirstOrDefault(x => x.InterfaceGuid == interfaceIdentifierToExpose);
         }
 
         private NIType CreateNIType(Guid interfaceIdentifier)

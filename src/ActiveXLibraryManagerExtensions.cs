@@ -193,7 +193,7 @@ namespace NationalInstruments.NativeTarget
         {
             // The implemented-interface list comes from the class found in the installed library.
             // Every other field is read straight from the NIType.
-            var implementedListOfInterfaces = libraryManager.FindActiveXClassForNIType(classType)?.Interfaces.Where(x => x != null).Select(x => x.InterfaceGuid) ?? Enumerable.Empty<Guid>();
+            var implementedListOfInterfaces = libraryManager.FindActiveXClassForNIType(classType)?.Interfaces.Select(x => x.InterfaceGuid) ?? Enumerable.Empty<Guid>();
             return new ActiveXOmidInfo {
                 ClassName = classType.GetUserDefinedName(),
                 LibraryName = ActiveXNITypeHelper.GetTypeLibraryName(classType),
