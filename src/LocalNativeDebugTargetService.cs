@@ -197,7 +197,10 @@ namespace NationalInstruments.NativeTarget
         private LocalNativeDebugVI GetDebugVI(NativeExecutableId id)
         {
             LocalNativeDebugVI debugVI;
-            _debugVIMap.TryGetValue(id, out debugVI);
+            lock (_debugVIMap)
+            {
+                _debugVIMap.TryGetValue(id, out debugVI);
+            }
 
             // Since this is a clone the IDE should have sent the request to create an executable that matches this clone, before it requested the debugger
             // We'll create an executable now if there isn't one already and then request the debugger again
@@ -207,7 +210,10 @@ namespace NationalInstruments.NativeTarget
                 // created ahead of debugger requests.
                 Log.ReportErrorInternal(0, $"We should have called {nameof(IExecutionService)}.{nameof(IExecutionService.RegisterRequestForAllCloneExecutablesToBeCreated)}, why are we missing a debugger for {id.ToString()}?");
                 _nativeExecutionTarget.GetOrCreateNativeExecutableSynchronous(id);
-                _debugVIMap.TryGetValue(id, out debugVI);
+                lock (_debugVIMap)
+                {
+                    _debugVIMap.TryGetValue(id, out debugVI);
+                }
             }
 
             return debugVI;
@@ -293,7 +299,10 @@ namespace NationalInstruments.NativeTarget
 
             var vi = (LocalNativeExecutableFunction)executable;
             var executableId = vi.NativeExecutableId;
-            _debugVIMap.Remove(executableId);
+            lock (_debugVIMap)
+            {
+                _debugVIMap.Remove(executableId);
+            }
             RemoveFromExecutableIdCache(executableId);
             lock(_signalIdCache)
             {
@@ -335,7 +344,10 @@ namespace NationalInstruments.NativeTarget
             using (var debugVIHolder = new DisposableHolder<LocalNativeDebugVI>(() => new LocalNativeDebugVI(nativeVI)))
             {
                 // The indexer replaces any existing debugger for the same id without disposing it.
-                _debugVIMap[nativeVI.NativeExecutableId] = debugVIHolder.Value;
+                lock (_debugVIMap)
+                {
+                    _debugVIMap[nativeVI.NativeExecutableId] = debugVIHolder.Value;
+                }
                 return debugVIHolder.Release();
             }
         }
@@ -346,10 +358,13 @@ namespace NationalInstruments.NativeTarget
 
             var nativeVI = (LocalNativeExecutableFunction)executable;
             LocalNativeDebugVI debugVI;
-            if (_debugVIMap.TryGetValue(nativeVI.NativeExecutableId, out debugVI))
+            lock (_debugVIMap)
             {
-                existingDebugger = debugVI;
-                return true;
+                if (_debugVIMap.TryGetValue(nativeVI.NativeExecutableId, out debugVI))
+                {
+                    existingDebugger = debugVI;
+                    return true;
+                }
             }
 
             existingDebugger = null;

@@ -598,18 +598,18 @@ namespace NationalInstruments.NativeTarget
             {
                 DeserializeDebugInfo(inPointers, size, (outPointers, l) =>
                 {
-                    // Each record in the buffer is variable length: origin uid, signal uid, a
+                    // Each record in the buffer is variable length: signal uid, origin uid, a
                     // count N, then N incoming signal uids, so a record takes 3 + N ints. For
-                    // example, the ints [7, 9, 2, 11, 12, 8, 10, 0] give two records: signal 9
+                    // example, the ints [9, 7, 2, 11, 12, 10, 8, 0] give two records: signal 9
                     // from origin 7 with inputs 11 and 12, then signal 10 from origin 8 with no
                     // inputs. The index advances by the record length, not by a fixed stride.
                     for (int index = 0; index < l; )
                     {
-                        // The first int of a record is the origin uid and the second is the signal
-                        // uid used as the dictionary key. This order must match what the native
+                        // The first int of a record is the signal uid used as the dictionary key
+                        // and the second is the origin uid. This order must match what the native
                         // side writes.
-                        var signalOriginUid = new Restricted.NativeTarget.Uid(outPointers[index]);
-                        var signalUid = new Restricted.NativeTarget.Uid(outPointers[index + 1]);
+                        var signalUid = new Restricted.NativeTarget.Uid(outPointers[index]);
+                        var signalOriginUid = new Restricted.NativeTarget.Uid(outPointers[index + 1]);
                         var splitWireCount = outPointers[index + 2];
                         List<Restricted.NativeTarget.Uid> inSignalUids = new List<Restricted.NativeTarget.Uid>();
 
@@ -1343,10 +1343,7 @@ namespace NationalInstruments.NativeTarget
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, BestFitMapping = false, ThrowOnUnmappableChar = true)]
         internal delegate void GetComponentPathCallback(Restricted.NativeTarget.Runtime.MarshallableExecutableId executableId, IntPtr stringHandle);
 
-        /// <summary>
-        /// This delegate has no calling-convention attribute, unlike the other entry point
-        /// delegates, so it uses the platform default.
-        /// </summary>
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate MgErr GetDebugMapsDelegate(Restricted.NativeTarget.Runtime.NativeFlattenedObjectBuffer flattenedVI, ref int size, ref IntPtr array);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

@@ -29,11 +29,6 @@ namespace NationalInstruments.NativeTarget.Compiler
     /// </summary>
     public class JSONSerializer : NodeVisitor, INodeVisitorNativeTargetExtensions, IDisposable
     {
-        /// <summary>
-        /// Placeholder names, handed out in order to terminals of calls made by reference, whose
-        /// connector pane names are not looked up.
-        /// </summary>
-        private static List<string> DummyNames = new List<string> { "param0", "param1", "param2" };
         #region JSON KEYS
 
         /// <summary>
@@ -3753,9 +3748,9 @@ namespace NationalInstruments.NativeTarget.Compiler
                 }
                 else
                 {
-                    // Calls made by reference take placeholder names from DummyNames in terminal
-                    // order instead of querying the connector pane mapping.
-                    parameterName = DummyNames.ElementAt(index++);
+                    // Calls made by reference take placeholder names param0, param1, ... in
+                    // terminal order instead of querying the connector pane mapping.
+                    parameterName = "param" + (index++).ToString(CultureInfo.InvariantCulture);
                 }
 
                 AppendPair(JNTerminalName, QuoteAndEscape(parameterName)).Append(",");

@@ -56,6 +56,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             [MarshalAs(UnmanagedType.LPArray, SizeConst = MaxConnecterPaneTerminals)]
             uint[] parameterSettings);
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate MgErr CompileClassDelegate(
             [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(Utf8Marshaler))]
             object classXml,
@@ -96,6 +97,7 @@ namespace NationalInstruments.NativeTarget.Compiler
             out int length,
             out IntPtr data);
 
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate MgErr ReadSharedLibraryExportsDelegate(
             [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(Utf8Marshaler))]
             string path,

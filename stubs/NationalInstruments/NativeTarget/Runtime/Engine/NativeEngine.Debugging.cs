@@ -439,14 +439,14 @@ namespace NationalInstruments.NativeTarget.Runtime.Engine
             return MgErr.NoError;
         }
 
-        /// <summary>Per wire: its source terminal, its uid, the number of nodes it feeds and their uids.</summary>
+        /// <summary>Per wire: its uid, its source terminal, the number of nodes it feeds and their uids.</summary>
         public MgErr NCGGetSignalUidToWireInfo(NativeFlattenedObjectBuffer flattenedVI, ref int size, ref IntPtr array)
         {
             var view = ViewOf(flattenedVI);
             return DebugMap(Enumerable.Range(0, view.Wires.Count).SelectMany(w =>
             {
                 var fed = view.WireSinks[w].Where(view.TerminalOwners.ContainsKey).Select(t => view.TerminalOwners[t]).Distinct().ToList();
-                return new[] { (int)view.WireSources[w], view.Nodes.Count + w, fed.Count }.Concat(fed);
+                return new[] { view.Nodes.Count + w, (int)view.WireSources[w], fed.Count }.Concat(fed);
             }), ref size, ref array);
         }
 
